@@ -1,0 +1,10 @@
+namespace ZenmeTix.Volumetrics.Models
+{
+    public interface IHasZones
+    {
+        IZoneCollection Zones
+        {
+            get;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.ComponentModel.Design;
+
+namespace ZenmeTix.Volumetrics.Models.Options
+{
+  /// <summary>
+  /// Holds no members yet, so it carries no state.
+  /// </summary>
+  public class EquivalentResourceModel
+  {
+  }
+}

@@ -1,0 +1,11 @@
+namespace ZenmeTix.Volumetrics.Models
+{
+    /// <summary>
+    /// Marks a volumetric as free gas or sorbed gas.
+    /// </summary>
+    public enum VolumetricFreeOrSorbed
+    {
+        Free,
+        Sorbed,
+    }
+}

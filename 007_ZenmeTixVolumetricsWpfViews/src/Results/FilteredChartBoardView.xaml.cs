@@ -1,0 +1,39 @@
+using ZenmeTix.Volumetrics.Serialization.V11.InputsOutputs.Results;
+using ZenmeTix.Volumetrics.Wpf.ViewModels.Results;
+using ReactiveUI;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+
+namespace ZenmeTix.Volumetrics.Wpf.Views.Results;
+
+public partial class FilteredChartBoardView : FilteredChartBoardViewBase
+{
+    /// <summary>
+    /// Panels bind to the passed-in results model, not to the view's own ViewModel property, so
+    /// setting ViewModel on this view does not change what the panels show.
+    /// </summary>
+    public FilteredChartBoardView(ResultsViewModel resultsViewModel)
+    {
+        InitializeComponent();
+
+        // Bindings exist only while active and are disposed on deactivation, so an inactive screen
+        // stops tracking the model.
+        this.WhenActivated(disposables =>
+        {
+            this.OneWayBind(resultsViewModel,
+                vm => vm.FilterViewModel,
+                v => v.ResultsFilter.DataContext)
+                .DisposeWith(disposables);
+
+            this.OneWayBind(resultsViewModel,
+                vm => vm.Graph1ViewModel,
+                v => v.Probit0.DataContext)
+                .DisposeWith(disposables);
+
+            this.OneWayBind(resultsViewModel,
+                vm => vm.Graph2ViewModel,
+                v => v.Scatter0.DataContext)
+                .DisposeWith(disposables);
+        });
+    }
+}

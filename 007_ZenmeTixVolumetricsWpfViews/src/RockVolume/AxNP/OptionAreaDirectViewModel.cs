@@ -1,0 +1,66 @@
+using System;
+using ZenmeTix.Extensions;
+using ZenmeTix.MonteCarlo;
+using ZenmeTix.Volumetrics.Models;
+using ZenmeTix.Volumetrics.Models.Volume;
+using MathNet.Numerics.Distributions;
+using MathNet.Numerics.Random;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+
+namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
+{
+	public class OptionAreaDirectViewModel : ReactiveObject, IZoneViewModel
+	{
+		readonly string ProdAreaProperty;
+		[Reactive]
+		public IDistributionMapping ProdAreaMap { get; set; }
+		[Reactive]
+		public IZone Zone { get; set; }
+		[Reactive]
+		public AreaXNetPayModel RockVolume { get; set; }
+		[Reactive]
+		public ComplexTrapViewModel ComplexTrapVM { get; set; }
+		[Reactive]
+		public IObservable<bool> DisableProbabalisticInputsUpdate { get; set; }
+
+		public OptionAreaDirectViewModel(IZone zone)
+		{
+			Zone = zone;
+			RockVolume = Zone.Volume.AreaXNetPayRockVolume;
+			// Data path to the productive-area samples, passed to the complex-trap view model.
+			ProdAreaProperty = DataPathHelper.To(Zone, "Volume", "AreaXNetPayRockVolume", "ProductiveAreaSampleArray");
+
+			this.WhenAnyValue(x => x.Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option)
+				.Subscribe(_ =>
+				{
+					if (Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == RockVolumeOption.Lognormal
+					 || Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == RockVolumeOption.Normal)
+					{
+						// The complex-trap view model is rebuilt only for the lognormal or normal
+						// options. For any other option, the previous instance stays in place.
+						ComplexTrapVM = new ComplexTrapViewModel(Zone, ProdAreaProperty);
+					}
+				});
+			this.WhenAnyValue(x => x.ProdAreaMap)
+				.WhereNotNull()
+				.Subscribe(_ => SetP01());
+		}
+		public void SetP01()
+		{
+			if (ProdAreaMap == null)
+			{
+				return;
+			}
+
+			// A fixed seed makes the sampled P01 repeat the same way for the same distribution
+			// parameters, so the stored value does not change between recalculations.
+			var rand    = new SystemRandomSource(24601);
+			var dist    = DistributionFactory.Default.CreateDistribution(ProdAreaMap.Parameters, rand);
+			// Estimates P01 from 10,000 samples, so it is a sample statistic rather than an exact
+			// quantile.
+			var stats   = (dist as IContinuousDistribution).GetStatistics(null, 10000);
+			RockVolume.AreaP01 = stats.P01;
+		}
+	}
+}

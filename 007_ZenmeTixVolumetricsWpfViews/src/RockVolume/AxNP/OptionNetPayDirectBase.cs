@@ -1,0 +1,20 @@
+using ZenmeTix.Volumetrics.Wpf.Interfaces;
+using ReactiveUI;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using CommonViewModels = ZenmeTix.Volumetrics.ViewModels.Common;
+
+
+namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
+{
+    /// <summary>
+    /// Gives the XAML view a non-generic base type, since XAML cannot declare a generic root
+    /// element directly.
+    /// </summary>
+    public class OptionNetPayDirectBase : ReactiveUserControl<OptionNetPayDirectViewModel>
+    {
+        public OptionNetPayDirectBase()
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using ReactiveUI;
+
+namespace ZenmeTix.Volumetrics.Wpf.Views
+{
+    public partial class WorkViewBase : ReactiveUserControl<MainViewModel> {}
+}

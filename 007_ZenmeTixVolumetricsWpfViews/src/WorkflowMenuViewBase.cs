@@ -1,0 +1,19 @@
+using System.Reactive.Linq;
+using System.Windows.Controls;
+using ReactiveUI;
+using ZenmeTix.Extensions;
+using ZenmeTix.Wpf.MahApps;
+using MahApps.Metro;
+using ZenmeTix.Wpf.Extensions.Dispatching;
+using System.Reactive.Concurrency;
+using System.Windows;
+
+namespace ZenmeTix.Volumetrics.Wpf.Views
+{
+    /// <summary>
+    /// Interaction logic for WorkflowMenuView.xaml
+    /// </summary>
+    public class WorkflowMenuViewBase : ReactiveUserControl<MainViewModel>
+    {
+    }
+}

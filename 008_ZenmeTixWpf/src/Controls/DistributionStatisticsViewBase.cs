@@ -1,0 +1,13 @@
+using System.Windows;
+using ZenmeTix.Helpers.Controls;
+using ReactiveUI;
+
+namespace ZenmeTix.Wpf.Controls
+{
+    /// <summary>
+    /// Non-generic base so that XAML can derive from it.
+    /// </summary>
+    public class DistributionStatisticsViewBase : ReactiveUserControl<IDistributionViewModel>
+    {
+    }
+}

@@ -1,0 +1,47 @@
+using System.Reactive.Linq;
+using ReactiveUI;
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using ZenmeTix.Extensions;
+using ReactiveUI.Legacy;
+
+namespace ZenmeTix.Wpf.Controls
+{
+    /// <summary>
+    /// Contains elements and defines, how many items may be selected.
+    /// </summary>
+    public class SelectorViewModel<T> : ReactiveObject, ISelectorViewModel<T>
+     where T : ISelectorItemViewModel
+    { 
+        public SelectorViewModel()
+        {
+            ItemVMs = new ReactiveList<T> { ChangeTrackingEnabled = true };
+
+            // Changes are acted on only in single-selection mode. Then every other entry in
+            // ItemVMs is deselected.
+            ItemVMs.WhenAny(x => x.IsSelected, y => y.Value)
+                .Where(a => Mode == SelectorMode.SingleSelection)
+                .Subscribe(item =>
+                {
+                    ItemVMs.Where(x => !x.Equals(item)).ForEach(x => x.IsSelected = false);
+                });
+
+            // Clears IsSelected on every entry, whatever the mode.
+            DeselectAll = ReactiveCommand.Create(() => ItemVMs.ForEach(x => x.IsSelected = false));
+        }
+
+        public IReactiveList<T> ItemVMs { get; }
+
+        IEnumerable<ISelectorItemViewModel> ISelectorViewModel.ItemVMs => ItemVMs.OfType<ISelectorItemViewModel>();
+
+        private SelectorMode _Mode;
+        public SelectorMode Mode
+        {
+            get => _Mode;
+            set => this.RaiseAndSetIfChanged(ref _Mode, value);
+        }
+
+        public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> DeselectAll { get; }
+    }
+}
