@@ -7,7 +7,6 @@ using Newtonsoft.Json.Serialization;
 
 using Log = NLog.LogManager;
 
-using ZenmeTix.Context;
 using ZenmeTix.Helpers;
 using ZenmeTix.Json;
 using ZenmeTix.IO;

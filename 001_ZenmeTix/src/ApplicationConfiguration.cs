@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using ZenmeTix.Annotations;
+using ZenmeTix.Units;
 using Newtonsoft.Json;
 
 namespace ZenmeTix

@@ -298,7 +298,7 @@ namespace ZenmeTix
     /// [<paramref name="lowerLimit"/>, <paramref name="upperLimit"/>].
     /// </returns>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static double Clamp(double value, double lowerLimit = double.MinValue, double upperLimit = double.MaxValue)
+    public static double Clamp(this double value, double lowerLimit = double.MinValue, double upperLimit = double.MaxValue)
     {
       return double.IsNaN(value) || value < lowerLimit ? lowerLimit : (value <= upperLimit ? value : upperLimit);
     }

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 
 using Log = NLog.LogManager;
 
-using ZenmeTix.Context;
 using ZenmeTix.Helpers;
 using ZenmeTix.IO;
 using ZenmeTix.Licensing;

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using ZenmeTix.Collections;
 using ZenmeTix.Utility;
 
 namespace ZenmeTix.MonteCarlo

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZenmeTix.Collections;
 using ZenmeTix.Utility;
 
 namespace ZenmeTix.MonteCarlo

@@ -9,7 +9,6 @@ namespace ZenmeTix.MonteCarlo
     using System.ComponentModel;
     using System.Linq;
     using MathNet.Numerics.LinearAlgebra;
-    using ZenmeTix.MonteCarlo.DistOut;
 
     [JsonObject]
     public struct CorrelationDefinition : IEquatable<CorrelationDefinition>, ICopiesByValue<CorrelationDefinition>

@@ -57,7 +57,7 @@ namespace ZenmeTix.MonteCarlo
             Matrix<double> transform = _matrixNormal.Sample();
 
             for (int i = 0; i < Dimension; i++)
-                sample[0, i] = Normal.CDF(0, 1, transform[i, 0]);
+                sample[0, i] = MathNet.Numerics.Distributions.Normal.CDF(0, 1, transform[i, 0]);
 
             for (int i = 0; i < Dimension; i++)
                 sample[0, i] = MarginalInvCDFs[i](sample[0, i]);

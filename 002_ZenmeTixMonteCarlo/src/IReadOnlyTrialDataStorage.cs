@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using ZenmeTix.Details.System.Threading;
 using Newtonsoft.Json;
 
 namespace ZenmeTix.MonteCarlo

@@ -3,7 +3,7 @@ using ZenmeTix.Utility;
 
 namespace ZenmeTix.MonteCarlo
 {
-   public interface ITrialInfoList : IList<TrialInfo>, ICopiesByValue<ITrialInfoList>
+   public partial interface ITrialInfoList : IList<TrialInfo>, ICopiesByValue<ITrialInfoList>
    {
       /// <summary>
       /// Shows whether the list is currently sorted.

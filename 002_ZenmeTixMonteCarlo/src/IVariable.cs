@@ -12,4 +12,8 @@ namespace ZenmeTix.MonteCarlo
       /// </summary>
       void SampleAndUpdate();
    }
+
+   public interface IVariable<T> : IVariable, ITrackedProperty<T>
+   {
+   }
 }

@@ -4,6 +4,7 @@ using ZenmeTix.MonteCarlo;
 using MathNet.Numerics.Distributions;
 using System.Collections.Generic;
 using System.Linq;
+using MoreLinq;
 
 namespace ZenmeTix.MonteCarlo
 {

@@ -301,12 +301,12 @@ namespace ZenmeTix.MonteCarlo
 
         protected virtual SimulationState BeginSimulationState()
         {
-            return new SimulationState(CurrentState.Trial, CurrentState.CompletedTrials, isRunning: true, simEvent: SimulationEvents.BeginSimulation);
+            return new SimulationState(CurrentState.Trial, CurrentState.CompletedTrials, isRunning: true, evt: SimulationEvents.BeginSimulation);
         }
 
         protected virtual SimulationState BeginTrialState(int currentTrial)
         {
-            return new SimulationState(currentTrial, CurrentState.CompletedTrials, CurrentState.IsRunning, simEvent: SimulationEvents.BeginTrial);
+            return new SimulationState(currentTrial, CurrentState.CompletedTrials, CurrentState.IsRunning, evt: SimulationEvents.BeginTrial);
         }
 
         protected virtual SimulationState EndTrialState(int currentTrial)

@@ -1,4 +1,3 @@
-using ZenmeTix.ComponentModel;
 using ZenmeTix.Extensions;
 using ZenmeTix.Helpers;
 using ZenmeTix.Utility;

@@ -11,6 +11,13 @@ namespace ZenmeTix.MonteCarlo
         Sorted,
         Enabled,
         Disabled,
+        // from TrialDataViewerAction.2.cs: each step as an in-progress and completed pair
+        Initialized,
+        PreFiltering,
+        PreFiltered,
+        Ranking,
+        Ranked,
+        Filtering,
     }
 
     public struct TrialDataViewerStateInfo : IEquatable<TrialDataViewerStateInfo>

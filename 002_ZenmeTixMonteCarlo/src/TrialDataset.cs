@@ -50,7 +50,7 @@ namespace ZenmeTix.MonteCarlo
 
         /// <summary>
         /// Rank n is assigned in sorted order, and the percentile is 1 - (n + offset) / Count. With
-        /// 4 items and Midpoint the percentiles are 0.875, 0.625, 0.375 and 0.125. With Linear they
+        /// 4 items and Midpoint the percentiles are 0.875, 0.625, 0.375 and 0.125. With Beveridge they
         /// are 1.0, 0.75, 0.5 and 0.25, so the highest value gets the lowest percentile.
         /// </summary>
         public void RankByValue(ProbitPlottingMethod method = ProbitPlottingMethod.Midpoint)
@@ -60,7 +60,7 @@ namespace ZenmeTix.MonteCarlo
             if (!this.IsRanked)
             {
                 double offset =
-                    (method == ProbitPlottingMethod.Linear) ? 
+                    (method == ProbitPlottingMethod.Beveridge) ? 
                         0.0 : 
                         0.5;
 

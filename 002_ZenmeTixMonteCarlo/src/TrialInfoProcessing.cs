@@ -1,5 +1,4 @@
 using ZenmeTix.Annotations;
-using ZenmeTix.Attributes;
 using MathNet.Numerics.Statistics;
 using System;
 using System.Collections.Generic;
@@ -196,7 +195,7 @@ namespace ZenmeTix.MonteCarlo
                         centralInfo.Rank - ii,
                         info.Percentile,
                         referencePercentile: centralInfo.ReferencePercentile,
-                        referenceIndex: -ii));
+                        offsetFromReference: -ii));
                 }
             }
             results.Add(centralInfo);
@@ -212,7 +211,7 @@ namespace ZenmeTix.MonteCarlo
                         centralInfo.Rank + ii,
                         info.Percentile,
                         referencePercentile: centralInfo.ReferencePercentile,
-                        referenceIndex: ii));
+                        offsetFromReference: ii));
                 }
             }
         }

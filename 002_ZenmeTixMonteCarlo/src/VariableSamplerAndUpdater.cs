@@ -27,7 +27,7 @@ namespace ZenmeTix.MonteCarlo
         public VariableSamplerAndUpdater(
             IMonteCarloApplicationConfiguration config,
             Func<ICorrelation, Random> randomProvider = null)
-            : this(null, null, config, randomProvider)
+            : this((ICorrelationList)null, null, config, randomProvider)
         {
         }
 

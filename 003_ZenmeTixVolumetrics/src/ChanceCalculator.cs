@@ -1,4 +1,3 @@
-using MonteCarlo;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -7,8 +6,7 @@ using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
 using System.Collections.ObjectModel;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Options.ProductTypes;
-using ZenmeTix.Volumetrics.ViewModels;
+using static ZenmeTix.Volumetrics.Models.Options.ProductTypes;
 using ZenmeTix.Extensions;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;

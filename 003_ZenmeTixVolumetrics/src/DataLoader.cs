@@ -16,7 +16,6 @@ using System.Linq;
 using System.Windows;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf;
-using ZenmeTix.Volumetrics.Models.Units;
 
 namespace ZenmeTix.Volumetrics
 {

@@ -1,10 +1,8 @@
 using ZenmeTix.Helpers;
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.MonteCarlo.Options;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Models.Options.ProductTypes;
-using ZenmeTix.Volumetrics.Models.ProductTypes;
+using static ZenmeTix.Volumetrics.Models.Options.ProductTypes;
 using ZenmeTix.Volumetrics.Models.Volume;
 using System;
 using System.Collections.Generic;

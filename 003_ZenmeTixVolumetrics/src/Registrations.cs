@@ -1,6 +1,5 @@
 using ZenmeTix.TinyIoC;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Refactor;
 using ReactiveUI;
 
 namespace ZenmeTix.Volumetrics

@@ -15,14 +15,11 @@ using DynamicData;
 using ZenmeTix.Volumetrics;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Wpf;
-using ZenmeTix.Volumetrics.Wpf.ViewModels;
 using ZenmeTix.Volumetrics.Wpf.Views;
 using ZenmeTix.Volumetrics.Modernizer;
-using ZenmeTix.Volumetrics.Modernizer.GerCode;
 using ZenmeTix.Wpf.Charting.DynamicCharting;
 using ZenmeTix;
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.Wpf.Charting.DynamicCharting.DynamicValueProcesses;
 
 using MahApps.Metro;
 using MahApps.Metro.Controls;

@@ -3,7 +3,6 @@ using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Modernizer;
 using ZenmeTix.Wpf.Charting;
 using ZenmeTix.Wpf.Charting.DynamicCharting;
-using ZenmeTix.UI.Collections;
 using System.Linq;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views

@@ -1,19 +1,12 @@
 using ClosedXML.Excel;
 
-using DynamicData.Annotations;
 using DynamicData.Binding;
 
-using ZenmeTix.Cards;
-using ZenmeTix.Cards.CorrelationPresets;
 using ZenmeTix.Extensions;
-using ZenmeTix.Serialization.Xml;
 using ZenmeTix.Utility;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Results.EUR;
 using ZenmeTix.Volumetrics.Modernizer;
-using ZenmeTix.Volumetrics.Modernizer.ViewModels;
 using ZenmeTix.Volumetrics.Wpf.Views.MMRAInput;
-using ZenmeTix.Volumetrics.Wpf.Views.ResultsPages;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 

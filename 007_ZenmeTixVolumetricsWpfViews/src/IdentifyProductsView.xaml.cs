@@ -1,9 +1,7 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.Utility;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Options.ProductTypes;
-using ZenmeTix.Volumetrics.Models.ViewOptions;
-using ZenmeTix.Volumetrics.Wpf.ViewModels.Setup;
+using static ZenmeTix.Volumetrics.Models.Options.ProductTypes;
 using ZenmeTix.Wpf;
 using ReactiveUI;
 using System;

@@ -1,5 +1,4 @@
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.Volumetrics.Wpf.ViewModels;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Extensions;
@@ -14,8 +13,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
-using static ZenmeTix.MonteCarlo.StaticVariableSampler;
-using static ZenmeTix.PercentBased;
 using ZenmeTix.Volumetrics.Models.Volume;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -23,8 +20,6 @@ using Humanizer;
 using System.Windows.Navigation;
 using System.Diagnostics;
 using Microsoft.AppCenter;
-using ZenmeTix.Volumetrics.WorkSpaces;
-using ZenmeTix.Utilities;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views
 {

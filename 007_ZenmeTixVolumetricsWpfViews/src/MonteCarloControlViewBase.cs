@@ -1,4 +1,3 @@
-using ZenmeTix.Reflection;
 using ZenmeTix.Wpf;
 
 using Newtonsoft.Json;

@@ -10,7 +10,6 @@ using ZenmeTix.Utility;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Helpers;
-using ZenmeTix.Wpf.Json;
 
 using MaterialDesignThemes.Wpf;
 
@@ -106,7 +105,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 		#endregion Constructors
 	}
 
-	public class ProspectUnitsViewBase
+	public partial class ProspectUnitsViewBase
 		: ReactiveUserControl<ProspectUnitsViewModel>
 	{
 

@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Wpf.Json;
 
 using ReactiveUI;
 

@@ -167,5 +167,5 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
     /// This non-generic base lets XAML name it as the root element, since XAML cannot declare the
     /// generic ReactiveUserControl directly.
     /// </summary>
-    public abstract class ProspectUnitsViewBase : ReactiveUserControl<ProspectUnitsViewModel> { }
+    public abstract partial class ProspectUnitsViewBase : ReactiveUserControl<ProspectUnitsViewModel> { }
 }

@@ -12,15 +12,10 @@ using ZenmeTix;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Wpf.Core;
 using ZenmeTix.Wpf;
-using ZenmeTix.Volumetrics.Wpf.Extensibility;
 using ZenmeTix.Volumetrics.Wpf.Properties;
-using ZenmeTix.Volumetrics.Wpf.ViewModels.Popups;
 using ZenmeTix.Volumetrics.Wpf.Views;
-using ZenmeTix.Volumetrics.Wpf.Views.Popups;
 using ZenmeTix.Volumetrics.Wpf.Views.Results;
-using ZenmeTix.Volumetrics.Wpf.Web;
 using MathNet.Numerics.Distributions;
 using MathNet.Numerics.Statistics;
 using Newtonsoft.Json;
@@ -171,7 +166,6 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
         public DateTime CreationTime { get; }
 
         #region Viewport
-        private double _Zoom;
         public double Zoom
         {
             get => _Zoom;

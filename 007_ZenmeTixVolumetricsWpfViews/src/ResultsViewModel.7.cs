@@ -12,8 +12,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows;
 using System.Xml.Serialization;
-using static ZenmeTix.Extensions.PercentileExtensions;
-using static ZenmeTix.MonteCarlo.MonteCarloEngine;
 using OxyPlot;
 using SciChart.Charting.ViewportManagers;
 using SciChart.Charting.Visuals.PointMarkers;
@@ -194,41 +192,5 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
             SetEntityCommercialProbabilities();
         }
 
-        #region PROPERTIES
-        public TrialDataViewer TrialData { get; }
-        /// <summary>
-        /// Source <see cref="IProspect"/> the trial data was collected from.
-        /// </summary>
-        public IProspect Prospect { get; }
-        public IReadOnlyTrialDataStorage UnfilteredTrialDataStorage { get; }
-        public int NumberOfGamblersRuinTrials { get; }
-        public Guid Uid { get; }
-        /// <summary>
-        /// Creation time of parent <see cref="ITrialDataStorage"/> instance.
-        /// </summary>
-        public DateTime CreationTime { get; }
-        /// <summary>
-        /// Chart magnification factor used when charting <see cref="AggregateResult"/> instances in <see cref="MainWindow.pvc_DensityChart"/>.
-        /// </summary>
-        public double Zoom { get; set; }
-
-        #endregion
-
-        #region COMMANDS
-        public ReactiveCommand<Unit, Unit> SaveAppraData { get; }
-        /// <summary>
-        /// Open user dialog underlying <see cref="ExportEntityData"/> command execution.
-        /// </summary>
-        public ReactiveCommand<Unit, Unit> ExportEntityData { get; }
-        /// <summary>
-        /// Dispatch serialization of <see cref="TrialData"/> instance to persistence file.
-        /// </summary>
-        public ReactiveCommand<Unit, bool> DumpMonteCarlo { get; }
-        /// <summary>
-        /// Execute linq query to transform base result set into one ready for charting and reporting
-        /// </summary>
-        public ReactiveCommand<Unit, Unit> PreFetchResults { get; }
-        public ReactiveCommand<Unit, Unit> Activate { get; }
-        #endregion
     }
 }

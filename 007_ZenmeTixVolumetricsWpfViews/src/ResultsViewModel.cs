@@ -10,11 +10,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
   using System.Windows;
 
   using ZenmeTix.MonteCarlo;
-  using ZenmeTix.Portfolio;
   using ZenmeTix.Volumetrics.Models;
   using ZenmeTix.Volumetrics.Modernizer;
-  using ZenmeTix.Volumetrics.Utilities.Calculators;
-  using ZenmeTix.Wpf.Models;
 
   using ReactiveUI;
 
@@ -22,10 +19,6 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
   using WpfMath;
 
-  using static ZenmeTix.EnumerableHelpers;
-  using static ZenmeTix.Log;
-  using static ZenmeTix.Volumetrics.Models.Modifiers;
-  using static ZenmeTix.Volumetrics.Models.Products;
   using ZenmeTix.Wpf;
 
   public partial class ResultsViewModel : ReactiveObject

@@ -8,8 +8,6 @@ using ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP;
 using ReactiveUI;
 using ReactiveUI.Legacy;
 using System.Linq;
-using ZenmeTix.Volumetrics.Models.Volume.Rock;
-using ZenmeTix.Volumetrics.Wpf.Messages;
 using ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV;
 using ZenmeTix.Wpf.Controls;
 

@@ -11,7 +11,6 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ReactiveUI;
-using ZenmeTix.MonteCarlo.LogNormal;
 using Splat;
 using System.Media;
 using ZenmeTix.Volumetrics.Wpf.Properties;

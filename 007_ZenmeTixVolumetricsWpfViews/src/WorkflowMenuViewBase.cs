@@ -2,9 +2,7 @@ using System.Reactive.Linq;
 using System.Windows.Controls;
 using ReactiveUI;
 using ZenmeTix.Extensions;
-using ZenmeTix.Wpf.MahApps;
 using MahApps.Metro;
-using ZenmeTix.Wpf.Extensions.Dispatching;
 using System.Reactive.Concurrency;
 using System.Windows;
 

@@ -1,6 +1,5 @@
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.MonteCarlo.Distributions;
-using ZenmeTix.Reactive;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;

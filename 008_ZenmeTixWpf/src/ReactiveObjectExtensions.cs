@@ -90,16 +90,16 @@ namespace ZenmeTix.Wpf
             return target;
         }
 
-        public static ReactiveList<T> ToReactiveList<T>(this IList<T> source)
+        public static ReactiveUI.Legacy.ReactiveList<T> ToReactiveList<T>(this IList<T> source)
         {
             if(source == null)
             {
-                return new ReactiveList<T>();
+                return new ReactiveUI.Legacy.ReactiveList<T>();
             }
 
             // Returns the same instance when the source is already a ReactiveList, so changes to
             // the result also show up in the source.
-            return source as ReactiveList<T> ?? new ReactiveList<T>(source);
+            return source as ReactiveUI.Legacy.ReactiveList<T> ?? new ReactiveUI.Legacy.ReactiveList<T>(source);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ using ZenmeTix.Helpers;
 
 namespace ZenmeTix.Extensions {
 	public static class TypeExt {
-		public static PropertyInfo GetPublicProperty(this Type type, string propertyName, Type[] parameterTypes)
+		public static PropertyInfo GetPublicProperty(this Type type, string propertyName, params Type[] parameterTypes)
 		{
 			Ensure.ArgumentNotNull(type, nameof(type));
 			Ensure.ArgumentNotNullOrEmpty(propertyName, nameof(propertyName));

@@ -171,7 +171,7 @@ namespace ZenmeTix.Helpers
         /// final owner is null, the chain is empty, or, with shouldThrow false, no setter is found.
         /// </summary>
         public static bool TrySetValueToPropertyChain<TValue>(
-            object target,
+            this object target,
             IEnumerable<Expression> expressionChain,
             TValue value,
             bool shouldThrow = true)
@@ -260,7 +260,7 @@ namespace ZenmeTix.Helpers
         /// <returns>
         /// A function that sets the member when given a target instance object.
         /// </returns>
-        public static Action<object, object, object[]> GetValueSetterOrThrow(MemberInfo member)
+        public static Action<object, object, object[]> GetValueSetterOrThrow(this MemberInfo member)
         {
             var setter = Reflection.GetValueSetterForProperty(member);
             if (setter == null)

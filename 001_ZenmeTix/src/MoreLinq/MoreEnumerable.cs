@@ -4,7 +4,7 @@ namespace MoreLinq
     using System.Collections.Generic;
     using System.Linq;
 
-    internal static class MoreEnumerable
+    public static class MoreEnumerable
     {
         /// <summary>
         /// Returns every N-th element of a sequence

@@ -16,7 +16,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
         /// <summary>
         /// Standard Beta on [0,1]; all results are mapped to [Minimum, Maximum] by scaleValue.
         /// </summary>
-        private readonly Beta _baseDistrib;
+        private readonly MathNet.Numerics.Distributions.Beta _baseDistrib;
 
         ///<summary>
         ///Creates a Beta-Pert distribution whose bounds are adjusted iteratively until it matches the two percentile values.
@@ -143,13 +143,13 @@ namespace ZenmeTix.MonteCarlo.Distributions
             var source = randomSource ?? SystemRandomSource.Default;
             // Invalid shapes still yield a Beta(0,0) placeholder; InverseCumulativeDistribution
             // then reports 0 for every p.
-            if (Beta.IsValidParameterSet(alpha, beta))
+            if (MathNet.Numerics.Distributions.Beta.IsValidParameterSet(alpha, beta))
             {
-                _baseDistrib = new Beta(alpha, beta, source);
+                _baseDistrib = new MathNet.Numerics.Distributions.Beta(alpha, beta, source);
             }
             else
             {
-                _baseDistrib = new Beta(0d, 0d, source);
+                _baseDistrib = new MathNet.Numerics.Distributions.Beta(0d, 0d, source);
             }
         }
 

@@ -73,7 +73,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
             }
 
             // Weights need not sum to 1, but probabilities must sum to 1 within 1e-9.
-            if (ProbabilityType == ProbabilityType.Probability &&
+            if (ProbabilityType == ProbabilityType.DiscreteProbability &&
                 Probabilities != null &&
                 !MoreMath.AlmostEquals(Probabilities.Sum(), 1, 1e-9))
             {

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using ZenmeTix.Json;
 using ZenmeTix.Utility;
 using Newtonsoft.Json;
 

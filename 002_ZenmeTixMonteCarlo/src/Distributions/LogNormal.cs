@@ -20,10 +20,10 @@ namespace ZenmeTix.MonteCarlo.Distributions
         {
             // Sigma is the log ratio of the values divided by the gap between the standard-normal
             // quantiles. For example, with p 0.9 at 200 and p 0.1 at 50, ln 4 / 2.563 ≈ 0.541.
-            double val = (Math.Log(value1 / value2) / (Normal.InvCDF(0d, 1d, percentile1) - Normal.InvCDF(0d, 1d, percentile2)));
+            double val = (Math.Log(value1 / value2) / (MathNet.Numerics.Distributions.Normal.InvCDF(0d, 1d, percentile1) - MathNet.Numerics.Distributions.Normal.InvCDF(0d, 1d, percentile2)));
 
             // Mu places value1 at percentile1: mu = ln v1 − z1·sigma.
-            double x = Math.Log(value1) - (Normal.InvCDF(0d, 1d, percentile1) * val);
+            double x = Math.Log(value1) - (MathNet.Numerics.Distributions.Normal.InvCDF(0d, 1d, percentile1) * val);
 
             // Sigma may come out negative when the value and percentile orders disagree, so its
             // absolute value is used. Invalid sets (NaN, or non-positive values) give null.
@@ -48,7 +48,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
 
             // From mean = exp(mu + σ²/2) and value = exp(mu + zσ), solve σ²/2 − zσ −
             // ln(mean/value) = 0, giving σ = z ± sqrt(z² + 2 ln(mean/value)).
-            var z = Normal.InvCDF(0d, 1d, percentile);
+            var z = MathNet.Numerics.Distributions.Normal.InvCDF(0d, 1d, percentile);
             var val = Math.Sqrt((z * z) + 2 * Math.Log(mean / value));
             double sigma;
 
@@ -67,7 +67,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
                 throw new ArgumentException("The mean and percentile value cannot be equal.");
             }
 
-            double mu = Math.Log(value) - Normal.InvCDF(0d, 1d, percentile) * sigma;
+            double mu = Math.Log(value) - MathNet.Numerics.Distributions.Normal.InvCDF(0d, 1d, percentile) * sigma;
 
             if (!MathNet.Numerics.Distributions.LogNormal.IsValidParameterSet(mu, Math.Abs(sigma)))
             {
@@ -81,7 +81,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
         {
             // Treats the ratio as P90/P10. Since ln ratio = 2·z0.9·σ, a ratio of e^2.563 ≈ 13
             // gives σ ≈ 1.
-            var sigma = (Math.Log(p10p90ratio) / 2d) / Normal.InvCDF(0d, 1d, 0.90d);
+            var sigma = (Math.Log(p10p90ratio) / 2d) / MathNet.Numerics.Distributions.Normal.InvCDF(0d, 1d, 0.90d);
             // Mu is chosen so the lognormal mean equals the given mean.
             var mu = Math.Log(mean) - ((sigma * sigma) / 2d);
 
@@ -94,10 +94,10 @@ namespace ZenmeTix.MonteCarlo.Distributions
         }
         public static MathNet.Numerics.Distributions.LogNormal WithPercentileAndPercentileRatio(double percentile, double value, double p10p90ratio, System.Random randomSouce = null)
         {
-            var sigma = (Math.Log(p10p90ratio) / 2d) / Normal.InvCDF(0d, 1d, 0.90d);
+            var sigma = (Math.Log(p10p90ratio) / 2d) / MathNet.Numerics.Distributions.Normal.InvCDF(0d, 1d, 0.90d);
             // The mean is derived from the given percentile and ratio, then passed to
             // WithPercentileMean to recover mu.
-            var mean = value * Math.Exp(-1d * sigma * Normal.InvCDF(0d, 1d, 1d - percentile)) * Math.Exp((sigma * sigma) / 2d);
+            var mean = value * Math.Exp(-1d * sigma * MathNet.Numerics.Distributions.Normal.InvCDF(0d, 1d, 1d - percentile)) * Math.Exp((sigma * sigma) / 2d);
 
             return WithPercentileMean(percentile, value, mean, randomSouce);
         }

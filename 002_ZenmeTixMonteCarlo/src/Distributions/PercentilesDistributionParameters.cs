@@ -6,13 +6,6 @@ using ZenmeTix.Utility;
 using Newtonsoft.Json;
 
 namespace ZenmeTix.MonteCarlo.Distributions {
-	public interface IPercentilesDistributionParameters {
-		double Percentile1 { get; }
-		double Value1 { get; set; }
-		double Percentile2 { get; }
-		double Value2 { get; set; }
-	}
-
 	public abstract class PercentilesDistributionParameters : DistributionParameterBase, IPercentilesDistributionParameters {
 		private double _Percentile1;
 		private double _Value1;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZenmeTix.Factory;
 using ZenmeTix.Annotations;
 using ZenmeTix.Helpers;
 using ZenmeTix.MonteCarlo.Distributions;

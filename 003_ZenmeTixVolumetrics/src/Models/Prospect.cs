@@ -71,6 +71,21 @@ namespace ZenmeTix.Volumetrics.Models
             return this.Copy();
         }
 
+        /// <summary>
+        /// A copy whose metadata text marked [Anonymize] is emptied.
+        /// </summary>
+        public override IPortfolio Anonymize()
+        {
+            var copy = this.Copy();
+            var metadata = copy.Data.Metadata;
+            foreach (var property in metadata.GetType().GetProperties()
+                .Where(p => p.PropertyType == typeof(string) && p.CanWrite && p.IsDefined(typeof(ZenmeTix.Annotations.AnonymizeAttribute), true)))
+            {
+                property.SetValue(metadata, string.Empty);
+            }
+            return copy;
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
         protected      Action<PropertyChangedEventArgs> RaisePropertyChanged { get { return args => this.PropertyChanged?.Invoke(this, args); } }
     }

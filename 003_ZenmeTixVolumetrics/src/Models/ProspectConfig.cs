@@ -25,7 +25,7 @@ namespace ZenmeTix.Volumetrics.Models
         public ProspectConfig()
         {
             this.SimulationTrials = 1000;
-            this.RandomNumberSequenceOption = RandomNumberSequenceGenerationOptions.OpenSource;
+            this.RandomNumberSequenceOption = RandomNumberSequenceGenerationOptions.UseRandomSequence;
             this.ProspectUnits = ProspectUnitsModel.Default;
 
         }

@@ -3,9 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZenmeTix.Volumetrics.Models.Options.ReportOptions;
-using ZenmeTix.Volumetrics.Models.Options.ProspectOptions;
-using ZenmeTix.Volumetrics.Models.Options.ProductTypes;
+using static ZenmeTix.Volumetrics.Models.Options.ProductTypes;
 
 namespace ZenmeTix.Volumetrics.Models
 {

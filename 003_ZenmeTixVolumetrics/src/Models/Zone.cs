@@ -1,7 +1,6 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.Random;
 using ZenmeTix.Utility;
-using ZenmeTix.Volumetrics.Compute;
 using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.Volumetrics.Models.Volume;
 using ZenmeTix.Volumetrics.Models.Yield;

@@ -182,7 +182,7 @@ namespace ZenmeTix.Volumetrics.Models
 		(
 			ref T rng,
 			int seed,
-			RandomNumberSequenceGenerationOptions rngSequenceOption = RandomNumberSequenceGenerationOptions.FixedSequence,
+			RandomNumberSequenceGenerationOptions rngSequenceOption = RandomNumberSequenceGenerationOptions.UseFixedSequence,
 			Func<int, T> rngFactory = default
 		)
 		where T : System.Random
@@ -196,7 +196,7 @@ namespace ZenmeTix.Volumetrics.Models
 			rngFactory = rngFactory ?? defaultFactory;
 			// For a non-fixed option, the seed is the low 16 bits of the current tick count,
 			// 0..65535, because & binds looser than -.
-			rng = rngSequenceOption == RandomNumberSequenceGenerationOptions.FixedSequence
+			rng = rngSequenceOption == RandomNumberSequenceGenerationOptions.UseFixedSequence
 				? rngFactory(seed)
 				: rngFactory((int)DateTime.Now.Ticks & (1 << 16) - 1);
 			return rng;

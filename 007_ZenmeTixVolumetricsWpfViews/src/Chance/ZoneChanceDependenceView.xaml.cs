@@ -1,5 +1,5 @@
 using ZenmeTix.Extensions;
-using ZenmeTix.Volumetrics.Models.Options.ProductTypes;
+using static ZenmeTix.Volumetrics.Models.Options.ProductTypes;
 using ZenmeTix.Wpf;
 using ReactiveUI;
 using System;

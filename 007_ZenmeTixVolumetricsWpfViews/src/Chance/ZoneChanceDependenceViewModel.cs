@@ -1,6 +1,6 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Options.ProductTypes;
+using static ZenmeTix.Volumetrics.Models.Options.ProductTypes;
 using ZenmeTix.Wpf;
 using ReactiveUI;
 using System;

@@ -1,7 +1,6 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Results.Aggregate;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Charting;
 using OxyPlot;

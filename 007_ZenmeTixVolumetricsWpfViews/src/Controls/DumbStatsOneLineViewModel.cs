@@ -1,6 +1,6 @@
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Models.Zone;
+using static ZenmeTix.Volumetrics.Models.Zone;
 using ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics;
 using ZenmeTix.Wpf;
 using ReactiveUI;

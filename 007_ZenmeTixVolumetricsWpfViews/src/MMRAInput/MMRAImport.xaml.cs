@@ -1,5 +1,4 @@
 using ZenmeTix.Extensions;
-using ZenmeTix.Volumetrics.Wpf.ViewModels;
 using ReactiveUI;
 using System;
 using System.Reactive;

@@ -7,12 +7,6 @@ using System.Windows.Controls;
 using ClosedXML.Excel;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.MMRA;
-using ZenmeTix.Volumetrics.Models.MMRA.Interfaces;
-using ZenmeTix.Volumetrics.Wpf.Views.Common;
-using ZenmeTix.Wpf.Common.Attributes;
-using ZenmeTix.Wpf.Mahapps.Metro.Views;
-using ZenmeTix.Wpf.Mvvm.Markup;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 {

@@ -4,9 +4,6 @@ using ClosedXML.Excel;
 using System.ComponentModel;
 using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Distributions;
-using static ZenmeTix.Volumetrics.Models.Constants.ImportConstants;
-using ZenmeTix.Volumetrics.Data.Import.Petrel;
 using ZenmeTix.Volumetrics.Models.Volume;
 using System.Runtime.CompilerServices;
 

@@ -10,10 +10,8 @@ using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Wpf;
 using ClosedXML.Excel;
 using System.Xml.XPath;
-using ZenmeTix.Volumetrics.Wpf.Services.Import;
 using ZenmeTix.Volumetrics.Models.Options;
 using ReactiveUI;
-using ZenmeTix.Volumetrics.Wpf.Views.Messages;
 using ZenmeTix.Volumetrics.Models.Volume;
 using System.Security;
 

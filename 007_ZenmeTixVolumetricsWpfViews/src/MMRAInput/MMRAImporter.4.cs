@@ -6,7 +6,6 @@ using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.MonteCarlo;
 using MathNet.Numerics.Distributions;
 using System.ComponentModel;
-using ZenmeTix.Volumetrics.Models.Serialization;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 {

@@ -5,7 +5,6 @@ using MathNet.Numerics.LinearAlgebra;
 using ZenmeTix.MonteCarlo.Distributions;
 using ZenmeTix.MonteCarlo;
 using ReactiveUI;
-using ZenmeTix.Volumetrics.Wpf.Commands;
 using ClosedXML.Excel;
 using Telerik.Windows.Controls;
 using NetPayMethods = ZenmeTix.Volumetrics.Models.Volume.NetPayMethods;

@@ -1,7 +1,6 @@
 using ClosedXML.Excel;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Wpf.Views.Main;
 using ZenmeTix.Wpf;
 using Serilog;
 using System;

@@ -1,6 +1,5 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.Volumetrics.Services.SimulationProcessor;
 using ZenmeTix.Volumetrics.Wpf.Properties;
 using ZenmeTix.Volumetrics.Wpf.Views.Controls;
 using ZenmeTix.Wpf;

@@ -5,7 +5,6 @@ using System;
 using System.Reactive.Linq;
 using System.Diagnostics.CodeAnalysis;
 using ZenmeTix.Volumetrics.Wpf;
-using ZenmeTix.Volumetrics.Wpf.ViewModels;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Pwell
 {

@@ -1,5 +1,4 @@
 using ZenmeTix.Extensions;
-using ZenmeTix.Volumetrics.Models.Probability;
 using ZenmeTix.Volumetrics.Wpf.Properties;
 using ReactiveUI;
 using System;
@@ -8,7 +7,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Reactive;
-using ZenmeTix.Volumetrics.Wpf.ViewModels;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Pwell
 {

@@ -1,11 +1,8 @@
 using ZenmeTix.Extensions;
-using ZenmeTix.Quantities;
 using ZenmeTix.Units;
-using ZenmeTix.Volumetrics.Extensions;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Wpf;
 using ZenmeTix.Volumetrics;
-using ZenmeTix.Wpf.Extensions;
 using ReactiveUI;
 using ReactiveUI.Legacy;
 using System;

@@ -1,6 +1,5 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.Units;
-using ZenmeTix.Volumetrics.Extensions;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Wpf;
 using ReactiveUI;

@@ -2,7 +2,6 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
 {
     using ZenmeTix;
     using ZenmeTix.Volumetrics.Models;
-    using ZenmeTix.Volumetrics.Wpf.ViewModels.Results;
     using ZenmeTix.Wpf.Charting.DynamicCharting;
 
     /// <summary>

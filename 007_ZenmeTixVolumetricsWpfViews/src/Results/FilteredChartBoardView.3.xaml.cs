@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Wpf.ViewModels;
 using ZenmeTix.Wpf.Charting.DynamicCharting;
 using ZenmeTix.Wpf.Controls;
 using ReactiveUI;

@@ -1,4 +1,3 @@
-using ZenmeTix.Wpf.Interface;
 using ReactiveUI;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results

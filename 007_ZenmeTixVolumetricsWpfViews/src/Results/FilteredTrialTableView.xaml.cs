@@ -7,7 +7,6 @@ using ReactiveUI;
 using Xceed.Wpf.DataGrid;
 using Xceed.Wpf.DataGrid.ThemePack;
 using Xceed.Wpf.DataGrid.Views;
-using ZenmeTix.Volumetrics.Wpf.Controls.ProspectTable;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Wpf;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics;
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Wpf;
 using ReactiveUI;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using Xceed.Wpf.DataGrid;
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 using System;
 using System.Linq.Expressions;
 using ZenmeTix.Volumetrics;
@@ -40,7 +40,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             // result, so it uses NameOf directly instead of BuildZoneBindingString. The ?? ""
             // means a null path becomes an empty binding path rather than null. Its format string
             // is empty because ValueAndPercentile is shown as it comes.
-            TableColumns.Add(this.GetBindedColumn("Trial Info", Helpers.NameOf<TrialDataWithInfo<ProspectResult>>.Full(c => c.TrialInfo.ValueAndPercentile) ?? "", x => x.TrialInfo.ValueAndPercentile, "", trialDataColumn, trialDataHex));
+            TableColumns.Add(this.GetBindedColumn("Trial Info", Volumetrics.Helpers.NameOf<TrialDataWithInfo<ProspectResult>>.Full(c => c.TrialInfo.ValueAndPercentile) ?? "", x => x.TrialInfo.ValueAndPercentile, "", trialDataColumn, trialDataHex));
             var zoneOutcomeColumn = new MergedColumn { FieldName = "ZoneOutcome", Description = "Zone Outcome", Title = "Zone Outcome" };
             zoneOutcomeColumn.Resources["ParentColorHex"] = "#A6A6A6";
             var zoneOutcomeHex = "#A6A6A6";

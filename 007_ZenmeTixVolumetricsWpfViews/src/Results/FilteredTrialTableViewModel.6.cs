@@ -1,8 +1,7 @@
 using DynamicData;
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Wpf.Services;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Helpers;
 using ReactiveUI;
@@ -21,7 +20,6 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
 {
     public partial class FilteredTrialTableViewModel : ReactiveObject
     {
-        private ResultsSelectionItem _SelectedResult;
 
         private string BuildZoneBindingString(Expression<Func<ZoneResult, object>> expression)
         {

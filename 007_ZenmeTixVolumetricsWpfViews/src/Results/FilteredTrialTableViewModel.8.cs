@@ -10,11 +10,9 @@ using DynamicData.Kernel;
 using ZenmeTix;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Wpf.Messages;
 using ReactiveUI;
 using Serilog;
 using Telerik.Windows.Data;
-using ZenmeTix.Wpf.Interactions;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results
 {

@@ -1,14 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using ZenmeTix.DataAccess;
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.ProjectManagement;
-using ZenmeTix.Wpf.Commands.Validation;
-using ZenmeTix.Wpf.Common;
-using ZenmeTix.Wpf.ViewModels;
 using ReactiveUI.Legacy;
 using ReactiveUI;
 using Xceed.Wpf.DataGrid;

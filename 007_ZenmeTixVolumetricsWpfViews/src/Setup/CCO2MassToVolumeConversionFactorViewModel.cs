@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf;
-using VModel = ZenmeTix.Volumetrics.ViewModels;
 using DModel = ZenmeTix.Volumetrics.Models;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Setup

@@ -6,8 +6,6 @@ using ReactiveUI;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
-using ZenmeTix.Volumetrics.Modernizer.ViewModels;
-using VModel = ZenmeTix.Volumetrics.ViewModels;
 using DModel = ZenmeTix.Volumetrics.Models;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Setup

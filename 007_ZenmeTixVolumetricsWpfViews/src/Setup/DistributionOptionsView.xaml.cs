@@ -7,7 +7,6 @@ using ReactiveUI;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Extensions;
-using VModel = ZenmeTix.Volumetrics.ViewModels;
 using DModel = ZenmeTix.Volumetrics.Models;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Setup

@@ -7,6 +7,7 @@ namespace ZenmeTix.Wpf.Charting
     {
         NearestDecade,
         NearestPowerOfTen,
-        None
+        None,
+        ClosestWholeNumber
     }
 }

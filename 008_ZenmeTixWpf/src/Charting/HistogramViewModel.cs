@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using ZenmeTix;
 using ZenmeTix.Extensions;
-using ZenmeTix.Serialization;
 using OxyPlot;
 using OxyPlot.Series;
 using Newtonsoft.Json;

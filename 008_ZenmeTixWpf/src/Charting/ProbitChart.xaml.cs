@@ -7,10 +7,8 @@ using System.Windows.Controls;
 using OxyPlot;
 using OxyPlot.Wpf;
 using ReactiveUI;
-using static ZenmeTix.Extensions.ObservableExtensions;
 using static ZenmeTix.Extensions.INotifyPropertyChangedExtensions;
 using static ZenmeTix.Extensions.INCC;
-using static ZenmeTix.Extensions.IEnumerableExtensions;
 
 namespace ZenmeTix.Wpf.Charting
 {

@@ -63,9 +63,9 @@ namespace ZenmeTix.Wpf.Charting
 
          // An incoming ReactiveList is reused rather than copied, so later changes made by the
          // caller through it reach Changed and trigger recalculation.
-         Data = initialContents is ReactiveList<double> initialDataReactiveList
+         Data = initialContents is ReactiveUI.Legacy.ReactiveList<double> initialDataReactiveList
             ? initialDataReactiveList
-            : new ReactiveList<double>(initialContents);
+            : new ReactiveUI.Legacy.ReactiveList<double>(initialContents);
 
          Title = title;
          IsEnabled = true;
@@ -178,12 +178,12 @@ namespace ZenmeTix.Wpf.Charting
          set => this.RaiseAndSetIfChanged(ref _MarkerStroke, value);
       }
 
-      public ReactiveList<double> Data { get; } = new ReactiveList<double>();
+      public ReactiveUI.Legacy.ReactiveList<double> Data { get; } = new ReactiveUI.Legacy.ReactiveList<double>();
       /// <summary>
       /// Kept as a public field rather than a property.
       /// </summary>
       public ReactiveCommand<Unit, IEnumerable<ScatterPoint>> CalculatePoints;
-      public ReactiveList<ScatterPoint> Points { get; } = new ReactiveList<ScatterPoint>();
+      public ReactiveUI.Legacy.ReactiveList<ScatterPoint> Points { get; } = new ReactiveUI.Legacy.ReactiveList<ScatterPoint>();
       public object Key { get; set; }
 
       public ReactiveCommand<Unit, Unit> Invalidate { get; }

@@ -127,7 +127,7 @@ namespace ZenmeTix.Wpf.Charting {
                     .StartWith(Colors.Black);
       }
 
-      Points = new ReactiveList<DataPoint>();
+      Points = new ReactiveUI.Legacy.ReactiveList<DataPoint>();
 
 
       // Results from each execution flow through this command's output into Points.
@@ -160,7 +160,7 @@ namespace ZenmeTix.Wpf.Charting {
     /// <summary>
     /// All the points.
     /// </summary>
-    public ReactiveList<DataPoint> Points { get; }
+    public ReactiveUI.Legacy.ReactiveList<DataPoint> Points { get; }
 
 
     /// <summary>

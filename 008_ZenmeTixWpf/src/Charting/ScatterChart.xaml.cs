@@ -10,7 +10,6 @@ using OxyPlot.Axes;
 using OxyPlot.Wpf;
 using ReactiveUI;
 using DynamicData.Binding;
-using static ZenmeTix.Wpf.OxyPlotHelpers;
 
 namespace ZenmeTix.Wpf.Charting
 {

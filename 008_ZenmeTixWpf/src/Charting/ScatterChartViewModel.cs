@@ -22,7 +22,7 @@ namespace ZenmeTix.Wpf.Charting
             set => this.RaiseAndSetIfChanged(ref _Title, value);
         }
 
-        public ObservableCollectionExtended<ZenmeTix.ScatterSeries> ZenmeTixSeries { get; }
+        public ObservableCollectionExtended<ZenmeTix.Wpf.Charting.ScatterSeries> ZenmeTixSeries { get; }
         public ReadOnlyObservableCollection<OxyPlot.Wpf.ScatterSeries> OxySeries => _OxySeries;
 
         public string XAxisTitle
@@ -37,10 +37,10 @@ namespace ZenmeTix.Wpf.Charting
             set => this.RaiseAndSetIfChanged(ref _YAxisTitle, value);
         }
         
-        public ScatterChartViewModel(IEnumerable<ZenmeTix.ScatterSeries> initialContents = null)
+        public ScatterChartViewModel(IEnumerable<ZenmeTix.Wpf.Charting.ScatterSeries> initialContents = null)
         {
             // A null argument gives an empty collection instead of failing.
-            ZenmeTixSeries = new ObservableCollectionExtended<ZenmeTix.ScatterSeries>(initialContents ?? Enumerable.Empty<ZenmeTix.ScatterSeries>());
+            ZenmeTixSeries = new ObservableCollectionExtended<ZenmeTix.Wpf.Charting.ScatterSeries>(initialContents ?? Enumerable.Empty<ZenmeTix.Wpf.Charting.ScatterSeries>());
             
             ZenmeTixSeries
                 .ToObservableChangeSet()

@@ -21,12 +21,12 @@ namespace ZenmeTix.Wpf.Charting {
 		/// caller's list trigger a recalculation; any other sequence is copied into a new list.
 		/// </summary>
 		public ScatterSeries(IEnumerable<double> xData = null, IEnumerable<double> yData = null) : base(null) {
-			XData = xData is ReactiveList<double> xDataList
+			XData = xData is ReactiveUI.Legacy.ReactiveList<double> xDataList
 				? xDataList
-				: new ReactiveList<double>(xData);
-			YData = yData is ReactiveList<double> yDataList
+				: new ReactiveUI.Legacy.ReactiveList<double>(xData);
+			YData = yData is ReactiveUI.Legacy.ReactiveList<double> yDataList
 				? yDataList
-				: new ReactiveList<double>(yData);
+				: new ReactiveUI.Legacy.ReactiveList<double>(yData);
 
 			// OxyPlot placeholders: {1} and {3} are the axis titles, {2} and {4} the X and Y
 			// values, each shown to at most three decimals.
@@ -50,9 +50,9 @@ namespace ZenmeTix.Wpf.Charting {
 				.InvokeCommand(CalculatePoints);
 		}
 
-		public ReactiveList<OxyPlot.Series.ScatterPoint> Points { get; } = new ReactiveList<OxyPlot.Series.ScatterPoint>();
-		public ReactiveList<double> XData { get; }
-		public ReactiveList<double> YData { get; }
+		public ReactiveUI.Legacy.ReactiveList<OxyPlot.Series.ScatterPoint> Points { get; } = new ReactiveUI.Legacy.ReactiveList<OxyPlot.Series.ScatterPoint>();
+		public ReactiveUI.Legacy.ReactiveList<double> XData { get; }
+		public ReactiveUI.Legacy.ReactiveList<double> YData { get; }
 		public object Key { get; set; }
 
 		private IObservable<Color> _MarkerStroke;

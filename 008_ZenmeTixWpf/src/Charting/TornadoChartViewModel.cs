@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ZenmeTix.Wpf.Collections;
 using ZenmeTix.MonteCarlo;
 using OxyPlot;
 using OxyPlot.Wpf;
@@ -197,8 +196,8 @@ namespace ZenmeTix.Wpf.Charting
                 return;
             HighSideSeries = new BarSeries();
             LowSideSeries = new BarSeries();
-            HighSideBarItems = new ReactiveList<TornadoBarItem>();
-            LowSideBarItems = new ReactiveList<TornadoBarItem>();
+            HighSideBarItems = new ReactiveUI.Legacy.ReactiveList<TornadoBarItem>();
+            LowSideBarItems = new ReactiveUI.Legacy.ReactiveList<TornadoBarItem>();
 
             HighSideSeries.IsStacked = true;
             LowSideSeries.IsStacked = true;

@@ -17,7 +17,7 @@ namespace ZenmeTix.Wpf.Controls
 			return 0;
 		}
 
-		public IObservable<bool> GetActivationForView(IActivatable view)
+		public IObservable<bool> GetActivationForView(IActivatableView view)
 		{
 			var fe = view as FrameworkElement;
 			if (fe == null) {

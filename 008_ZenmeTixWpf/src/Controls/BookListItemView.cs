@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ColorPickerLib.Controls;
 using ZenmeTix.Extensions;
-using ZenmeTix.Random;
 using ZenmeTix.Utility;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Converters;

@@ -8,7 +8,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using ZenmeTix.Extensions;
-using ZenmeTix.Files;
 using ZenmeTix.Wpf.Controls.BookList;
 using ReactiveUI;
 #pragma warning disable CS1591 // Missing XML comment for publicly visible type or member.

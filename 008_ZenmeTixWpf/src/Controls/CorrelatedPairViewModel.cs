@@ -9,7 +9,6 @@ using System.Windows.Media;
 using ZenmeTix.Annotations;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Utility;
-using ZenmeTix.Utility.Reporting;
 using ZenmeTix.Wpf.Charting;
 using ReactiveUI;
 

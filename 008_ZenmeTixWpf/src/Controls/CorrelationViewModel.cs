@@ -6,17 +6,14 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Subjects;
-using AnalyticalCore.Extensions;
 using ZenmeTix.MonteCarlo;
 using ReactiveUI;
 using ZenmeTix.Annotations;
 using ZenmeTix.Extensions;
 using ZenmeTix.Utility;
-using ZenmeTix.Utility.Addins.BaseServices;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.Random;
-using static ZenmeTix.Text.Formatting;
 
 namespace ZenmeTix.Wpf.Controls
 {

@@ -1,7 +1,6 @@
 using System;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf.Charting;
-using ZenmeTix.Wpf.Viewers;
 using MahApps.Metro.Controls;
 using ReactiveUI;
 using System.Linq;

@@ -1,5 +1,4 @@
 using System.Windows;
-using ZenmeTix.Helpers.Controls;
 using ReactiveUI;
 
 namespace ZenmeTix.Wpf.Controls

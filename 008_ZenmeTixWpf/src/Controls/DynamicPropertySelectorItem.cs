@@ -1,6 +1,5 @@
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Utility;
-using ZenmeTixApp;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;

@@ -11,12 +11,9 @@ using Microsoft.AppCenter.Crashes;
 using ReactiveUI;
 using ZenmeTix.Extensions;
 using static ZenmeTix.MonteCarlo.Distributions.IDistributionParameters;
-using ModeAndPercentilesModels;
-using DAL;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.MonteCarlo.Distributions;
 using ZenmeTix.Wpf.Converters;
-using RecommendedValues;
 
 namespace ZenmeTix.Wpf.Controls
 {

@@ -4,11 +4,11 @@ using ZenmeTix.MonteCarlo;
 namespace ZenmeTix.Wpf.Controls
 {
     /// <summary>
-    /// Lists the definitions that allow a parameter to be correlated, each with a portfolio name
-    /// and book name.
+    /// Lists the definitions that allow a parameter to be correlated, each with the data paths of
+    /// the two parameters it joins.
     /// </summary>
     public interface IAllowedCorrelationProvider
     {
-        IEnumerable<(CorrelationDefinition def, string portfolioName, string bookName)> GetAllowedPairs(string codeName, string dataPath, IMonteCarloPortfolio portfolio);
+        IEnumerable<(CorrelationDefinition definition, string dataPath1, string dataPath2)> GetAllowedPairs(string codeName, string dataPath, IMonteCarloPortfolio portfolio);
     }
 }

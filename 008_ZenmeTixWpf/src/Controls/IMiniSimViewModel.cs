@@ -11,7 +11,7 @@ namespace ZenmeTix.Wpf.Controls
     {
         string Title { get; set; }
         int Trials { get; set; }
-        ReactiveList<MiniSimSeriesViewModel> SeriesViewModels { get; }
+        ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel> SeriesViewModels { get; }
 
         ReactiveCommand<Unit, Unit> Invalidate { get; }
     }

@@ -17,7 +17,7 @@ namespace ZenmeTix.Wpf.Controls
         /// <summary>
         /// Emits a property item with a flag telling whether data can currently be fetched for it.
         /// </summary>
-        IObservable<(IDynamicPropertySelectorItemViewModel, bool)> PropertyCanGetData { get; }
+        IObservable<(IDynamicPropertySelectorItemViewModel DynamicPropertySelectorItemViewModel, bool CanGetData)> PropertyCanGetData { get; }
 
         IMonteCarloDataSelectorViewModel Copy();
         /// <summary>

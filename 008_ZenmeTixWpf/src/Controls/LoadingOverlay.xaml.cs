@@ -1,5 +1,3 @@
-using ZenmeTix.Diagnostics;
-using ZenmeTix.Threading.Extensions;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;

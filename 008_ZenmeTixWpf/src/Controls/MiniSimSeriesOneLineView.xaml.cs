@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ZenmeTix.Data.Measures;
 using OxyPlot.Wpf;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf.Converters;

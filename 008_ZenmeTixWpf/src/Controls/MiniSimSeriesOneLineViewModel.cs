@@ -1,6 +1,5 @@
 using System.Reactive;
 using DynamicData;
-using ZenmeTix.Data.Measures;
 using ReactiveUI;
 
 namespace ZenmeTix.Wpf.Controls

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Reactive;
 using System.Windows.Media;
-using ZenmeTix.Data.Measures;
-using ZenmeTix.Data.Measures.Display;
 using OxyPlot;
 using ReactiveUI;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZenmeTix.Data.Measures;
 using ReactiveUI;
 
 namespace ZenmeTix.Wpf.Controls

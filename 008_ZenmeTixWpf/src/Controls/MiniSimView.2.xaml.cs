@@ -11,7 +11,6 @@ using ZenmeTix.Extensions;
 using ReactiveUI;
 
 
-using static ZenmeTix.Extensions.MiscExtensions;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -35,7 +34,7 @@ namespace ZenmeTix.Wpf.Controls
             Run.ThrownExceptions.Subscribe(x => { });
             
             BuildSeriesViewModelsAsync = ReactiveCommand
-                .CreateFromObservable<IEnumerable<TOut>, ReactiveList<MiniSimSeriesViewModel>>(
+                .CreateFromObservable<IEnumerable<TOut>, ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel>>(
                     buildSeriesViewModelsAsync);
             BuildSeriesViewModelsAsync.ThrownExceptions.Subscribe(x => { });
 
@@ -127,9 +126,9 @@ namespace ZenmeTix.Wpf.Controls
         }
 
 
-        public ReactiveCommand<IEnumerable<TOut>, ReactiveList<MiniSimSeriesViewModel>> BuildSeriesViewModelsAsync  { get; }
+        public ReactiveCommand<IEnumerable<TOut>, ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel>> BuildSeriesViewModelsAsync  { get; }
 
-        private IObservable<ReactiveList<MiniSimSeriesViewModel>> buildSeriesViewModelsAsync(IEnumerable<TOut> results)
+        private IObservable<ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel>> buildSeriesViewModelsAsync(IEnumerable<TOut> results)
         {
             return Observable.Defer(() =>
              {
@@ -142,9 +141,9 @@ namespace ZenmeTix.Wpf.Controls
         /// Builds one series view model per registered generator from the raw trial results; a
         /// series is kept only when it got data and not every value is NaN.
         /// </summary>
-        private ReactiveList<MiniSimSeriesViewModel> buildSeriesViewModels(IEnumerable<TOut> results)
+        private ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel> buildSeriesViewModels(IEnumerable<TOut> results)
         {
-            ReactiveList<MiniSimSeriesViewModel> r = new ReactiveList<MiniSimSeriesViewModel>() { ChangeTrackingEnabled = true };
+            ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel> r = new ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel>() { ChangeTrackingEnabled = true };
 
             if (Comparer != null)
             {

@@ -75,36 +75,36 @@ namespace ZenmeTix.Wpf.Controls
 		}
 		bool _FormatXAxisAsPercent;
 
-		public ReactiveList<MiniSimSeriesViewModel> SeriesViewModels => _SeriesViewModels.Value;
-		protected ObservableAsPropertyHelper<ReactiveList<MiniSimSeriesViewModel>> _SeriesViewModels;
+		public ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel> SeriesViewModels => _SeriesViewModels.Value;
+		protected ObservableAsPropertyHelper<ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel>> _SeriesViewModels;
 
-		public ReactiveList<MiniSimChartViewModel> ChartVMs
+		public ReactiveUI.Legacy.ReactiveList<MiniSimChartViewModel> ChartVMs
 		{
 			get => _ChartVMs;
 			set => this.RaiseAndSetIfChanged( ref _ChartVMs, value );
 		}
-		ReactiveList<MiniSimChartViewModel> _ChartVMs = new ReactiveList<MiniSimChartViewModel>() { ChangeTrackingEnabled = true };
+		ReactiveUI.Legacy.ReactiveList<MiniSimChartViewModel> _ChartVMs = new ReactiveUI.Legacy.ReactiveList<MiniSimChartViewModel>() { ChangeTrackingEnabled = true };
 
-		public ReactiveList<ProbitSeriesCollection> ProbitCollections
+		public ReactiveUI.Legacy.ReactiveList<ProbitSeriesCollection> ProbitCollections
 		{
 			get => _ProbitCollections;
 			set => this.RaiseAndSetIfChanged( ref _ProbitCollections, value );
 		}
-		ReactiveList<ProbitSeriesCollection> _ProbitCollections = new ReactiveList<ProbitSeriesCollection>() { ChangeTrackingEnabled = true };
+		ReactiveUI.Legacy.ReactiveList<ProbitSeriesCollection> _ProbitCollections = new ReactiveUI.Legacy.ReactiveList<ProbitSeriesCollection>() { ChangeTrackingEnabled = true };
 
-		public ReactiveList<TornadoBarItemCollection> TornadoCollections
+		public ReactiveUI.Legacy.ReactiveList<TornadoBarItemCollection> TornadoCollections
 		{
 			get => _TornadoCollections;
 			set => this.RaiseAndSetIfChanged( ref _TornadoCollections, value );
 		}
-		ReactiveList<TornadoBarItemCollection> _TornadoCollections = new ReactiveList<TornadoBarItemCollection>() { ChangeTrackingEnabled = true };
+		ReactiveUI.Legacy.ReactiveList<TornadoBarItemCollection> _TornadoCollections = new ReactiveUI.Legacy.ReactiveList<TornadoBarItemCollection>() { ChangeTrackingEnabled = true };
 
-		public ReactiveList<HistogramSeriesCollection> HistogramCollections
+		public ReactiveUI.Legacy.ReactiveList<HistogramSeriesCollection> HistogramCollections
 		{
 			get => _HistogramCollections;
 			set => this.RaiseAndSetIfChanged( ref _HistogramCollections, value );
 		}
-		ReactiveList<HistogramSeriesCollection> _HistogramCollections = new ReactiveList<HistogramSeriesCollection>() { ChangeTrackingEnabled = true };
+		ReactiveUI.Legacy.ReactiveList<HistogramSeriesCollection> _HistogramCollections = new ReactiveUI.Legacy.ReactiveList<HistogramSeriesCollection>() { ChangeTrackingEnabled = true };
 
 		public IChartViewModel SelectedChart
 		{

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using ZenmeTix.Cv.GoalSeq.Forms;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Extensions;
 using ReactiveUI;

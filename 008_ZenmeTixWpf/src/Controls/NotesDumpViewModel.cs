@@ -21,7 +21,7 @@ namespace ZenmeTix.Wpf.Controls
         string _EntityName;
         public string EntityName { get => _EntityName; set => this.RaiseAndSetIfChanged(ref _EntityName, value); }
 
-        readonly ReactiveList<NotesDumpItemDefinition> Definitions;
+        readonly ReactiveUI.Legacy.ReactiveList<NotesDumpItemDefinition> Definitions;
 
         public IReactiveDerivedList<NotesDumpItemViewModel> ItemVms { get; }
 
@@ -33,10 +33,10 @@ namespace ZenmeTix.Wpf.Controls
 
             // A ReactiveList passed in is used as is, so later changes to it add or remove item
             // rows; other sequences are copied once.
-            if (definitions is ReactiveList<NotesDumpItemDefinition> rDefs)
+            if (definitions is ReactiveUI.Legacy.ReactiveList<NotesDumpItemDefinition> rDefs)
                 Definitions = rDefs;
             else
-                Definitions = new ReactiveList<NotesDumpItemDefinition>(definitions);
+                Definitions = new ReactiveUI.Legacy.ReactiveList<NotesDumpItemDefinition>(definitions);
 
             // Every item is built with the constructor's notesHaver, not the current NotesHaver
             // property, so replacing the property later does not update existing items.

@@ -26,7 +26,7 @@ namespace ZenmeTix.Wpf.Controls
 		private SelectorMode _SelectionMode;
 		private PortfolioOrBookDataSource _DataSource;
 
-		public ReactiveList<ISelectorItemViewModel> SelectionItems { get; } = new ReactiveList<ISelectorItemViewModel>() { ChangeTrackingEnabled = true };
+		public ReactiveUI.Legacy.ReactiveList<ISelectorItemViewModel> SelectionItems { get; } = new ReactiveUI.Legacy.ReactiveList<ISelectorItemViewModel>() { ChangeTrackingEnabled = true };
 		
 		public ReactiveCommand<bool, Unit> ForceBookSelections { get; }
 		public ReactiveCommand<bool, Unit> ForcePortfolioSelections { get; }

@@ -13,10 +13,6 @@ namespace ZenmeTix.Wpf.Controls {
     using OxyPlot.Series;
     using OxyPlot.Axes;
     using ZenmeTix.MonteCarlo;
-    using ZenmeTix.MonteCarlo.Probability;
-    using static ZenmeTix.Helpers.ViewModelHelpers;
-    using static ZenmeTix.Wpf.Helpers.PlotModelHelpers;
-    using static ZenmeTix.MonteCarlo.Helpers.FitHelpers;
 
     /// <summary>
     /// Non-generic base so XAML can derive from a ReactiveUserControl closed over

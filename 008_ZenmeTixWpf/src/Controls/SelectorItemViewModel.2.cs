@@ -1,6 +1,4 @@
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.MonteCarlo.PartitionSequences;
-using ZenmeTix.MonteCarlo.StoppingConditions;
 using ZenmeTix.Utility;
 using ReactiveUI;
 using System;

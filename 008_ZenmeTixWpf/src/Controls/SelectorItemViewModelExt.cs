@@ -1,10 +1,6 @@
 using ZenmeTix.Utility;
-using ZenmeTix.Converters;
-using ZenmeTix.Cortex;
-using ZenmeTix.Data;
 using ZenmeTix.Extensions;
 using ZenmeTix.Helpers;
-using ZenmeTix.Wpf.ViewModels;
 using ReactiveUI;
 using ReactiveUI.Legacy;
 using System;

@@ -16,7 +16,7 @@ namespace ZenmeTix.Wpf.Controls
     { 
         public SelectorViewModel()
         {
-            ItemVMs = new ReactiveList<T> { ChangeTrackingEnabled = true };
+            ItemVMs = new ReactiveUI.Legacy.ReactiveList<T> { ChangeTrackingEnabled = true };
 
             // Changes are acted on only in single-selection mode. Then every other entry in
             // ItemVMs is deselected.

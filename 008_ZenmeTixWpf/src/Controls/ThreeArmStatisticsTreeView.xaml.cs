@@ -6,9 +6,7 @@ using System.Windows.Controls;
 using ZenmeTix.Extensions;
 using MathNet.Numerics.Statistics;
 using ReactiveUI;
-using Utilities;
 
-using static ZenmeTix.Extensions.ObservableExtensions;
 
 namespace ZenmeTix.Wpf.Controls
 {

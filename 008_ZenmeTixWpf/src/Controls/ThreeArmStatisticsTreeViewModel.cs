@@ -7,8 +7,6 @@ using System.Reactive.Linq;
 using MathNet.Numerics.Statistics;
 using ReactiveUI;
 using ReactiveUI.Legacy;
-using static ZenmeTix.Extensions.IEnumerableExtensions;
-using static ZenmeTix.Extensions.ObservableExtensions;
 
 namespace ZenmeTix.Wpf.Controls
 {
@@ -44,11 +42,11 @@ namespace ZenmeTix.Wpf.Controls
             {
                 // A ReactiveList passed in is used as is, so later changes to it reach Changed;
                 // any other sequence is copied once and later changes to the source are not seen.
-                case ReactiveList<double> realData:
+                case ReactiveUI.Legacy.ReactiveList<double> realData:
                     Data = realData;
                     break;
                 default:
-                    Data = new ReactiveList<double>(data);
+                    Data = new ReactiveUI.Legacy.ReactiveList<double>(data);
                     break;
             }
 

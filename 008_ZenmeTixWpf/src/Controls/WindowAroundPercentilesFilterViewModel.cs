@@ -1,5 +1,4 @@
 using ZenmeTix.MonteCarlo;
-using ZenmeTixApp;
 using Newtonsoft.Json;
 using ReactiveUI;
 using System.Collections.Generic;

@@ -1,8 +1,8 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.MonteCarlo.Distributions;
-using ZenmeTix.MonteCarlo.Distributions.LognormalParameters;
-using ZenmeTix.MonteCarlo.Distributions.LognormalParameters.WithPercentileAndPercentileRatio;
+using static ZenmeTix.MonteCarlo.Distributions.LognormalParameters;
+using static ZenmeTix.MonteCarlo.Distributions.LognormalParameters.WithPercentileAndPercentileRatio;
 using ZenmeTix.Utility;
 using MathNet.Numerics.Distributions;
 using ReactiveUI;

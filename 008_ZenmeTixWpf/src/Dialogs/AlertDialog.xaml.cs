@@ -8,7 +8,7 @@ namespace ZenmeTix.Wpf.Dialogs
 	
 	using ReactiveUI;
 
-	public partial class AlertDialog : UserControl, IViewFor<AlertDialogViewModel>, IActivatable
+	public partial class AlertDialog : UserControl, IViewFor<AlertDialogViewModel>, IActivatableView
 	{
 		public AlertDialog(string title, string description, string[] captions)
 		{

@@ -8,7 +8,7 @@ namespace ZenmeTix.Wpf.Dialogs
 	{
 		private string _Title;
 		private string _Description;
-		public ReactiveList<AlertDialogButtonViewModel> Buttons { get; } = new ReactiveList<AlertDialogButtonViewModel>();
+		public ReactiveUI.Legacy.ReactiveList<AlertDialogButtonViewModel> Buttons { get; } = new ReactiveUI.Legacy.ReactiveList<AlertDialogButtonViewModel>();
 		public AlertDialogViewModel(string title, string description, string[] captions)
 		{
 			this.Title = title;

@@ -200,7 +200,7 @@ namespace ReactiveUI
 			return converter.TryConvert(vValue, typeof(TVMProp), conversionHint, out object vmValue) ? (TVMProp)vmValue : default(TVMProp);
 		}
 
-		private static IReactiveBinding<TView, TViewModel, Tuple<object, bool>> bindImpl<TViewModel, TView, TVMProp, TVProp, TDontCare>(
+		private static IReactiveBinding<TView, Tuple<object, bool>> bindImpl<TViewModel, TView, TVMProp, TVProp, TDontCare>(
 			TViewModel viewModel,
 			TView view,
 			Expression<Func<TViewModel, TVMProp>> vmProperty,
@@ -247,7 +247,7 @@ namespace ReactiveUI
 		/// </summary>
 		internal static IObservable<TProp> viewModelWhenAnyValue<TView, TViewModel, TProp>(TView view, Expression<Func<TViewModel, TProp>> vmProperty) where TView : class, IViewFor where TViewModel : class => view.WhenAnyValue(x => x.ViewModel).OfType<TViewModel>().Select(x => x.WhenAnyValue(vmProperty)).Switch().DistinctUntilChanged().ObserveOn(RxApp.MainThreadScheduler);
 
-		private static IReactiveBinding<TView, TViewModel, Tuple<object, bool>> bindImpl<TViewModel, TView, TVMProp, TVProp, TDontCare>(
+		private static IReactiveBinding<TView, Tuple<object, bool>> bindImpl<TViewModel, TView, TVMProp, TVProp, TDontCare>(
 			TViewModel viewModel,
 			TView view,
 			Expression<Func<TViewModel, TVMProp>> vmProperty,
@@ -336,8 +336,35 @@ namespace ReactiveUI
 			// This must run after the subscription above. The subject does not replay, so firing
 			// it earlier would lose the first push of the view-model value into the box.
 			whenVmTickerChanges.OnNext(true);
-			return new ReactiveBinding<TView, TViewModel, Tuple<object, bool>>(view, viewModel, viewExpression, vmExpression, result, BindingDirection.TwoWay,
+			return new TwoWayBinding<TView, Tuple<object, bool>>(view, viewExpression, vmExpression, result, BindingDirection.TwoWay,
 				latestValue);
+		}
+
+		/// <summary>
+		/// The binding handed back by bindImpl; disposing it ends the subscription that writes the values.
+		/// </summary>
+		private sealed class TwoWayBinding<TView, TValue> : IReactiveBinding<TView, TValue> where TView : IViewFor
+		{
+			private readonly IDisposable _bindingDisposable;
+
+			public TwoWayBinding(TView view, System.Linq.Expressions.Expression viewExpression, System.Linq.Expressions.Expression viewModelExpression,
+				IObservable<TValue> changed, BindingDirection direction, IDisposable bindingDisposable)
+			{
+				View = view;
+				ViewExpression = viewExpression;
+				ViewModelExpression = viewModelExpression;
+				Changed = changed;
+				Direction = direction;
+				_bindingDisposable = bindingDisposable;
+			}
+
+			public System.Linq.Expressions.Expression ViewModelExpression { get; }
+			public TView View { get; }
+			public System.Linq.Expressions.Expression ViewExpression { get; }
+			public IObservable<TValue> Changed { get; }
+			public BindingDirection Direction { get; }
+
+			public void Dispose() => _bindingDisposable?.Dispose();
 		}
 
 		private static bool evalBindingHooks<TViewModel, TView>(

@@ -1,7 +1,6 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using RoseRA.Common.Objects;
 using SpreadsheetLight;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using Serilog;
 using ZenmeTix.Extensions;
-using ZenmeTix.Collections;
 
 namespace ZenmeTix.Volumetrics.Models.Options
 {

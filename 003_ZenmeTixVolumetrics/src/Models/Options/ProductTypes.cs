@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using ZenmeTix.Phases;
 using ZenmeTix.Extensions;
-using ZenmeTix.Collections;
 
 namespace ZenmeTix.Volumetrics.Models.Options
 {

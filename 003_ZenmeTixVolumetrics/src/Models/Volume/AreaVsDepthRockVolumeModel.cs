@@ -410,10 +410,10 @@ namespace ZenmeTix.Volumetrics.Models.Volume
         /// These are the user-editable tables. The calculation methods force their depths to
         /// absolute values in place before copying them into the working lists below.
         /// </summary>
-        public ReactiveList<AvDAreaDepthPair> TopReservoirInputs = new ReactiveList<AvDAreaDepthPair>() { ChangeTrackingEnabled = true };
-        public ReactiveList<AvDAreaDepthPair> BaseReservoirInputs = new ReactiveList<AvDAreaDepthPair>() { ChangeTrackingEnabled = true };
-        public ReactiveList<AvDAreaDepthPairSet> TopAndBaseReservoirInputs = new ReactiveList<AvDAreaDepthPairSet>() { ChangeTrackingEnabled = true };
-        public ReactiveList<AvDGRVDepthPair> GrvListInputs = new ReactiveList<AvDGRVDepthPair>() { ChangeTrackingEnabled = true };
+        public ReactiveUI.Legacy.ReactiveList<AvDAreaDepthPair> TopReservoirInputs = new ReactiveUI.Legacy.ReactiveList<AvDAreaDepthPair>() { ChangeTrackingEnabled = true };
+        public ReactiveUI.Legacy.ReactiveList<AvDAreaDepthPair> BaseReservoirInputs = new ReactiveUI.Legacy.ReactiveList<AvDAreaDepthPair>() { ChangeTrackingEnabled = true };
+        public ReactiveUI.Legacy.ReactiveList<AvDAreaDepthPairSet> TopAndBaseReservoirInputs = new ReactiveUI.Legacy.ReactiveList<AvDAreaDepthPairSet>() { ChangeTrackingEnabled = true };
+        public ReactiveUI.Legacy.ReactiveList<AvDGRVDepthPair> GrvListInputs = new ReactiveUI.Legacy.ReactiveList<AvDGRVDepthPair>() { ChangeTrackingEnabled = true };
 
         /// <summary>
         /// The working lists are rebuilt on every Calculate. After the sign step their depths are

@@ -64,7 +64,7 @@ namespace ZenmeTix.Volumetrics.Models.Yield
         {
             // This check has to run before the active prospect is read, so a yield with no method
             // never needs a prospect to be loaded.
-            if (this.CO2_Method == ProductTypes.CO2InjectionStorageMethod.none) { return; }
+            if (this.CO2_Method == ProductTypes.CO2InjectionStorageMethod.None) { return; }
 
             // Results are computed per cubic metre of rock; this factor scales them to the volume
             // unit the prospect reports in. Any unit not listed below keeps 1.0.
@@ -252,7 +252,7 @@ namespace ZenmeTix.Volumetrics.Models.Yield
             {
                 switch (_CO2_Method)
                 {
-                    case ProductTypes.CO2InjectionStorageMethod.none: return "None";
+                    case ProductTypes.CO2InjectionStorageMethod.None: return "None";
                     case ProductTypes.CO2InjectionStorageMethod.UnmineableCoalSeamsWithCBM: return "Unmineable Coal Seams With CBM";
                     case ProductTypes.CO2InjectionStorageMethod.SalineAquiferOpenSystem: return "Saline Aquifer, Unconfined";
                     case ProductTypes.CO2InjectionStorageMethod.SalineAquiferClosedSystem: return "Saline Aquifer, Confined";
@@ -276,7 +276,7 @@ namespace ZenmeTix.Volumetrics.Models.Yield
             {
                 switch (_CO2_Method)
                 {
-                    case ProductTypes.CO2InjectionStorageMethod.none:
+                    case ProductTypes.CO2InjectionStorageMethod.None:
                         return "None";
                     case ProductTypes.CO2InjectionStorageMethod.UnmineableCoalSeamsWithCBM:
                         return "";

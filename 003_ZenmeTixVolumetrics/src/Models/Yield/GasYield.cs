@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Resources;
 using ZenmeTix.Utility;
 
 #nullable disable

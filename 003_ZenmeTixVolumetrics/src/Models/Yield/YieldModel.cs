@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Resources;
 using ZenmeTix.Utility;
 
 #nullable disable

@@ -4,7 +4,6 @@ using ZenmeTix.Volumetrics;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.Wpf;
-using ZenmeTix.Wpf.Reactive;
 using MaterialDesignThemes.Wpf;
 using ReactiveUI;
 using ReactiveUI.Legacy;
@@ -18,7 +17,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using ZenmeTix.Volumetrics.Wpf.Views.Results.Budget;
 using ZenmeTix.Wpf.Controls;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree

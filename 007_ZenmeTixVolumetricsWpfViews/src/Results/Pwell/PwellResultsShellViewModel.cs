@@ -18,12 +18,10 @@ using System.Windows.Controls;
 using System.Diagnostics;
 using ClosedXML.Excel;
 using System.Windows.Markup;
-using ZenmeTix.MonteCarlo.DataExport.ExcelExporter.SheetItems;
 using System.Xml.Serialization;
 using System.Reactive.Threading.Tasks;
 using Serilog;
 using ZenmeTix.Volumetrics;
-using ZenmeTix.Volumetrics.IO;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell
 {

@@ -1,6 +1,5 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Wpf.Dialogs;
 using ZenmeTix.Wpf;
 using ReactiveUI;
 using System.Reactive.Disposables;

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
 using ZenmeTix.Volumetrics.Wpf.Views.Chance;
-using ZenmeTix.Volumetrics.Wpf.ViewModels.Chance;
-using ZenmeTix.Volumetrics.Wpf.ViewModels.Results.ResultStatistics.SupportingClasses;
 using ZenmeTix.Extensions;
 using ZenmeTix;
 using ZenmeTix.Wpf;

@@ -7,7 +7,6 @@ using System.Reactive.Subjects;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Wpf.Reactive;
 using MathNet.Numerics.Statistics;
 using ReactiveUI;
 

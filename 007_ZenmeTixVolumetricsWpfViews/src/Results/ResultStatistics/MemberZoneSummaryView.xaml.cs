@@ -1,7 +1,6 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Wpf.ViewModels.Results;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Converters;
 using ZenmeTix.Wpf.Helpers;

@@ -1,6 +1,5 @@
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
-using ZenmeTix.Volumetrics.Wpf.Utilities;
+using static ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
 using ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell;
 using ZenmeTix.Wpf;
 using ReactiveUI;

@@ -1,6 +1,6 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.Volumetrics.Models.Zone;
+using static ZenmeTix.Volumetrics.Models.Zone;
 using System;
 using System.ComponentModel;
 

@@ -6,7 +6,6 @@ using System.Windows;
 using ZenmeTix.Extensions;
 using System.Reactive.Linq;
 using System.Windows.Controls;
-using ZenmeTix.Volumetrics.Wpf.ViewModels.ResultStatistics;
 using ZenmeTix.Volumetrics.Wpf.Views.Controls;
 using ZenmeTix.Wpf;
 

@@ -9,8 +9,6 @@ using ZenmeTix.Extensions;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Navigation;
 using System.Reactive.Disposables;
-using ZenmeTix.Volumetrics.Wpf.Views.Results.Histogram;
-using ZenmeTix.Volumetrics.Wpf.Views.Results.Pareto;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 {

@@ -11,7 +11,6 @@ using ZenmeTix.Volumetrics.Wpf.Helpers;
 using ReactiveUI;
 using ReactiveUI.Legacy;
 using ZenmeTix.Extensions;
-using ZenmeTix.Volumetrics.Wpf.sciChart2D;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 {

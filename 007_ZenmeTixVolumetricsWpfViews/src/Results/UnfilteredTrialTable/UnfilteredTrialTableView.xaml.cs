@@ -10,7 +10,6 @@ using Xceed.Wpf.DataGrid.ThemePack;
 using Xceed.Wpf.DataGrid.Views;
 using ZenmeTix.Extensions;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Wpf.sciChart2D;
 using ReactiveUI;
 using Column = Xceed.Wpf.DataGrid.Column;
 

@@ -1,4 +1,3 @@
-using ZenmeTix.Volumetrics.Wpf.sciChart2D;
 using ReactiveUI;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable

@@ -1,4 +1,4 @@
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 using ZenmeTix.Volumetrics.Models;
 using ReactiveUI;
 using System;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 using ZenmeTix.Volumetrics.Models;
 using ReactiveUI;
 using Xceed.Wpf.DataGrid;

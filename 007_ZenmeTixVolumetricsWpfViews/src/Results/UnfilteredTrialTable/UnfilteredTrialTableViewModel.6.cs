@@ -1,5 +1,5 @@
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 using ZenmeTix.Volumetrics.Models;
 using System;
 using System.Collections.Generic;

@@ -4,9 +4,8 @@ using Newtonsoft.Json;
 using ReactiveUI;
 using Serilog;
 using Xceed.Wpf.DataGrid;
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Modernizer.DataAccessLayer;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 

@@ -2,7 +2,7 @@ using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using ZenmeTix.Extensions;
-using ZenmeTix.Volumetrics.Models.Options.ProductTypes;
+using static ZenmeTix.Volumetrics.Models.Options.ProductTypes;
 using ZenmeTix.Wpf;
 using ReactiveUI;
 

@@ -1,5 +1,5 @@
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Options.ProductTypes;
+using static ZenmeTix.Volumetrics.Models.Options.ProductTypes;
 using ReactiveUI;
 using System.Linq;
 using System.Reactive;

@@ -1,4 +1,3 @@
-using DynamicData.Annotations;
 using ZenmeTix.Wpf;
 using System;
 using System.Collections.Generic;

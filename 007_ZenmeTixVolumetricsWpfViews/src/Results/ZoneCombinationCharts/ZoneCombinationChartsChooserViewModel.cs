@@ -1,4 +1,3 @@
-using DynamicData.Annotations;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf;
 using ZenmeTix.Volumetrics.Models;

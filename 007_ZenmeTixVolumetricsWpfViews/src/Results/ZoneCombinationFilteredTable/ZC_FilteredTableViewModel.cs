@@ -19,7 +19,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Xml;
 using Xceed.Wpf.DataGrid;
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 using ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable

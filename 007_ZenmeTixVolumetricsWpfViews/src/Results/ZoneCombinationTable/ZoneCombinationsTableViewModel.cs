@@ -21,7 +21,7 @@ using System.IO;
 using System.Windows.Markup;
 using System.Windows.Media;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Helpers;
+using static ZenmeTix.Volumetrics.Helpers;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
 {

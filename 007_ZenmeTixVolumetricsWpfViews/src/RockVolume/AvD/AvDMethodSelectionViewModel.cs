@@ -1,5 +1,5 @@
 using System;
-using ZenmeTix.Volumetrics.Models.Options.AvDOptionsTypes;
+using static ZenmeTix.Volumetrics.Models.Options.AvDOptionsTypes;
 using ReactiveUI.Legacy;
 using ZenmeTix.Volumetrics.Models.Volume;
 

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using ZenmeTix.Extensions;
-using ZenmeTix.Volumetrics.Calculators.AvD.RockVolume;
 using ZenmeTix.Volumetrics.Models.Volume;
 using MaterialDesignThemes.Wpf;
 using OxyPlot;

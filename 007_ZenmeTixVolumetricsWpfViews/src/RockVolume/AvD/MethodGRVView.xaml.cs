@@ -1,6 +1,5 @@
 using ZenmeTix.Extensions;
 using ZenmeTix.Volumetrics;
-using ZenmeTix.Volumetrics.Models.Util;
 using ZenmeTix.Volumetrics.Models.Volume;
 using Microsoft.Win32;
 using ReactiveUI;

@@ -9,7 +9,6 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
     using System.Windows;
     using ZenmeTix.Extensions;
     using ZenmeTix.Volumetrics.Models.Volume;
-    using ZenmeTix.Volumetrics.Wpf.Base;
     using ReactiveUI;
     using ZenmeTix.Wpf;
     using System.Diagnostics.CodeAnalysis;

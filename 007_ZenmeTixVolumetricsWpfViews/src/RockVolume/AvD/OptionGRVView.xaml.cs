@@ -1,6 +1,5 @@
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Volume;
-using ZenmeTix.Volumetrics.Wpf.Views.MonteCarlo;
 using ReactiveUI;
 using System;
 using System.Reactive.Linq;

@@ -9,7 +9,6 @@ using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.Volumetrics.Models.Volume;
-using ZenmeTix.Volumetrics.Wpf.ViewModels.RockVolume.AvD;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Converters;

@@ -1,4 +1,3 @@
-using ZenmeTix.Wpf.WpfMath;
 using ReactiveUI;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD

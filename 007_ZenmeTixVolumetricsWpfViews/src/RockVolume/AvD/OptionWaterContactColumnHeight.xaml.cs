@@ -1,12 +1,10 @@
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
-using ZenmeTix.Volumetrics.Models.Parameters;
+using static ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
 using ZenmeTix.Volumetrics.Wpf.Converters;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Converters;
-using ZenmeTix.Wpf.Models;
 using ZenmeTix.Utility;
 using ReactiveUI;
 using System;

@@ -6,25 +6,21 @@ using System.Windows.Media;
 using MaterialDesignThemes.Wpf;
 using ReactiveUI;
 using ZenmeTix.Utility;
-using ZenmeTix.Volumetrics.Models.Options.ContactResource;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Converters;
-using ZenmeTix.Volumetrics.Models.Options.GeometricReservoirMorphology;
 using MathNet.Numerics;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.MonteCarlo.Distributions;
 using ZenmeTix.Volumetrics.Models.Volume;
-using ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
+using static ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
 using System.Windows.Controls.Primitives;
 using ZenmeTix.Volumetrics.Wpf.Converters;
-using ZenmeTix.Volumetrics.Models.Options.Unitization;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Telerik.Windows.Controls;
 using ZenmeTix.Extensions;
 using WpfMath.Controls;
-using ZenmeTix.Volumetrics.Wpf.Controls;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 {

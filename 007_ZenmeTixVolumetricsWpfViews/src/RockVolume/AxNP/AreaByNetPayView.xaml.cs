@@ -12,7 +12,7 @@ using ZenmeTix.Volumetrics.Models.Volume;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 using ReactiveUI;
-using ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
+using static ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
 {
@@ -195,5 +195,5 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
     /// <summary>
     /// Base class for an <see cref="AreaByNetPayView"/>.
     /// </summary>
-    public abstract class AreaByNetPayViewBase : UserControl<AreaByNetPayViewModel> { }
+    public abstract class AreaByNetPayViewBase : ReactiveUserControl<AreaByNetPayViewModel> { }
 }

@@ -5,7 +5,7 @@ using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
+using static ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
 using ZenmeTix.Volumetrics.Models.Volume;
 using MathNet.Numerics.Distributions;
 using MathNet.Numerics.Random;

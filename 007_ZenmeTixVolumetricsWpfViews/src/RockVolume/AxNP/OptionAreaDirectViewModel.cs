@@ -6,23 +6,23 @@ using ZenmeTix.Volumetrics.Models.Volume;
 using MathNet.Numerics.Distributions;
 using MathNet.Numerics.Random;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
 {
-	public class OptionAreaDirectViewModel : ReactiveObject, IZoneViewModel
+	public partial class OptionAreaDirectViewModel : ReactiveObject, IZoneViewModel
 	{
 		readonly string ProdAreaProperty;
 		[Reactive]
-		public IDistributionMapping ProdAreaMap { get; set; }
+		public partial IDistributionMapping ProdAreaMap { get; set; }
 		[Reactive]
-		public IZone Zone { get; set; }
+		public partial IZone Zone { get; set; }
 		[Reactive]
-		public AreaXNetPayModel RockVolume { get; set; }
+		public partial AreaXNetPayModel RockVolume { get; set; }
 		[Reactive]
-		public ComplexTrapViewModel ComplexTrapVM { get; set; }
+		public partial ComplexTrapViewModel ComplexTrapVM { get; set; }
 		[Reactive]
-		public IObservable<bool> DisableProbabalisticInputsUpdate { get; set; }
+		public partial IObservable<bool> DisableProbabalisticInputsUpdate { get; set; }
 
 		public OptionAreaDirectViewModel(IZone zone)
 		{

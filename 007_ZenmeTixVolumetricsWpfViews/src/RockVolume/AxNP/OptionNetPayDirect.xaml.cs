@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using ZenmeTix.Extensions;
 using ZenmeTix.Utility;
-using ZenmeTix.Volumetrics.Utility;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Converters;

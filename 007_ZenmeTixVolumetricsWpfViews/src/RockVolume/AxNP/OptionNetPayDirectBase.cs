@@ -1,8 +1,6 @@
-using ZenmeTix.Volumetrics.Wpf.Interfaces;
 using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using CommonViewModels = ZenmeTix.Volumetrics.ViewModels.Common;
 
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP

@@ -1,8 +1,4 @@
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Wpf.Messages;
-using ZenmeTix.Volumetrics.Wpf.ViewModels.Reports;
-using ZenmeTix.Wpf.ViewModels;
-using ZenmeTix.Volumetrics.Wpf.Views.ProbabilisticInput.Editors;
 using ReactiveUI;
 using System;
 using System.Reactive;

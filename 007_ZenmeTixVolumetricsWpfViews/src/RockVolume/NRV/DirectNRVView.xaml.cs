@@ -18,7 +18,6 @@ using ZenmeTix.Volumetrics.Modernizer;
 using System.Windows.Markup;
 using System.Reactive;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Models.Economics;
 using Correlation = ZenmeTix.MonteCarlo.Correlation;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV

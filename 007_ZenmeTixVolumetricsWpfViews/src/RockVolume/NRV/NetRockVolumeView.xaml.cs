@@ -16,8 +16,7 @@ using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Converters;
-using ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
-using ZenmeTix.Volumetrics.Wpf.Dialogs;
+using static ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 {
@@ -145,7 +144,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                 NetPayStats.Visibility = Visibility.Visible;
                 // Net pay statistics are shown on pass and fail alike, with thickness units read
                 // from the active prospect at click time.
-                NetPayStats.ViewModel = new DumbStatsOneLineViewModel(new ResultStatisticsModel("tk", "Avg Net Pay", ZenmeTix.Volumetrics.Models.Lookup.ActiveProspect().Config.ProspectUnits.DepthAndThicknessUnitsStringAbrv, "tk", "N2", netPayStats, false, false)) { DistributionMean = ZenmeTix.Volumetrics.Models.Options.DistributionMeanType.NOTHING, ShowPmean = false };
+                NetPayStats.ViewModel = new DumbStatsOneLineViewModel(new ResultStatisticsModel("tk", "Avg Net Pay", ZenmeTix.Volumetrics.Wpf.Lookup.ActiveProspect().Config.ProspectUnits.DepthAndThicknessUnitsStringAbrv, "tk", "N2", netPayStats, false, false)) { DistributionMean = ZenmeTix.Volumetrics.Models.Options.DistributionMeanType.NOTHING, ShowPmean = false };
             }
             else
             {
@@ -156,7 +155,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                 NRVRatioTextFail.Text = netRockVolumeRatio.ToString("N2");
                 NetPayRatioTextFail.Text = netPayRatio.ToString("N2");
                 NetPayStats.Visibility = Visibility.Visible;
-                NetPayStats.ViewModel = new DumbStatsOneLineViewModel(new ResultStatisticsModel("tk", "Avg Net Pay", ZenmeTix.Volumetrics.Models.Lookup.ActiveProspect().Config.ProspectUnits.DepthAndThicknessUnitsStringAbrv, "tk", "N2", netPayStats, false, false)) { DistributionMean = ZenmeTix.Volumetrics.Models.Options.DistributionMeanType.NOTHING, ShowPmean = false };
+                NetPayStats.ViewModel = new DumbStatsOneLineViewModel(new ResultStatisticsModel("tk", "Avg Net Pay", ZenmeTix.Volumetrics.Wpf.Lookup.ActiveProspect().Config.ProspectUnits.DepthAndThicknessUnitsStringAbrv, "tk", "N2", netPayStats, false, false)) { DistributionMean = ZenmeTix.Volumetrics.Models.Options.DistributionMeanType.NOTHING, ShowPmean = false };
             }
         }
     }

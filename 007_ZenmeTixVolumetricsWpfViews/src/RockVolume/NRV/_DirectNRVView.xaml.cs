@@ -1,6 +1,5 @@
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Volume;
-using ZenmeTix.Wpf.Prism;
 using ReactiveUI;
 using System;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Volume;
-using ZenmeTix.Wpf.Prism;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 {

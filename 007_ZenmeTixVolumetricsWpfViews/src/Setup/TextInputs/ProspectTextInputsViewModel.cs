@@ -1,5 +1,4 @@
 using ZenmeTix.Extensions;
-using ZenmeTix.Reflection;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.Wpf;

@@ -1,8 +1,6 @@
 using ZenmeTix.Extensions;
-using ZenmeTix.Reflection;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Queries;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Converters;
 using ReactiveUI;

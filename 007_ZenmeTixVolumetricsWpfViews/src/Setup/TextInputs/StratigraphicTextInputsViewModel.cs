@@ -1,5 +1,4 @@
 using ZenmeTix.Extensions;
-using ZenmeTix.Reflection;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.Wpf;
@@ -8,7 +7,6 @@ using ReactiveUI.Legacy;
 using System;
 using ZenmeTix.Wpf.Converters;
 using System.Reactive.Linq;
-using ZenmeTix.Volumetrics.Queries;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs
 {

@@ -8,7 +8,6 @@ using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Converters;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Wpf.Core;
 using ZenmeTix.Volumetrics.Models.Options;
 using System.Windows.Controls;
 

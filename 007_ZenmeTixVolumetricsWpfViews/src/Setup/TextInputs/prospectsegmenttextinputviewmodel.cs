@@ -3,7 +3,6 @@ using ReactiveUI;
 using ReactiveUI.Legacy;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf;
-using ZenmeTix.Volumetrics.Wpf.Core;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
 

@@ -1,6 +1,4 @@
 using ReactiveUI;
-using ZenmeTix.Volumetrics.Wpf.Core;
-using ZenmeTix.Volumetrics.Models.Prospects;
 using ZenmeTix.Wpf;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs

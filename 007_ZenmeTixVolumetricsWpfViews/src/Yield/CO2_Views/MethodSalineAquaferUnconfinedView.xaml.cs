@@ -6,19 +6,13 @@ using System.Windows.Controls;
 using System.Reactive.Linq;
 using ZenmeTix.Utility;
 using ZenmeTix.Wpf.Converters;
-using ZenmeTix.Wpf.Controls.Dialogs;
 using ZenmeTix.Wpf.Controls;
-using ZenmeTix.Volumetrics.Wpf.SensitivityAnalysis;
 using ZenmeTix.Wpf;
-using ZenmeTix.Volumetrics.Wpf.TranslationLayer;
-using ZenmeTix.Volumetrics.Wpf.Converter;
 using ZenmeTix.Wpf.Dialogs;
 using ZenmeTix.Wpf.Charting;
 using ZenmeTix.Volumetrics.Models;
 using MaterialDesignThemes.Wpf;
 using ZenmeTix.Extensions;
-using ZenmeTix.Wpf.Input;
-using ZenmeTix.Volumetrics.Wpf.BusinessLogic;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
 {

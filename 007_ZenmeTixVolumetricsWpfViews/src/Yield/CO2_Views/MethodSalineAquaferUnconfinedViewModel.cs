@@ -1,10 +1,8 @@
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Utility;
-using ZenmeTix.Wpf.ViewModels;
 using ReactiveUI;
 using ZenmeTix.Extensions;
 using System;
-using ZenmeTix.Volumetrics.Wpf.BusinessLogic;
 using ZenmeTix.Wpf.Controls;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views

@@ -7,9 +7,7 @@ using ZenmeTix.Utility;
 using ZenmeTix.Wpf.Converters;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf;
-using ZenmeTix.Volumetrics.Wpf.SensitivityAnalysis;
 using ZenmeTix.Wpf.Controls;
-using ZenmeTix.Volumetrics.Wpf.Converter;
 using ZenmeTix.Wpf.Charting;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views

@@ -1,10 +1,7 @@
 #region Imports
 
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Modernizer.Resources.Language;
-using ZenmeTix.Wpf.Mvvm;
 using ZenmeTix.Wpf.Themes;
-using ZenmeTix.Wpf.Views;
 using OxyPlot;
 using ReactiveUI;
 using System;

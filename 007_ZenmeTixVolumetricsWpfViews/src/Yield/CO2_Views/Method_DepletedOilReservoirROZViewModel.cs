@@ -6,11 +6,9 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ZenmeTix.Utility;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.MonteCarlo.MathUtilities.DistributionCreators.Limits;
 using ZenmeTix.Volumetrics;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
-using ZenmeTix.Wpf.ViewModels;
 using ZenmeTix.Extensions;
 using System.Reactive;
 

@@ -11,10 +11,8 @@ using ZenmeTix.Wpf.Converters;
 using ZenmeTix.Volumetrics.Models.Yield;
 using ZenmeTix.Volumetrics.Models;
 using Serilog;
-using ZenmeTix.Volumetrics.Wpf.Views.Yield.Modeling.Pressure;
 using ZenmeTix.Wpf;
 using MathNet.Numerics.LinearAlgebra;
-using ZenmeTix.Volumetrics.Modelers.Yield.Pressure;
 using ZenmeTix.MonteCarlo;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views

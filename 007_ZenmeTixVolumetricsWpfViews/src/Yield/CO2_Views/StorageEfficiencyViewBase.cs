@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using System.Reactive.Disposables;
 using ZenmeTix.Wpf.Controls;
-using ZenmeTix.Volumetrics.Models.Modeling.Pressure;
 using ZenmeTix.Extensions;
 using ZenmeTix.Utility;
 using ZenmeTix.Wpf.Converters;

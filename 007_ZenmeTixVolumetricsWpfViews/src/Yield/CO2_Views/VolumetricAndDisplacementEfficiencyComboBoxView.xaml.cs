@@ -3,7 +3,7 @@ using System.Reactive.Disposables;
 using ZenmeTix.Extensions;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Yield;
-using ZenmeTix.Wpf.ZenmeTixApp;
+using static ZenmeTix.Wpf.ZenmeTixApp;
 using ReactiveUI;
 using ReactiveUI.Legacy;
 

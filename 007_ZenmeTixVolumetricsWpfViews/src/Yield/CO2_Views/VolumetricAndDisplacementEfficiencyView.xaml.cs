@@ -4,7 +4,7 @@ using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Yield;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf.Converters;
-using ZenmeTix.Wpf.ZenmeTixApp;
+using static ZenmeTix.Wpf.ZenmeTixApp;
 using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

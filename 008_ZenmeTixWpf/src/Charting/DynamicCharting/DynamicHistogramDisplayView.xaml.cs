@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using ReactiveUI;
 using ZenmeTix.Extensions;
-using static ZenmeTix.Wpf.Charting.DynamicCharting.DialogHelpers.DialogIdentifierSearchStrategy;
+using static ZenmeTix.Wpf.DialogHelpers;
 
 
 namespace ZenmeTix.Wpf.Charting.DynamicCharting {

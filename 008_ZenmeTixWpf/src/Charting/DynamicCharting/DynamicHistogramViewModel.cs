@@ -2,7 +2,6 @@ using DynamicData;
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Wpf.Controls;
-using ZenmeTix.Wpf.Interop;
 using Newtonsoft.Json;
 using ReactiveUI;
 using System;

@@ -6,7 +6,6 @@
 using DynamicData;
 using DynamicData.Binding;
 using ZenmeTix.Extensions;
-using ZenmeTix.Wpf.Charting.BusinessObjects;
 using ZenmeTix.Wpf.Controls;
 using ReactiveUI;
 using System;
@@ -18,10 +17,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ZenmeTix;
-using ZenmeTix.Utils;
 using ZenmeTix.MonteCarlo;
-using ZenmeTix.Extensions.IncPropertyChanged;
-using ZenmeTix.Extensions.LogHelpers;
 using Newtonsoft.Json;
 
 namespace ZenmeTix.Wpf.Charting.DynamicCharting {

@@ -1,5 +1,4 @@
 using ZenmeTix.Wpf.Controls;
-using ZenmeTix.DataManagement;
 using ZenmeTix.MonteCarlo;
 using System;
 using System.Collections.Generic;

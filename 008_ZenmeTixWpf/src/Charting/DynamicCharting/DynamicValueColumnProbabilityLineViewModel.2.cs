@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZenmeTix.Contracts;
-using ZenmeTix.DataManagement;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Wpf.Controls;
 

@@ -21,8 +21,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             Expression<Func<TTracked, double>> propertyResolverFunc,
             Func<UnitOfMeasurement, UnitOfMeasurement> unitMutator = null,
             bool isSelectedByDefault = false
-        ) 
-            where TTracked : class;
+        );
 
         /// <summary>
         /// Book-based property: the resolver also receives the book, so it can give a separate
@@ -34,8 +33,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             Expression<Func<TTracked, TBook, double>> propertyResolverFunc,
             Func<UnitOfMeasurement, UnitOfMeasurement> unitMutator = null,
             bool isSelectedByDefault = false
-        )
-            where TTracked : class;
+        );
 
         /// <summary>
         /// Product-based property: the resolver also receives the product, so it can give a
@@ -47,8 +45,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             Expression<Func<TTracked, Product, double>> propertyResolverFunc,
             Func<UnitOfMeasurement, UnitOfMeasurement> unitMutator = null,
             bool isSelectedByDefault = false
-        )
-            where TTracked : class;
+        );
 
         /// <summary>
         /// Book and product based property: the resolver yields one value for each book and product
@@ -61,7 +58,6 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             Expression<Func<TTracked, TBook, Product, double>> propertyResolverFunc,
             Func<UnitOfMeasurement, UnitOfMeasurement> unitMutator = null,
             bool isSelectedByDefault = false
-        )
-            where TTracked : class;
+        );
     }
 }

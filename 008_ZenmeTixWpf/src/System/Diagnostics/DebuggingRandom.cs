@@ -1,5 +1,4 @@
 using System;
-using ZenmeTix.Random;
 
 namespace System.Diagnostics
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 
-using ZenmeTix.Data;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.MonteCarlo;
 

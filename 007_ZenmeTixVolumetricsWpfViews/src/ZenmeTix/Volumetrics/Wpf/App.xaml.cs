@@ -9,7 +9,7 @@ using ZenmeTix.Licensing;
 using ZenmeTix.Volumetrics.Modernizer;
 using ZenmeTix.Volumetrics.Modernizer.Models;
 using ZenmeTix.Wpf;
-using ZenmeTix.Wpf.Workarounds;
+using static ZenmeTix.Wpf.Workarounds;
 using ReactiveUI;
 using Serilog;
 using Serilog.Core;
@@ -84,7 +84,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                     // When the custom config needs upgrading, both branches return. Aliases,
                     // parameter registration and ZenmeTixApp initialization are skipped, so the
                     // app must not go on to use those services.
-                    if (Helpers.ShouldUpdate(app.CustomConfigFilePath, FileType.CustomConfig))
+                    if (Modernizer.Helpers.ShouldUpdate(app.CustomConfigFilePath, FileType.CustomConfig))
                     {
                         var modernizerPath = "FileModernizer.exe";
                         if (File.Exists(modernizerPath))

@@ -1,7 +1,6 @@
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Volume;
-using ZenmeTix.Volumetrics.Models.VolumeOriginal;
 using ZenmeTix.Wpf;
 using System;
 using System.Collections.Generic;

@@ -510,7 +510,7 @@ namespace ZenmeTix.Volumetrics.Wpf
 		{
 			IProspect prospect;
 			// Updates the prospect file if needed.
-			if (Helpers.ShouldUpdate(filepath, Modernizer.Models.FileType.Prospect))
+			if (Modernizer.Helpers.ShouldUpdate(filepath, Modernizer.Models.FileType.Prospect))
 			{
 
 				// This is a relative path, so File.Exists and Process.Start resolve it against the

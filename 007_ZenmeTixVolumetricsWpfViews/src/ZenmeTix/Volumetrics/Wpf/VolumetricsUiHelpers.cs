@@ -1,7 +1,6 @@
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.MonteCarlo.Distributions;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Volumes;
 using ZenmeTix.Wpf.Helpers;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
@@ -19,8 +18,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml;
-using ZenmeTix.Volumetrics.Wpf.LayoutHelpers;
-using ZenmeTix.MonteCarlo.Distributions.Definitions;
 using ZenmeTix.Wpf;
 
 namespace ZenmeTix.Volumetrics.Wpf

@@ -1,0 +1,35 @@
+using System;
+using Newtonsoft.Json.Serialization;
+using ZenmeTix.TinyIoC;
+
+namespace ZenmeTix.Json
+{
+    /// <summary>
+    /// Lets Json.NET create interface and abstract types that the container can resolve, e.g. an
+    /// INoteCollection property is filled with the registered NoteCollection.
+    /// </summary>
+    public class IoCContractResolver : DefaultContractResolver
+    {
+        private readonly TinyIoCContainer _container;
+
+        public IoCContractResolver(TinyIoCContainer container)
+        {
+            _container = container;
+        }
+
+        protected override JsonContract CreateContract(Type objectType)
+        {
+            var contract = base.CreateContract(objectType);
+
+            if (_container != null
+                && (objectType.IsInterface || objectType.IsAbstract)
+                && _container.CanResolve(objectType))
+            {
+                contract.DefaultCreator = () => _container.Resolve(objectType);
+                contract.DefaultCreatorNonPublic = false;
+            }
+
+            return contract;
+        }
+    }
+}

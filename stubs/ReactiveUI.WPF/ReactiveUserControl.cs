@@ -1,0 +1,26 @@
+// Stand-in for ReactiveUI.WPF's ReactiveUserControl<T> (not served by the registry): a UserControl
+// that is an IViewFor<T>, its view model held in a dependency property.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ReactiveUI
+{
+    public class ReactiveUserControl<TViewModel> : UserControl, IViewFor<TViewModel> where TViewModel : class
+    {
+        public static readonly DependencyProperty ViewModelProperty =
+            DependencyProperty.Register(nameof(ViewModel), typeof(TViewModel), typeof(ReactiveUserControl<TViewModel>),
+                                        new PropertyMetadata(null));
+
+        public TViewModel ViewModel
+        {
+            get => (TViewModel)GetValue(ViewModelProperty);
+            set => SetValue(ViewModelProperty, value);
+        }
+
+        object IViewFor.ViewModel
+        {
+            get => ViewModel;
+            set => ViewModel = (TViewModel)value;
+        }
+    }
+}

@@ -1,0 +1,204 @@
+// Stand-in for the TinyIoC container (outside code, not served by the package registry).
+// Holds only the members the ZenmeTix code calls: registration of types, named types and
+// instances (singleton by default, AsMultiInstance for a new object per resolve) and resolution
+// by type and name, building objects through their constructors.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace ZenmeTix.TinyIoC
+{
+    public class TinyIoCResolutionException : Exception
+    {
+        public TinyIoCResolutionException(Type type, string name, Exception inner = null)
+            : base($"Unable to resolve type: {type.FullName}" + (name == null ? "" : $" (name '{name}')"), inner) { }
+    }
+
+    public sealed class TinyIoCContainer : IDisposable
+    {
+        public static TinyIoCContainer Current { get; } = new TinyIoCContainer();
+
+        public sealed class RegisterOptions
+        {
+            private readonly Registration _registration;
+
+            internal RegisterOptions(Registration registration)
+            {
+                _registration = registration;
+            }
+
+            public RegisterOptions AsSingleton()
+            {
+                if (_registration.Instance != null)
+                    throw new InvalidOperationException("An instance registration is already a singleton.");
+                _registration.IsMultiInstance = false;
+                return this;
+            }
+
+            public RegisterOptions AsMultiInstance()
+            {
+                if (_registration.Instance != null)
+                    throw new InvalidOperationException("An instance registration cannot be multi-instance.");
+                _registration.IsMultiInstance = true;
+                _registration.Singleton = null;
+                return this;
+            }
+        }
+
+        internal sealed class Registration
+        {
+            public Type ImplementationType;
+            public object Instance;
+            public object Singleton;
+            public bool IsMultiInstance;
+        }
+
+        private readonly Dictionary<(Type, string), Registration> _registrations = new Dictionary<(Type, string), Registration>();
+        private readonly object _lock = new object();
+
+        public RegisterOptions Register<RegisterType, RegisterImplementation>()
+            where RegisterType : class
+            where RegisterImplementation : class, RegisterType
+            => Register(typeof(RegisterType), typeof(RegisterImplementation), null);
+
+        public RegisterOptions Register<RegisterType, RegisterImplementation>(string name)
+            where RegisterType : class
+            where RegisterImplementation : class, RegisterType
+            => Register(typeof(RegisterType), typeof(RegisterImplementation), name);
+
+        public RegisterOptions Register<RegisterType>(string name)
+            where RegisterType : class
+            => Register(typeof(RegisterType), typeof(RegisterType), name);
+
+        public RegisterOptions Register<RegisterType>(RegisterType instance)
+            where RegisterType : class
+        {
+            if (instance == null) throw new ArgumentNullException(nameof(instance));
+            return add(typeof(RegisterType), null, new Registration { ImplementationType = instance.GetType(), Instance = instance });
+        }
+
+        public RegisterOptions Register(Type registerType, string name = null)
+            => Register(registerType, registerType, name);
+
+        public RegisterOptions Register(Type registerType, Type registerImplementation, string name = null)
+        {
+            if (registerType == null) throw new ArgumentNullException(nameof(registerType));
+            if (registerImplementation == null) throw new ArgumentNullException(nameof(registerImplementation));
+            if (registerImplementation.IsAbstract || registerImplementation.IsInterface || !registerType.IsAssignableFrom(registerImplementation))
+                throw new ArgumentException($"{registerImplementation.FullName} cannot be registered as {registerType.FullName}.");
+
+            return add(registerType, name, new Registration { ImplementationType = registerImplementation });
+        }
+
+        private RegisterOptions add(Type type, string name, Registration registration)
+        {
+            lock (_lock)
+            {
+                _registrations[(type, name ?? string.Empty)] = registration;
+            }
+            return new RegisterOptions(registration);
+        }
+
+        public bool CanResolve(Type type, string name = null)
+        {
+            lock (_lock)
+            {
+                if (_registrations.ContainsKey((type, name ?? string.Empty))) return true;
+            }
+            return name == null && isConstructible(type);
+        }
+
+        public bool CanResolve<ResolveType>(string name = null) where ResolveType : class
+            => CanResolve(typeof(ResolveType), name);
+
+        public ResolveType Resolve<ResolveType>() where ResolveType : class
+            => (ResolveType)Resolve(typeof(ResolveType), null);
+
+        public ResolveType Resolve<ResolveType>(string name) where ResolveType : class
+            => (ResolveType)Resolve(typeof(ResolveType), name);
+
+        public bool TryResolve<ResolveType>(out ResolveType resolvedType) where ResolveType : class
+        {
+            resolvedType = CanResolve(typeof(ResolveType)) ? Resolve<ResolveType>() : null;
+            return resolvedType != null;
+        }
+
+        public object Resolve(Type resolveType, string name = null)
+        {
+            if (resolveType == null) throw new ArgumentNullException(nameof(resolveType));
+
+            Registration registration;
+            lock (_lock)
+            {
+                _registrations.TryGetValue((resolveType, name ?? string.Empty), out registration);
+            }
+
+            if (registration == null)
+            {
+                // An unregistered concrete class is built directly; unknown names and
+                // unregistered interfaces cannot be resolved.
+                if (name == null && isConstructible(resolveType))
+                    return construct(resolveType);
+                throw new TinyIoCResolutionException(resolveType, name);
+            }
+
+            if (registration.Instance != null)
+                return registration.Instance;
+
+            if (registration.IsMultiInstance)
+                return construct(registration.ImplementationType);
+
+            lock (_lock)
+            {
+                return registration.Singleton ?? (registration.Singleton = construct(registration.ImplementationType));
+            }
+        }
+
+        private static bool isConstructible(Type type)
+            => type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && type != typeof(string);
+
+        /// <summary>
+        /// Uses the public constructor with the most parameters that can all be resolved;
+        /// parameters with defaults that cannot be resolved take their default.
+        /// </summary>
+        private object construct(Type type)
+        {
+            var constructors = type.GetConstructors(BindingFlags.Public | BindingFlags.Instance)
+                .OrderByDescending(c => c.GetParameters().Length);
+
+            foreach (var constructor in constructors)
+            {
+                var parameters = constructor.GetParameters();
+                if (!parameters.All(p => p.HasDefaultValue || (!p.ParameterType.IsValueType && p.ParameterType != typeof(string) && CanResolve(p.ParameterType))))
+                    continue;
+
+                var args = parameters
+                    .Select(p => !p.ParameterType.IsValueType && p.ParameterType != typeof(string) && CanResolve(p.ParameterType)
+                        ? Resolve(p.ParameterType)
+                        : p.DefaultValue)
+                    .ToArray();
+                try
+                {
+                    return constructor.Invoke(args);
+                }
+                catch (TargetInvocationException ex)
+                {
+                    throw new TinyIoCResolutionException(type, null, ex.InnerException);
+                }
+            }
+
+            throw new TinyIoCResolutionException(type, null);
+        }
+
+        public void Dispose()
+        {
+            lock (_lock)
+            {
+                foreach (var disposable in _registrations.Values.Select(r => r.Singleton).OfType<IDisposable>())
+                    disposable.Dispose();
+                _registrations.Clear();
+            }
+        }
+    }
+}
