@@ -36,11 +36,13 @@ namespace MaterialDesignThemes.Wpf
             var adorner = new HintAdorner(textBox);
             textBox.SetValue(AdornerProperty, adorner);
             textBox.TextChanged += (s, args) => adorner.InvalidateVisual();
-            textBox.Loaded += (s, args) =>
+            void attach()
             {
                 var layer = AdornerLayer.GetAdornerLayer(textBox);
-                if (layer != null && adorner.Parent == null) layer.Add(adorner);
-            };
+                if (layer != null && VisualTreeHelper.GetParent(adorner) == null) layer.Add(adorner);
+            }
+            textBox.Loaded += (s, args) => attach();
+            if (textBox.IsLoaded) attach();
             textBox.Unloaded += (s, args) => AdornerLayer.GetAdornerLayer(textBox)?.Remove(adorner);
         }
 

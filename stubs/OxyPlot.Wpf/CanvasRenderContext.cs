@@ -59,11 +59,7 @@ namespace OxyPlot.Wpf
             draw(rc => rc.DrawText(p, text, fill, fontFamily, fontSize, fontWeight, rotation, halign, valign, maxSize));
 
         public override OxySize MeasureText(string text, string fontFamily = null, double fontSize = 10, double fontWeight = 500)
-        {
-            OxySize size = OxySize.Empty;
-            draw(rc => size = rc.MeasureText(text, fontFamily, fontSize, fontWeight));
-            return size;
-        }
+            => new DrawingContextRenderContext(null).MeasureText(text, fontFamily, fontSize, fontWeight);
 
         protected override void SetClip(OxyRect clippingRect) => clip = clippingRect;
 

@@ -29,7 +29,12 @@ namespace OxyPlot.Wpf
 
         private static DependencyProperty Register<T>(string name, T defaultValue) =>
             DependencyProperty.Register(name, typeof(T), typeof(Plot),
-                new PropertyMetadata(defaultValue, (d, e) => ((Plot)d).InvalidatePlot(e.Property == InvalidateFlagProperty)));
+                new PropertyMetadata(defaultValue, (d, e) =>
+                {
+                    var plot = (Plot)d;
+                    plot.applyPlotProperties();
+                    plot.InvalidatePlot(e.Property == InvalidateFlagProperty);
+                }));
 
         private readonly PlotModel model = new PlotModel();
         private readonly List<FrameworkElement> children = new List<FrameworkElement>();
@@ -98,16 +103,7 @@ namespace OxyPlot.Wpf
             foreach (var series in Series)
                 model.Series.Add(series.CreateModel());
 
-            model.Title = Title;
-            model.TitleHorizontalAlignment = TitleHorizontalAlignment;
-            model.IsLegendVisible = IsLegendVisible;
-            var legend = model.Legends.OfType<Legends.Legend>().FirstOrDefault();
-            if (legend == null)
-                model.Legends.Add(legend = new Legends.Legend());
-            legend.LegendPosition = (Legends.LegendPosition)Enum.Parse(typeof(Legends.LegendPosition), LegendPosition.ToString());
-            legend.LegendPlacement = (Legends.LegendPlacement)Enum.Parse(typeof(Legends.LegendPlacement), LegendPlacement.ToString());
-            legend.LegendOrientation = (Legends.LegendOrientation)Enum.Parse(typeof(Legends.LegendOrientation), LegendOrientation.ToString());
-            legend.LegendBackground = LegendBackground.ToOxyColor();
+            applyPlotProperties();
 
             try
             {
@@ -118,6 +114,21 @@ namespace OxyPlot.Wpf
                 // A model OxyPlot cannot lay out (e.g. no valid axis range yet) is left undrawn until the next change.
             }
             InvalidateVisual();
+        }
+
+        /// <summary>Copies the title and legend settings onto the model (at once, so an export sees them).</summary>
+        private void applyPlotProperties()
+        {
+            model.Title = Title;
+            model.TitleHorizontalAlignment = TitleHorizontalAlignment;
+            model.IsLegendVisible = IsLegendVisible;
+            var legend = model.Legends.OfType<Legends.Legend>().FirstOrDefault();
+            if (legend == null)
+                model.Legends.Add(legend = new Legends.Legend());
+            legend.LegendPosition = (Legends.LegendPosition)Enum.Parse(typeof(Legends.LegendPosition), LegendPosition.ToString());
+            legend.LegendPlacement = (Legends.LegendPlacement)Enum.Parse(typeof(Legends.LegendPlacement), LegendPlacement.ToString());
+            legend.LegendOrientation = (Legends.LegendOrientation)Enum.Parse(typeof(Legends.LegendOrientation), LegendOrientation.ToString());
+            legend.LegendBackground = LegendBackground.ToOxyColor();
         }
 
         protected override void OnRender(DrawingContext drawingContext)
