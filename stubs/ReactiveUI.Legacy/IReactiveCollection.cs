@@ -21,8 +21,6 @@ namespace ReactiveUI.Legacy
 
         IObservable<T> ItemsRemoved { get; }
 
-        IObservable<int> CountChanged { get; }
-
         IObservable<bool> IsEmptyChanged { get; }
 
         /// <summary>Property changes of the items; only while ChangeTrackingEnabled.</summary>
@@ -45,9 +43,6 @@ namespace ReactiveUI.Legacy
 
     public interface IReactiveList<T> : IReactiveCollection<T>, IList<T>
     {
-        void AddRange(IEnumerable<T> collection);
-
-        void Move(int oldIndex, int newIndex);
     }
 
     /// <summary>A read-only list that follows a source collection.</summary>

@@ -109,11 +109,8 @@ namespace ReactiveUI.Legacy
         public override void Add(TValue item) => throw ReadOnly();
         public override void Insert(int index, TValue item) => throw ReadOnly();
         public override void AddRange(IEnumerable<TValue> collection) => throw ReadOnly();
-        public override void InsertRange(int index, IEnumerable<TValue> collection) => throw ReadOnly();
         public override void RemoveAt(int index) => throw ReadOnly();
         public override bool Remove(TValue item) => throw ReadOnly();
-        public override void RemoveAll(IEnumerable<TValue> items) => throw ReadOnly();
-        public override void Move(int oldIndex, int newIndex) => throw ReadOnly();
         public override void Clear() => throw ReadOnly();
     }
 }

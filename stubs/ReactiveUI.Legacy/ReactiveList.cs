@@ -79,10 +79,8 @@ namespace ReactiveUI.Legacy
 
         public virtual void Add(T item) => InsertCore(_inner.Count, item);
         public virtual void Insert(int index, T item) => InsertCore(index, item);
-        public virtual void AddRange(IEnumerable<T> collection) => InsertRangeCore(_inner.Count, collection);
-        public virtual void InsertRange(int index, IEnumerable<T> collection) => InsertRangeCore(index, collection);
+        public virtual void AddRange(IEnumerable<T> collection) => AddRangeCore(collection);
         public virtual void RemoveAt(int index) => RemoveAtCore(index);
-        public virtual void Move(int oldIndex, int newIndex) => MoveCore(oldIndex, newIndex);
         public virtual void Clear() => ClearCore();
 
         public virtual bool Remove(T item)
@@ -91,12 +89,6 @@ namespace ReactiveUI.Legacy
             if (index < 0) return false;
             RemoveAtCore(index);
             return true;
-        }
-
-        /// <summary>Removes each of the given items that the list holds.</summary>
-        public virtual void RemoveAll(IEnumerable<T> items)
-        {
-            foreach (var item in items.ToList()) Remove(item);
         }
 
         public int IndexOf(T item) => _inner.IndexOf(item);
@@ -129,16 +121,16 @@ namespace ReactiveUI.Legacy
             Notify(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index), oldCount, added: new[] { item });
         }
 
-        protected void InsertRangeCore(int index, IEnumerable<T> collection)
+        void AddRangeCore(IEnumerable<T> collection)
         {
             var items = collection.ToList();
             if (items.Count == 0) return;
             if (items.Count == 1) {
-                InsertCore(index, items[0]);
+                InsertCore(_inner.Count, items[0]);
                 return;
             }
             var oldCount = _inner.Count;
-            _inner.InsertRange(index, items);
+            _inner.AddRange(items);
             foreach (var item in items) Track(item);
             // WPF views take no multi-item changes, so a range is reported as a reset.
             Notify(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset), oldCount, added: items);

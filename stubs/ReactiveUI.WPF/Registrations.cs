@@ -23,7 +23,7 @@ namespace ReactiveUI.Wpf
         {
             try {
                 RegisterWpf(registerFunction);
-            } catch (FileNotFoundException) {
+            } catch (Exception e) when (e is FileNotFoundException || e is TypeLoadException) {
                 // A plain .NET host without the WPF runtime (the tests): nothing to register.
             }
         }
