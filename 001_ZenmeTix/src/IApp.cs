@@ -30,7 +30,10 @@ namespace ZenmeTix
         void Initialize();
     }
 
-    public interface IApp<TPortfolio, TConfig> : IApp
+    /// <summary>
+    /// An app with its own portfolio and configuration types; disposing it checks the licence in.
+    /// </summary>
+    public interface IApp<TPortfolio, TConfig> : IApp, System.IDisposable
         where TPortfolio : class, IPortfolio
         where TConfig : IApplicationConfiguration
     {

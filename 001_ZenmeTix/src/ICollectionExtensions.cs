@@ -43,5 +43,22 @@ namespace ZenmeTix
             if (!any)
                 yield return fallback;
         }
+
+        /// <summary>
+        /// The sequence, or the fallback sequence when the sequence is empty.
+        /// </summary>
+        public static IEnumerable<T> FallbackIfEmpty<T>(this IEnumerable<T> source, IEnumerable<T> fallback)
+        {
+            bool any = false;
+            foreach (var item in source)
+            {
+                any = true;
+                yield return item;
+            }
+
+            if (!any)
+                foreach (var item in fallback)
+                    yield return item;
+        }
     }
 }

@@ -83,7 +83,7 @@ namespace ZenmeTix
         new int Count { get; }
         new IPortfolioLoader<T> Load { get; }
         new IObservable<T> ActiveChanged { get; }
-        void Activate(T item);
+        void Activate(T item = default);
         IDisposable SuspendNotifications();
         IDisposable SuspendCount();
     }

@@ -19,10 +19,10 @@ namespace ZenmeTix
     /// <summary>
     /// The typed books of a portfolio and its metadata.
     /// </summary>
-    public interface IPortfolioData<TBook>
+    public interface IPortfolioData<TBook> : IPortfolioData
         where TBook : IBook
     {
-        IBookCollection<TBook> Books { get; }
+        new IBookCollection<TBook> Books { get; }
         IPortfolioMetadata Metadata { get; }
     }
 

@@ -70,7 +70,7 @@ namespace ZenmeTix
         /// <summary>
         /// Make the object active in this collection. Adds the item if it does not exist in the collection.
         /// </summary>
-        public void Activate(T item)
+        public void Activate(T item = null)
         {
             // Null clears the active item only when one is set; null with nothing active falls
             // through to the next check and does nothing.

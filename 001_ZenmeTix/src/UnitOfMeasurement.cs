@@ -43,6 +43,17 @@ namespace ZenmeTix
       NumberFormat          = numberFormat;
       LabelFormatString     = labelFormatString;
     }
+
+    /// <summary>
+    /// A unit that only names and labels values: scale 1, numbers shown with format and labels
+    /// with displayFormat (by default the number followed by the abbreviation).
+    /// </summary>
+    public UnitOfMeasurement(string name, string abbreviation, string format = "N0", string displayFormat = null,
+                             UnitOfMeasurementType type = UnitOfMeasurementType.None)
+      : this(name, abbreviation, 1.0, type, format, displayFormat ?? "{0:" + format + "} {1}")
+    {
+    }
+
     public string NumberFormat { get; }
 
     public string LabelFormatString { get; }

@@ -28,6 +28,11 @@ namespace ZenmeTix.MonteCarlo
          foundKeys.ForEach(x => base.Remove(x));
       }
 
+      public IDistributionMap Copy()
+      {
+         return new DistributionMap(this.Select(mapping => mapping.Copy()));
+      }
+
       void IDistributionMap.Sort()
       {
          Sort();

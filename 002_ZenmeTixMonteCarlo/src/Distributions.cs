@@ -34,5 +34,8 @@ namespace ZenmeTix.MonteCarlo
         void Sort();
         void Sort(Comparison<IDistributionMapping> comparison);
         void Sort(IComparer<IDistributionMapping> comparer);
+
+        /// <summary>A new map holding a copy of each mapping.</summary>
+        IDistributionMap Copy();
     }
 }

@@ -102,7 +102,7 @@ namespace ZenmeTix.MonteCarlo
                 }
             }
         }
-        public static (bool, T, ITrialDataStorage, Exception) TryLoadFromDisk<T>(
+        public static (bool wasLoaded, T instance, ITrialDataStorage dataStorage, Exception exception) TryLoadFromDisk<T>(
                                             string              filePath, 
             JsonSerializerSettings              serializerSettings = null,
                                             bool                InstanceOnly = false)

@@ -3,6 +3,8 @@ using ZenmeTix.Extensions;
 using ZenmeTix.Random;
 using ZenmeTix.Wpf;
 using ZenmeTix.Volumetrics.Models;
+using ZenmeTix.Json;
+using Volume = ZenmeTix.Volumetrics.Models.Volume;
 using MathNet.Numerics.Statistics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -291,7 +293,7 @@ namespace ZenmeTix.Volumetrics
         // Save already generated variables for GOC
         foreach (var zone in Prospects.Active.Data.Zones.Where(x => x.IsActive &&
                     (x.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDGRV ||
-                    x.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDUnknown ||
+                    x.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopDepth ||
                     x.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopAndBaseDepth) &&
                     Products.HasGas(x.ProductIdentification.Products) &&
                     Products.IsPrimaryOilAndGas(x.ProductIdentification.Products)))
@@ -299,7 +301,7 @@ namespace ZenmeTix.Volumetrics
           // For zones holding both oil and gas, the enabled gas-oil contact distribution is copied
           // onto the AvD rock volume. If no enabled mapping exists, the parameters already there
           // stay as they are.
-          var path = zone.To(nameof(Volume), nameof(Volume.AvDRockVolume), nameof(Volume.AvD.GasOilContactSample));
+          var path = zone.To(nameof(Zone.Volume), nameof(Volume.VolumeModel.AvDRockVolume), nameof(Volume.AreaVsDepthRockVolumeModel.GasOilContactSample));
 
           var distribution = Prospects.Active.Distributions.FirstOrDefault(y => y.Property == path && y.IsEnabled);
 
@@ -344,7 +346,7 @@ namespace ZenmeTix.Volumetrics
     {
       // Only the first correlated parameter decides which zone and which generator are used. Yield
       // is checked before Volume, so a path containing both names gets YieldRNG.
-      var zoneId = correlation.Parameters[0].DataPath.GetZoneId();
+      var zoneId = ((string)correlation.Parameters[0].DataPath).GetZoneId();
 
       var isYield = correlation.Parameters[0].DataPath.Contains(nameof(Zone.Yield));
       var isVolume = correlation.Parameters[0].DataPath.Contains(nameof(Zone.Volume));
@@ -395,7 +397,7 @@ namespace ZenmeTix.Volumetrics
               return null;
             }
 
-            var p = Helpers.Reflection.ExpressionFromString<IProspect>(prospect, mapping.Property);
+            var p = ZenmeTix.Helpers.Reflection.ExpressionFromString<IProspect>(prospect, mapping.Property);
             return p;
           }, 
           (x) => x.IsEnabled && x.Property.Contains(zone.Uid.ToString()));

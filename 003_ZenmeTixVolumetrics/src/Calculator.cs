@@ -10,6 +10,7 @@ namespace ZenmeTix.Volumetrics
     using ZenmeTix.Random;
     using ZenmeTix.Utility;
     using ZenmeTix.Volumetrics.Models;
+    using Volume = ZenmeTix.Volumetrics.Models.Volume;
     using Newtonsoft.Json;
     using Serilog;
 
@@ -240,9 +241,8 @@ namespace ZenmeTix.Volumetrics
                     complexTrapChanceGeneratorFactory(zone).NextDouble();
             }
 
-            // None is grouped with the AvD methods, so it also receives the complex-trap and
-            // overlapping-contacts rolls.
-            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.None
+            // The AvD methods receive the complex-trap and overlapping-contacts rolls.
+            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopDepth
                  || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopAndBaseDepth
                  || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDGRV)
             {

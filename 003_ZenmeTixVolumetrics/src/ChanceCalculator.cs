@@ -475,7 +475,7 @@ namespace ZenmeTix.Volumetrics
                                                         .Select(m => m.Chances.GeologicChance.Components[i].Chance).Max();
 
                                 SharedFailure = 1 - Prospect.Data.ComponentDependenceValues[i] * (1 - denominator);
-                                SharedSuccess = App.GetCurrent<App>().Config.ExcludeSharedChance ? 1 : App.GetCurrent<App>().Config.SharedChanceTemplates["Universal"].Components[i].Chance;
+                                SharedSuccess = App.Current.Config.ExcludeSharedChance ? 1 : App.Current.Config.SharedChanceTemplates["Universal"].Components[i].Chance;
                                 // With dependence value d and largest chance m, the conditional
                                 // chance is p·s / (1 − d(1 − m)); for example, p 0.4, s 1, d 0.5,
                                 // m 0.8 give 0.4 / 0.9 ≈ 0.444.
@@ -560,8 +560,8 @@ namespace ZenmeTix.Volumetrics
                 return;
             }
             prospect.Data.ComponentImpliedSharedChance = 1;
-            bool excludeShared = App.GetCurrent<App>().Config.ExcludeSharedChance;
-            var SingleParamUniSharedChance = App.GetCurrent<App>().Config.SharedChanceTemplates["Universal"];
+            bool excludeShared = App.Current.Config.ExcludeSharedChance;
+            var SingleParamUniSharedChance = App.Current.Config.SharedChanceTemplates["Universal"];
             if (prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.VariableConditionalZone)
             {
                 for (int i = 0; i < prospect.Data.ComponentDependenceValues.Count; i++)

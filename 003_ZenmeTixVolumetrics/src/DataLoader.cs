@@ -763,15 +763,15 @@ namespace ZenmeTix.Volumetrics
         {
             string[] whitelist = new string[]
                 {
-                nameof(ContinuousDistributionParameters.Value1),
-                nameof(ContinuousDistributionParameters.Value2),
-                nameof(MinMaxDistributionParameters.Minimum),
+                "Value1",
+                "Value2",
+                "Minimum",
                 nameof(MinModeMaxDistributionParameters.Likeliest),
-                nameof(MinMaxDistributionParameters.Maximum),
-                nameof(NormalParameters.Mean),
-                nameof(BernoullyParameters.Value),
-                nameof(NormalParameters.Mu),
-                nameof(SpikingDistributionParameters.BaseDistribution),
+                "Maximum",
+                "Mean",
+                "Value",
+                "Mu",
+                "BaseDistribution",
                 };
             foreach (var childProperty in parameterChildren.Where(x => whitelist.Contains(x.Name)))
             {

@@ -51,7 +51,7 @@ namespace ZenmeTix.Volumetrics
             return (To(zone) + "." + property1 + "." + property2);
         }
 
-        public static string To(IZone zone,
+        public static string To(this IZone zone,
             string property1,
             string property2,
             string property3)
@@ -86,7 +86,7 @@ namespace ZenmeTix.Volumetrics
             return result;
         }
 
-        public static Guid GetZoneId(string dataPath)
+        public static Guid GetZoneId(this string dataPath)
         {
             // Quotes are optional here and the capture is lazy, so the text up to the first
             // closing bracket is taken.

@@ -149,7 +149,7 @@ namespace ZenmeTix.Volumetrics
             // The mean setting chooses between the plain average of the filtered trials and the
             // ClippedMean from the statistics helper, so the exported Mean can differ between the
             // two settings for the same data.
-            if (meanoption == DistributionMeanType.Actual)
+            if (meanoption == DistributionMeanType.AverageOfAll)
             {
                 result.Mean  = data.Where(x => x > limit).Average();
             }
@@ -251,7 +251,7 @@ namespace ZenmeTix.Volumetrics
             // component-implied shared chance is used.
             ProspectAggregateResults.ProbabilityOfSharedSuccess = prospect.Data.ProspectChanceDependence == 0 ? 1 : prospect.Data.ComponentImpliedSharedChance;
 
-            if (meanoption == DistributionMeanType.Actual)
+            if (meanoption == DistributionMeanType.AverageOfAll)
             {
                 // The geologic chance-weighted mean averages over all trials, zeros included, and
                 // then multiplies by the geologic chance.

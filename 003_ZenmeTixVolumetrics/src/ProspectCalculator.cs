@@ -320,7 +320,7 @@ namespace ZenmeTix.Volumetrics
         {
             Ensure.ArgumentNotNull(results.Zone, "Zone");
             results.IsProspect = false;
-            if (results.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDRockVolume ||
+            if (results.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth ||
                 results.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopAndBaseDepth ||
                 results.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDGRV
                 )
@@ -425,7 +425,7 @@ namespace ZenmeTix.Volumetrics
                 double gasYieldFactor = results.SolutionGasGOR;
 
                 //Sales Gas byproduct
-                if (results.Zone.Yield.OilYield.SolutionGasRecoveryType == SolutionGasRecoveryType.UsingOilRecovery)
+                if (results.Zone.Yield.OilYield.SolutionGasRecoveryType == SolutionGasRecoveryType.PressureSupport)
                 {
                     // Dividing by 1000 scales by GOR. For example, an in-place oil of 100 at a GOR
                     // of 800 with 0.3 recovery and a 0.9 factor gives 100*800*0.3*0.9/1000 = 21.6.
@@ -439,7 +439,7 @@ namespace ZenmeTix.Volumetrics
                 // This reset means a recovery type other than the two handled below leaves raw
                 // solution gas at zero.
                 results.Resources.RecoverableRawSolutionGas = 0.0;
-                if (results.Zone.Yield.OilYield.SolutionGasRecoveryType == SolutionGasRecoveryType.UsingOilRecovery)
+                if (results.Zone.Yield.OilYield.SolutionGasRecoveryType == SolutionGasRecoveryType.PressureSupport)
                 {
                     results.Resources.RecoverableRawSolutionGas = results.Resources.InPlaceOilEUR * (gasYieldFactor) * results.OilRecoveryEfficiency / 1000;
                 }
@@ -477,7 +477,7 @@ namespace ZenmeTix.Volumetrics
 
                 // If the condensate recovery type is neither of these,
                 // CondensateFromRawGasCalculated keeps its previous value.
-                if (results.Zone.Yield.GasYield.CondensateRecoveryType == CondensateRecoveryType.UsingGasRecovery)
+                if (results.Zone.Yield.GasYield.CondensateRecoveryType == CondensateRecoveryType.NonRetrograde)
                 {
                     results.Resources.CondensateFromRawGasCalculated = results.Resources.RecoverableRawGasEUR * results.CondensateYield / 1000; // stb/mmbbl = stb/mmscf
                 }

@@ -53,10 +53,9 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf
             {
                 //Get ZenmeTixApp set up
                 var app = new Volumetrics.App(
-                            appName: "CyleDex",
-                            appVersion: "v0.0.0",
-                            license: ForeverLicense.Default,
-                            workSpecFromArg: null);
+                            name: "CyleDex",
+                            version: "v0.0.0",
+                            license: ForeverLicense.Default);
 
                 ZenmeTixApp.Initialize(app);
                 ZenmeTixApp.FinishInitialization();
@@ -71,7 +70,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf
 
             #endregion ZenmeTixApp
 
-            if (File.Exists(CustomConfigFilePath) && Modernizer.Helpers.ShouldUpdate(CustomConfigFilePath, FileType.Config))
+            if (File.Exists(CustomConfigFilePath) && Modernizer.Helpers.ShouldUpdate(CustomConfigFilePath, FileType.CustomConfig))
             {
                 var fileModernizerExeFileName = "FileModernizer.exe";
 

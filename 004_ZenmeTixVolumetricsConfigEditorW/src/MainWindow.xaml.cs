@@ -18,6 +18,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using WorkflowMenuItemType = ZenmeTix.Volumetrics.Wpf.Views.WorkflowMenuItemType;
 
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf
 {

@@ -4,6 +4,7 @@ using ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution;
 using ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Text;
 using ReactiveUI;
 using Splat;
+using ChanceComponentViewModel = ZenmeTix.Volumetrics.Wpf.Views.Chance.ChanceComponentViewModel;
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf
 {
     /// <summary>

@@ -150,7 +150,7 @@ namespace ZenmeTix.Volumetrics.Modernizer
             else if (filePath.EndsWith(".zip"))
                 data.Type = FileType.ResultsFile;
             else
-                data.Type = FileType.ConfigFile;
+                data.Type = FileType.CustomConfig;
 
             // Get File Metadata Version
             if (data.Type == FileType.ProspectFile)
@@ -168,7 +168,7 @@ namespace ZenmeTix.Volumetrics.Modernizer
             if (data.Type == FileType.ResultsFile)
                 data.Name = GetProspectNameFromResultsFile(filePath);
 
-            data.Status = Helpers.ShouldUpdate(filePath, data.Type) ? UpdateStatus.NotProcessed : UpdateStatus.UpToDate;
+            data.Status = Helpers.ShouldUpdate(filePath, data.Type) ? UpdateStatus.Outdated : UpdateStatus.Current;
 
             // Parses the file as JSON text, so a zipped results file fails here; the copy is only
             // for visual comparison.
@@ -206,7 +206,7 @@ namespace ZenmeTix.Volumetrics.Modernizer
             var result = ITrialDataStorageExt.TryLoadFromDisk<ZenmeTix.Volumetrics.Models.Prospect>(
                 resultsFilePath, 
                 ModernizerApp.Current.Serializer.MCSerializerSettings(),
-                collapse: false
+                InstanceOnly: false
                 );
 
             // Nothing is written when loading fails; the caller gets false and any old extract
@@ -231,7 +231,7 @@ namespace ZenmeTix.Volumetrics.Modernizer
                 var originalResult = ITrialDataStorageExt.TryLoadFromDisk<ZenmeTix.Volumetrics.Models.Prospect>(
                     resultsFilePath,
                     ModernizerApp.Current.Serializer.MCSerializerSettings(),
-                    collapse: false
+                    InstanceOnly: false
                     );
 
                 // The edited extract is read with the app serializer so its converters match those
@@ -240,7 +240,7 @@ namespace ZenmeTix.Volumetrics.Modernizer
 
                 // The archive's own data storage is reused so the rewritten results file keeps its
                 // original storage form around the new prospect.
-                originalResult.dataStorage.DumpToDisk(prosFromExtract, resultsFilePath, ModernizerApp.Current.Serializer, ITrialDataStorageExt.JsonDumpFormat.Wrapped);
+                originalResult.dataStorage.DumpToDisk(prosFromExtract, resultsFilePath, ModernizerApp.Current.Serializer, ITrialDataStorageExt.JsonDumpFormat.AsZip);
                 return true;
             }
             catch (Exception ex)

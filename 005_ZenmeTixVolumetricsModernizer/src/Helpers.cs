@@ -26,7 +26,7 @@ namespace ZenmeTix.Volumetrics.Modernizer
 
             // A file needs updating when its version is below any registered modernizer version,
             // so one older entry is enough to return true.
-            if (type == FileType.ConfigFile)
+            if (type == FileType.CustomConfig)
             {
                 var version = Files.GetVersionFromFile_Config(path);
                 foreach (var modernizer in Registrations_ConfigModernizer.ConfigModernizers)

@@ -19,7 +19,7 @@ namespace ZenmeTix.Volumetrics.Modernizer
             {
 // Update is looked up by name, so renaming it gives null here without a build error. GetFileData
 // takes the last entry as the target version, so keep the list in ascending order.
-new (new SemanticVersion(1,3,20220803), typeof(Modernizers_RoseRA.u1_3_20220803).GetMethod("Update")),
+new (new SemanticVersion(1,3,20220803), typeof(Modernizers_CyleDex.u1_3_20220803).GetMethod("Update")),
 new (new SemanticVersion(1,3,20220913), typeof(Modernizers_RoseRA.u1_3_20220913).GetMethod("Update")),
 new (new SemanticVersion(1,3,20221008), typeof(Modernizers_RoseRA.u1_3_20221008).GetMethod("Update")),
 new (new SemanticVersion(1,3,20221123), typeof(Modernizers_RoseRA.u1_3_20221123).GetMethod("Update")),

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Windows;
+using Splat;
 
 namespace ZenmeTix.Volumetrics.Modernizer.Wpf
 {

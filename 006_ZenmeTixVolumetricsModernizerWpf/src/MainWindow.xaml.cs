@@ -92,7 +92,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                     // NeedsUpdate.
                     if (File.Exists(App.CurrentApp.ModernizerApp.CustomConfigFilePath))
                     {
-                        if (Helpers.ShouldUpdate(App.CurrentApp.ModernizerApp.CustomConfigFilePath, FileType.Config))
+                        if (Helpers.ShouldUpdate(App.CurrentApp.ModernizerApp.CustomConfigFilePath, FileType.CustomConfig))
                         {
                             App.CurrentApp.ModernizerApp.Files.Add(new FileData
                             {
@@ -100,8 +100,8 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                                 OldVersion = Files.GetVersionFromFile_Config(App.CurrentApp.ModernizerApp.CustomConfigFilePath).ToString(),
                                 NewVersion = App.CurrentApp.Version,
                                 Path = new FileInfo(App.CurrentApp.ModernizerApp.CustomConfigFilePath).FullName,
-                                Status = UpdateStatus.NeedsUpdate,
-                                Type = FileType.Config
+                                Status = UpdateStatus.Outdated,
+                                Type = FileType.CustomConfig
                             });
                         }
                     }
@@ -163,11 +163,11 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
             {
                 foreach (FileData file in App.CurrentApp.ModernizerApp.Files)
                 {
-                    if (file.Status != UpdateStatus.UpToDate)
+                    if (file.Status != UpdateStatus.Current)
                     {
                         // Only project and settings files get backups here; result archives are
                         // not copied.
-                        if (file.Type == FileType.Prospect || file.Type == FileType.Config)
+                        if (file.Type == FileType.ProspectFile || file.Type == FileType.CustomConfig)
                         {
                             string fileName = Path.GetFileName(file.Path);
                             // A file name without a period gives -1 here, and the Substring below
@@ -246,9 +246,9 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
 
             foreach (FileData file in App.CurrentApp.ModernizerApp.Files)
             {
-                if (file.Status == UpdateStatus.NeedsUpdate)
+                if (file.Status == UpdateStatus.Outdated)
                 {
-                    if (file.Type == FileType.Config)
+                    if (file.Type == FileType.CustomConfig)
                     {
                         // Every registered settings upgrade runs in the registry's enumeration
                         // order, each invoked with no arguments; the first failure shuts the
@@ -264,7 +264,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                         file.OldVersion = Files.GetVersionFromFile_Config(App.CurrentApp.ModernizerApp.CustomConfigFilePath).ToString();
                     }
 
-                    if (file.Type == FileType.Prospect)
+                    if (file.Type == FileType.ProspectFile)
                     {
                         // Returns false when the user declines the update, which ends the
                         // application.
@@ -309,7 +309,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                         }
                     }
 
-                    if (file.Type == FileType.Results)
+                    if (file.Type == FileType.ResultsFile)
                     {
                         if (file.Path.Contains(".zip"))
                         {
@@ -349,7 +349,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
 
                     // Also set for a results file that was skipped for not being a zip, so it is
                     // not offered again.
-                    file.Status = UpdateStatus.UpToDate;
+                    file.Status = UpdateStatus.Current;
                 }
             }
 

@@ -53,7 +53,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
                     // Zones is indexed by id and the null-conditional covers a missing zone; with
                     // a null name, Replace removes the id text from the label.
-                    string zoneName = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[zoneId]?.Name;
+                    string zoneName = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[zoneId]?.Name;
 
                     return dataPath
                         .Remove(0, DataPathHelper.Root.Length + 1)
@@ -61,14 +61,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                         .Replace(zoneId.ToString("B"), zoneName);
                 };
 
-                ZenmeTixApp.GetCurrent<App>().Prospects.ActiveChanged
+                ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.ActiveChanged
                     .Do(_ =>
                     {
                         // The previous runner view model is disposed before a new one is built for
                         // the newly active prospect, so the old one stops sampling.
                         this.SimulationRunner?.ViewModel?.Dispose();
 
-                        this.SimulationRunner.FixedVsRandomLabel.Text = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.DistributionSettings.RandomNumberSequenceOption == RandomNumberSequenceGenerationOptions.Fixed ? "Fixed Seed" : "Random Seed";
+                        this.SimulationRunner.FixedVsRandomLabel.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.DistributionSettings.RandomNumberSequenceOption == RandomNumberSequenceGenerationOptions.Fixed ? "Fixed Seed" : "Random Seed";
                     })
                     .Select(
                         prospect => new SimulationRunnerViewModel(
@@ -508,7 +508,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
         {
             // A new Random is created per call, so two calls made close together can pick the same
             // tip.
-            Random r = new Random();
+            System.Random r = new System.Random();
             var i = r.Next(0, TipMessages.Count);
             return TipMessages[i];
         }

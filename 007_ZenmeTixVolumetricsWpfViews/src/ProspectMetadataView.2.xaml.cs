@@ -31,7 +31,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 		{
 			InitializeComponent();
 			DateInput.WithCalendarMode(System.Windows.Controls.CalendarMode.Decade);
-			WhenActivated(disposables =>
+			this.WhenActivated(disposables =>
 			{
 				// Pushing the view model into DataContext lets plain XAML bindings inside the card
 				// resolve against it as well as the ReactiveUI bindings below.

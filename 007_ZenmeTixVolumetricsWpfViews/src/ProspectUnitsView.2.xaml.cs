@@ -14,7 +14,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
     {
       // Null activations are dropped, so Prospect keeps the last real prospect; it is null only
       // until the first one arrives.
-      ZenmeTixApp.GetCurrent<App>().Prospects.ActiveChanged.WhereNotNull().ToProperty(this, x => x.Prospect, out _Prospect);
+      ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.ActiveChanged.WhereNotNull().ToProperty(this, x => x.Prospect, out _Prospect);
 
       // Also fires when the active prospect switches, so the new prospect's zones receive its
       // units too.
@@ -33,7 +33,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
       });
 
       // Read once here; later config changes are not tracked.
-      AllowCO2Sequestration = ZenmeTixApp.GetCurrent<App>().Config.AllowCO2Sequestration;
+      AllowCO2Sequestration = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.AllowCO2Sequestration;
     }
 
     private bool _AllowCO2Sequestration = default;

@@ -5,6 +5,8 @@ using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Wpf;
 using ReactiveUI;
+using Volume = ZenmeTix.Volumetrics.Models.Volume;
+using Options = ZenmeTix.Volumetrics.Models.Options;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views
 {

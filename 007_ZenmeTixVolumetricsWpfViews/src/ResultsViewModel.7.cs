@@ -19,6 +19,7 @@ using System.Runtime.CompilerServices;
 using ZenmeTix.Volumetrics.Models.Results;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf;
+using Options = ZenmeTix.Volumetrics.Models.Options;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views
 {
@@ -106,7 +107,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
             Zoom = 1;
             // The gambler's ruin count is computed once, from the full trial count rather than the
             // filtered one, and the property has no setter.
-            NumberOfGamblersRuinTrials = ZenmeTixApp.GetCurrent<App>().Calculator.ChanceCalculator.GetAnalyticNumberOfGamblersRuin(UnfilteredTrialDataStorage.TrialCount);
+            NumberOfGamblersRuinTrials = ZenmeTixApp.GetCurrent<Volumetrics.App>().Calculator.ChanceCalculator.GetAnalyticNumberOfGamblersRuin(UnfilteredTrialDataStorage.TrialCount);
             SaveAppraData = ReactiveCommand.CreateFromObservable(saveAppraDataAsync);
             ExportEntityData = ReactiveCommand.CreateFromObservable(exportEntityDataAsync);
             DumpMonteCarlo = ReactiveCommand.CreateFromObservable(dumpMonteCarloAsync);

@@ -28,7 +28,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                     .BindTo(this, v => v.DataContext)
                     .DisposeWith(disposables);
 
-                ZenmeTixApp.GetCurrent<App>()
+                ZenmeTixApp.GetCurrent<Volumetrics.App>()
                     .Prospects
                     .ActiveChanged
                     .WhereNotNull()
@@ -39,7 +39,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                     })
                     .DisposeWith(disposables);
 
-                var activeProspect = ZenmeTixApp.GetCurrent<App>().Prospects.Active;
+                var activeProspect = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active;
 
                 // The default product list is copied so the shared default is not changed through
                 // this reference.
@@ -156,10 +156,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 // entries the ninth zone reuses the first color.
                 newZone.ColorHex = ZenmeTix.Wpf.Helpers.ColorHelpers.DefaultColors[this.ViewModel.Prospect.Data.Zones.Count % ZenmeTix.Wpf.Helpers.ColorHelpers.DefaultColors.Count];
                 newZone.Random = new ZoneRandom();
-                newZone.Random.RandomNumberSequenceOption = ZenmeTixApp.GetCurrent<App>().Config.RandomNumberSequenceOption;
+                newZone.Random.RandomNumberSequenceOption = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.RandomNumberSequenceOption;
                 // The geologic chance template is copied so that edits to this zone's checklist do
                 // not change the shared template in the application config.
-                newZone.Chances.GeologicChance = ZenmeTixApp.GetCurrent<App>().Config.LocalGeologicChanceTemplates["Universal"].Copy();
+                newZone.Chances.GeologicChance = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.LocalGeologicChanceTemplates["Universal"].Copy();
                 newZone.GasConversionFactor = this.ViewModel.Prospect.Config.ProspectUnits.DefaultGasConversionFactor;
                 return newZone;
             };
@@ -339,7 +339,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                     // all imported books.
                     if (((Zone) book).Chances.GeologicChance.Components.Count != numChances && numChances != 9999)
                     {
-                        ((Zone) book).Chances.GeologicChance = ZenmeTixApp.GetCurrent<App>()
+                        ((Zone) book).Chances.GeologicChance = ZenmeTixApp.GetCurrent<Volumetrics.App>()
                             .Config.SharedChanceTemplates["Universal"];
                         MessageBox.Show(
                             "Imported Chance Checklist is not the same as existing Zones. Replacing with Checklist defined in Config.",

@@ -53,7 +53,7 @@ namespace ZenmeTix.Wpf
 		/// This is an ugly hack to work around an issue with material-design-in-xaml's SmartHint's hint being right-aligned in
 		/// WPF. See https://github.com/MaterialDesignInXAML/MaterialDesignInXamlToolkit/issues/551.
 		/// </summary>
-		public static void ForceAlignAllTextBoxFloatingHints(DependencyObject dependencyObject, HorizontalAlignment alignment)
+		public static void ForceAlignAllTextBoxFloatingHints(this DependencyObject dependencyObject, HorizontalAlignment alignment)
 		{
 			// Only hints already in the visual tree are changed, so call this after the template
 			// has been applied; textboxes created later keep their default alignment.

@@ -52,6 +52,7 @@ namespace ZenmeTix.TinyIoC
             public object Instance;
             public object Singleton;
             public bool IsMultiInstance;
+            public Func<TinyIoCContainer, object> Factory;
         }
 
         private readonly Dictionary<(Type, string), Registration> _registrations = new Dictionary<(Type, string), Registration>();
@@ -76,6 +77,16 @@ namespace ZenmeTix.TinyIoC
         {
             if (instance == null) throw new ArgumentNullException(nameof(instance));
             return add(typeof(RegisterType), null, new Registration { ImplementationType = instance.GetType(), Instance = instance });
+        }
+
+        /// <summary>
+        /// The factory is called on every resolve (the second argument holds no named parameters).
+        /// </summary>
+        public RegisterOptions Register<RegisterType>(Func<TinyIoCContainer, IDictionary<string, object>, RegisterType> factory)
+            where RegisterType : class
+        {
+            if (factory == null) throw new ArgumentNullException(nameof(factory));
+            return add(typeof(RegisterType), null, new Registration { ImplementationType = typeof(RegisterType), Factory = c => factory(c, new Dictionary<string, object>()) });
         }
 
         public RegisterOptions Register(Type registerType, string name = null)
@@ -145,6 +156,9 @@ namespace ZenmeTix.TinyIoC
 
             if (registration.Instance != null)
                 return registration.Instance;
+
+            if (registration.Factory != null)
+                return registration.Factory(this);
 
             if (registration.IsMultiInstance)
                 return construct(registration.ImplementationType);

@@ -24,7 +24,7 @@ namespace ZenmeTix.Json
         /// The settings the serializer works with, with or without its converters; null for a
         /// null serializer.
         /// </summary>
-        public static JsonSerializerSettings Settings(this JsonSerializer serializer, ShouldKeepConverters keepConverters)
+        public static JsonSerializerSettings Settings(this JsonSerializer serializer, ShouldKeepConverters keepConverters = ShouldKeepConverters.Yes)
         {
             if (serializer == null)
                 return null;

@@ -62,7 +62,7 @@ namespace ZenmeTix.Utility
             return helper;
         }
 
-        public static ValidationHelper<double> Initialize(double value)
+        public static ValidationHelper<double> Initialize(this double value)
         {
             return new ValidationHelper<double>(value);
         }

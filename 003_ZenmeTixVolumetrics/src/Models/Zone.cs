@@ -138,7 +138,7 @@ namespace ZenmeTix.Volumetrics.Models
       {
         return Volume.AreaXNetPayRockVolume.OilProportionPercentSample;
       }
-      else if (Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.BulkVolume ||
+      else if (Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth ||
                 Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopAndBaseDepth ||
                 Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDGRV)
       {
@@ -354,7 +354,7 @@ namespace ZenmeTix.Volumetrics.Models
         PropertyStatuses.Add(Helpers.NameOf<ZoneResult>.Full(x => x.Resources.NetGasRockVolume), PropertyStatus.used);
         PropertyStatuses.Add(Helpers.NameOf<ZoneResult>.Full(x => x.OilProportion), PropertyStatus.input);
 
-        // Under Calculated, productive area is derived from closed area and fill. Under MaxArea,
+        // Under Calculated, productive area is derived from closed area and fill. Under Direct,
         // productive area is entered directly. With pay-zone counts, the per-zone array members
         // are used instead of the single values.
         if (this.Volume.AreaXNetPayRockVolume.AreaMethod == AreaMethods.Calculated)
@@ -373,7 +373,7 @@ namespace ZenmeTix.Volumetrics.Models
           }
         }
 
-        if (this.Volume.AreaXNetPayRockVolume.AreaMethod == AreaMethods.MaxArea)
+        if (this.Volume.AreaXNetPayRockVolume.AreaMethod == AreaMethods.Direct)
         {
           if (isUseNumOfPayZones)
           {
@@ -555,9 +555,9 @@ namespace ZenmeTix.Volumetrics.Models
         else
         {
           // Productive area is an input only when the water-contact option is the enum's default
-          // value. Gross interval is an input only for BulkVolume.
+          // value. Gross interval is an input only for AvDTopDepth.
           PropertyStatuses.Add(Helpers.NameOf<ZoneResult>.Full(x => x.ProductiveArea), (Volume.AvDRockVolume.Options.WaterContactSample == default(AvDOptionsTypes.WaterContactSample) ? PropertyStatus.input : PropertyStatus.used));
-          PropertyStatuses.Add(Helpers.NameOf<ZoneResult>.Full(x => x.GrossInterval), (Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.BulkVolume ? PropertyStatus.input : PropertyStatus.used));
+          PropertyStatuses.Add(Helpers.NameOf<ZoneResult>.Full(x => x.GrossInterval), (Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth ? PropertyStatus.input : PropertyStatus.used));
           PropertyStatuses.Add(Helpers.NameOf<ZoneResult>.Full(x => x.NetToGross), PropertyStatus.input);
           PropertyStatuses.Add(Helpers.NameOf<ZoneResult>.Full(x => x.ColumnHeight), (this.Volume.AvDRockVolume.Options.WaterContactSample == AvDOptionsTypes.WaterContactSample.ColumnHeight ? PropertyStatus.input : PropertyStatus.used));
           PropertyStatuses.Add(Helpers.NameOf<ZoneResult>.Full(x => x.PercentFill), (this.Volume.AvDRockVolume.Options.WaterContactSample == AvDOptionsTypes.WaterContactSample.PercentFill ? PropertyStatus.input : PropertyStatus.used));

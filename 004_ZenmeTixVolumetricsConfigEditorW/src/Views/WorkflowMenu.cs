@@ -11,6 +11,7 @@ using ZenmeTix.Helpers;
 using ZenmeTix.Extensions;
 using ZenmeTix.Utility;
 using ZenmeTix.Wpf;
+using WorkflowMenuItemType = ZenmeTix.Volumetrics.Wpf.Views.WorkflowMenuItemType;
 
 
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views {

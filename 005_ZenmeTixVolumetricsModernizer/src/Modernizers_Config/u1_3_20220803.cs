@@ -6,7 +6,6 @@ using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ZenmeTix.Volumetrics.Models;
-using ZenmeTix.Volumetrics.Models.Chance;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models.Options;
 

@@ -122,11 +122,11 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                             var baseDist = param["BaseDistribution"];
                             // Read before BaseDistribution is removed two lines below. After that
                             // removal these values can no longer be reached.
-                            var max = System.LSiConvert.ToDouble(baseDist["Maximum"]);
-                            var min = System.LSiConvert.ToDouble(baseDist["Minimum"]);
+                            var max = ZenmeTixConvert.ToDouble(baseDist["Maximum"]);
+                            var min = ZenmeTixConvert.ToDouble(baseDist["Minimum"]);
                             param["Maximum"] = max;
                             param["Minimum"] = min;
-                            param["$type"] = "LSi.MonteCarlo.Distributions.UniformParameters+WithMinMax, LSi.MonteCarlo";
+                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.UniformParameters+WithMinMax, ZenmeTix.MonteCarlo";
                             param["BaseDistribution"].Parent.Remove();
 
                             // Geometric correction factor mappings are rebuilt as a spiking
@@ -155,7 +155,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                         }
                         else
                         {
-                            param["$type"] = "LSi.MonteCarlo.Distributions.UniformParameters+WithMinMax, LSi.MonteCarlo";
+                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.UniformParameters+WithMinMax, ZenmeTix.MonteCarlo";
                         }
                     }
                     else if (type.Contains("BetaPertParameters"))
@@ -163,11 +163,11 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                         if (type.Contains("SpikingDistributionParameters"))
                         {
                             var baseDist = param["BaseDistribution"];
-                            var max = System.LSiConvert.ToDouble(baseDist["Maximum"]);
-                            var min = System.LSiConvert.ToDouble(baseDist["Minimum"]);
+                            var max = ZenmeTixConvert.ToDouble(baseDist["Maximum"]);
+                            var min = ZenmeTixConvert.ToDouble(baseDist["Minimum"]);
                             param["Maximum"] = max;
                             param["Minimum"] = min;
-                            param["$type"] = "LSi.MonteCarlo.Distributions.BetaPertParameters, LSi.MonteCarlo";
+                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.BetaPertParameters, ZenmeTix.MonteCarlo";
                             param["BaseDistribution"].Parent.Remove();
                         }
                     }
@@ -176,11 +176,11 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                         if (type.Contains("SpikingDistributionParameters"))
                         {
                             var baseDist = param["BaseDistribution"];
-                            var max = System.LSiConvert.ToDouble(baseDist["Maximum"]);
-                            var min = System.LSiConvert.ToDouble(baseDist["Minimum"]);
+                            var max = ZenmeTixConvert.ToDouble(baseDist["Maximum"]);
+                            var min = ZenmeTixConvert.ToDouble(baseDist["Minimum"]);
                             param["Maximum"] = max;
                             param["Minimum"] = min;
-                            param["$type"] = "LSi.MonteCarlo.Distributions.UniformParameters, LSi.MonteCarlo";
+                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.UniformParameters, ZenmeTix.MonteCarlo";
                             param["BaseDistribution"].Parent.Remove();
                         }
                     }
@@ -259,7 +259,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
         /// </summary>
         private static ICorrelation copyAndExpand(ICorrelation source, int finalOrder)
         {
-            Helpers.Ensure.ArgumentNotNull(source, nameof(source));
+            ZenmeTix.Helpers.Ensure.ArgumentNotNull(source, nameof(source));
             // finalOrder equal to the current row count is allowed and still resets the matrix to
             // identity. Only a smaller order throws.
             if (finalOrder < source.CorrelationMatrix.RowCount)
@@ -561,15 +561,15 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                     pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.Clear();
                     // Primary code 0 maps to oil, 1 to gas and 2 to both. Any other value leaves
                     // the list empty apart from the secondary products.
-                    if (System.LSiConvert.ToDouble(primary) == 0)
+                    if (ZenmeTixConvert.ToDouble(primary) == 0)
                     {
                         pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.PrimaryOil);
                     }
-                    else if (System.LSiConvert.ToDouble(primary) == 1)
+                    else if (ZenmeTixConvert.ToDouble(primary) == 1)
                     {
                         pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.PrimaryGas);
                     }
-                    else if (System.LSiConvert.ToDouble(primary) == 2)
+                    else if (ZenmeTixConvert.ToDouble(primary) == 2)
                     {
                         pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.PrimaryOil);
                         pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.PrimaryGas);

@@ -80,7 +80,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
         /// </summary>
         private void SetUnits()
         {
-            var app = ZenmeTixApp.GetCurrent<App>();
+            var app = ZenmeTixApp.GetCurrent<Volumetrics.App>();
             var prospect = app.Prospects.Active;
             EUR_P99_Units.Text = " (" + (prospect as IMonteCarloPortfolio<IProspectData, IProspectResult, IProspectConfig, IZone, IZoneResult>).Config.ProspectUnits.EquivalentUnitStringAbrv + ")";
             Area_P90_Units.Text = " (" + (prospect as IMonteCarloPortfolio<IProspectData, IProspectResult, IProspectConfig, IZone, IZoneResult>).Config.ProspectUnits.AreaUnitsString + ")";
@@ -93,9 +93,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
             var model_same = true;
             // A null active prospect makes the comparison false, so nothing is checked or rebuilt
             // unless the active prospect has zones and the primary config file exists.
-            if (ZenmeTixApp.GetCurrent<App>().Prospects.Active?.Data.Zones.Count > 0 && File.Exists(System.Configuration.ConfigurationManager.AppSettings["PrimaryConfigFile"]))
+            if (ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Data.Zones.Count > 0 && File.Exists(System.Configuration.ConfigurationManager.AppSettings["PrimaryConfigFile"]))
             {
-                var aggChance = ZenmeTixApp.GetCurrent<App>().Config.LocalGeologicChanceTemplates["Universal"];
+                var aggChance = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.LocalGeologicChanceTemplates["Universal"];
                 // Only counts are compared, at two levels; names, descriptions and chance values
                 // are not, so a zone that differs only in those keeps its own structure.
                 if (this.Zone.Chances.GeologicChance.Components.Count != aggChance.Components.Count)

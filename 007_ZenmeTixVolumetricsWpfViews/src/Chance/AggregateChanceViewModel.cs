@@ -73,10 +73,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 
 			// The template comparison runs only with an active prospect that has at least one zone
 			// and an existing primary config file; otherwise the model is treated as current.
-			if (ZenmeTixApp.GetCurrent<App>().Prospects.Active != null && ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones.Count > 0
+			if (ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active != null && ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones.Count > 0
 				&& File.Exists(ConfigurationManager.AppSettings["PrimaryConfigFile"]))
 			{
-				var comparison = ZenmeTixApp.GetCurrent<App>().Config.LocalGeologicChanceTemplates["Universal"];
+				var comparison = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.LocalGeologicChanceTemplates["Universal"];
 				// A count mismatch here stops the loop below from indexing past the end of the
 				// template's component list.
 				if (value.Components.Count != comparison.Components.Count) { isCurrent = false; }
@@ -131,10 +131,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 		public void CheckForNewModel()
 		{
 			bool isCurrent = true;
-			if (ZenmeTixApp.GetCurrent<App>().Prospects.Active != null && ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones.Count > 0
+			if (ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active != null && ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones.Count > 0
 				&& File.Exists(ConfigurationManager.AppSettings["PrimaryConfigFile"]))
 			{
-				var comparison = ZenmeTixApp.GetCurrent<App>().Config.LocalGeologicChanceTemplates["Universal"];
+				var comparison = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.LocalGeologicChanceTemplates["Universal"];
 				if (this.ChanceModel.Components.Count != comparison.Components.Count) { isCurrent = false; }
 
 				for (int i = 0; isCurrent && i < this.ChanceModel.Components.Count; i++)
@@ -181,7 +181,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 
 			AddComponent = ReactiveCommand.Create(() => Unit.Default);
 
-			ZenmeTixApp.GetCurrent<App>().Simulator
+			ZenmeTixApp.GetCurrent<Volumetrics.App>().Simulator
 					.Changed(sim => sim.Storage)
 					.Do((store) =>
 					{
@@ -190,8 +190,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 					.Subscribe();
 			// Set directly as well as through the Changed subscription, so the storage is known
 			// before the first change fires.
-			this.MonteCarloStorage = ZenmeTixApp.GetCurrent<App>().Simulator.Storage;
-			this.Simulator = ZenmeTixApp.GetCurrent<App>().Simulator;
+			this.MonteCarloStorage = ZenmeTixApp.GetCurrent<Volumetrics.App>().Simulator.Storage;
+			this.Simulator = ZenmeTixApp.GetCurrent<Volumetrics.App>().Simulator;
 
 			this.WhenAnyValue(x => x.Simulator.Engine)
 				.Where(x => x != null)

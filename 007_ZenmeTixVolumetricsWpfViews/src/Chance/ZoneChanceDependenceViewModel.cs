@@ -20,7 +20,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
         {
             // Null active prospects are filtered out, so Prospect keeps the last non-null prospect
             // instead of going back to null.
-            ZenmeTixApp.GetCurrent<App>().Prospects.ActiveChanged
+            ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.ActiveChanged
                 .WhereNotNull()
                 .ToProperty(this, x => x.Prospect, out _Prospect, scheduler: RxApp.MainThreadScheduler);
 
@@ -75,13 +75,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
             {
                 // A new view-model is created on every call, so any previous one for this type is
                 // replaced rather than reused.
-                ConditionalZoneViewModel = new VariableConditionalDependenceViewModel(ZenmeTixApp.GetCurrent<App>().Prospects.Active, ChanceDependence.VariableByLAS);
+                ConditionalZoneViewModel = new VariableConditionalDependenceViewModel(ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active, ChanceDependence.VariableByLAS);
                 SelectedDependenceViewModel = ConditionalZoneViewModel;
             }
 
             else if (SelDependentChance == ChanceDependence.VariableByProspect)
             {
-                ConditionalProspectViewModel = new VariableConditionalDependenceViewModel(ZenmeTixApp.GetCurrent<App>().Prospects.Active, ChanceDependence.VariableByProspect);
+                ConditionalProspectViewModel = new VariableConditionalDependenceViewModel(ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active, ChanceDependence.VariableByProspect);
                 SelectedDependenceViewModel = ConditionalProspectViewModel;
             }
             else // independence

@@ -184,7 +184,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Charts
                             foreach (var res in filteredResults[start].ZoneResults)
                             {
                                 if (!res.GeologicOutcome.IsSuccessful) { break; }
-                                string name = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[res.SourceUid].Name;
+                                string name = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[res.SourceUid].Name;
                                 item.NameAndTotalStrings.Add(name + ": " + res.Resources.HCEquivalentEUR.ToString("N1"));
                             }
 

@@ -104,7 +104,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
             else
             {
                 // Reads the running App's configuration, so a live App instance is required here.
-                DistributionMean = ZenmeTixApp.GetCurrent<App>().Config.DistributionSettings.DistributionMean;
+                DistributionMean = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean;
             }
 
             Description = model.Name + " (" + model.Unit + ")";

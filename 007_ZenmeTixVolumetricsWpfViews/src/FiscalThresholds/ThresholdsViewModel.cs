@@ -95,7 +95,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.FiscalThresholds
         {
             // WhereNotNull makes Prospect keep the last non-null active prospect. Updates land on
             // the UI thread.
-            ZenmeTixApp.GetCurrent<App>().Prospects.ActiveChanged
+            ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.ActiveChanged
                 .WhereNotNull()
                 .ToProperty(this, x => x.Prospect, out _Prospect, scheduler: RxApp.MainThreadScheduler);
 

@@ -32,7 +32,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
         {
             try
             {
-                TextInputLibraryModel zoneTextInputLibrary = GetCurrent<App>().Config.TextInputLibrary;
+                TextInputLibraryModel zoneTextInputLibrary = GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
                 tmpZone.Description = FileName;
                 DateTime tmpRunDate = new DateTime();
                 // A missing cell falls back to 0, which FromOADate maps to 30 Dec 1899. A
@@ -68,7 +68,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
         /// </summary>
         private void LoadStratLevelTextInputs(StratigraphicLevelModel tmpStratLevel)
         {
-            TextInputLibraryModel zoneTextInputLibrary = GetCurrent<App>().Config.TextInputLibrary;
+            TextInputLibraryModel zoneTextInputLibrary = GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
             SetTextItem(tmpStratLevel.TextInputs, "FormationName", MMRAWorkbook.Cell("Formation_name")?.Value, typeof(String));
 
             try
@@ -120,7 +120,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
         {
             try
             {
-                TextInputLibraryModel zoneTextInputLibrary = GetCurrent<App>().Config.TextInputLibrary;
+                TextInputLibraryModel zoneTextInputLibrary = GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
                 SetTextItem(tmpPS.TextInputs, "TrapType", MMRAWorkbook.Cell("Trap_Type_Selected")?.Value, typeof(String));
                 CheckList(zoneTextInputLibrary.PS_TrapType.Items, tmpPS.TextInputs.TrapType);
             }
@@ -133,7 +133,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
         /// </summary>
         private void LoadWellTextInputs(WellModel tmpWell)
         {
-            TextInputLibraryModel zoneTextInputLibrary = GetCurrent<App>().Config.TextInputLibrary;
+            TextInputLibraryModel zoneTextInputLibrary = GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
             // Name is set on the well object itself, not on its TextInputs.
             SetTextItem(tmpWell, "Name", MMRAWorkbook.Cell("Name_Well")?.Value, typeof(String));
             SetTextItem(tmpWell.TextInputs, "Operator", MMRAWorkbook.Cell("Operator")?.Value, typeof(String));

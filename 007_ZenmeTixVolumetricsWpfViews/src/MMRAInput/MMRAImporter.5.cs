@@ -5,6 +5,7 @@ using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
 using Serilog;
+using Volume = ZenmeTix.Volumetrics.Models.Volume;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 {

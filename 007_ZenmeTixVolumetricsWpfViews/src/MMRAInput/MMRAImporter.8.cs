@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using ZenmeTix.Volumetrics.Models;
 using Options = ZenmeTix.Volumetrics.Models.Options;
+using Volume = ZenmeTix.Volumetrics.Models.Volume;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 {

@@ -42,15 +42,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
         /// <summary>
         /// Fixed seed makes this generator repeat the same sequence on every run.
         /// </summary>
-        public Random RNG = new SystemRandomSource(24601);
+        public System.Random RNG = new SystemRandomSource(24601);
 
         public MMRAImporter()
         {
             Logger = new MMRAImportLogger();
-            Prospect.Config.DistributionSettings = ZenmeTixApp.GetCurrent<App>().Config.DistributionSettings;
-            if (ZenmeTixApp.GetCurrent<App>().Config.CustomProspectConfig != null)
+            Prospect.Config.DistributionSettings = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings;
+            if (ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.CustomProspectConfig != null)
             {
-                Prospect.Config.ProspectUnits.AllowedUnits = ZenmeTixApp.GetCurrent<App>().Config.CustomProspectConfig.ProspectUnits.AllowedUnits;
+                Prospect.Config.ProspectUnits.AllowedUnits = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.CustomProspectConfig.ProspectUnits.AllowedUnits;
             }
         }
 
@@ -94,9 +94,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             Logger.Write(StatusMessage = $"Opening File {FileName}" + Environment.NewLine);
             Prospect.Data.Metadata.Name = MMRAWorkbook.Properties.Keywords.Split(';')[0];
             Prospect.Config.DistributionSettings.IsViewTypeExpanded = true;
-            var AppConfig = ZenmeTixApp.GetCurrent<App>().Config;
+            var AppConfig = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config;
 
-            Prospect.Config.DistributionSettings.DistributionLimitOption = ZenmeTixApp.GetCurrent<App>().Config.DistributionSettings.DistributionLimitOption;
+            Prospect.Config.DistributionSettings.DistributionLimitOption = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionLimitOption;
 
             Logger.WriteHeader("Prospect Text Inputs");
             LoadProspectTextInputs();
@@ -239,7 +239,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
             // The seeds are drawn in a fixed order from one generator; reordering these
             // assignments changes every zone seed for the same file.
-            Random ZoneRNG = new Random(count);
+            System.Random ZoneRNG = new System.Random(count);
             Z.Random.ComplexTrapSeed = ZoneRNG.Next();
             Z.Random.LocalChanceSeed = ZoneRNG.Next();
             Z.Random.MonteCarloSimulatorSeed = ZoneRNG.Next();
@@ -248,8 +248,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             Z.Random.YieldSeed = ZoneRNG.Next();
             Z.Random.ZoneChanceSeed = ZoneRNG.Next();
 
-            Z.Random.RandomNumberSequenceOption = ZenmeTixApp.GetCurrent<App>().Config.RandomNumberSequenceOption;
-            Z.Chances.GeologicChance = ZenmeTixApp.GetCurrent<App>().Config.LocalGeologicChanceTemplates["Universal"].Copy();
+            Z.Random.RandomNumberSequenceOption = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.RandomNumberSequenceOption;
+            Z.Chances.GeologicChance = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.LocalGeologicChanceTemplates["Universal"].Copy();
 
 
             string ZoneName = MMRAWorkbook.Cell("Objective_Name").Value.ToString();

@@ -40,17 +40,17 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Pwell
 
                 // With no active prospect, only the DataContext binding above is set; the label,
                 // area input and statistics stay unbound.
-                if (ZenmeTixApp.GetCurrent<App>().Prospects.Active == null) return;
+                if (ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active == null) return;
 
                 // The label takes the form "Area (<units>):" from the active prospect's area units
                 // string.
-                var areaUnitsString = $"({ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.AreaUnitsString}):";
+                var areaUnitsString = $"({ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.AreaUnitsString}):";
 
                 this.AreaInputLabel.Text = $"Area {areaUnitsString}";
 
                 // Read once per activation and captured by the formatter below; a units change
                 // shows only after the view is activated again.
-                bool isKM2 = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.AreaUnits ==
+                bool isKM2 = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.AreaUnits ==
                     ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes.AreaUnits.km;
 
                 this.BindTextInput(ViewModel, vm => vm.Pwell.Area, v => v.PwellArea.Text)

@@ -1,5 +1,6 @@
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
+using ZenmeTix.Wpf;
 using ReactiveUI;
 using System;
 using System.Reactive.Linq;
@@ -54,7 +55,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Pwell
 
                 this.IsActive = this.Pwell.IsActive;
 
-                this.Zone = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[this.Pwell.ZoneGuid];
+                this.Zone = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[this.Pwell.ZoneGuid];
 
                 if (!this.Zone.IsActive)
                 {

@@ -22,7 +22,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Pwell
 
         public PwellMatrixViewModel()
         {
-            var app = ZenmeTixApp.GetCurrent<App>();
+            var app = ZenmeTixApp.GetCurrent<Volumetrics.App>();
             // Only non-null active prospects pass, so Prospect keeps the last one while none is
             // active and is null until the first arrives.
             _Prospect = app.Prospects

@@ -7,6 +7,7 @@ using ReactiveUI.Legacy;
 using System;
 using System.Linq;
 using System.Reactive.Disposables;
+using Volume = ZenmeTix.Volumetrics.Models.Volume;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Pwell
 {

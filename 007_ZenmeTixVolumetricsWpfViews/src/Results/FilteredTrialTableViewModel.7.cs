@@ -81,7 +81,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 // Binding path indexes ZoneResults by the zone Guid and reads the geologic
                 // Resources; it must stay in step with the zoneEurValue selector below, which
                 // reads the same value through code for sorting or export.
-                string zoneBindingValue = $"Data.{nameof(IHasZoneResultsCollection.ZoneResults)}[{zoneGuid}].{nameof(ZoneResult.Resources)}.{nameof(IResources.HCEquivalentEUR)}";
+                string zoneBindingValue = $"Data.{nameof(IHasZoneResultsCollection.ZoneResults)}[{zoneGuid}].{nameof(ZoneResult.Resources)}.{nameof(ResourceResults.HCEquivalentEUR)}";
 
                 // The lambda must capture the per-iteration zoneGuid local, never the loop
                 // variable's fields, so each column reads its own zone; the initial OutcomeBinary
@@ -175,7 +175,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 // Same indexed path as the geologic columns but through CommercialResources; here
                 // the root is written with nameof Data, which resolves to the same "Data" prefix
                 // as the literal used for geologic columns.
-                string zoneBindingValue = $"{nameof(TrialDataWithInfo<IProspectResult>.Data)}.{nameof(IHasZoneResultsCollection.ZoneResults)}[{zoneGuid}].{nameof(ZoneResult.CommercialResources)}.{nameof(IResources.HCEquivalentEUR)}";
+                string zoneBindingValue = $"{nameof(TrialDataWithInfo<IProspectResult>.Data)}.{nameof(IHasZoneResultsCollection.ZoneResults)}[{zoneGuid}].{nameof(ZoneResult.CommercialResources)}.{nameof(ResourceResults.HCEquivalentEUR)}";
 
                 // Captures the loop-local zoneGuid so each commercial column reads its own zone's
                 // value.

@@ -33,21 +33,21 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                     // Zones is looked up by key, so a Guid missing from the active prospect throws
                     // rather than returning a default; the label is recomputed from the active
                     // prospect on every read.
-                    return "Zone " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[this.Guid].Abbreviation;
+                    return "Zone " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[this.Guid].Abbreviation;
                 }
                 else if (this.Type == ResultsSelectionType.StratigraphicLevel)
                 {
                     // First throws when no level has this Guid, so an item must be rebuilt or
                     // dropped whenever the active prospect changes.
-                    return "SL " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.StratigraphicLevels.First(x => x.Guid == this.Guid).Number;
+                    return "SL " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.StratigraphicLevels.First(x => x.Guid == this.Guid).Number;
                 }
                 else if (this.Type == ResultsSelectionType.ProspectSegment)
                 {
-                    return "PS " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.ProspectSegments.First(x => x.Guid == this.Guid).Number;
+                    return "PS " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.ProspectSegments.First(x => x.Guid == this.Guid).Number;
                 }
                 else if (this.Type == ResultsSelectionType.Well)
                 {
-                    return "W " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Wells.First(x => x.Guid == this.Guid).Number;
+                    return "W " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Wells.First(x => x.Guid == this.Guid).Number;
                 }
                 else
                     return "";
@@ -69,19 +69,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 }
                 else if (this.Type == ResultsSelectionType.Zone)
                 {
-                    return ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[this.Guid].ColorHex;
+                    return ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[this.Guid].ColorHex;
                 }
                 else if (this.Type == ResultsSelectionType.StratigraphicLevel)
                 {
-                    return ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.StratigraphicLevels.First(x => x.Guid == this.Guid).ColorHex;
+                    return ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.StratigraphicLevels.First(x => x.Guid == this.Guid).ColorHex;
                 }
                 else if (this.Type == ResultsSelectionType.ProspectSegment)
                 {
-                    return ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.ProspectSegments.First(x => x.Guid == this.Guid).ColorHex;
+                    return ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.ProspectSegments.First(x => x.Guid == this.Guid).ColorHex;
                 }
                 else if (this.Type == ResultsSelectionType.Well)
                 {
-                    return ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Wells.First(x => x.Guid == this.Guid).ColorHex;
+                    return ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Wells.First(x => x.Guid == this.Guid).ColorHex;
                 }
                 else
                     return "";

@@ -101,7 +101,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume
         public void SetP99P10()
         {
             // Find the enabled distribution mapped to the parent property
-            var probMap = ZenmeTixApp.GetCurrent<App>().Prospects.Active?.Distributions;
+            var probMap = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Distributions;
             // The filter already requires IsEnabled, so the check below only adds a guard for a
             // null result or a failed cast.
             var distMap = probMap?.Where(x => x.Property == ParentProperty && x.IsEnabled).FirstOrDefault() as DistributionMapping;

@@ -25,7 +25,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
         public CCO2MassToVolumeConversionFactorViewModel()
         {
             // Null active prospects are filtered out, so Prospect keeps the last non-null one.
-            ZenmeTixApp.GetCurrent<App>()
+            ZenmeTixApp.GetCurrent<Volumetrics.App>()
             .Prospects
             .ActiveChanged
             .WhereNotNull()

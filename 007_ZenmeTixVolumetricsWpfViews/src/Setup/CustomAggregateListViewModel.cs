@@ -47,7 +47,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
 
             // Null prospects are filtered out, so Prospect keeps its last non-null value until
             // another prospect becomes active.
-            _Prospect = ZenmeTixApp.GetCurrent<App>().Prospects.ActiveChanged
+            _Prospect = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.ActiveChanged
                 .WhereNotNull()
                 .ToProperty(this, x => x.Prospect, default, false, null);
 

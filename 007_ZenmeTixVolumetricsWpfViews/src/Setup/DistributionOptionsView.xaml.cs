@@ -72,8 +72,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                     // When the application limits distributions by minimum-and-maximum or by
                     // maximum percentile, clips are forced off and cannot be changed here,
                     // whatever the prospect config says.
-                    if (ZenmeTixApp.GetCurrent<App>().Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.MinimumAndMaximum
-                        || ZenmeTixApp.GetCurrent<App>().Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.MaximumPercentile)
+                    if (ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.MinimumAndMaximum
+                        || ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.MaximumPercentile)
                     {
                         ShouldAllowClips.IsChecked = false;
                         ShouldAllowClips.IsEnabled = false;

@@ -16,7 +16,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
         {
             // Only non-null active prospects are taken, so Prospect keeps the last non-null value
             // and stays null until the first prospect becomes active.
-            _Prospect = ZenmeTixApp.GetCurrent<App>().Prospects.ActiveChanged.ObserveOn(RxApp.MainThreadScheduler).WhereNotNull().ToProperty(this, x => x.Prospect, out _Prospect, scheduler: RxApp.MainThreadScheduler);
+            _Prospect = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.ActiveChanged.ObserveOn(RxApp.MainThreadScheduler).WhereNotNull().ToProperty(this, x => x.Prospect, out _Prospect, scheduler: RxApp.MainThreadScheduler);
 
             // Copies the prospect's saved settings into this view model whenever the active
             // prospect changes. The property setters write them straight back to the prospect and
@@ -46,7 +46,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                         }
                     }
                     else {
-                        ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption = ZenmeTixApp.GetCurrent<App>().Config.DistributionSettings.DistributionLimitOption;
+                        ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionLimitOption;
                     }
                 });
 

@@ -47,12 +47,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                 {
                     // This assumes GroupGuid names an existing level in the active prospect.
                     // FirstOrDefault returning null throws on ZoneMembers.
-                    var zoneMemberships = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.StratigraphicLevels.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers;
+                    var zoneMemberships = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.StratigraphicLevels.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers;
                     if (IsSelected)
                     {
                         if (!zoneMemberships.Contains(Zone.Guid))
                         {
-                            ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.StratigraphicLevels.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers.Add(Zone.Guid);
+                            ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.StratigraphicLevels.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers.Add(Zone.Guid);
                             Zone.GroupMemberships.StratigraphicLevelGuid = GroupGuid;
                             ZoneGroupGuid = GroupGuid;
                         }
@@ -71,12 +71,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                 }
                 else if (GroupingType == ZoneGroupingType.ProspectSegment)
                 {
-                    var zoneMemberships = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.ProspectSegments.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers;
+                    var zoneMemberships = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.ProspectSegments.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers;
                     if (IsSelected)
                     {
                         if (!zoneMemberships.Contains(Zone.Guid))
                         {
-                            ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.ProspectSegments.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers.Add(Zone.Guid);
+                            ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.ProspectSegments.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers.Add(Zone.Guid);
                             Zone.GroupMemberships.ProspectSegmentGuid = GroupGuid;
                             ZoneGroupGuid = GroupGuid;
                         }
@@ -93,13 +93,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                 }
                 else if (GroupingType == ZoneGroupingType.Well)
                 {
-                    var pwell = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Wells.FirstOrDefault(x => x.Guid == GroupGuid);
-                    var zoneMemberships = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Wells.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers;
+                    var pwell = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Wells.FirstOrDefault(x => x.Guid == GroupGuid);
+                    var zoneMemberships = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Wells.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers;
                     if (IsSelected)
                     {
                         if (!zoneMemberships.Contains(Zone.Guid))
                         {
-                            ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Wells.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers.Add(Zone.Guid);
+                            ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Wells.FirstOrDefault(x => x.Guid == GroupGuid).ZoneMembers.Add(Zone.Guid);
                             if (!Zone.GroupMemberships.WellGuids.Contains(GroupGuid)) {
                                 Zone.GroupMemberships.WellGuids.Add(GroupGuid);
                             }

@@ -49,7 +49,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
 
         public YieldViewModel()
         {
-            var config = ZenmeTixApp.GetCurrent<App>().Prospects.Active?.Config;
+            var config = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Config;
 
            // Each time a non-null zone is assigned, this resets the zone's correlations and
            // rebuilds the child viewmodels for its product mix.

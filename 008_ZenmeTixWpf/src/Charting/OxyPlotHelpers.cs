@@ -140,13 +140,13 @@ namespace ZenmeTix.Wpf.Charting {
 			return oxyScatterSeries;
 		}
 
-		public static void SetupTracker(IChartSeries zenmetixSeries, OxyPlot.Wpf.Series oxySeries) {
+		public static void SetupTracker(this IChartSeries zenmetixSeries, OxyPlot.Wpf.Series oxySeries) {
 			oxySeries.TrackerFormatString = zenmetixSeries.TrackerFormatString;
 			if (oxySeries is DataPointSeries oxyDataSeries)
 				oxyDataSeries.CanTrackerInterpolatePoints = false;
 		}
 
-		public static void BindVisuals(IChartSeries zenmetixSeries, OxyPlot.Wpf.Series oxySeries) {
+		public static void BindVisuals(this IChartSeries zenmetixSeries, OxyPlot.Wpf.Series oxySeries) {
 			zenmetixSeries.WhenAnyValue(x => x.Title).BindTo(oxySeries, x => x.Title);
 			zenmetixSeries.Color.BindTo(oxySeries, x => x.Color);
 			// Bar series need their fill bound too, otherwise only the outline follows the series

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using OxyPlot;
 using OxyPlot.Wpf;
 using ReactiveUI;
+using static ZenmeTix.Extensions.ObservableExtensions;
 using static ZenmeTix.Extensions.INotifyPropertyChangedExtensions;
 using static ZenmeTix.Extensions.INCC;
 

@@ -43,8 +43,8 @@ namespace ZenmeTix.Wpf.Charting {
 		}
 
 		#region Model-Oxy Conversion
-		private ScatterSeries convertSeries(ProbitSeries zenmetixProbit) {
-			ScatterSeries newSeries = new ScatterSeries() {
+		private OxyPlot.Wpf.ScatterSeries convertSeries(ProbitSeries zenmetixProbit) {
+			OxyPlot.Wpf.ScatterSeries newSeries = new OxyPlot.Wpf.ScatterSeries() {
 				TrackerFormatString = zenmetixProbit.TrackerFormatString ?? "{0}\nP{4:N1} = {2:N1}",
 				MarkerType = zenmetixProbit.MarkerType,
 				MarkerSize = zenmetixProbit.MarkerSize,
@@ -116,8 +116,8 @@ namespace ZenmeTix.Wpf.Charting {
 
 		public ObservableCollectionExtended<ProbitSeries> ZenmeTixSeries { get; }
 
-		private readonly ReadOnlyObservableCollection<ScatterSeries> _OxySeries;
-		public ReadOnlyObservableCollection<ScatterSeries> OxySeries => _OxySeries;
+		private readonly ReadOnlyObservableCollection<OxyPlot.Wpf.ScatterSeries> _OxySeries;
+		public ReadOnlyObservableCollection<OxyPlot.Wpf.ScatterSeries> OxySeries => _OxySeries;
 		#endregion
 	}
 

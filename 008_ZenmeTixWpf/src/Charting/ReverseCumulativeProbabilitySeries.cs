@@ -50,7 +50,7 @@ namespace ZenmeTix.Wpf.Charting {
     string _Title = null;
     bool _IsEnabled = false;
     string _TrackerFormatString = null;
-    UnitOfMeasurement _UnitOfMeasurement = null;
+    UnitOfMeasurement _UnitOfMeasurement = default;
     MarkerType _MarkerType;
     double _MarkerSize;
 
@@ -277,8 +277,8 @@ namespace ZenmeTix.Wpf.Charting {
       // The quantile function is built once over the processed data and then evaluated for every
       // probability.
       Func<double, double> quantileFunc = Statistics.QuantileCustomFunc(processeddata, MathNet.Numerics.Statistics.QuantileDefinition.Default);
-      if (_mode == CumulativeProbabilityMode.Probability) {
-        // In Probability mode the X value is the quantile at 1 - p, so each point pairs a
+      if (_mode == CumulativeProbabilityMode.ReverseCumulative) {
+        // In ReverseCumulative mode the X value is the quantile at 1 - p, so each point pairs a
         // probability with the value exceeded with that probability. For example, p = 0.1 uses the
         // 90th percentile.
         points.AddRange(probabilities.Select(x => new DataPoint(quantileFunc.Invoke(1 - x), _probabilityTransform(x))));

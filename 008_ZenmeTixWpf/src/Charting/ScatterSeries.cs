@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using OxyPlot.Series;
 using ReactiveUI;
 using ReactiveUI.Legacy;
+using static MoreLinq.Extensions.ZipLongestExtension;
 
 namespace ZenmeTix.Wpf.Charting {
 	/// <summary>

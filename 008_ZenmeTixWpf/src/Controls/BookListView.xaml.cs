@@ -577,7 +577,7 @@ namespace ZenmeTix.Wpf.Controls
         }
 
         private IObservable<Unit> HandleConfirmImportBooks(
-            InteractionContext<Unit, IEnumerable<IBook>> context)
+            IInteractionContext<Unit, IEnumerable<IBook>> context)
         {
             // first get the path.
         	var importPath = ZenmeTixApp.GetLoadFilePath();

@@ -36,11 +36,11 @@ namespace ZenmeTix.Wpf.Controls
             
             // Concat with Never keeps the change stream from completing, so RefCount holds one
             // shared subscription to the collection for every pipeline below.
-            var sharedBooks = books.ToObservableChangeSet().Concat(Observable.Never<IChangeSet<T>>()).RefCount();
+            var sharedBooks = books.ToObservableChangeSet<IBookCollection<T>, T>().Concat(Observable.Never<IChangeSet<T>>()).RefCount();
 
             // Items are bound on the UI thread with a reset threshold of 25: a change set larger
             // than that refreshes the bound list in one reset instead of item by item.
-            sharedBooks.Transform(x => BookListItemViewModel.Create(x, books))
+            sharedBooks.Transform(x => (BookListItemViewModel)BookListItemViewModel.Create(x, books))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _ItemViewModels, 25)
                 .Subscribe();

@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ReactiveUI;
+using ValidationResult = ZenmeTix.Utility.ValidationResult;
 
 namespace ZenmeTix.Wpf.Controls
 {

@@ -56,9 +56,9 @@ namespace ZenmeTix.Wpf.Controls
                     this.ViewModel,
                     vm => vm.Rho,
                     view => view.RhoInput.Text,
-                    stringFormat: "0.00###",
-                    viewToVmConverter: NumericConverter.Instance,
-                    vmToViewConverter: NumericConverter.Instance,
+                    conversionHint: "0.00###",
+                    viewToVmConverterOverride: NumericConverter.Instance,
+                    vmToViewConverterOverride: NumericConverter.Instance,
                     validator: (x)
                         => ValidationHelper
                         .Initialize(x)
@@ -191,11 +191,11 @@ namespace ZenmeTix.Wpf.Controls
                 // Only successful solves are checked for adjustment; a failed solve is reported
                 // through ForceResult and CannotFindSolutionError instead.
                 this.WhenAnyObservable(x => x.ViewModel.StartEditing)
-                    .Where(x => x.Item1 == MonteCarlo.ForceCorrelationConsistencyResult.Success)
+                    .Where(x => x.Item1 != MonteCarlo.ForceCorrelationConsistencyResult.UnableToFindSolution)
                     .Subscribe(x => CheckIfMadeAdjustment(x.Item2))
                     .DisposeWith(disposables);
 
-                this.OneWayBind(this.ViewModel, vm => vm.ForceResult, view => view.CannotFindSolutionError.Visibility, x => x == MonteCarlo.ForceCorrelationConsistencyResult.FailedToReachSolution ? Visibility.Visible : Visibility.Collapsed)
+                this.OneWayBind(this.ViewModel, vm => vm.ForceResult, view => view.CannotFindSolutionError.Visibility, x => x == MonteCarlo.ForceCorrelationConsistencyResult.UnableToFindSolution ? Visibility.Visible : Visibility.Collapsed)
                     .DisposeWith(disposables);
             });
         }

@@ -63,9 +63,9 @@ public class CorrelatedPairViewModel : ReactiveObject, ICopiesByValue<Correlated
     // apart by that.
     Cancel = ReactiveCommand.CreateFromObservable<Unit, CorrelatedPairViewModel>(_ => Observable.Return<CorrelatedPairViewModel>(null));
 
-    // Commit is disabled once forcing consistency reports that the user canceled.
+    // Commit is disabled once forcing consistency finds no solution.
     var commitCanExec = (from fr in this.WhenAnyValue(it => it.ForceResult)
-                         select fr != ForceCorrelationConsistencyResult.UserCanceled);
+                         select fr != ForceCorrelationConsistencyResult.UnableToFindSolution);
 
     // The consistent copy is rebuilt from the current Rho rather than reusing WorkingCopy, so an
     // edit made after StartEditing is still applied. A declined confirmation changes nothing, but
@@ -175,10 +175,10 @@ public class CorrelatedPairViewModel : ReactiveObject, ICopiesByValue<Correlated
 
   /// <summary>
   /// Works on a copy so the shared correlation stays untouched until Commit copies the result back.
-  /// The result is AsIs unless the edited matrix fails the consistency check.
+  /// The result is NoAdjustments unless the edited matrix fails the consistency check.
   /// </summary>
   private (ForceCorrelationConsistencyResult, ICorrelation) buildConsistentCopy() {
-    var forceType = ForceCorrelationConsistencyResult.AsIs;
+    var forceType = ForceCorrelationConsistencyResult.NoAdjustments;
     var clone = CorrelationVm.Correlation.Copy();
 
     // Both mirrored cells are written so the matrix stays symmetric before the consistency check.

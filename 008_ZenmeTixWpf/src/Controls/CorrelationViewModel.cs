@@ -295,37 +295,37 @@ namespace ZenmeTix.Wpf.Controls
 					if (secondaryParameterInfo.DataPath == definition.Primary)
 					{
 						pair = new CorrelatedPairViewModel(
-							parent: this,
-							primaryBookInfo: info2,
-							primaryDataPath: secondaryParameterInfo.DataPath,
-							primaryIndex: j,
-							secondaryBookInfo: info1,
-							secondaryDataPath: primaryParameterInfo.DataPath,
-							secondaryIndex: i,
-							rho: !definition.IsReadOnly
+							correlationVm: this,
+							parameterInfo1: info2,
+							dataPath1: secondaryParameterInfo.DataPath,
+							index1: j,
+							parameterInfo2: info1,
+							dataPath2: primaryParameterInfo.DataPath,
+							index2: i,
+							initialRho: !definition.IsReadOnly
 								? Correlation.CorrelationMatrix[i, j]
 								: definition.DefaultRho,
-							minRho: definition.MinimumRho,
-							maxRho: definition.MaximumRho,
-							hasDefinition: definition == CorrelationDefinition.Undefined);
+							minimumRho: definition.MinimumRho,
+							maximumRho: definition.MaximumRho,
+							isUndefined: definition == CorrelationDefinition.Undefined);
 					}
 					else
 					{
 						// Used when you really don't know their order
 						pair = new CorrelatedPairViewModel(
-							parent: this,
-							primaryBookInfo: info1,
-							primaryDataPath: primaryParameterInfo.DataPath,
-							primaryIndex: i,
-							secondaryBookInfo: info2,
-							secondaryDataPath: secondaryParameterInfo.DataPath,
-							secondaryIndex: j,
-							rho: !definition.IsReadOnly
+							correlationVm: this,
+							parameterInfo1: info1,
+							dataPath1: primaryParameterInfo.DataPath,
+							index1: i,
+							parameterInfo2: info2,
+							dataPath2: secondaryParameterInfo.DataPath,
+							index2: j,
+							initialRho: !definition.IsReadOnly
 								? Correlation.CorrelationMatrix[i, j]
 								: definition.DefaultRho,
-							minRho: definition.MinimumRho,
-							maxRho: definition.MaximumRho,
-							hasDefinition: definition == CorrelationDefinition.Undefined);
+							minimumRho: definition.MinimumRho,
+							maximumRho: definition.MaximumRho,
+							isUndefined: definition == CorrelationDefinition.Undefined);
 					}
 					// Read-only definitions take their default rho instead of the matrix value,
 					// and the pair is flagged so it cannot be edited.

@@ -55,7 +55,7 @@ namespace ZenmeTix.Wpf.Controls
 				}))
 				.ToProperty(this, nameof(HistogramVM));
 			_ReverseCumulativeProbabilityVM = samples
-				.Select(x => new ReverseCumulativeProbabilityChartViewModel(x, UnitService.P10IsLargerValue ? CumulativeProbabilityMode.Normal : CumulativeProbabilityMode.Complement, conversionHint, converter))
+				.Select(x => new ReverseCumulativeProbabilityChartViewModel(x, UnitService.P10IsLargerValue ? CumulativeProbabilityMode.ReverseCumulative : CumulativeProbabilityMode.Cumulative, conversionHint, converter))
 				.ToProperty(this, nameof(ReverseCumulativeProbabilityVM));
 		}
 

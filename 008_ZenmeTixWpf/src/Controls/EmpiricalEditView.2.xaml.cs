@@ -106,13 +106,13 @@ namespace ZenmeTix.Wpf.Controls
 
                 probabilityTypeHelper.Register(
                         ProbabilityType_Probability_Selector,
-                        ProbabilityType.Probability);
+                        ProbabilityType.DiscreteProbability);
                 probabilityTypeHelper.Register(
                         ProbabilityType_Cumulative_Selector,
-                        ProbabilityType.Cumulative);
+                        ProbabilityType.CumulativeProbability);
                 probabilityTypeHelper.Register(
                         ProbabilityType_Weights_Selector,
-                        ProbabilityType.Weights);
+                        ProbabilityType.Weight);
 
                 probabilityTypeHelper
                     .Bind(
@@ -124,10 +124,10 @@ namespace ZenmeTix.Wpf.Controls
 
                 interpolationMethodHelper.Register(
                         ValueInterpolation_Continuous_Option,
-                        InterpolationMethod.Continuous);
+                        InterpolationMethod.Linear);
                 interpolationMethodHelper.Register(
                         ValueInterpolation_Discrete_Option,
-                        InterpolationMethod.Discrete);
+                        InterpolationMethod.Stepwise);
         
                 interpolationMethodHelper
                     .Bind(

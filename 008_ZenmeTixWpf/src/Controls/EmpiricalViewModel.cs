@@ -100,7 +100,7 @@ namespace ZenmeTix.Wpf.Controls
             // Paste can only run while both arrays on the parameters are null or empty. After a
             // commit that writes at least one row, paste stays disabled until the arrays are
             // emptied again.
-            PasteFromClipboard = ReactiveCommand.Create(pasteFromClipboard, isPasteCanExecute);
+            PasteFromClipboard = ReactiveCommand.Create(RxUiHelpers.NoOp, isPasteCanExecute);
 
 
             // Commit Changes

@@ -79,7 +79,7 @@ namespace ZenmeTix.Wpf.Controls
                 // always uses PercentileRatioConverter. It must be finite and at least 1; "N0"
                 // formats the bound shown in the message.
                 this.BindTextInput(ViewModel,
-                	vm => vm.BaseParameters.PercentileRatio, view => view.RatioInput.Text, propagateToSourceSignal, blockViewUpdatesSignal, null, PercentileRatioConverter.Instance, PercentileRatioConverter.Instance, x => ValidationHelper.Initialize(x).IsNotInfinity().IsGreaterThanOrEqualTo(1, format: "N0").Validate())
+                	vm => vm.BaseParameters.PercentileRatio, view => view.RatioInput.Text, propagateToSourceSignal, blockViewUpdatesSignal, null, PercentileRatioConverter.Instance, PercentileRatioConverter.Instance, x => ValidationHelper.Initialize(x).IsNotInfinity().IsGreaterThanOrEqualTo(1, limitFormat: "N0").Validate())
                 	.DisposeWith(disposables);
 
 

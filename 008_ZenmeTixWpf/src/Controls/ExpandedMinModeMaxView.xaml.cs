@@ -82,9 +82,9 @@ namespace ZenmeTix.Wpf.Controls
                     // The 99th percentile is shown under the minimum and the 1st under the
                     // maximum, so the left column holds the low-end figures and the right column
                     // the high-end ones.
-                    ViewModel
+                    this
                         .OneWayBind
-                        (
+                        (ViewModel,
                             vm => vm.DistributionViewModel.Statistics.P99,
                             view => view.P99Output.Text,
                             conversionHint,
@@ -92,9 +92,9 @@ namespace ZenmeTix.Wpf.Controls
                         )
                         .DisposeWith(disposables);
 
-                    ViewModel
+                    this
                         .OneWayBind
-                        (
+                        (ViewModel,
                             vm => vm.DistributionViewModel.Statistics.P90,
                             view => view.LowerValueOutput.Text,
                             conversionHint,
@@ -102,9 +102,9 @@ namespace ZenmeTix.Wpf.Controls
                         )
                         .DisposeWith(disposables);
 
-                    ViewModel
+                    this
                         .OneWayBind
-                        (
+                        (ViewModel,
                             vm => vm.DistributionViewModel.Statistics.Mean,
                             view => view.MeanOutput.Text,
                             conversionHint,
@@ -128,9 +128,9 @@ namespace ZenmeTix.Wpf.Controls
                     )
                     .DisposeWith(disposables);
 
-                    ViewModel
+                    this
                         .OneWayBind
-                        (
+                        (ViewModel,
                             vm => vm.DistributionViewModel.Statistics.P10,
                             view => view.HigherValueOutput.Text,
                             conversionHint,
@@ -138,9 +138,9 @@ namespace ZenmeTix.Wpf.Controls
                         )
                         .DisposeWith(disposables);
 
-                    ViewModel
+                    this
                         .OneWayBind
-                        (
+                        (ViewModel,
                             vm => vm.DistributionViewModel.Statistics.P01,
                             view => view.P01Output.Text,
                             conversionHint,
@@ -171,9 +171,9 @@ namespace ZenmeTix.Wpf.Controls
                     // The whole Statistics object is bound rather than one field, because the
                     // ratio text needs two percentiles; PercentileRatioConverter.Instance is
                     // passed as the view-model-to-view converter with no conversion hint.
-                    ViewModel
+                    this
                         .OneWayBind
-                        (
+                        (ViewModel,
                             vm => vm.DistributionViewModel.Statistics,
                             view => view.RatioOutput.Text,
                             null,

@@ -106,7 +106,7 @@ namespace ZenmeTix.Wpf.Controls
 
 
                 // Percentile Ratio
-                this.BindTextInput(this.ViewModel, vm => vm.BaseParameters.PercentileRatio, view => view.RatioInput.Text, propagateToSourceSignal, blockViewUpdatesSignal, null, PercentileRatioConverter.Instance, PercentileRatioConverter.Instance, new ZenmeTix.Utility.Validator<double>(x => ZenmeTix.Utility.ValidationHelper.Initialize(x).IsNotInfinity().IsGreaterThanOrEqualTo(1, formatter: "N0").Validate())).DisposeWith(disposables);
+                this.BindTextInput(this.ViewModel, vm => vm.BaseParameters.PercentileRatio, view => view.RatioInput.Text, propagateToSourceSignal, blockViewUpdatesSignal, null, PercentileRatioConverter.Instance, PercentileRatioConverter.Instance, new ZenmeTix.Utility.Validator<double>(x => ZenmeTix.Utility.ValidationHelper.Initialize(x).IsNotInfinity().IsGreaterThanOrEqualTo(1, limitFormat: "N0").Validate())).DisposeWith(disposables);
 
 
 

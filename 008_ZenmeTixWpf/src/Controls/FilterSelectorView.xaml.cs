@@ -119,16 +119,16 @@ namespace ZenmeTix.Wpf.Controls
 
 				// SET UP STATISTICS TO BE CALCULATED WHENEVER TRIALS DATA IS UPDATED
 				this.WhenAnyObservable(x => x.ViewModel.Viewer.Changed)
-					.Where(x => x.Action == TrialDataViewerAction.Update ||
-						x.Action == TrialDataViewerAction.Load ||
-						x.Action == TrialDataViewerAction.Clear).ToUnit()
+					.Where(x => x.Action == TrialDataViewerAction.Ranked ||
+						x.Action == TrialDataViewerAction.Initialized ||
+						x.Action == TrialDataViewerAction.PreFiltered).ToUnit()
 					.InvokeCommand(this, x => x.ViewModel.CalculateStatistics).DisposeWith(disposables);
 
 				// INITIALIZE THE BUTTON SELECTIONS
 				this.WhenAnyValue(x => x.ViewModel.ChangeFilter).Select(_ =>
 				{
 					// DEFAULT TO THE FIRST ENABLED SELECTION
-					if (this.WindowAroundPercentilesIsEnabled) return new WindowAroundPercentilesFilterViewModel();
+					if (this.WindowAroundPercentilesIsEnabled) return (ITrialDataFilterViewModel)new WindowAroundPercentilesFilterViewModel();
 					// This choice order must match the IsChecked order below, or the checked
 					// button and the active filter would disagree.
 					if (this.RangeOfPercentilesIsEnabled) return new RangeOfPercentilesFilterViewModel();

@@ -34,7 +34,7 @@ namespace ZenmeTix.Wpf.Controls
 
 			// FilterVm is null until ChangeFilter first runs; the view invokes it once on
 			// activation.
-			this.ChangeFilter.ToProperty(this, x => x.FilterVm, out _FilterVm, default, false);
+			this.ChangeFilter.ToProperty(this, x => x.FilterVm, out _FilterVm, initialValue: default, false);
 
 			this.CalculateStatistics = ReactiveCommand.CreateFromObservable((Unit _) => Observable.Defer(() =>
 			{

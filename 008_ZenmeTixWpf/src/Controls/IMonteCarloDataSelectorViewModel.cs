@@ -17,7 +17,7 @@ namespace ZenmeTix.Wpf.Controls
         /// <summary>
         /// Emits a property item with a flag telling whether data can currently be fetched for it.
         /// </summary>
-        IObservable<(IDynamicPropertySelectorItemViewModel DynamicPropertySelectorItemViewModel, bool CanGetData)> PropertyCanGetData { get; }
+        IObservable<(IDynamicPropertySelectorItemViewModel PropertyVm, bool CanGetData)> PropertyCanGetData { get; }
 
         IMonteCarloDataSelectorViewModel Copy();
         /// <summary>

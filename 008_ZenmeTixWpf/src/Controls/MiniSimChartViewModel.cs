@@ -28,7 +28,7 @@ namespace ZenmeTix.Wpf.Controls
 		{
 			get
 			{
-				if ( ChartType == MiniSimChartType.ProbitOutlook)
+				if ( ChartType == MiniSimChartType.Probit)
 				{
 					return $"📈 {_Title} Probit Chart";
 				}

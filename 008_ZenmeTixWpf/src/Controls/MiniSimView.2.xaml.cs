@@ -121,7 +121,7 @@ namespace ZenmeTix.Wpf.Controls
 
         private void runMiniSim()
         {
-            MiniSim.Run(trials: Trials, saveTrialResultsFromLastRun: false);
+            MiniSim.Run(trials: Trials);
             return;
         }
 

@@ -120,7 +120,7 @@ namespace ZenmeTix.Wpf.Controls
         public PortfolioAndBookSelectorViewModel               PortfolioAndBookSelectorVM { get; }
         public DynamicPropertySelectorViewModel                PropertySelectorVm         { get; }
         public ProductSelectorViewModel                        ProductSelectorVM          { get; }
-        public IObservable<(IDynamicPropertySelectorItemViewModel DynamicPropertySelectorItemViewModel, bool CanGetData)> PropertyCanGetData => _canGetData;
+        public IObservable<(IDynamicPropertySelectorItemViewModel PropertyVm, bool CanGetData)> PropertyCanGetData => _canGetData;
 
         public IMonteCarloDataSelectorViewModel Copy() => copy();
         /// <summary>

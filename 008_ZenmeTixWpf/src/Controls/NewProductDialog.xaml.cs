@@ -29,10 +29,10 @@ namespace ZenmeTix.Wpf.Controls
 
                 // Bind input controls to ViewModel
                 this.BindTextInput(
-                    viewModel: ViewModel,
+                    instance: ViewModel,
                     vmProperty: vm => vm.Name,
-                    ctrlProperty: v => v.NewProductName.Text,
-                    doValidation: new ZenmeTix.Utility.Validator<string>(x => productNameValidator(x, ViewModel.Products)))
+                    viewProperty: v => v.NewProductName.Text,
+                    validator: new ZenmeTix.Utility.Validator<string>(x => productNameValidator(x, ViewModel.Products)))
                     .DisposeWith(disposables);
 
                 // Maps each radio button to a category value so the group behaves as a single

@@ -79,7 +79,7 @@ namespace ZenmeTix.Wpf.Controls
 
             // Null results are filtered out, so WorkingCopy starts as null and only ever moves to
             // another note; Cancel and Commit results never reach it.
-            DoNoteLookupOrCreate.Where(x => x != null).ToProperty(this, x => x.WorkingCopy, out _WorkingCopy, null, false);
+            DoNoteLookupOrCreate.Where(x => x != null).ToProperty(this, x => x.WorkingCopy, out _WorkingCopy, initialValue: null, false);
             #endregion
 
             // Save stays disabled for blank text and after a successful save until the text

@@ -71,7 +71,7 @@ namespace ZenmeTix.Wpf.Controls
 
       // OAPH properties
       ChangeDistributionSelection
-        .ToProperty(this, nameof(SelectedDistributionInfo), out _SelectedDistributionInfo, AllowedDistributionInfos.FirstOrDefault(x => x.HasData));
+        .ToProperty(this, nameof(SelectedDistributionInfo), out _SelectedDistributionInfo, () => AllowedDistributionInfos.FirstOrDefault(x => x.HasData));
       
       // Skip(1) ignores the value present when the subscription starts, because the initial
       // selection is already seeded into SelectedDistributionInfo. Each later list auto-selects
@@ -106,7 +106,7 @@ namespace ZenmeTix.Wpf.Controls
 
       // Until the first validation completes, the result reads as failure.
       ValidateDistributionParameters
-        .ToProperty(this, nameof(ValidationResult), out _ValidationResult, ValidationResult.Failure);
+        .ToProperty(this, nameof(ValidationResult), out _ValidationResult, () => ValidationResult.Failure);
 
       // Switch drops the previous parameter view model's change stream when a new one appears, so
       // edits to stale parameters never trigger validation. StartWith validates the current
@@ -133,7 +133,7 @@ namespace ZenmeTix.Wpf.Controls
       this
         .WhenAnyValue(x => x.SelectedDistributionInfo.Mapping.IsEnabled)
         .Select(x => !x)
-        .ToProperty(this, nameof(IsDeterministic), out _IsDeterministic, initialValue: false, deferSubscription: false);
+        .ToProperty(this, nameof(IsDeterministic), out _IsDeterministic, getInitialValue: () => false, deferSubscription: false);
 
       SetCurrentToMean = ReactiveCommand.Create(() => CurrentValue = DistributionViewModel.Statistics.Mean);
       CopyError = RxUiHelpers.NoOpCommand;

@@ -89,13 +89,13 @@ namespace ZenmeTix.Wpf.Controls
             // QuantileCustomInplace reorders the array it is given.
             _LowerLimitValue = this.WhenAnyValue( x => x.ParentVm, x => x.LowerLimit, ( parent, lowerLimit ) => new { parent, lowerLimit } )
                 .Where( x => x.parent != null ).Select( x => ArrayStatistics.QuantileCustomInplace( x.parent.Viewer.FilteringPropertyValues.ToArray(),
-                1 - x.lowerLimit, QuantileDefinition.Excel ) ).ToProperty( this, nameof( LowerLimitValue ), out _LowerLimitValue, 0 );
+                1 - x.lowerLimit, QuantileDefinition.Excel ) ).ToProperty( this, nameof( LowerLimitValue ), out _LowerLimitValue, () => 0 );
 
             // Same mapping as the lower limit; nothing is emitted until a parent is set, so the
             // value stays 0 until then.
             _UpperLimitValue = this.WhenAnyValue( x => x.ParentVm, x => x.UpperLimit, ( parent, upperLimit ) => new { parent, upperLimit } )
                 .Where( x => x.parent != null ).Select( x => ArrayStatistics.QuantileCustomInplace( x.parent.Viewer.FilteringPropertyValues.ToArray(),
-                1 - x.upperLimit, QuantileDefinition.Excel ) ).ToProperty( this, nameof( UpperLimitValue ), out _UpperLimitValue, 0 );
+                1 - x.upperLimit, QuantileDefinition.Excel ) ).ToProperty( this, nameof( UpperLimitValue ), out _UpperLimitValue, () => 0 );
         }
         #endregion
     }

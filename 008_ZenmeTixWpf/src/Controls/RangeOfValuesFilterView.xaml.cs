@@ -127,10 +127,10 @@ namespace ZenmeTix.Wpf.Controls
             // The percentile shown is recomputed whenever the parent or the limit changes, and
             // only once a parent is set.
             _LowerLimitPValue = this.WhenAnyValue( x => x.ParentVm, x => x.LowerLimit, ( parent, lowerLimit ) => new { parent, lowerLimit } )
-                .Where( x => x.parent != null ).Select( x => findFirstTrialPercentageThatDoesNotExceedValue( x.lowerLimit ) ).ToProperty( this, nameof( LowerLimitPValue ), out _LowerLimitPValue, 0 );
+                .Where( x => x.parent != null ).Select( x => findFirstTrialPercentageThatDoesNotExceedValue( x.lowerLimit ) ).ToProperty( this, nameof( LowerLimitPValue ), out _LowerLimitPValue, () => 0 );
 
             _UpperLimitPValue = this.WhenAnyValue( x => x.ParentVm, x => x.UpperLimit, ( parent, upperLimit ) => new { parent, upperLimit } )
-                .Where( x => x.parent != null ).Select( x => findFirstTrialPercentageThatDoesNotExceedValue( x.upperLimit ) ).ToProperty( this, nameof( UpperLimitPValue ), out _UpperLimitPValue, 0 );
+                .Where( x => x.parent != null ).Select( x => findFirstTrialPercentageThatDoesNotExceedValue( x.upperLimit ) ).ToProperty( this, nameof( UpperLimitPValue ), out _UpperLimitPValue, () => 0 );
         }
 
         /// <summary>

@@ -7,6 +7,8 @@ using ZenmeTix.Extensions;
 using MathNet.Numerics.Statistics;
 using ReactiveUI;
 
+using static ZenmeTix.Extensions.ObservableExtensions;
+
 
 namespace ZenmeTix.Wpf.Controls
 {

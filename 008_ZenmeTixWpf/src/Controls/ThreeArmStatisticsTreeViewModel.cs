@@ -7,6 +7,7 @@ using System.Reactive.Linq;
 using MathNet.Numerics.Statistics;
 using ReactiveUI;
 using ReactiveUI.Legacy;
+using static ZenmeTix.Extensions.ObservableExtensions;
 
 namespace ZenmeTix.Wpf.Controls
 {

@@ -71,9 +71,9 @@ namespace ZenmeTix.Wpf.Controls {
                 this.ViewModel,
                 vm => vm.CustomPValue,
                 view => view.CustomPValueInput.Text,
-                conversionHint: Converters.PercentileConverter.Instance,
-                conversionDoneHint: Converters.PercentileConverter.Instance,
-                validateAll: x => ValidationHelper.Initialize(x)
+                vmToViewConverterOverride: Converters.PercentileConverter.Instance,
+                viewToVmConverterOverride: Converters.PercentileConverter.Instance,
+                validator: x => ValidationHelper.Initialize(x)
                     .IsGreaterThanOrEqualTo(0, null, "N0")
                     .IsLessThanOrEqualTo(1, null, "N0")
                     .Validate())
@@ -85,9 +85,9 @@ namespace ZenmeTix.Wpf.Controls {
                 this.ViewModel,
                 vm => vm.SecondCustomPValue,
                 view => view.SecondCustomPValueInput.Text,
-                conversionHint: Converters.PercentileConverter.Instance,
-                conversionDoneHint: Converters.PercentileConverter.Instance,
-                validateAll: x => ValidationHelper.Initialize(x)
+                vmToViewConverterOverride: Converters.PercentileConverter.Instance,
+                viewToVmConverterOverride: Converters.PercentileConverter.Instance,
+                validator: x => ValidationHelper.Initialize(x)
                     .IsGreaterThanOrEqualTo(0, null, "N0")
                     .IsLessThanOrEqualTo(1, null, "N0")
                     .Validate())
@@ -100,7 +100,7 @@ namespace ZenmeTix.Wpf.Controls {
                 this.ViewModel,
                 vm => vm.WindowHalfWidth,
                 view => view.WindowHalfWidthInput.Text,
-                validateAll: x => ValidationHelper.Initialize(x)
+                validator: x => ValidationHelper.Initialize(x)
                     .IsGreaterThanOrEqualTo(0, null, "N0")
                     .Validate())
             .DisposeWith(disposables);

@@ -141,7 +141,7 @@ namespace ZenmeTix.Wpf.Controls
                 )
                 .Select(x => previewFilter(x.customPValue, x.halfWidth))
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, nameof(PCustomPreview), out _PCustomPreview, (TrialInfo.Default, TrialInfo.Default));
+                .ToProperty(this, nameof(PCustomPreview), out _PCustomPreview, () => (TrialInfo.Default, TrialInfo.Default));
 
             windowHalfWidth.CombineLatest(
                     this.WhenAnyValue(x => x.SecondCustomPValue).Where(x => !double.IsNaN(x)),
@@ -149,7 +149,7 @@ namespace ZenmeTix.Wpf.Controls
                 )
                 .Select(x => previewFilter(x.customPValue, x.halfWidth))
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, nameof(PSecondCustomPreview), out _PSecondCustomPreview, (TrialInfo.Default, TrialInfo.Default));
+                .ToProperty(this, nameof(PSecondCustomPreview), out _PSecondCustomPreview, () => (TrialInfo.Default, TrialInfo.Default));
 
         }
 

@@ -4,7 +4,7 @@ namespace System.Diagnostics
     /// The number in each method name is the verbosity level passed to echoN, from 0 for Echo up to
     /// 4.
     /// </summary>
-    internal static class DebugHelper
+    public static class DebugHelper
     {
         public static void Echo(object x, string category = "") => echoN(0, x, category);
         public static void Echo1(object x, string category = "") => echoN(1, x, category);

@@ -20,13 +20,13 @@ namespace ZenmeTix.Volumetrics.Models.Options
     /// Field initializers set the defaults a new instance starts with; Copy assigns every property
     /// afterwards, so the copy does not keep these defaults.
     /// </summary>
-    private DistributionLimitOptions _DistributionLimitOption = DistributionLimitOptions.ProbabilityBounds;
+    private DistributionLimitOptions _DistributionLimitOption = DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01;
     private bool _AllowNumericalClipping = false;
     private DistributionMeanType _DistributionMean = DistributionMeanType.AverageBetweenP99_P01;
     private bool _IsViewTypeExpanded;
     private bool _CorrelationsAreEnabled = false;
     private RandomNumberSequenceGenerationOptions _RandomNumberSequenceOption;
-    private CurrentInputAutoUpdateOptions _CurrentInputAutoUpdateOption = CurrentInputAutoUpdateOptions.AutomaticallyUpdate;
+    private CurrentInputAutoUpdateOptions _CurrentInputAutoUpdateOption = CurrentInputAutoUpdateOptions.UpdateToMeanOnStatisticsChange;
     private bool _ShowStandardDeviation;
 
     /// <summary>

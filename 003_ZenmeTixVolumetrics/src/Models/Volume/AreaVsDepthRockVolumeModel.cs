@@ -2427,7 +2427,7 @@ namespace ZenmeTix.Volumetrics.Models.Volume
                 return;
 
             // The seed comes from the roll, so the resample is repeatable per simulation trial.
-            var rand = new Random((int)(OverlappingContactsRoll * 10000));
+            var rand = new System.Random((int)(OverlappingContactsRoll * 10000));
             var mapping = new DistributionMapping();
 
             if (GasOilContactParameters.GetDeepestBase().VirtualType == LognormalParameters.WithMeanPercentileRatio.Key ||

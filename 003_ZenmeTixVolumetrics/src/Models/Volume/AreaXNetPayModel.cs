@@ -1205,7 +1205,7 @@ namespace ZenmeTix.Volumetrics.Models.Volume
             }
             for (var i = 0; i < NumberOfPayZonesSample; i++)
             {
-                if (AreaMethod == AreaMethods.M2XX)
+                if (AreaMethod == AreaMethods.Direct)
                 {
                     ProductiveAreaArray[i] = ProductiveAreaSampleArray[i];
                     if(ComplexTrap.Option == RockVolumeOption.ComplexTrap1 || ComplexTrap.Option == RockVolumeOption.ComplexTrap2)

@@ -109,7 +109,7 @@ namespace ZenmeTix.Volumetrics.Models.Yield
       {
         switch (this.YieldUnit)
         {
-          case ProspectUnitsTypes.YieldUnits.MMcf__Btu_Acre:
+          case ProspectUnitsTypes.YieldUnits.BblMCF_AcreFeet:
             return 43.56;
           case ProspectUnitsTypes.YieldUnits.MetresCubed_Hectare:
             return 10.0;

@@ -123,7 +123,7 @@ namespace ZenmeTix.Volumetrics.Models.Yield
       {
         switch (this.YieldUnit)
         {
-          case ProspectUnitsTypes.YieldUnits.MMcf__Btu_Acre:
+          case ProspectUnitsTypes.YieldUnits.BblMCF_AcreFeet:
             return 7758.0;
           case ProspectUnitsTypes.YieldUnits.MetresCubed_Hectare:
             return 10000.0;

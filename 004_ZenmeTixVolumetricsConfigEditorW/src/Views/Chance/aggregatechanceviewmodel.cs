@@ -1,9 +1,13 @@
+using ZenmeTix.Volumetrics.Wpf;
+
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Chance
 {
 	using ZenmeTix;
 	using ZenmeTix.Extensions;
 	using ZenmeTix.Volumetrics.ConfigEditor.Wpf;
 	using ZenmeTix.Volumetrics.Models;
+	using ZenmeTix.Volumetrics.Wpf.Views;
+	using ZenmeTix.Volumetrics.Wpf.Views.Chance;
 	using ZenmeTix.Wpf;
 	using ReactiveUI;
 	using ReactiveUI.Legacy;

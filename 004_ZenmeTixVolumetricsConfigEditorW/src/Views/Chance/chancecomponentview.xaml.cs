@@ -3,6 +3,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Chance
 	using ZenmeTix.Helpers;
 	using ZenmeTix.Volumetrics.ConfigEditor.Wpf;
 	using ZenmeTix.Volumetrics.Models;
+	using ZenmeTix.Volumetrics.Wpf.Views.Chance;
 	using ReactiveUI;
 	using System.Windows;
 	using System.Windows.Controls;

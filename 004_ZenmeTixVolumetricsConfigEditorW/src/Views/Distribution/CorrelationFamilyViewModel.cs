@@ -1,12 +1,9 @@
 using System.Reactive.Linq;
 using ReactiveUI;
 using ZenmeTix.Volumetrics.Wpf;
-using ZenmeTix.Wpf.Property;
 using System.Reactive.Disposables;
-using ZenmeTix.Wpf.Attributes;
 using ZenmeTix.Utility;
 using System.Linq.Expressions;
-using ZenmeTix.Volumetrics.Distribution;
 
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution
 {

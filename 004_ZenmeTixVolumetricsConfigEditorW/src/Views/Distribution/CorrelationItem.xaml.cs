@@ -10,6 +10,7 @@ using ZenmeTix.Extensions;
 
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Converters;
+using ValidationResult = ZenmeTix.Utility.ValidationResult;
 
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution
 {
@@ -35,9 +36,10 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution
                 this.BindTextInput(
                     ViewModel, vm => vm.Correlation.DefaultRho,
                     v => v.Rvalue.Text,
-                    format: "0.##",
-                    numericConverter: NumericConverter.Instance,
-                    validate: (x) =>
+                    conversionHint: "0.##",
+                    vmToViewConverterOverride: NumericConverter.Instance,
+                    viewToVmConverterOverride: NumericConverter.Instance,
+                    validator: (x) =>
                     {
                         // The lower bound comes from the original correlation, while the
                         // upper-bound message always says 1, whatever MaximumRho holds.

@@ -17,6 +17,7 @@ using Newtonsoft.Json;
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ReactiveUI.Legacy;
+using Splat;
 
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution
 {

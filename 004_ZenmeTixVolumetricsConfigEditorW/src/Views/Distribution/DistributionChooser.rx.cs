@@ -8,7 +8,6 @@ using System.Windows.Controls.Primitives;
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Utility;
-using ZenmeTix.Volumetrics.Wpf.MonteCarloAssessment;
 using ReactiveUI;
 using ReactiveUI.Events;
 

@@ -13,6 +13,7 @@ using ZenmeTix.Extensions;
 
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Converters;
+using ZenmeTix.MonteCarlo;
 
 
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution
@@ -58,7 +59,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution
                 // Delete handlers use indexes into this list.
                 this.OneWayBind(ViewModel, vm => vm.SelectedParameter.Distributions, v => v.ChosenDistributions.ItemsSource).DisposeWith(disposables);
 
-                // Set after the bindings exist, so choosing the first entry, "(Default)", flows
+                // Set after the bindings exist, so choosing the first entry, "Rock Volume", flows
                 // through to SelectedRegion and loads its sub-regions.
                 Region.SelectedIndex = 0;
 

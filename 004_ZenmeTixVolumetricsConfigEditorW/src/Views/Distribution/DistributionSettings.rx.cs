@@ -7,7 +7,6 @@ using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Utility;
 using ZenmeTix.Volumetrics.Models.Options;
-using ZenmeTix.Volumetrics.Wpf.MonteCarloAssessment;
 using ReactiveUI;
 using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf;
@@ -48,29 +47,29 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution
                     x => ViewModel.Config.DistributionSettings.IsViewTypeExpanded = x);
 
                 var currentInputAutoUpdateOptions = new RadioButtonHelper<CurrentInputAutoUpdateOptions>();
-                currentInputAutoUpdateOptions.Register(UpdateCurrentOnMeanChangeOption, CurrentInputAutoUpdateOptions.OnMeanChange);
-                currentInputAutoUpdateOptions.Register(UpdateCurrentOnMeanChangeForNewDistributionsOption, CurrentInputAutoUpdateOptions.OnMeanChangeForNewDistributions);
-                currentInputAutoUpdateOptions.Register(DoNotUpdateCurrentInputOption, CurrentInputAutoUpdateOptions.Off);
+                currentInputAutoUpdateOptions.Register(UpdateCurrentOnMeanChangeOption, CurrentInputAutoUpdateOptions.UpdateToMeanOnStatisticsChange);
+                currentInputAutoUpdateOptions.Register(UpdateCurrentOnMeanChangeForNewDistributionsOption, CurrentInputAutoUpdateOptions.UpdateToMeanOnFirstStatisticsChange);
+                currentInputAutoUpdateOptions.Register(DoNotUpdateCurrentInputOption, CurrentInputAutoUpdateOptions.DoNotUpdateAutomatically);
                 currentInputAutoUpdateOptions.Bind(this.WhenAnyValue(x => x.ViewModel.Config.DistributionSettings.CurrentInputAutoUpdateOption),
                     x => ViewModel.Config.DistributionSettings.CurrentInputAutoUpdateOption = x);
 
                 var clippingStyle = new RadioButtonHelper<ClippingType>();
                  clippingStyle.Register(Spiking, ClippingType.Spiking);
-                clippingStyle.Register(Resampling, ClippingType.Resample);
+                clippingStyle.Register(Resampling, ClippingType.Resampling);
                 clippingStyle.Bind(this.WhenAnyValue(x => x.ViewModel.Config.DistributionSettings.ClippingType),
                         x => ViewModel.Config.DistributionSettings.ClippingType = x);
 
                 var ableToEditClippedDistributions = new RadioButtonHelper<DistributionLimitOptions>();
-                ableToEditClippedDistributions.Register(ReadWriteMinMaxAndLimitToP100andP00, DistributionLimitOptions.ReadWriteMinMaxLimitToP100andP00);
-                ableToEditClippedDistributions.Register(ReadWriteMinMaxAndLimitToP99andP01, DistributionLimitOptions.ReadWriteMinMaxLimitToP99andP01);
-                ableToEditClippedDistributions.Register(ReadOnlyMinMaxAndLimitToP100andP00, DistributionLimitOptions.ReadOnlyMinMaxLimitToP100andP00);
-                ableToEditClippedDistributions.Register(ReadOnlyMinMaxAndLimitToP99andP01, DistributionLimitOptions.ReadOnlyMinMaxLimitToP99andP01);
+                ableToEditClippedDistributions.Register(ReadWriteMinMaxAndLimitToP100andP00, DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00);
+                ableToEditClippedDistributions.Register(ReadWriteMinMaxAndLimitToP99andP01, DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01);
+                ableToEditClippedDistributions.Register(ReadOnlyMinMaxAndLimitToP100andP00, DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00);
+                ableToEditClippedDistributions.Register(ReadOnlyMinMaxAndLimitToP99andP01, DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01);
                 ableToEditClippedDistributions.Bind(this.WhenAnyValue(x => x.ViewModel.Config.DistributionSettings.DistributionLimitOption),
                     x => ViewModel.Config.DistributionSettings.DistributionLimitOption = x);
 
                 var distributionMean = new RadioButtonHelper<DistributionMeanType>();
-                distributionMean.Register(AverageOfAllTrials, DistributionMeanType.AverageOfAllTrials);
-                distributionMean.Register(AverageOfTrialsBetweenP99P01, DistributionMeanType.AverageOfTrialsBetweenP99P01);
+                distributionMean.Register(AverageOfAllTrials, DistributionMeanType.AverageOfAll);
+                distributionMean.Register(AverageOfTrialsBetweenP99P01, DistributionMeanType.AverageBetweenP99_P01);
                 distributionMean.Bind(this.WhenAnyValue(x=>x.ViewModel.Config.DistributionSettings.DistributionMean),
                     x=> ViewModel.Config.DistributionSettings.DistributionMean = x);
 
@@ -81,8 +80,8 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution
                     x => ViewModel.Config.DistributionSettings.CorrelationsAreEnabled = x);
 
                 var distributionSeed = new RadioButtonHelper<RandomNumberSequenceGenerationOptions>();
-                distributionSeed.Register(FixedSeed, RandomNumberSequenceGenerationOptions.FixedSeed);
-                distributionSeed.Register(RandomSeed, RandomNumberSequenceGenerationOptions.RandomSeed);
+                distributionSeed.Register(FixedSeed, RandomNumberSequenceGenerationOptions.UseFixedSequence);
+                distributionSeed.Register(RandomSeed, RandomNumberSequenceGenerationOptions.UseRandomSequence);
                 distributionSeed.Bind(this.WhenAnyValue(x => x.ViewModel.Config.DistributionSettings.RandomNumberSequenceOption),
                     x => ViewModel.Config.DistributionSettings.RandomNumberSequenceOption = x);
 

@@ -43,7 +43,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Options
                     .DisposeWith(disposables);
                 // N5 shows the conversion factor to five decimal places.
                 this
-                    .BindTextInput(ViewModel, vm => vm.Config.CustomProspectConfig.ProspectUnits.CO2MassVolumeConversion.CO2Tons_to_Gas_ConversionFactor, v => v.CO2GasConversion.Text, format: "N5")
+                    .BindTextInput(ViewModel, vm => vm.Config.CustomProspectConfig.ProspectUnits.CO2MassVolumeConversion.CO2Tons_to_Gas_ConversionFactor, v => v.CO2GasConversion.Text, conversionHint: "N5")
                     .DisposeWith(disposables);
 
                 //BELOW : Binding for CO2HideFormula User Control
@@ -127,8 +127,8 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Options
                         ViewModel,
                         vm => vm.Config.MaxPayZones,
                         v => v.MaxPayZones.Text,
-                        format: "N0",
-                        validate:
+                        conversionHint: "N0",
+                        validator:
                             new Validator<double>(x =>
                             {
                                 // Maximum pay zones must lie from 1 to 30 inclusive; the text

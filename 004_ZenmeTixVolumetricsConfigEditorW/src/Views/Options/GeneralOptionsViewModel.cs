@@ -1,9 +1,7 @@
 using System.Reactive.Linq;
 using ReactiveUI;
 using ZenmeTix.Volumetrics.Wpf;
-using ZenmeTix.Wpf.Property;
 using System.Reactive.Disposables;
-using ZenmeTix.Wpf.Attributes;
 using ZenmeTix.Utility;
 
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Options

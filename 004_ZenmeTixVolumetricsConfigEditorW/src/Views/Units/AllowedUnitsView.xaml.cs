@@ -199,7 +199,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Units
                 // EquivalentResource member instead of binding IsChecked flags separately.
                 var helper = new RadioButtonHelper<Models.Options.ProspectUnitsTypes.EquivalentResource>();
                 helper.Register(this.Equiv_Oil_Option, Models.Options.ProspectUnitsTypes.EquivalentResource.Oil);
-                helper.Register(this.Equiv_Gas_Option, Models.Options.ProspectUnitsTypes.EquivalentResource.Natural_Gas);
+                helper.Register(this.Equiv_Gas_Option, Models.Options.ProspectUnitsTypes.EquivalentResource.Gas);
                 // The first argument feeds config changes into the radio buttons; the second
                 // writes the user's choice back into LockedEquivalentResource.
                 helper.Bind(

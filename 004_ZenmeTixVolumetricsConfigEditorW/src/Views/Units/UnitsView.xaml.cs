@@ -32,8 +32,8 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Units
                 var liquidUnits = new RadioButtonHelper<ProspectUnitsTypes.ResourceUnits>();
                 liquidUnits.Register(MBO_Option, ProspectUnitsTypes.ResourceUnits.MBO);
                 liquidUnits.Register(MMBO_Option, ProspectUnitsTypes.ResourceUnits.MMBO);
-                liquidUnits.Register(MCuM_Option, ProspectUnitsTypes.ResourceUnits.MCuM);
-                liquidUnits.Register(MMCuM_Option, ProspectUnitsTypes.ResourceUnits.MMCuM);
+                liquidUnits.Register(MCuM_Option, ProspectUnitsTypes.ResourceUnits.MCubicMetres);
+                liquidUnits.Register(MMCuM_Option, ProspectUnitsTypes.ResourceUnits.MMCubicMetres);
                 // The liquid, gas and equivalent bindings are not added to disposables, unlike the
                 // later groups, so they are not torn down on deactivation.
                 liquidUnits.Bind(this.WhenAnyValue(x => x.ViewModel.ProspectUnits.LiquidUnit),
@@ -41,13 +41,13 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Units
 
 
                 var gasUnits = new RadioButtonHelper<ProspectUnitsTypes.ResourceUnits>();
-                gasUnits.Register(MMCF_Option, ProspectUnitsTypes.ResourceUnits.MMCF);
-                gasUnits.Register(BCF_Option, ProspectUnitsTypes.ResourceUnits.BCF);
+                gasUnits.Register(MMCF_Option, ProspectUnitsTypes.ResourceUnits.MMCubicF);
+                gasUnits.Register(BCF_Option, ProspectUnitsTypes.ResourceUnits.BCubicF);
                 // MCuM and MMCuM appear in both liquid and gas groups; they are separate buttons,
                 // so each group keeps its own selection.
-                gasUnits.Register(MCuM_Gas_Option, ProspectUnitsTypes.ResourceUnits.MCuM);
-                gasUnits.Register(MMCuM_Gas_Option, ProspectUnitsTypes.ResourceUnits.MMCuM);
-                gasUnits.Register(BCuM_Gas_Option, ProspectUnitsTypes.ResourceUnits.BCuM);
+                gasUnits.Register(MCuM_Gas_Option, ProspectUnitsTypes.ResourceUnits.MCubicMetres);
+                gasUnits.Register(MMCuM_Gas_Option, ProspectUnitsTypes.ResourceUnits.MMCubicMetres);
+                gasUnits.Register(BCuM_Gas_Option, ProspectUnitsTypes.ResourceUnits.BCubicMetres);
                 gasUnits.Bind(this.WhenAnyValue(x => x.ViewModel.ProspectUnits.GasUnit),
                     x => { ViewModel.ProspectUnits.GasUnit = x; });
 
@@ -69,7 +69,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Units
                 // Depth and thickness
                 var depthUnits = new RadioButtonHelper<ProspectUnitsTypes.DepthAndThicknessUnits>();
                 depthUnits.Register(FeetOption, ProspectUnitsTypes.DepthAndThicknessUnits.Feet);
-                depthUnits.Register(MetersOption, ProspectUnitsTypes.DepthAndThicknessUnits.Meters);
+                depthUnits.Register(MetersOption, ProspectUnitsTypes.DepthAndThicknessUnits.Metres);
                 depthUnits.Bind(this.WhenAnyValue(x => x.ViewModel.ProspectUnits.DepthAndThicknessUnits),
                         x => { ViewModel.ProspectUnits.DepthAndThicknessUnits = x; })
                     .DisposeWith(disposables);
@@ -78,7 +78,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Units
                 var areaUnits = new RadioButtonHelper<ProspectUnitsTypes.AreaUnits>();
                 areaUnits.Register(AcresOption, ProspectUnitsTypes.AreaUnits.Acres);
                 areaUnits.Register(HectaresOption, ProspectUnitsTypes.AreaUnits.Hectares);
-                areaUnits.Register(SquareKMOption, ProspectUnitsTypes.AreaUnits.SquareKM);
+                areaUnits.Register(SquareKMOption, ProspectUnitsTypes.AreaUnits.SquareKm);
                 areaUnits.Bind(this.WhenAnyValue(x => x.ViewModel.ProspectUnits.AreaUnits),
                         x => { ViewModel.ProspectUnits.AreaUnits = x; })
                     .DisposeWith(disposables);
@@ -96,9 +96,9 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Units
 
                 // Fluid Yield
                 var yieldUnits = new RadioButtonHelper<ProspectUnitsTypes.YieldUnits>();
-                yieldUnits.Register(YieldAcreFeetOption, ProspectUnitsTypes.YieldUnits.AcreFoot);
-                yieldUnits.Register(YieldMetresOption, ProspectUnitsTypes.YieldUnits.Metres);
-                yieldUnits.Register(YieldKiloMetresOption, ProspectUnitsTypes.YieldUnits.Kilometres);
+                yieldUnits.Register(YieldAcreFeetOption, ProspectUnitsTypes.YieldUnits.BblMCF_AcreFeet);
+                yieldUnits.Register(YieldMetresOption, ProspectUnitsTypes.YieldUnits.MetresCubed_Hectare);
+                yieldUnits.Register(YieldKiloMetresOption, ProspectUnitsTypes.YieldUnits.MetresCubed_KilometreSquared);
                 yieldUnits.Bind(this.WhenAnyValue(x => x.ViewModel.ProspectUnits.YieldUnits),
                         x => { ViewModel.ProspectUnits.YieldUnits = x; })
                     .DisposeWith(disposables);

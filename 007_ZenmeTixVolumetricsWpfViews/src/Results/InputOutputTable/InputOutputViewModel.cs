@@ -286,7 +286,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.InputOutputTable
 			}
 
 			// primary products
-			var primaries = Volumetrics.CalcHelpers.Lookup.HasPrimaryProducts(GetZoneGuids());
+			var primaries = Lookup.HasPrimaryProducts(GetZoneGuids());
 		
 			var zoneData = new MemberZonesSummaryViewModel(ResultsViewModel, SelectedResult);
 			MemberZonesSummaryViewModel = zoneData;

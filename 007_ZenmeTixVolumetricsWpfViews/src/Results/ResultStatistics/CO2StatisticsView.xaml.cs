@@ -42,7 +42,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                         // Data is loaded, populate controls' VMs on a zone-by-zone basis
 
                         // Resolve the zone
-                        var zone = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[ViewModel.ZoneGuid];
+                        var zone = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[ViewModel.ZoneGuid];
 
                         //
                         // Populate the view

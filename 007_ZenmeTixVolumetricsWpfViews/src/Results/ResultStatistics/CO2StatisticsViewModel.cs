@@ -57,7 +57,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
         /// </summary>
         public void PopulateResultStatistics(List<IZoneResult> results, bool buildSilently = false)
         {
-            var prospectConfig = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config;
+            var prospectConfig = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config;
             var CO2StorageYieldStr = prospectConfig.ProspectUnits.CO2UnitString_CO2StorageYieldStr;
             var CO2DensityStr = prospectConfig.ProspectUnits.CO2UnitString_CO2DensityStr;
             var CO2UnitString = prospectConfig.ProspectUnits.CO2UnitsStringAbrv;
@@ -67,7 +67,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             // The cast throws InvalidCastException if any result is not a ZoneResult. The
             // projection is lazy, so the cast and each Select below run once per property.
             var zoneResults = results.Select(x => (ZoneResult)x);
-            var zone = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[ZoneGuid];
+            var zone = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[ZoneGuid];
 
             // Row order in the grid and the export follows the order of these calls. Percent
             // inputs use the "P1" format and the rest use "N2" or "N4"; the values themselves stay
@@ -358,7 +358,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             // Statistics are computed before the status check, so they are computed even for
             // inputs that then get no row.
             var stats = values.ToArray().GetStatisticsExtended();
-            var propStatus = ((Zone)ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[ZoneGuid]).IsPropertyUsed(expression);
+            var propStatus = ((Zone)ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[ZoneGuid]).IsPropertyUsed(expression);
             if (propStatus != Zone.PropertyStatus.Undefined)
             {
                 ResultStatisticsModel model;
@@ -367,7 +367,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                     string libCorrelStr = "Deterministic";
                     var correlStr = String.Empty;
 
-                    var distMap = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Distributions;
+                    var distMap = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Distributions;
                     // A distribution entry matches when its property path contains both the zone
                     // GUID and inputKey as substrings. A key that is contained in a longer name
                     // could match the wrong entry, and only the first enabled match is used.
@@ -428,7 +428,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
             // The mean setting is read once and used for both the column header and every row's
             // value, so the header always matches the numbers.
-            var mean = ZenmeTixApp.GetCurrent<App>().Config.DistributionSettings.DistributionMean;
+            var mean = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean;
             string headerColor = "#a6a6a6";
             table.Columns.Add(BuildDataColumn($"Long Descriptor", typeof(string), headerColor, "#000000"));
             table.Columns.Add(BuildDataColumn(Title, typeof(string), headerColor, "#000000"));

@@ -52,19 +52,19 @@ public partial class ChanceStatistics_AggregateView : ChanceStatistics_Aggregate
             ChanceHeader.Text = ViewModel.Title;
             // Unit labels come from the app's active prospect, while the threshold unit comes from
             // the view model's prospect; both must be the same prospect for the units to agree.
-            ChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
-            CommercialChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
-            GeologicMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
-            CommercialMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+            ChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+            CommercialChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+            GeologicMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+            CommercialMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
             // The leading space separates the unit from the number in the neighbouring text block.
             ThresholdUnit.Text = " " + ViewModel.ResultsViewModel.Prospect.Config.ProspectUnits.EquivalentUnitStringAbrv;
             // Shown with default ToString formatting, unlike the N2 volumes.
             Threshold.Text = ViewModel.ResultsViewModel.Prospect.Config.ProspectThreshold.MMBOE_Limit.ToString();
             this.OneWayBind(ViewModel, vm => vm.OilGasCorrelation, v => v.GasOilCorrelation.Text, t => t.ToString("N2")).DisposeWith(disposables);
-            EquivProd.Text = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
-            CommercialEquivProd2.Text = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
-            GeologicEquivProd.Text = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
-            CommercialEquivProd.Text = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
+            EquivProd.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
+            CommercialEquivProd2.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
+            GeologicEquivProd.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
+            CommercialEquivProd.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
         });
     }
 

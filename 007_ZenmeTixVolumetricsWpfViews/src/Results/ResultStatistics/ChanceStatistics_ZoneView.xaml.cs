@@ -50,12 +50,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 // Unit suffixes are copied once on activation, with a leading space to separate
                 // them from the number; a units change afterwards shows only after the view is
                 // activated again.
-                GeologicMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
-                CommercialMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+                GeologicMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+                CommercialMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
                
                 this.OneWayBind(ViewModel, vm => vm.Title, v => v.ChanceHeader.Text).DisposeWith(disposables);
-                ChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
-                CommercialChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+                ChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+                CommercialChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
                 // Reads the units from the view model's own prospect, while the neighbouring unit
                 // labels read the active prospect; this needs ViewModel and ResultsViewModel to be
                 // non-null at activation.
@@ -64,10 +64,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 // ZoneThreshold are not shown, unlike the bound "N2" values.
                 Threshold.Text = ViewModel.ZoneThreshold.ToString();
 
-                EquivProd.Text = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
-                EquivProd2.Text = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
-                GeologicEquivProd.Text = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
-                CommercialEquivProd.Text = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
+                EquivProd.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
+                EquivProd2.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
+                GeologicEquivProd.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
+                CommercialEquivProd.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEquivalentResourceString;
 
                 this.OneWayBind(ViewModel, vm => vm.OilGasCorrelation, v => v.GasOilCorrelation.Text, t => t.ToString("N2")).DisposeWith(disposables);
 

@@ -31,9 +31,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
                 // The unit labels are read once on activation, so a later change to the prospect
                 // units is not reflected until the view is activated again.
-                var unit = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
-                var Co2 = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.CO2UnitsStringAbrv;
-                var Dist = ZenmeTixApp.GetCurrent<App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.Standard ? "" : "P99-P01";
+                var unit = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+                var Co2 = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.CO2UnitsStringAbrv;
+                var Dist = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.Standard ? "" : "P99-P01";
 
                 this.OneWayBind(ViewModel, vm => vm.ZoneData, v => v.ZonesList.ItemsSource).DisposeWith(disposables);
 
@@ -127,7 +127,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             // The choice is read once for each rebuild. Under Standard the plain mean is used, and
             // under any other setting the clipped mean is used instead, which matches the
             // "P99-P01" label that the view shows.
-            var averageOfAll = ZenmeTixApp.GetCurrent<App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.Standard;
+            var averageOfAll = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.Standard;
             var data = ResultsViewModel.UnfilteredTrialDataStorage.GetTrialData(ResultsViewModel.Prospect, z => z.Results).ToList();
             var zoneMembers = ResultsViewModel.Prospect.Data.Zones.Where(x => x.IsActive).Select(y => y.Guid).ToList();
 

@@ -108,7 +108,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
         {
             // Looks the zone up on the active prospect, so the results passed in are expected to
             // belong to that prospect.
-            var zone = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[ZoneGuid];
+            var zone = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[ZoneGuid];
             // A zone with no geologic chance is treated as certain (1), so Pwell Pg then comes
             // from the trial fractions alone.
             var geologicChance = zone.Chances.GeologicChance?.Chance ?? 1;
@@ -171,13 +171,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 // Guard clause. Average on an empty sequence would throw, and every step after
                 // this averages over these trials.
                 if (overPwellSuccessResults.Count() == 0) return;
-                var equivalentResource = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentResource;
+                var equivalentResource = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentResource;
                 // Only one of these two factors can differ from 1, depending on whether the
                 // equivalents are reported as oil or as gas.
-                var currGasConversionFactor = equivalentResource == EquivalentResource.Oil ? ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GasToLiquidConversionFactor(zone.GasConversionFactor) : 1d;
-                var currLiquidConversionFactor = equivalentResource == EquivalentResource.Gas ? ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.LiquidToGasConversionFactor(zone.GasConversionFactor) : 1d;
-                var currEURConversionFactor = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEurConversionFactor(EquivalentResource.Oil);
-                var currGasEURConversionFactor = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.GetEurConversionFactor(EquivalentResource.Gas);
+                var currGasConversionFactor = equivalentResource == EquivalentResource.Oil ? ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GasToLiquidConversionFactor(zone.GasConversionFactor) : 1d;
+                var currLiquidConversionFactor = equivalentResource == EquivalentResource.Gas ? ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.LiquidToGasConversionFactor(zone.GasConversionFactor) : 1d;
+                var currEURConversionFactor = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEurConversionFactor(EquivalentResource.Oil);
+                var currGasEURConversionFactor = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.GetEurConversionFactor(EquivalentResource.Gas);
 
                 double P_O_REC = 0;
                 double P_G_REC = 0;

@@ -46,7 +46,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                     {
                         if (dataLoaded == 0) return; // If not loaded, return.
 
-                        var zone = ZenmeTixApp.GetCurrent<App>()
+                        var zone = ZenmeTixApp.GetCurrent<Volumetrics.App>()
                             .Prospects.Active.Data.Zones
                             [ViewModel.ZoneGuid];
 

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Windows;
+using Options = ZenmeTix.Volumetrics.Models.Options;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics {
     /// <summary>

@@ -191,7 +191,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
         // The binding path embeds the zone Uid in an indexer so each zone column binds to its own
         // entry; the accessor lambda uses the copied zoneUid rather than the loop variable so
         // every column keeps its own zone.
-        cols.Add(GetBindedColumn($"{zoneOutcomeProperty} 1/0", $"ZoneResults[{zoneUid}].{nameof(ZoneResult.GeologicOutcome)}.{nameof(ZoneOutcome.OutcomeBinary)}",
+        cols.Add(GetBindedColumn($"{zoneOutcomeProperty} 1/0", $"ZoneResults[{zoneUid}].{nameof(ZoneResult.GeologicOutcome)}.{nameof(ChanceResult.OutcomeBinary)}",
           ca => ca.ZoneResults[zoneUid, typeof(ZoneResult)].GeologicOutcome.OutcomeBinary, "N0", outcomeMCol, zoneColor));
       }
 

@@ -123,7 +123,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts
             double finalProb = 0.0;
             int countGrouped = 0;
 
-            var usageUnits = App.GetCurrent<App>().Prospects.Active.Config.ProspectUnits
+            var usageUnits = ZenmeTix.Wpf.ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits
                 .EquivalentUnitStringAbrv;
 
             // Slices are added from largest to smallest chance-weighted probability. In
@@ -205,7 +205,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts
             {
                 // The prospect is read from the active app prospect here, not from
                 // ResultsViewModel as in the commercial branch below.
-                var prospectData = App.GetCurrent<App>().Prospects.Active;
+                var prospectData = ZenmeTix.Wpf.ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active;
                 var charg_dependency = prospectData.Data.ProspectChanceDependence ==
                     Models.Options.ProductTypes.ChanceDependence.Dependence
                     ? prospectData.Data.ComponentImpliedSharedChance

@@ -81,7 +81,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts
 
             // Taken once at construction; gambler's-ruin combinations are excluded so the total
             // matches the combinations actually tabulated.
-            TotalZoneCombos = ZenmeTixApp.GetCurrent<App>().Calculator.ChanceCalculator.ZoneCombinationProbabilities
+            TotalZoneCombos = ZenmeTixApp.GetCurrent<Volumetrics.App>().Calculator.ChanceCalculator.ZoneCombinationProbabilities
                 .Where(x => x.IsGamblersRuin == false).Count();
 
             FillZoneCombos = ReactiveCommand.CreateFromObservable(fillZoneCombosAsync);

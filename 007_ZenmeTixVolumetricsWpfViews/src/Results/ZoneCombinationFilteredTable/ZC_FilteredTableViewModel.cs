@@ -86,7 +86,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
             // Prospect Aggregate selected
             if (SelectedCriteria.Item1.Type == ResultsSelectionType.ProspectAggregate)
             {
-                if (SelectedCriteria.Item2.Selection == GeologicOrCommercialSelectionType.Geologic)
+                if (SelectedCriteria.Item2.Selection == GeologicOrCommercial.Geologic)
                 {
                     TrialFilterVm.Register(
                         "Geologic | HC Equivalent EUR",
@@ -113,7 +113,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
             // Stratigraphic level selected
             else if (SelectedCriteria.Item1.Type == ResultsSelectionType.StratigraphicLevel)
             {
-                if (SelectedCriteria.Item2.Selection == GeologicOrCommercialSelectionType.Geologic)
+                if (SelectedCriteria.Item2.Selection == GeologicOrCommercial.Geologic)
                 {
                     TrialFilterVm.Register(
                         "Geologic | HC Equivalent EUR",
@@ -140,7 +140,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
             // Prospect Segment selected
             if (SelectedCriteria.Item1.Type == ResultsSelectionType.ProspectSegment)
             {
-                if (SelectedCriteria.Item2.Selection == GeologicOrCommercialSelectionType.Geologic)
+                if (SelectedCriteria.Item2.Selection == GeologicOrCommercial.Geologic)
                 {
                     TrialFilterVm.Register(
                         "Geologic | HC Equivalent EUR",
@@ -167,7 +167,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
             // Well selected
             if (SelectedCriteria.Item1.Type == ResultsSelectionType.Well)
             {
-                if (SelectedCriteria.Item2.Selection == GeologicOrCommercialSelectionType.Geologic)
+                if (SelectedCriteria.Item2.Selection == GeologicOrCommercial.Geologic)
                 {
                     TrialFilterVm.Register(
                         "Geologic | HC Equivalent EUR",
@@ -285,7 +285,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
             if (SelectedCriteria.Item1.Type == ResultsSelectionType.Well)
             { aggregateResults = prospectTrials.Select(x => x.WellResults[SelectedCriteria.Item1.Guid]).Cast<IAggregateResult>().ToList(); }
 
-            if (SelectedCriteria.Item2.Selection == GeologicOrCommercialSelectionType.Geologic)
+            if (SelectedCriteria.Item2.Selection == GeologicOrCommercial.Geologic)
             {
                 zoneCombinationString = aggregateResults.Select(x => x.GeologicOutcome.Notes).Distinct().ToList();
             }
@@ -306,7 +306,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
                 item.NumberOfSuccessfulZones = zc.Count();
 
                 var comboTrials = Enumerable.Empty<int>().ToList();
-                if (SelectedCriteria.Item2.Selection == GeologicOrCommercialSelectionType.Geologic)
+                if (SelectedCriteria.Item2.Selection == GeologicOrCommercial.Geologic)
                 {
                     comboTrials = aggregateResults.Where(x => x.GeologicOutcome.Notes == zc).Select(y => y.PseudoTrialNumber).ToList();
                 }
@@ -323,7 +323,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
                 item.Percentage = (double)item.NumberOfTrials / aggregateResults.Count();
 
                 var resourcesOfComboTrials = new List<ResourceResults>();
-                if (SelectedCriteria.Item2.Selection == GeologicOrCommercialSelectionType.Geologic)
+                if (SelectedCriteria.Item2.Selection == GeologicOrCommercial.Geologic)
                 {
                     resourcesOfComboTrials = aggregateResults.Where(x => comboTrials.Contains(x.PseudoTrialNumber)).Select(x => x.Resources).ToList();
                 }
@@ -372,7 +372,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
 
                         var zoneResourcesOfComboTrials = new List<ResourceResults>();
 
-                        if (SelectedCriteria.Item2.Selection == GeologicOrCommercialSelectionType.Geologic)
+                        if (SelectedCriteria.Item2.Selection == GeologicOrCommercial.Geologic)
                         {
                             zoneResourcesOfComboTrials = zoneResultsInZC.Select(x => x.Resources).ToList();
                         }
@@ -513,7 +513,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
             {
                 FieldName = percentile,
                 Description = percentile,
-                Title = percentile + " " + (SelectedCriteria.Item2.Selection == GeologicOrCommercialSelectionType.Geologic ? "Geologic" : "Commercial") + Environment.NewLine + "[Mean = " + mean.ToString("N2") + EURAbbreviation + "]"
+                Title = percentile + " " + (SelectedCriteria.Item2.Selection == GeologicOrCommercial.Geologic ? "Geologic" : "Commercial") + Environment.NewLine + "[Mean = " + mean.ToString("N2") + EURAbbreviation + "]"
             };
             // The table shape depends on the mode. "Every" shows each combination and per-zone
             // columns, while "Cumulative" shows the grouped list of combinations without zone

@@ -90,12 +90,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
                     .DisposeWith(disposables);
                 // The unit is read once per activation from the active prospect, so a change of
                 // units shows only after the view is activated again.
-                SumOfChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+                SumOfChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
 
                 // WEIGHTED AVERAGE RESULTS
                 this.OneWayBind(ViewModel, vm => vm.SumOfNormalizedChanceWeightedMeanEUR, v => v.SumOfNormalizedChanceWeightedMeanEUR.Text, "N2")
                     .DisposeWith(disposables);
-                SumOfNormalizedChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
+                SumOfNormalizedChanceWeightedMeanUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
 
 
                 this.OneWayBind(ViewModel, vm => vm.PercentSharedFailureLocalSuccess, v => v.GRSharedFailure.Text, "P2")

@@ -3,6 +3,7 @@ using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.Volumetrics.Models.Volume;
+using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Charting;
 using ZenmeTix.Wpf.Controls;
 using OxyPlot;
@@ -303,13 +304,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
             // Created once per build and captured by the Calculation closure, so every trial draws
             // the next value from one sequence. The same ComplexTrapSeed therefore replays the
             // same sequence of complex-trap rolls on each rebuild.
-            var complexTrapRNG = new Random(this.Zone.Random.ComplexTrapSeed);
+            var complexTrapRNG = new System.Random(this.Zone.Random.ComplexTrapSeed);
 
              this.MiniSim = new MiniSim<AreaVsDepthRockVolumeWrapper, AreaVsDepthRockVolumeOutputs>(ZenmeTixApp.CurrentMonteCarlo.Config)
             {
                 Map = () => this.Zone.Prospect.Distributions.Subset(DataPathHelper.To<AreaVsDepthRockVolumeModel>(this.Zone, x => x.Volume.AvDRockVolume), "x.RockVolumeModel"),
                 Variable = () => new AreaVsDepthRockVolumeWrapper() { RockVolumeModel = this.Zone.Volume.AvDRockVolume.Copy() },
-                RandomProvider = () => new Random(24601),
+                RandomProvider = () => new System.Random(24601),
                 DistributionFactory = ZenmeTixApp.CurrentMonteCarlo.DistributionFactory,
                 CorrelationList = () => MiniSimHelpers.Subset(this.Zone.Prospect.Correlations, DataPathHelper.To<AreaVsDepthRockVolumeModel>(this.Zone, x => x.Volume.AvDRockVolume), "x.RockVolumeModel"),
             };

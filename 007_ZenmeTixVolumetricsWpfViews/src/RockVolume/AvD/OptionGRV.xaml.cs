@@ -2,6 +2,7 @@ using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.Utility;
 using ZenmeTix.Volumetrics.Models;
+using ZenmeTix.Volumetrics.Models.Volume;
 using static ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
@@ -236,8 +237,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     vm => vm.Zone.Volume.AvDRockVolume.OilProportionPercentSample,
                     v => v.OilProportionInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone =>
-                    DataPathHelper.To(zone, nameof(IZone.Volume), nameof(IAvDRockVolumeZoneData.AvDRockVolume),
-                        nameof(IRockVolume.OilProportionPercentSample))),
+                    DataPathHelper.To(zone, nameof(IZone.Volume), nameof(VolumeModel.AvDRockVolume),
+                        nameof(AreaVsDepthRockVolumeModel.OilProportionPercentSample))),
                     ViewModel.DisableProbabalisticInputsUpdate,
                     displayFormat: "P1",
                     targetToControlConverter: PercentageConverter.Instance,

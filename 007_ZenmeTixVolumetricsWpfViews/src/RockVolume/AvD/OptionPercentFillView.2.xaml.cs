@@ -7,6 +7,8 @@ using System.Windows;
 using System.Windows.Controls;
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo;
+using ZenmeTix.Utility;
+using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.Volumetrics.Models.Volume;
 using ZenmeTix.Wpf;
@@ -133,7 +135,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     vm => vm.RockVolumeModel.GrossIntervalSample,
                     v => v.GrossIntervalInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
-                    zone => DataPathHelper.To(zone, nameof(IZone.Volume), "AvDRockVolume", nameof(IAvdRockVolume.GrossIntervalSample))),
+                    zone => DataPathHelper.To(zone, nameof(IZone.Volume), "AvDRockVolume", nameof(AreaVsDepthRockVolumeModel.GrossIntervalSample))),
                     ViewModel.DisableProbabalisticInputsUpdate,
                     "N2",
                     NumericConverter.Instance,
@@ -154,7 +156,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     vm => vm.RockVolumeModel.NetToGrossSample,
                     v => v.NetToGrossRatioInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
-                    zone => DataPathHelper.To(zone, nameof(IZone.Volume), "AvDRockVolume", nameof(IAvdRockVolume.NetToGrossSample))),
+                    zone => DataPathHelper.To(zone, nameof(IZone.Volume), "AvDRockVolume", nameof(AreaVsDepthRockVolumeModel.NetToGrossSample))),
                     ViewModel.DisableProbabalisticInputsUpdate,
                     "P1",
                     PercentageConverter.Instance,
@@ -176,7 +178,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     vm => vm.RockVolumeModel.PercentFillSample,
                     v => v.PercentFillInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
-                    zone => DataPathHelper.To(zone, nameof(IZone.Volume), "AvDRockVolume", nameof(IAvdRockVolume.PercentFillSample))),
+                    zone => DataPathHelper.To(zone, nameof(IZone.Volume), "AvDRockVolume", nameof(AreaVsDepthRockVolumeModel.PercentFillSample))),
                     ViewModel.DisableProbabalisticInputsUpdate,
                     "P2",
                     PercentageConverter.Instance,
@@ -197,7 +199,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     vm => vm.RockVolumeModel.OilProportionPercentSample,
                     v => v.OilProportionInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
-                        zone => DataPathHelper.To(zone, nameof(IZone.Volume), "AvDRockVolume", nameof(IAvdRockVolume.OilProportionPercentSample))),
+                        zone => DataPathHelper.To(zone, nameof(IZone.Volume), "AvDRockVolume", nameof(AreaVsDepthRockVolumeModel.OilProportionPercentSample))),
                     ViewModel.DisableProbabalisticInputsUpdate,
                     "P1",
                     PercentageConverter.Instance,

@@ -55,7 +55,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     this.ComplexTrapVM = new ComplexTrapViewModel(Zone, distributionPath);
                     // With no active prospect the units part is null, and the interpolation leaves
                     // it empty.
-                    this.ComplexTrapVM.Name = $"(Area, {ZenmeTixApp.GetCurrent<App>().Prospects.Active?.Config.ProspectUnits.AreaUnitsString})";
+                    this.ComplexTrapVM.Name = $"(Area, {ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Config.ProspectUnits.AreaUnitsString})";
                 }
             });
         }

@@ -360,7 +360,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
             Zone = zone;
             // Uses the active prospect's unit configuration if there is one, otherwise the default
             // units. Unit labels on the charts are taken from these options.
-            Zone.Volume.AreaXNetPayRockVolume.GlobalOptions = ZenmeTixApp.GetCurrent<App>().Prospects.Active?.Config?.ProspectUnits ?? ProspectUnitsModel.Default;
+            Zone.Volume.AreaXNetPayRockVolume.GlobalOptions = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Config?.ProspectUnits ?? ProspectUnitsModel.Default;
 
             // There is no fallback here. If the stored method matches no entry, the selection
             // stays null and no child view model is built.
@@ -508,7 +508,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
         {
             // Seeded from the zone, so the sequence of complex-trap chance rolls repeats from one
             // build to the next. One instance is shared by all trials of this build.
-            var complexTrapRandom = new Random(Zone.Random.ComplexTrapSeed);
+            var complexTrapRandom = new System.Random(Zone.Random.ComplexTrapSeed);
             MiniSim = new MiniSim<AreaXNetPayRockVolumeWrapper, AreaXNetPayRockVolumeOutputs>(ZenmeTixApp.CurrentMonteCarlo.Config)
             {
                 Map = () => Zone.Prospect.Distributions.Subset(DataPathHelper.To<AreaXNetPayModel>(Zone, x => x.Volume.AreaXNetPayRockVolume), "x.RockVolumeModel"),
@@ -1253,9 +1253,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
         /// Each call returns a new generator with the same fixed seed, so every simulation draws
         /// the same random sequence.
         /// </summary>
-        internal static Random CreateRandomProvider()
+        internal static System.Random CreateRandomProvider()
         {
-            return new Random(24601);
+            return new System.Random(24601);
         }
         #endregion
     }

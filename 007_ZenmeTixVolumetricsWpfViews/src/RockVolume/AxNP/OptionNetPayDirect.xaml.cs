@@ -110,7 +110,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
 
                 // The maximum pay zone count comes from app config. It bounds both the validator
                 // and the input limits, so the two stay consistent. The count must be at least 1.
-                var mazPayZones = ZenmeTixApp.GetCurrent<App>().Config.MaxPayZones;
+                var mazPayZones = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.MaxPayZones;
 
                 this.BindProbabilisticInput("RockVolume.AxNP.NumberOfPayZones",
                            this.ViewModel,

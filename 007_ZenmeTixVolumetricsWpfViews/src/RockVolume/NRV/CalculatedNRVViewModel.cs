@@ -26,7 +26,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV {
 
             // Distributions come from the active prospect at construction time, so a later change
             // of active prospect is not picked up here.
-            DistMap = ((IMonteCarloPortfolio)ZenmeTixApp.GetCurrent<App>().Prospects.Active).Distributions;
+            DistMap = ((IMonteCarloPortfolio)ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active).Distributions;
 
             // WhenAnyValue also fires once with the current option, so a trap already in a
             // probabilistic mode gets its sub-model on open.

@@ -73,7 +73,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                 }).DisposeWith(disposables);
 
                 this.BindProbabilisticInput("RockVolume.NRV.NetRockVolume", ViewModel, vm => vm.RockVolume.NetRockVolumeSample, v => v.NetRockVolumeInput,
-                  this.WhenAnyValue(v => v.ViewModel.Zone, (IZone zone) => DataPathHelper.To(zone, "Volume", "NetRockVolume", nameof(NetRockVolume.NetRockVolumeSample))),
+                  this.WhenAnyValue(v => v.ViewModel.Zone, (IZone zone) => DataPathHelper.To(zone, "Volume", "NetRockVolume", nameof(NetRockVolumeModel.NetRockVolumeSample))),
                   ViewModel.DisableProbabalisticInputsUpdate, "N2", NumericConverter.Instance, NumericConverter.Instance,
                   distributionViewType,
                   validator: x => x.Initialize().IsGreaterThanOrEqualTo(1).Validate()).DisposeWith(disposables);
@@ -81,7 +81,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                 NetRockVolumeInput.SetLimits(.01, Double.PositiveInfinity);
 
                 this.BindProbabilisticInput("RockVolume.NRV.OilProportionPercent", ViewModel, vm => vm.RockVolume.OilProportionPercentSample, v => v.OilProportionInput,
-                this.WhenAnyValue(v => v.ViewModel.Zone, (IZone zone) => DataPathHelper.To(zone, "Volume", "NetRockVolume", nameof(NetRockVolume.OilProportionPercentSample))),
+                this.WhenAnyValue(v => v.ViewModel.Zone, (IZone zone) => DataPathHelper.To(zone, "Volume", "NetRockVolume", nameof(NetRockVolumeModel.OilProportionPercentSample))),
                 ViewModel.DisableProbabalisticInputsUpdate, "P1", PercentageConverter.Instance, PercentageConverter.Instance,
                 distributionViewType,
                 validator: x => x.Initialize().IsGreaterThanOrEqualTo(0, "Must be ≥ 0%").IsLessThanOrEqualTo(1, "Must be ≤ 100%").Validate()).DisposeWith(disposables);

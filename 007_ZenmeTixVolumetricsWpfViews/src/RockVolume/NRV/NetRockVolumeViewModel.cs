@@ -283,14 +283,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 		MiniSimViewModel buildNetRockVolumeMiniSim()
 		{
 			// Seeded from the zone so that the per-iteration trap rolls repeat across previews.
-			var complexTrapRandom = new Random( Zone.Random.ComplexTrapSeed );
+			var complexTrapRandom = new System.Random( Zone.Random.ComplexTrapSeed );
 
 			#region Display chart parameters
 			var mini = new MonteCarlo.MiniSim<NetToGrossRockVolumeWrapper,NetRockVolumeOutputs>( ZenmeTixApp.CurrentMonteCarlo.Config )
 			{
 				Map = () => ((IMonteCarloPortfolio)Zone.Prospect).Distributions.Subset( DataPathHelper.To<NetRockVolumeModel>( Zone, x => x.Volume.NetRockVolume ), "x.NetRockVolumeModel" ),
 				Variable = () => new NetToGrossRockVolumeWrapper { NetRockVolumeModel = Zone.Volume.NetRockVolume.Copy() },
-				RandomProvider = () => new Random( 24601 ),
+				RandomProvider = () => new System.Random( 24601 ),
 				DistributionFactory = ZenmeTixApp.CurrentMonteCarlo.DistributionFactory,
 				CorrelationList = () => ((IMonteCarloPortfolio)Zone.Prospect).Correlations.Subset( DataPathHelper.To<NetRockVolumeModel>( Zone, x => x.Volume.NetRockVolume ), "x.NetRockVolumeModel" )
 			};
@@ -381,7 +381,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 
 			string NoFailureMessage = "<b>Everything looks good!<b>";
 
-			Random random = new Random(2022);
+			System.Random random = new System.Random(2022);
 			DistributionStatistics tempStats = new();
 			double inputRatio = 0.0;
 
@@ -527,11 +527,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 				// correlation.
 				if (spearmanCorrelation != null && spearmanCorrelation.Correlation.CorrelationMatrix.Storage[1, 0] != 0 && spearmanCorrelation.Correlation.CorrelationMatrix.Storage[0, 1] != 0) 
 				{
-					Random initRandomDist = new Random(24602);
+					System.Random initRandomDist = new System.Random(24602);
 					var factory = ZenmeTixApp.CurrentMonteCarlo.DistributionFactory;
 					// Fixed seeds keep the correlated samples, and so the cross-check, the same on
 					// every call.
-					var gc = (ZenmeTix.MonteCarlo.GaussianCopula)GaussianCopula.CreateNew(spearmanCorrelation.Distributions, spearmanCorrelation.Correlation, factory, dist => initRandomDist, () => new Random(24601)); // create gaussian copula
+					var gc = (ZenmeTix.MonteCarlo.GaussianCopula)GaussianCopula.CreateNew(spearmanCorrelation.Distributions, spearmanCorrelation.Correlation, factory, dist => initRandomDist, () => new System.Random(24601)); // create gaussian copula
 					var matrix = gc.Sample(10000);
 					if (matrix != null)
 					{

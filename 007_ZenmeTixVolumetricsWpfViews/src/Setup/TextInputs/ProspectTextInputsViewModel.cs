@@ -28,11 +28,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs
 
         public ProspectTextInputsViewModel()
         {
-            _Prospect = ZenmeTixApp.GetCurrent<App>().Prospects
+            _Prospect = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects
                 .ActiveChanged.WhereNotNull().ToProperty(
                     this, x => x.Prospect, scheduler: RxApp.MainThreadScheduler);
 
-            TextInputLibrary = ZenmeTixApp.GetCurrent<App>().Config.TextInputLibrary;
+            TextInputLibrary = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
 
             // Swaps in the newly active prospect's own text inputs; the null guard covers the
             // initial value before the first prospect arrives.

@@ -37,13 +37,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs
 
         public StratigraphicTextInputsViewModel(StratigraphicLevelModel model)
         {
-            _Prospect = ZenmeTixApp.GetCurrent<App>().Prospects
+            _Prospect = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects
                 .ActiveChanged.WhereNotNull().ToProperty(
                     this, x => x.Prospect);
 
             Model = model;
 
-            TextInputLibrary = ZenmeTixApp.GetCurrent<App>().Config.TextInputLibrary;
+            TextInputLibrary = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
 
             // Clearing first keeps the list from growing on each change. Each ZoneMembers entry
             // must be a valid key into the active prospect's Zones, or the lookup throws.
@@ -51,7 +51,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs
             {
                 ZoneNamesAndColors.Clear();
 
-                var zones = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones;
+                var zones = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones;
                 foreach (var item in Model.ZoneMembers)
                 {
                     ZoneNamesAndColors.Add(new ZoneNameAndColor()

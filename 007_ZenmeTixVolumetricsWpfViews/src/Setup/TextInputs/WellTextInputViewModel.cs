@@ -39,11 +39,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs
 		public WellTextInputViewModel(WellModel model)
 		{
 			
-			ZenmeTixApp.GetCurrent<App>().Prospects.ActiveChanged.WhereNotNull()
+			ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.ActiveChanged.WhereNotNull()
 			      .ToProperty(this, x => x.Prospect, out _Prospect, default(IProspect), false, RxApp.MainThreadScheduler);
 
 			Model = model;
-			TextInputLibrary = ZenmeTixApp.GetCurrent<App>().Config.TextInputLibrary;
+			TextInputLibrary = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
 
 
 			// The zone list is rebuilt from scratch whenever the well's colour changes, so it
@@ -52,7 +52,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs
 			{
 				ZoneNamesAndColors.Clear();
 
-				IZoneCollection zoneCollection = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones;
+				IZoneCollection zoneCollection = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones;
 				foreach (Guid zone in Model.ZoneMembers)
 				{
 					// Each member Guid must exist in the active prospect's zone collection; the

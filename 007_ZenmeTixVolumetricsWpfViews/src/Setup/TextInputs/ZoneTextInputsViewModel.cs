@@ -45,7 +45,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs
 		public ZoneTextInputsViewModel()
 		{
 			
-			TextInputLibrary = ZenmeTix.Wpf.ZenmeTixApp.GetCurrent<App>().Config.TextInputLibrary;
+			TextInputLibrary = ZenmeTix.Wpf.ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
             
 			this.WhenAnyValue(x => x.Zone).Subscribe(_ =>
 			{

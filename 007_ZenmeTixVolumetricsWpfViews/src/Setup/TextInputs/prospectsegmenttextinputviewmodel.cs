@@ -16,12 +16,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs
         public ProspectSegmentTextInputViewModel(ProspectSegmentModel model)
         {
             // Null values are filtered out, so Prospect keeps the last non-null active prospect.
-            ZenmeTixApp.GetCurrent<App>().Prospects.ActiveChanged
+            ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.ActiveChanged
                 .WhereNotNull().ToProperty(this, x => x.Prospect, out _Prospect);
 
             Model = model;
 
-            TextInputLibrary = ZenmeTixApp.GetCurrent<App>().Config.TextInputLibrary;
+            TextInputLibrary = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
 
             // The zone list is rebuilt only when the segment colour changes. Changes to zone
             // membership or zone names alone do not refresh it.
@@ -31,7 +31,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs
 
                 // Reads the zones of whichever prospect is active at that moment. A member Guid
                 // that is missing from that prospect's zones throws in the lookup below.
-                var zones = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones;
+                var zones = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones;
 
                 foreach (Guid zoneGuid in Model.ZoneMembers)
                 {

@@ -10,6 +10,7 @@ using ZenmeTix.Wpf.Controls;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Dialogs;
 using ZenmeTix.Wpf.Charting;
+using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using MaterialDesignThemes.Wpf;
 using ZenmeTix.Extensions;

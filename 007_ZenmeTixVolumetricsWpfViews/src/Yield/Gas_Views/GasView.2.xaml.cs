@@ -45,7 +45,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
 
                     // Active may be null, which gives a null config here; the next line then reads
                     // ProspectUnits from it without a check.
-                    var thisConfig = ZenmeTixApp.GetCurrent<App>().Prospects.Active?.Config;
+                    var thisConfig = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Config;
                     string unit = " (" + thisConfig.ProspectUnits.YieldUnitString_GEF + ")";
 
                     // The combo box index is bound to the enum's integer value, so the order of

@@ -32,7 +32,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
       {
           // The active prospect may be absent, so config is null in that case; the value is not
           // used further here.
-          var config = ZenmeTixApp.GetCurrent<App>().Prospects.Active?.Config as IProspectConfig;
+          var config = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Config as IProspectConfig;
 
           // Picks up the zone's stored condensate recovery type each time a zone is assigned, so
           // the combo box shows the saved choice rather than the enum default.

@@ -25,7 +25,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
         {
             // The active prospect may be absent, so the config read is null-conditional and may
             // yield null.
-            var portfolioConfig = ZenmeTixApp.GetCurrent<App>().Prospects.Active?.Config;
+            var portfolioConfig = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Config;
             // Each time a zone is assigned, the recovery option is copied from that zone's oil
             // yield; a null zone leaves the current option unchanged.
             this.WhenAnyValue<OilViewModel, IZone>(x => x.Zone).Subscribe(_ =>

@@ -45,7 +45,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
                 var autoCalculateOverride = Observable.Return(ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption);
                 // The null-conditional yields null when no prospect is active, and the next line
                 // then dereferences prospectConfig without a check.
-                var prospectConfig = ZenmeTixApp.GetCurrent<App>().Prospects.Active?.Config;
+                var prospectConfig = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Config;
                 var yieldInputDistributionUnitsFormatString = $" ({prospectConfig.ProspectUnits.YieldUnitString_FVF})";
 
                 // The ComboBox items are declared in enum order (Unrecoverable, Recoverable), so

@@ -104,7 +104,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting {
             var vm = await this
                 .ShowViewInModal(
                     editView,
-                    identifier: DialogIdentifierSearchStrategy.LowestLevel,
+                    dialogIdentifierOrSearchStrategy: DialogIdentifierSearchStrategy.LowestLevel,
                     x => x.Cancel,
                     x => x.Commit
                 );

@@ -70,7 +70,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting {
             // Each fetchable property selection becomes a build request restricted to that
             // property's fetcher. Nothing is requested while _dataFetchers is empty.
             SelectorVm.PropertyCanGetData //IDynamicPropertySelectorItemViewModel - passes any property selection changes with its fetchable state
-                .Where(x => x.CanGet && _dataFetchers.Any())
+                .Where(x => x.CanGetData && _dataFetchers.Any())
                 .Select(x => x.Item1)
                 .Select(propertyVm => (Portfolio, TrialDataStore, additionalConditions: (Func<IFetchesDynamicSimulatorData, bool>)(x => x.PropertySelectorItemVm.Equals(propertyVm))))
                 .CombineLatest(
@@ -82,12 +82,12 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting {
             // When a property loses its data source, its series are dropped from the chart instead
             // of being left stale.
             SelectorVm.PropertyCanGetData //remove the series of properties that can no longer get data
-                .Where(x => !x.CanGet)
+                .Where(x => !x.CanGetData)
                 .Do(x => {
                     // ToList snapshots the matches so the collection is not modified while it is
                     // being enumerated.
                     ChartVm.ZenmeTixSeries
-                        .Where(s => s.Key?.Equals(x.vm) ?? false)
+                        .Where(s => s.Key?.Equals(x.PropertyVm) ?? false)
                         .ToList()
                         .ForEach(s => ChartVm.ZenmeTixSeries.Remove(s));
                 })

@@ -134,8 +134,8 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
 			// Invalidate replays the last built request.
 			Observable.CombineLatest(
 				SelectorVm.PropertyCanGetData
-					.Where(x => x.isSelected && _dataFetchers.Any())
-					.Select(x => x.vm)
+					.Where(x => x.CanGetData && _dataFetchers.Any())
+					.Select(x => x.PropertyVm)
 					.Select(_ => (baseObject: (object)Portfolio, trialDataStore: TrialDataStore))
 					.Buffer(UiConstants.InputCommitDelay)
 					.Select(buffered => buffered.LastOrDefault())
@@ -147,11 +147,11 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
 			// Deselecting a property removes only its own series locally, without rebuilding the
 			// others.
 			SelectorVm.PropertyCanGetData
-				.Where(x => !x.isSelected && ChartVm != null)
+				.Where(x => !x.CanGetData && ChartVm != null)
 				.Do(x =>
 				{
 					ChartVm.ZenmeTixSeries
-						.Where(s => s.Key?.Equals(x.vm) ?? false)
+						.Where(s => s.Key?.Equals(x.PropertyVm) ?? false)
 						.ToList()
 						.ForEach(s => ChartVm.ZenmeTixSeries.Remove(s));
 
@@ -174,7 +174,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
 			Observable.Merge(
 				BuildAllSeriesAsync.ToUnit(),
 				SelectorVm.PropertyCanGetData
-					.Where(x => !x.isSelected && ChartVm != null)
+					.Where(x => !x.CanGetData && ChartVm != null)
 					.ToUnit()
 			).Select(_ => string.Join(
 				", ",

@@ -30,7 +30,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
 
                 this.OneWayBind(
                     viewModel: this.ViewModel,
-                    viewModelProperty: vm => vm.ChartVm,
+                    vmProperty: vm => vm.ChartVm,
                     viewProperty: view => view.TheChart.ViewModel)
                     .DisposeWith(disposables);
 
@@ -38,31 +38,31 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
                 // use, while the Y selector has its own.
                 this.OneWayBind(
                     viewModel: this.ViewModel,
-                    viewModelProperty: vm => vm.SelectorVm,
+                    vmProperty: vm => vm.SelectorVm,
                     viewProperty: view => view.XSelector.ViewModel)
                     .DisposeWith(disposables);
 
                 this.OneWayBind(
                     viewModel: this.ViewModel,
-                    viewModelProperty: vm => vm.YSelectorVm,
+                    vmProperty: vm => vm.YSelectorVm,
                     viewProperty: view => view.YSelector.ViewModel)
                     .DisposeWith(disposables);
 
                 this.BindCommand(
                     viewModel: this.ViewModel,
-                    viewModelProperty: vm => vm.Cancel,
-                    viewProperty: view => view.CancelButton)
+                    propertyName: vm => vm.Cancel,
+                    controlName: view => view.CancelButton)
                     .DisposeWith(disposables);
 
                 this.BindCommand(
                     viewModel: this.ViewModel,
-                    viewModelProperty: vm => vm.Commit,
-                    viewProperty: view => view.CommitButton)
+                    propertyName: vm => vm.Commit,
+                    controlName: view => view.CommitButton)
                     .DisposeWith(disposables);
 
                 this.OneWayBind(
                     viewModel: this.ViewModel,
-                    viewModelProperty: vm => vm.LegendItems,
+                    vmProperty: vm => vm.LegendItems,
                     viewProperty: view => view.Legend.ItemsSource)
                     .DisposeWith(disposables);
             });

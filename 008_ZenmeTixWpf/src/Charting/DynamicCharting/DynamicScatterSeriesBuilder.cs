@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Media;
+using static MoreLinq.Extensions.TakeEveryExtension;
 
 namespace ZenmeTix.Wpf.Charting.DynamicCharting
 {

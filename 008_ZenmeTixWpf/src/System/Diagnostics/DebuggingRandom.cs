@@ -1,4 +1,5 @@
 using System;
+using ZenmeTix;
 
 namespace System.Diagnostics
 {

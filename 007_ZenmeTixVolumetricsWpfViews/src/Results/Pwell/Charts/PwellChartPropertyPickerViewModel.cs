@@ -176,7 +176,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell.Charts {
 
         public void BuildResultPropertyItems() {
             // Unit labels come from the app's active prospect config, not from ResultsVM.Prospect.
-            var config = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config;
+            var config = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config;
 
             var liquidToEquivalentUnitStringAbrv = config.ProspectUnits.GetEquivalentStringAbrv(config.ProspectUnits.LiquidUnit);
             var gasToEquivalentUnitStringAbrv = config.ProspectUnits.GetEquivalentStringAbrv(config.ProspectUnits.GasUnit);
@@ -404,7 +404,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell.Charts {
         /// </summary>
         private MarkerType GetRandomMarker() {
             var shapes = new List<MarkerType> { MarkerType.Circle, MarkerType.Cross, MarkerType.Diamond, MarkerType.Plus, MarkerType.Square, MarkerType.Star, MarkerType.Triangle };
-            var rnd = new Random();
+            var rnd = new System.Random();
             return shapes[rnd.Next(0, 6)];
         }
     }

@@ -15,17 +15,17 @@ namespace ZenmeTix.Volumetrics.Wpf
     {
         public static AppConfig GetAppConfig()
         {
-            return ZenmeTixApp.GetCurrent<App>().Config as AppConfig;
+            return ZenmeTixApp.GetCurrent<Volumetrics.App>().Config as AppConfig;
         }
 
         public static Prospect ActiveProspect()
         {
-            return ZenmeTixApp.GetCurrent<App>().Prospects.Active as Prospect;
+            return ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active as Prospect;
         }
 
         public static Zone GetZone(Guid guid)
         {
-            return ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[guid] as Zone;
+            return ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[guid] as Zone;
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace ZenmeTix.Volumetrics.Wpf
         /// </summary>
         public static (IRockVolumeModel, Type) GetRockVolumeModel(Guid zoneGuid)
         {
-            Zone playSegment = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Data.Zones[zoneGuid] as Zone;
+            Zone playSegment = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[zoneGuid] as Zone;
 
             if (playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AreaXNetPayOilDensity)
             {

@@ -110,7 +110,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                                 .DisposeWith(disposables))
                         .DisposeWith(disposables);
 
-                    ZenmeTixApp.GetCurrent<App>()
+                    ZenmeTixApp.GetCurrent<Volumetrics.App>()
                           .Prospects.ActiveChanged.WhereNotNull()
                           .ObserveOn(RxApp.MainThreadScheduler)
                           .Subscribe(
@@ -199,19 +199,19 @@ namespace ZenmeTix.Volumetrics.Wpf
                                     await Task.Delay(1000);
                                     // The order is load the prospect, then activate it, then
                                     // rebuild the chance calculator for it.
-                                    ZenmeTixApp.GetCurrent<App>().Prospects.Load.FromObject(tuple.Item2);
+                                    ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Load.FromObject(tuple.Item2);
                                     controller.SetProgress(20.0);
 
                                     await Task.Delay(1000);
                                     controller.SetMessage("Activating and configuring Prospect...");
 
-                                    ZenmeTixApp.GetCurrent<App>().Prospects.Activate(tuple.Item2);
+                                    ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Activate(tuple.Item2);
                                     controller.SetProgress(40.0);
 
                                     await Task.Delay(1000);
                                     controller.SetMessage("Rebuilding Zone Combinations...");
 
-                                    var calculator = ZenmeTixApp.GetCurrent<App>().Calculator.ChanceCalculator;
+                                    var calculator = ZenmeTixApp.GetCurrent<Volumetrics.App>().Calculator.ChanceCalculator;
                                     // The shared calculator is pointed at the loaded prospect. Its
                                     // initialized flag, cached combination probabilities and
                                     // completed count are cleared before the rebuild, so nothing
@@ -281,9 +281,9 @@ namespace ZenmeTix.Volumetrics.Wpf
                             })
                         .DisposeWith(disposables);
 
-                    this.FileTabList.ItemsSource = ZenmeTixApp.GetCurrent<App>().Prospects;
+                    this.FileTabList.ItemsSource = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects;
 
-                    ZenmeTixApp.GetCurrent<App>()
+                    ZenmeTixApp.GetCurrent<Volumetrics.App>()
                         .Prospects.WhenCollectionChanged()
                         .ObserveOn(RxApp.MainThreadScheduler)
                         .Select(
@@ -320,7 +320,7 @@ namespace ZenmeTix.Volumetrics.Wpf
 
                     // After each load, the loaded prospect becomes the selected tab. The
                     // SelectionChanged pipeline above then activates it.
-                    ZenmeTixApp.GetCurrent<App>()
+                    ZenmeTixApp.GetCurrent<Volumetrics.App>()
                         .Prospects.Load.PostLoadActions.Add(
                             p => { this.FileTabList.SelectedItem = p; });
 
@@ -331,7 +331,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                                 // The null prospect is dropped by WhereNotNull in the
                                 // ActiveChanged handler, so the menu enabled states are left as
                                 // they were.
-                                ZenmeTixApp.GetCurrent<App>()
+                                ZenmeTixApp.GetCurrent<Volumetrics.App>()
                                       .Prospects.Activate(null);
                                 this.FileTabList.SelectedItem = null;
                             }
@@ -395,12 +395,12 @@ namespace ZenmeTix.Volumetrics.Wpf
         {
             // When there is no active prospect, the zones become an empty sequence, so the book
             // hosts receive no items rather than null.
-            var zones = ZenmeTixApp.GetCurrent<App>()
+            var zones = ZenmeTixApp.GetCurrent<Volumetrics.App>()
                               .Prospects.ActiveChanged.Select(
                                   p => p?.Data?.Zones ?? Enumerable.Empty<IBook>())
                               .ObserveOn(RxApp.MainThreadScheduler);
 
-            var activeProspect = ZenmeTixApp.GetCurrent<App>()
+            var activeProspect = ZenmeTixApp.GetCurrent<Volumetrics.App>()
                                        .Prospects.ActiveChanged.Select(p => p)
                                        .ObserveOn(
                                            RxApp.MainThreadScheduler);
@@ -608,7 +608,7 @@ namespace ZenmeTix.Volumetrics.Wpf
         /// </summary>
         private IDisposable viewCurrentSimulationResults()
         {
-            var activeProspect = ZenmeTixApp.GetCurrent<App>().Prospects.Active;
+            var activeProspect = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active;
 
             // update to the current time until mc sim results get a current date object
             activeProspect.Config.LastSimulationDate = DateTime.UtcNow.ToLocalTime();
@@ -656,7 +656,7 @@ namespace ZenmeTix.Volumetrics.Wpf
             this.activeProspectHasResultsWindow.OnNext(true);
 
             // replace storage with fresh storage and clear
-            ZenmeTixApp.CurrentMonteCarlo.Simulator.Storage = ZenmeTixApp.GetCurrent<App>().GetTrialDataStorage();
+            ZenmeTixApp.CurrentMonteCarlo.Simulator.Storage = ZenmeTixApp.GetCurrent<Volumetrics.App>().GetTrialDataStorage();
             ZenmeTixApp.CurrentMonteCarlo.Simulator.ClearAndReset();
 
             // The title is rebuilt every time the copy's Name changes.
@@ -714,7 +714,7 @@ namespace ZenmeTix.Volumetrics.Wpf
 
         private async void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            int prospectCount = ZenmeTixApp.GetCurrent<App>().Prospects.Count();
+            int prospectCount = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Count();
             string prospectWarning = "";
             // The message is only shown when at least one prospect is open, so a count of zero
             // never reaches it.
@@ -767,7 +767,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                 }
                 if (saveAndclose)
                 {
-                    foreach (var p in ZenmeTixApp.GetCurrent<App>().Prospects)
+                    foreach (var p in ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects)
                     {
                         // A prospect with no Path has never been written to a file, so it goes
                         // through save-as. Every other prospect is written back to its existing

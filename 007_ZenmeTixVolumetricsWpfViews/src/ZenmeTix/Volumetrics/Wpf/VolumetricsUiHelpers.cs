@@ -19,6 +19,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml;
 using ZenmeTix.Wpf;
+using Volume = ZenmeTix.Volumetrics.Models.Volume;
 
 namespace ZenmeTix.Volumetrics.Wpf
 {

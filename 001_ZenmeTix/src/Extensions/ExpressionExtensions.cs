@@ -1,12 +1,29 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
+using ZenmeTix.Helpers;
 
 namespace ZenmeTix.Extensions
 {
+    /// <summary>
+    /// Property-chain expressions: rewriting, links and text form.
+    /// </summary>
     public static class ExpressionExtensions
     {
+        /// <summary>
+        /// The expression in the form Reflection resolves (see ExpressionRewriter).
+        /// </summary>
+        public static Expression Rewrite(this Expression expression) => Reflection.Rewrite(expression);
+
+        /// <summary>
+        /// The member and index links of a property chain; see ExpressionChainExtensions. Not an
+        /// extension method here, so files that also use ReactiveUI see no ambiguous call.
+        /// </summary>
+        public static IEnumerable<Expression> GetExpressionChain(Expression expression)
+            => ExpressionChainExtensions.GetExpressionChain(expression);
+
         /// <summary>
         /// The property chain as text, such as "x.Zones[2].Name", with <paramref name="rootName"/>
         /// standing for the parameter or constant the chain starts from.
@@ -52,39 +69,11 @@ namespace ZenmeTix.Extensions
             var value = argument is ConstantExpression constant
                 ? constant.Value
                 : Expression.Lambda(argument).Compile().DynamicInvoke();
-            return value is string s ? "\"" + s + "\"" : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            // Written as the path parser reads them back: "key" for strings, {guid} for Guids.
+            if (value is string s) return "\"" + s + "\"";
+            if (value is Guid g) return g.ToString("B");
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
-    }
-
-    public static class NumericTypeExtensions
-    {
-        /// <summary>
-        /// True for the built-in integral and floating point types and decimal, and for nullable
-        /// forms of them.
-        /// </summary>
-        public static bool IsNumeric(this Type type)
-        {
-            if (type == null) return false;
-            type = Nullable.GetUnderlyingType(type) ?? type;
-            if (type.IsEnum) return false;
-            switch (Type.GetTypeCode(type))
-            {
-                case TypeCode.Byte:
-                case TypeCode.SByte:
-                case TypeCode.Int16:
-                case TypeCode.UInt16:
-                case TypeCode.Int32:
-                case TypeCode.UInt32:
-                case TypeCode.Int64:
-                case TypeCode.UInt64:
-                case TypeCode.Single:
-                case TypeCode.Double:
-                case TypeCode.Decimal:
-                    return true;
-                default:
-                    return false;
-            }
-        }
     }
 }

@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Linq.Expressions;
+using Newtonsoft.Json;
+using Xunit;
+using ZenmeTix.Extensions;
+using ZenmeTix.Helpers;
+using ZenmeTix.Units;
+using ZenmeTix.Utility;
+
+namespace ZenmeTix.Tests
+{
+    public class Part001Tests
+    {
+        #region A minimal portfolio, book and app built on 001's base classes
+
+        public class TestBook : Book<TestBook>
+        {
+            public TestBook(string name, IPortfolio portfolio = null) : base(name, portfolio) { }
+
+            public override TestBook Copy()
+            {
+                var copy = new TestBook(Name);
+                copy.SyncBaseProperties(this);
+                return copy;
+            }
+
+            public override ValidationResult Validate() => ValidationHelper.IsNotNullOrWhiteSpace(Name);
+        }
+
+        public class TestData : IPortfolioData
+        {
+            public List<TestBook> Zones { get; set; } = new List<TestBook>();
+            [JsonIgnore] public IEnumerable<IBook> Books => Zones;
+            public IProductList Products { get; set; } = new ProductList();
+            public INoteCollection Notes { get; set; }
+        }
+
+        public class TestPortfolio : IPortfolio
+        {
+            public Guid Uid { get; } = Guid.NewGuid();
+            public string Path { get; set; }
+            public TestData Data { get; set; } = new TestData();
+            IPortfolioData IPortfolio.Data => Data;
+            public IPortfolioConfig Config => null;
+            public bool TrySaveToDisk(string path, JsonSerializer serializer)
+            {
+                using (var writer = File.CreateText(path ?? Path))
+                    serializer.Serialize(writer, this);
+                return true;
+            }
+            public IPortfolio Anonymize() => this;
+        }
+
+        public class TestLoader : IPortfolioLoader<TestPortfolio>
+        {
+            private readonly JsonSerializer _serializer;
+            public TestLoader(JsonSerializer serializer) { _serializer = serializer; }
+            public IList<Action<TestPortfolio>> PostLoadActions { get; } = new List<Action<TestPortfolio>>();
+            public TestPortfolio FromFile(string filePath)
+            {
+                using (var reader = new JsonTextReader(File.OpenText(filePath)))
+                    return FromObject(_serializer.Deserialize<TestPortfolio>(reader));
+            }
+            public TestPortfolio FromObject(TestPortfolio portfolio)
+            {
+                foreach (var action in PostLoadActions) action(portfolio);
+                return portfolio;
+            }
+            IPortfolio IPortfolioLoader.FromFile(string filePath) => FromFile(filePath);
+        }
+
+        public class TestConfig : ApplicationConfiguration { }
+
+        public class TestApp : App<TestPortfolio, TestConfig>
+        {
+            public TestApp() : base("Part001TestApp", null) { }
+            protected override IPortfolioLoader<TestPortfolio> GetLoader(JsonSerializer serializer) => new TestLoader(serializer);
+            protected override TestConfig GetConfig() => new TestConfig();
+        }
+
+        #endregion
+
+        // App start and portfolio files as the programs do them: Initialize builds the container,
+        // the IoC-aware serializer and the portfolio collection; a saved portfolio comes back through
+        // the loader with its products' units and its notes (an interface-typed collection that the
+        // container creates); closing the active portfolio activates the next one.
+        [Fact]
+        public void App_initializes_saves_and_loads_portfolios_and_switches_the_active_one()
+        {
+            using (var app = new TestApp())
+            {
+                app.Initialize();
+                Assert.True(Directory.Exists(ZenmeTix.IO.ZenmeTixEnvironment.Current.TempPath));
+
+                var first = new TestPortfolio();
+                first.Data.Products.AddRange(Products.DefaultProductList);
+                first.Data.Products.SetUnitOfMeasurement(Products.Gas, UnitOfMeasurement.GasVolumes.MCF);
+                first.Data.Notes = app.Container.Resolve<INoteCollection>();
+                first.Data.Notes["Setup"] = new Note("Setup") { Text = "Two zones" };
+                first.Data.Zones.Add(new TestBook("Upper", first));
+
+                var path = Path.GetTempFileName();
+                Assert.True(first.TrySaveToDisk(path, app.Serializer));
+
+                var loaded = app.Portfolios.Load.FromFile(path);
+                Assert.Equal("Gas Volume - MCF", loaded.Data.Products.GetUnitOfMeasurementName(Products.Gas));
+                Assert.IsType<NoteCollection>(loaded.Data.Notes);
+                Assert.Equal("Two zones", loaded.Data.Notes["Setup"].Text);
+                Assert.Equal("Upper", loaded.Data.Zones.Single().Name);
+
+                var seen = new List<TestPortfolio>();
+                using (app.Portfolios.ActiveChanged.Subscribe(seen.Add))
+                {
+                    app.Portfolios.Activate(first);
+                    app.Portfolios.Activate(loaded);
+                    app.Portfolios.Remove(loaded);
+                    app.Portfolios.Remove(first);
+                    app.Portfolios.Activate();
+                }
+
+                Assert.Equal(new[] { null, first, loaded, first, null }, seen);
+                Assert.Empty(app.Portfolios);
+            }
+        }
+
+        [Fact]
+        public void Product_units_survive_remove_and_readd_and_are_copied_with_the_list()
+        {
+            var products = Products.DefaultProductList;
+            products.SetUnitOfMeasurement(Products.Oil, UnitOfMeasurement.LiquidVolumes.CubicMeters);
+
+            products.Remove("Oil");
+            Assert.Equal(Product.None, products["Oil"]);
+            products.Add(Products.Oil);
+            Assert.Equal(UnitOfMeasurement.LiquidVolumes.CubicMeters.Name, products.GetUnitOfMeasurementName(Products.Oil));
+
+            var withEquivalent = products.WithEquivalent();
+            Assert.Equal(Products.Equivalent, withEquivalent[0]);
+            Assert.Equal(UnitOfMeasurement.LiquidVolumes.CubicMeters.Name, withEquivalent.GetUnitOfMeasurementName(Products.Oil));
+            Assert.DoesNotContain(Products.Equivalent, products);
+            Assert.Throws<ArgumentException>(() => withEquivalent.WithEquivalent());
+
+            // Units offered for a product follow its fluid type; the old and new fluid type names
+            // are the same kind.
+            var gasUnits = UnitHelpers.UnitsForProduct(new Product("Solution Gas", ProductFluidType.Gas, ProductAccountingCategory.Revenue), UnitOfMeasurementCollection.Default);
+            Assert.Equal(new[] { UnitOfMeasurement.GasVolumes.MCF, UnitOfMeasurement.GasVolumes.ThousandCubicMeters }, gasUnits);
+            Assert.Equal(UnitOfMeasurement.Empty, UnitOfMeasurementCollection.Default["no such unit"]);
+        }
+
+        [Fact]
+        public void Validation_collects_every_failed_rule()
+        {
+            Assert.Equal("Cannot be NaN" + Environment.NewLine + "Must be ≥ 0", ValidationHelper.IsPositiveOrZero(double.NaN).Message);
+            Assert.True(ValidationHelper.IsPositiveOrZero(0).Success);
+
+            var books = new IValidatable[] { new TestBook("A"), null, new TestBook(" ") };
+            var all = books.ValidateAll("|");
+            Assert.False(all.Success);
+            Assert.Equal("Null input is invalid.|Cannot be empty", all.Message);
+
+            Validator<double> positive = x => x > 0 ? ValidationResult.Successful : ValidationResult.Failure;
+            Assert.True(positive.ReplaceNanWith(1)(double.NaN).Success);
+            Assert.False(positive.ReplaceNanWith(0)(double.NaN).Success);
+        }
+
+        public class Holder
+        {
+            public List<TestBook> Items { get; set; } = new List<TestBook>();
+            public double[] Values { get; set; } = new double[3];
+        }
+
+        // Inputs are bound to the model through property paths such as "x.Items[1].Name", written
+        // from expressions and read back from text (distributions and trial data use them).
+        [Fact]
+        public void Property_paths_read_and_write_values_through_expressions_and_text()
+        {
+            var holder = new Holder();
+            holder.Items.Add(new TestBook("A"));
+            holder.Items.Add(new TestBook("B"));
+            int index = 1;
+
+            Expression<Func<Holder, string>> byExpression = x => x.Items[index].Name;
+            Assert.Equal("B", Reflection.GetValueForExpression(holder, byExpression));
+
+            var text = Reflection.Rewrite(byExpression.Body).ToSerializableString("x");
+            Assert.Equal("x.Items[1].Name", text);
+            Assert.Equal(text, byExpression.Body.ToSerializableString("x"));
+
+            var parsed = Reflection.ExpressionFromString(holder, text);
+            Assert.True(holder.TrySetValueToPropertyChain(parsed.GetExpressionChain(), "B2"));
+            Assert.Equal("B2", holder.Items[1].Name);
+
+            Expression<Func<Holder, double>> element = x => x.Values[2];
+            Assert.True(holder.TrySetValueToPropertyChain(Reflection.Rewrite(element.Body).GetExpressionChain(), 4.5));
+            Assert.Equal(4.5, Reflection.GetValueForExpression(holder, element));
+        }
+
+        // The collection counts active books, following each book's IsActive.
+        [Fact]
+        public void Book_collection_tracks_active_books_and_rejects_duplicate_ids()
+        {
+            var counts = new List<int>();
+            var books = new BookCollection<TestBook> { new TestBook("A"), new TestBook("B") };
+            using (books.ActiveItemCountChanged.Subscribe(counts.Add))
+            {
+                books[0].IsActive = false;
+                books.Remove(books[1]);
+                books.Add(new TestBook("C"));
+            }
+            Assert.Equal(new[] { 2, 1, 0, 1 }, counts);
+            Assert.Equal(0, books["A"].ScenarioWeighting);
+            Assert.Throws<ArgumentException>(() => books.Add(books["C"].Copy()));
+
+            var renamed = books["C"].Copy("D", shouldRegenerateGuid: true);
+            Assert.NotEqual(books["C"].Uid, renamed.Uid);
+            Assert.Equal("D", renamed.Name);
+        }
+    }
+}

@@ -1,0 +1,291 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using MathNet.Numerics.LinearAlgebra;
+using MathNet.Numerics.Random;
+using Statistics = MathNet.Numerics.Statistics.Statistics;
+using Xunit;
+using ZenmeTix.Helpers;
+using ZenmeTix.MonteCarlo;
+using ZenmeTix.MonteCarlo.DataExport.ExcelExporter;
+using ZenmeTix.MonteCarlo.Distributions;
+using ZenmeTix.Utility;
+
+namespace ZenmeTix.Tests
+{
+    public class Part002Tests
+    {
+        public class Model
+        {
+            public double A { get; set; }
+            public double B { get; set; }
+        }
+
+        private class Config : MonteCarloApplicationConfiguration
+        {
+        }
+
+        // Job 11 (run the Monte Carlo simulation): variables loaded from a distribution map and a
+        // correlation, as the volumetrics App joins them, sampled by the engine into storage.
+        [Fact]
+        public void Simulation_samples_correlated_variables_as_the_inputs_imply()
+        {
+            var model = new Model { A = -1, B = -1 };
+            var map = new DistributionMap
+            {
+                new DistributionMapping { Property = "x.A", Parameters = new NormalParameters.WithMeanStdDev(10, 2), IsEnabled = true },
+                new DistributionMapping { Property = "x.B", Parameters = new UniformParameters.WithMinMax(0, 1), IsEnabled = true },
+            };
+            var simulator = new Simulator(new Config(), new BsonEncodedTrialDataStorage(), _ => new MersenneTwister(7));
+
+            simulator.LoadDistributionsFromMap(map, model, DistributionFactory.Default, new MersenneTwister(11),
+                mapping => Reflection.ExpressionFromString(model, mapping.Property));
+            simulator.AddCorrelation(new Correlation("x.A", "x.B", 0.8));
+            simulator.Engine.Trials = 3000;
+            simulator.Storage.Register(model, x => x.A, simulator.Engine.Trials);
+            simulator.Storage.Register(model, x => x.B, simulator.Engine.Trials);
+
+            simulator.Engine.Run();
+
+            // Entry 0 is the state stored when the run starts; the trials follow it.
+            var a = simulator.Storage.GetTrialData(model, x => x.A).Skip(1).ToArray();
+            var b = simulator.Storage.GetTrialData(model, x => x.B).Skip(1).ToArray();
+            Assert.Equal(3000, a.Length);
+            Assert.InRange(a.Average(), 9.8, 10.2);
+            Assert.InRange(Statistics.StandardDeviation(a), 1.85, 2.15);
+            Assert.All(b, x => Assert.InRange(x, 0d, 1d));
+            Assert.InRange(b.Average(), 0.47, 0.53);
+            // A Gaussian copula with linear rho 0.8 gives a rank correlation of 6/pi asin(0.4).
+            Assert.InRange(MathNet.Numerics.Statistics.Correlation.Spearman(a, b), 0.76, 0.81);
+            // After the run the variables hold their values from before it again.
+            Assert.Equal(-1, model.A);
+            Assert.Equal(-1, model.B);
+        }
+
+        // Job 2 (load a trial-data dump): a storage dumped to disk loads back with its trials.
+        [Fact]
+        public void Trial_data_dump_loads_back_with_the_stored_trials()
+        {
+            var model = new Model { A = 1, B = 2 };
+            var storage = new BsonEncodedTrialDataStorage();
+            storage.Register(model, x => x.A);
+            storage.Register(model, x => x.B);
+            storage.Reset();
+            for (int i = 1; i <= 3; i++)
+            {
+                model.A = i * 1.5;
+                model.B = -i;
+                storage.StoreCurrent();
+            }
+            var file = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}.json");
+
+            try
+            {
+                storage.DumpToDisk(model, file, format: ITrialDataStorageExt.JsonDumpFormat.AsJson);
+                var (loaded, instance, dataStorage, exception) = ITrialDataStorageExt.TryLoadFromDisk<Model>(file);
+
+                Assert.True(loaded, exception?.ToString());
+                Assert.Equal(4.5, instance.A);
+                Assert.Equal(3, dataStorage.TrialCount);
+                Assert.Equal(new[] { 1d, 1.5, 3, 4.5 }, dataStorage.GetTrialData(instance, x => x.A));
+                Assert.Equal(new object[] { 2d, -1d, -2d, -3d }, dataStorage.GetTrialData<Model>(instance, (System.Linq.Expressions.Expression<Func<Model, double>>)(x => x.B)));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // Distribution parameters and their validation.
+        [Theory]
+        [InlineData(1, 2, 3, true)]
+        [InlineData(3, 2, 1, false)]   // limits switched
+        [InlineData(2, 2, 2, false)]   // limits equal
+        [InlineData(1, 5, 3, false)]   // likeliest outside the limits
+        public void Triangular_parameters_check_minimum_likeliest_maximum(double min, double mode, double max, bool valid)
+        {
+            var parameters = new TriangularParameters(min, mode, max);
+
+            Assert.Equal(valid, parameters.Validate().Success);
+        }
+
+        [Fact]
+        public void Validation_reports_the_parameter_rules()
+        {
+            Assert.False(new BetaPertParameters(5, 5, 5).Validate().Success);
+            Assert.True(new BetaPertParameters(0, 2, 10).Validate().Success);
+
+            Assert.True(new NormalParameters.WithPercentiles(0.9, 10, 0.1, 20).Validate().Success);
+            Assert.Contains("switched", new NormalParameters.WithPercentiles(0.9, 20, 0.1, 10).Validate().Message);
+            Assert.Contains("cannot be equal", new NormalParameters.WithPercentiles(0.5, 10, 0.5, 20).Validate().Message);
+            Assert.False(new NormalParameters.WithPercentiles(1.0, 10, 0.1, 20).Validate().Success);
+
+            var limited = new TriangularParameters(1, 2, 3) { Validator = x => x >= 2 ? ValidationResult.Successful : new ValidationResult(false, "too small") };
+            Assert.Equal("too small", limited.Validate().Message);
+
+            var copy = new TriangularParameters(-5, 2, 50);
+            copy.SetLimits(0, 10);
+            Assert.Equal((0d, 2d, 10d), (copy.Minimum, copy.Likeliest, copy.Maximum));
+        }
+
+        [Fact]
+        public void Factory_builds_distributions_that_pass_through_the_given_percentiles()
+        {
+            var lognormal = (MathNet.Numerics.Distributions.LogNormal)DistributionFactory.Default.CreateDistribution(
+                new LognormalParameters.WithPercentiles(0.9, 200, 0.1, 50));
+            Assert.Equal(200, lognormal.InverseCumulativeDistribution(0.9), 6);
+            Assert.Equal(50, lognormal.InverseCumulativeDistribution(0.1), 6);
+
+            // P90 is the low value: the percentiles are read as exceedance probabilities.
+            var uniform = (MathNet.Numerics.Distributions.ContinuousUniform)DistributionFactory.Default.CreateDistribution(
+                new UniformParameters.WithPercentiles.P90P10 { Value1 = 2, Value2 = 10 });
+            Assert.Equal(1, uniform.LowerBound, 9);
+            Assert.Equal(11, uniform.UpperBound, 9);
+
+            var beta = DistributionFactory.Default.CreateDistribution<MathNet.Numerics.Distributions.IContinuousDistribution>(
+                new BetaParameters.WithPercentiles(0.1, 0.2, 0.9, 0.6));
+            var inverse = InverseCumulativeDistribution.ForDistribution(beta);
+            Assert.Equal(0.2, inverse(0.1), 2);
+            Assert.Equal(0.6, inverse(0.9), 2);
+
+            var empirical = new Empirical(new EmpiricalParameters
+            {
+                ProbabilityType = ProbabilityType.Weight,
+                ValueInterpolationMethod = InterpolationMethod.Stepwise,
+                Values = new[] { 3d, 1d, 2d },
+                Probabilities = new[] { 1d, 1d, 2d },
+            });
+            Assert.Equal(new[] { 1d, 2d, 2d, 3d }, new[] { 0.2, 0.3, 0.7, 0.8 }.Select(empirical.InverseCumulativeDistribution));
+            Assert.Equal(2.0, empirical.Mean, 6);
+
+            Assert.False(new EmpiricalParameters { ProbabilityType = ProbabilityType.DiscreteProbability, Values = new[] { 1d, 2d }, Probabilities = new[] { 0.5, 0.6 } }.Validate().Success);
+            Assert.Null(DistributionFactory.Default.CreateDistribution(new NormalParameters.WithMeanStdDev(0, double.NaN)));
+            Assert.Null(DistributionFactory.Default.CreateDistribution(new TriangularParameters(3, 2, 1)));
+        }
+
+        // Correlation matrix checks.
+        [Theory]
+        [InlineData(0.5, true)]
+        [InlineData(1.0, false)]
+        [InlineData(-1.0, false)]
+        public void Two_by_two_correlation_is_consistent_only_strictly_inside_minus_one_to_one(double rho, bool consistent)
+        {
+            var correlation = new Correlation("x.A", "x.B", rho);
+
+            Assert.Equal(consistent, correlation.IsInternallyConsistent);
+            Assert.Equal(consistent, correlation.Validate().Success);
+
+            correlation.ForceConsistency();
+            Assert.True(correlation.IsInternallyConsistent);
+        }
+
+        [Fact]
+        public void Larger_correlation_matrices_are_checked_and_forced_consistent()
+        {
+            var correlation = new Correlation("x.A", "x.B", 0.9);
+            correlation.Parameters.Add("x.C", "C");
+            correlation.CorrelationMatrix = Matrix<double>.Build.DenseOfArray(new[,]
+            {
+                { 1.0, 0.9, 0.9 },
+                { 0.9, 1.0, -0.9 },
+                { 0.9, -0.9, 1.0 },
+            });
+            Assert.False(correlation.IsInternallyConsistent);
+            Assert.Contains("not internally consistent", correlation.Validate().Message);
+
+            correlation.ForceConsistency();
+            Assert.True(correlation.IsInternallyConsistent);
+            Assert.Equal(0.81, correlation.CorrelationMatrix[1, 2], 9);
+
+            // A matrix that does not match the correlated parameters is reported as well.
+            correlation.Parameters.RemoveAt(2);
+            Assert.Contains("does not match", correlation.Validate().Message);
+
+            var list = new CorrelationList { correlation, new Correlation("x.D", "x.E", 0.3) };
+            Assert.False(list.Validate().Success);
+            var copy = list.Copy();
+            Assert.Equal(2, copy.Count);
+            Assert.NotSame(list[0], copy[0]);
+        }
+
+        // Percentiles and statistics.
+        [Fact]
+        public void Statistics_of_samples_give_percentiles_mean_and_ratio()
+        {
+            var samples = Enumerable.Range(1, 101).Select(x => (double)x).Reverse().ToArray();
+
+            var stats = samples.GetStatistics();
+
+            Assert.Equal(1, stats.Minimum);
+            Assert.Equal(101, stats.Maximum);
+            Assert.Equal(11, stats.P10, 9);
+            Assert.Equal(51, stats.P50, 9);
+            Assert.Equal(91, stats.P90, 9);
+            Assert.Equal(51, stats.Mean, 9);
+            Assert.Equal(91d / 11d, stats.P10P90Ratio, 9);
+            Assert.True(new double[0].GetStatistics() == DistributionStatistics.NaN);
+            Assert.True(stats != DistributionStatistics.NaN);
+        }
+
+        [Theory]
+        [InlineData(ProbitPlottingMethod.Midpoint, new[] { 0.875, 0.625, 0.375, 0.125 })]
+        [InlineData(ProbitPlottingMethod.Beveridge, new[] { 1.0, 0.75, 0.5, 0.25 })]
+        public void Ranking_trials_gives_exceedance_percentiles(ProbitPlottingMethod method, double[] expected)
+        {
+            var trials = new TrialInfoList(new[] { 30d, 10d, 40d, 20d }.Select((v, i) => new TrialInfo(i, v)));
+
+            trials.RankByValue(method);
+
+            Assert.Equal(new[] { 10d, 20d, 30d, 40d }, trials.Values);
+            Assert.Equal(expected, trials.Select(x => x.Percentile));
+        }
+
+        [Fact]
+        public void Percentile_filters_keep_the_trials_inside_the_range()
+        {
+            var trials = Enumerable.Range(1, 10).Select(i => new TrialInfo(i, i * 10d)).ToList();
+
+            var byValue = new RangeOfValuesFilter { LowerLimit = 30, UpperLimit = 70 }.Filter(trials);
+            var byPercentile = new RangeOfPercentilesFilter { LowerLimit = 0.5, UpperLimit = 0.2 }.Filter(trials);
+
+            Assert.Equal(new[] { 30d, 40d, 50d, 60d }, byValue.Select(x => x.Value));
+            Assert.Equal(new[] { 60d, 70d, 80d }, byPercentile.Select(x => x.Value));
+        }
+
+        // Job 13 (export result tables to Excel): the exporter writes a table under its headers.
+        [Fact]
+        public void Excel_export_writes_each_table_on_its_own_sheet()
+        {
+            var table = new DataTable("Results");
+            table.Columns.Add("Zone", typeof(string));
+            table.Columns.Add("Volume", typeof(double));
+            table.Columns["Volume"].ExtendedProperties[ExcelExporter.EPKey_HeaderTitle] = "Volume (m3)";
+            table.Rows.Add("A", 1.5);
+            table.Rows.Add("B", 2.5);
+            var file = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}.xlsx");
+
+            try
+            {
+                ExcelExporter.CreateExcelDocument(file, table);
+
+                using var document = SpreadsheetDocument.Open(file, false);
+                var sheet = document.WorkbookPart.Workbook.Descendants<Sheet>().Single();
+                Assert.Equal("Results", sheet.Name.Value);
+                var part = (WorksheetPart)document.WorkbookPart.GetPartById(sheet.Id);
+                var cells = part.Worksheet.Descendants<Cell>().ToDictionary(c => c.CellReference.Value, c => c.InnerText);
+                Assert.Equal("Zone", cells["A1"]);
+                Assert.Equal("Volume (m3)", cells["B1"]);
+                Assert.Equal("B", cells["A3"]);
+                Assert.Equal("2.5", cells["B3"]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
