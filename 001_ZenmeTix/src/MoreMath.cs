@@ -243,7 +243,7 @@ namespace ZenmeTix
     /// <param name="epsilon">The comparison threshold.</param>
     /// <returns>True if the two values are approximately equal; otherwise false.</returns>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static bool AreEqual(double first, double second, double epsilon = Epsilon)
+    public static bool AreEqual(this double first, double second, double epsilon = Epsilon)
     {
       return double.IsNaN((double) first) && double.IsNaN((double) second) || (double) Math.Abs(first - second) <= (double) epsilon || double.IsPositiveInfinity((double) first) && (double) second == double.PositiveInfinity || ((double) first == double.NegativeInfinity && double.IsNegativeInfinity((double) second));
     }

@@ -17,6 +17,7 @@ namespace ZenmeTix
             // resolve return a new note and a new collection.
             container.Register<INote, Note>().AsMultiInstance();
             container.Register<INoteCollection, NoteCollection>().AsMultiInstance();
+            container.Register<IProductList, ProductList>().AsMultiInstance();
         }
     }
 }

@@ -14,11 +14,20 @@ namespace ZenmeTix.MonteCarlo
         /// The continuous distribution a mapping's parameters describe; null when they describe
         /// none.
         /// </summary>
-        public static IContinuousDistribution GetDistribution(IDistributionMapping mapping, IDistributionFactory distributionFactory, Random randomSource)
+        public static IContinuousDistribution GetDistribution(this IDistributionMapping mapping, IDistributionFactory distributionFactory = null, Random randomSource = null)
         {
             Ensure.ArgumentNotNull(mapping, nameof(mapping));
             return (distributionFactory ?? DistributionFactory.Default)
                 .CreateDistribution<IContinuousDistribution>(mapping.Parameters, randomSource);
+        }
+
+        /// <summary>
+        /// The value of the mapping's continuous distribution at cumulative probability
+        /// <paramref name="percentile"/> (0.1 gives the value with a tenth of outcomes below it).
+        /// </summary>
+        public static double GetPercentileValue(this IDistributionMapping mapping, double percentile, IDistributionFactory recipe = null, Random rng = null)
+        {
+            return InverseCumulativeDistribution.ForDistribution(GetDistribution(mapping, recipe, rng))(percentile);
         }
 
         /// <summary>
@@ -56,7 +65,7 @@ namespace ZenmeTix.MonteCarlo
         /// with that prefix replaced by <paramref name="newPrefix"/>, so they address the same
         /// properties from another root.
         /// </summary>
-        public static IDistributionMap Subset(IDistributionMap map, string pathPrefix, string newPrefix)
+        public static IDistributionMap Subset(this IDistributionMap map, string pathPrefix, string newPrefix)
         {
             Ensure.ArgumentNotNull(map, nameof(map));
             var subset = new DistributionMap();

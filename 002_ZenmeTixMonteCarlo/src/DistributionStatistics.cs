@@ -37,19 +37,19 @@ namespace ZenmeTix.MonteCarlo
          P10P90Ratio = p10P90Ratio;
       }
 
-      public double Minimum { get; }
-      public double P01 { get; }
-      public double P10 { get; }
-      public double P50 { get; }
+      public double Minimum { get; set; }
+      public double P01 { get; set; }
+      public double P10 { get; set; }
+      public double P50 { get; set; }
       [JsonIgnore]
       public double Median => P50;
-      public double Mean { get; }
+      public double Mean { get; set; }
       public double ClippedMean { get; }
-      public double PMean { get; }
-      public double P90 { get; }
-      public double P99 { get; }
-      public double Maximum { get; }
-      public double P10P90Ratio { get; }
+      public double PMean { get; set; }
+      public double P90 { get; set; }
+      public double P99 { get; set; }
+      public double Maximum { get; set; }
+      public double P10P90Ratio { get; set; }
 
       public bool Equals(DistributionStatistics other)
       {

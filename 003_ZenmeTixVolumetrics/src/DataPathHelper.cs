@@ -16,7 +16,7 @@ namespace ZenmeTix.Volumetrics
         /// Builds a path to a member of a zone. The expression is rewritten and serialized with the
         /// zone's own path as its prefix; when serialization yields null the result is empty.
         /// </summary>
-        public static string To<TProp>(IZone zone,
+        public static string To<TProp>(this IZone zone,
             Expression<Func<IZone, TProp>> propertyExpression)
         {
             var body = Reflection.Rewrite(propertyExpression);
@@ -44,7 +44,7 @@ namespace ZenmeTix.Volumetrics
             return dataPath;
         }
 
-        public static string To(IZone zone,
+        public static string To(this IZone zone,
             string property1,
             string property2)
         {

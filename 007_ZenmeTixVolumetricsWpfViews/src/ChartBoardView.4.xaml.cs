@@ -169,18 +169,18 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 (results, zone) => ((ZoneResult)results.ZoneResults[zone.Uid]).Resources.GrossGasRockVolume,
                     u => new UnitOfMeasurement("Rock Volume", prospect.Config.ProspectUnits.RockVolumeUnitsString,
                         type: UnitOfMeasurementType.Volume));
-          // The net rock volume pair is the only one registered with hasResultChanged: true, and
+          // The net rock volume pair is the only one registered with isSelectedByDefault: true, and
           // it is registered per zone first, then per prospect.
           viewModel.AddProperty("Rock Volume | Net Rock Volume",
                 pros => pros.Results,
                 (results, zone) => ((ZoneResult)results.ZoneResults[zone.Uid]).Resources.NetRockVolume,
                     u => new UnitOfMeasurement("Rock Volume", prospect.Config.ProspectUnits.RockVolumeUnitsString,
-                        type: UnitOfMeasurementType.Volume), hasResultChanged: true);
+                        type: UnitOfMeasurementType.Volume), isSelectedByDefault: true);
           viewModel.AddProperty("Rock Volume | Net Rock Volume", 
                 pros => pros.Results,
                 results => results.Resources.NetRockVolume,
                     u => new UnitOfMeasurement("Rock Volume", prospect.Config.ProspectUnits.RockVolumeUnitsString,
-                        type: UnitOfMeasurementType.Volume), hasResultChanged: true);
+                        type: UnitOfMeasurementType.Volume), isSelectedByDefault: true);
           viewModel.AddProperty("Rock Volume | Net Rock Volume (Oil)", 
                 pros => pros.Results,
                 (results, zone) => ((ZoneResult)results.ZoneResults[zone.Uid]).Resources.NetOilRockVolume,

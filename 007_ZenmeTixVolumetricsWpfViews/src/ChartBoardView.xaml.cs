@@ -52,33 +52,33 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 }
 
                 // Link the probit
-                Probit0.ViewModel = addSelections(new DynamicProbitViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Zone), resultsViewModel.Prospect);
+                Probit0.ViewModel = addSelections(new DynamicProbitViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Book), resultsViewModel.Prospect);
                 // The selector mode is set after addSelections so that call does not override it.
-                Probit0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.WhiteListMulti;
+                Probit0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection;
                 // Values show group separators and up to six decimals with trailing zeros dropped,
                 // e.g. 1234567.25 shows as "1,234,567.25" in an en-US culture.
                 Probit0.ViewModel.ChartVm.ValueFormatter = x => $"{x:0,0.######}";
 
                 // Link the histogram
-                Histogram0.ViewModel = addSelections(new DynamicHistogramViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Zone), resultsViewModel.Prospect);
-                Histogram0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.BlackListMulti;
+                Histogram0.ViewModel = addSelections(new DynamicHistogramViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Book), resultsViewModel.Prospect);
+                Histogram0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection;
                 Histogram0.ViewModel.ChartVm.ValueFormatter = x => $"{x:0,0.######}";
-                Histogram0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.WhiteListMulti;
+                Histogram0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection;
 
                 // Link the Scatter
-                Scatter0.ViewModel = addSelections(new DynamicScatterViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Zone), resultsViewModel.Prospect);
-                Scatter0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.WhiteListMulti; //Setting initial mode after addSelections because it changes the state.
-                Scatter0.ViewModel.YSelectorVm.ProductSelectorVM.Mode = SelectorMode.WhiteListMulti;
+                Scatter0.ViewModel = addSelections(new DynamicScatterViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Book), resultsViewModel.Prospect);
+                Scatter0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection; //Setting initial mode after addSelections because it changes the state.
+                Scatter0.ViewModel.YSelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection;
 
                 // Link the Reverse Cumulative Probability
-                RevCum0.ViewModel = buildRevCumViewModel(new DynamicReverseCumulativeProbabilityViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Zone));
-                RevCum0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.WhiteListMulti;
+                RevCum0.ViewModel = buildRevCumViewModel(new DynamicReverseCumulativeProbabilityViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Book));
+                RevCum0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection;
 
                 // Link the bar chart
-                BarLine0.ViewModel = buildBarLineViewModel(new DynamicValueColumnProbabilityLineViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Zone));
-                BarLine0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.WhiteListMulti;
-                // Any configured mean type other than Unclipped turns on the clipped mean.
-                BarLine0.ViewModel.ChartVm.IsClippedMean = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean != DistributionMeanType.Unclipped;
+                BarLine0.ViewModel = buildBarLineViewModel(new DynamicValueColumnProbabilityLineViewModel<IProspect, IZone>(ViewModel.Prospect, ViewModel.TrialData, PortfolioOrBookDataSource.Book));
+                BarLine0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection;
+                // Any configured mean type other than AverageOfAll turns on the clipped mean.
+                BarLine0.ViewModel.ChartVm.IsClippedMean = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean != DistributionMeanType.AverageOfAll;
 
                 // Nudge the prefetch along once this view has been activated
                 this.WhenAnyValue(x => x.ViewModel.PreFetchResults)

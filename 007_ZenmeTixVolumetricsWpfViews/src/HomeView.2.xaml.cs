@@ -165,8 +165,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 this.Bind(  this.ViewModel,
                             vm => vm.Zoom,
                             view => view.zoomPercentage.Text,
-                            vmToViewConverter: ZenmeTix.Wpf.Converters.PercentageConverter.Instance,
-                            viewToVmConverter: ZenmeTix.Wpf.Converters.PercentageConverter.Instance)
+                            vmToViewConverterOverride: ZenmeTix.Wpf.Converters.PercentageConverter.Instance,
+                            viewToVMConverterOverride: ZenmeTix.Wpf.Converters.PercentageConverter.Instance)
                     .DisposeWith(disposables);
 
                 // The slider works in percent (50–200) while Zoom is a fraction: slider 150 gives

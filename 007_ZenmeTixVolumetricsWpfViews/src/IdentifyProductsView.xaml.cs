@@ -50,7 +50,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                         // NoCO2Sequestration branch resets the list to primary oil and strips gas
                         // and secondary products, so running it here would overwrite the zone's
                         // saved selection.
-                        if (ViewModel.Zone.Yield.CO2Yield.CO2_Method != CO2InjectionStorageMethod.NoCO2Sequestration)
+                        if (ViewModel.Zone.Yield.CO2Yield.CO2_Method != CO2InjectionStorageMethod.None)
                         { 
                             SetCO2Rules();
                         }
@@ -208,7 +208,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 
                 //CO2 sequestration methods
                 var rhb = new RadioButtonHelper<CO2InjectionStorageMethod>();
-                rhb.Register(this.CO2None, CO2InjectionStorageMethod.NoCO2Sequestration);
+                rhb.Register(this.CO2None, CO2InjectionStorageMethod.None);
                 rhb.Register(this.SalineAquiferOpenSystemOption, CO2InjectionStorageMethod.SalineAquiferOpenSystem);
                 rhb.Register(this.SalineAquiferClosedSystemOption, CO2InjectionStorageMethod.SalineAquiferClosedSystem);
                 rhb.Register(this.DepletedGasReservoirResidualGasZoneOption, CO2InjectionStorageMethod.DepletedGasReservoirResidualGasZone);
@@ -239,9 +239,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                      {
 
                          //Update measured in text-blocks dynamically
-                         if (ViewModel.Zone.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.E3m3 ||
-                              ViewModel.Zone.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.E6m3 ||
-                               ViewModel.Zone.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.E9m3)
+                         if (ViewModel.Zone.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MCubicMetres ||
+                              ViewModel.Zone.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MMCubicMetres ||
+                               ViewModel.Zone.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BCubicMetres)
                          {
                              this.GasIsMeasuredInLabel.Text = "Cubic Metre";
                          }
@@ -252,8 +252,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
                          // Bbl and MBBl liquid units show barrels. Any other liquid unit shows
                          // cubic metres.
-                         if (ViewModel.Zone.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.Bbl ||
-                              ViewModel.Zone.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MBBl)
+                         if (ViewModel.Zone.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MBO ||
+                              ViewModel.Zone.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MMBO)
                          {
                              this.OilIsMeasuredInLabel.Text = "Barrel";
                          }
@@ -443,7 +443,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
             // Collapsed up front so that only the NoCO2Sequestration branch shows the gas
             // conversion factor.
             GasConversionFactorPanel.Visibility = System.Windows.Visibility.Collapsed;
-            if (ViewModel.Zone.Yield.CO2Yield.CO2_Method == CO2InjectionStorageMethod.NoCO2Sequestration)
+            if (ViewModel.Zone.Yield.CO2Yield.CO2_Method == CO2InjectionStorageMethod.None)
             {
 
                 // Switching back to no sequestration resets the zone to primary oil. Gas, CO2 and
@@ -474,7 +474,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 GasConversionFactorPanel.Visibility = System.Windows.Visibility.Visible;
                 return;
             }
-            else if (ViewModel.Zone.Yield.CO2Yield.CO2_Method == CO2InjectionStorageMethod.CO2EnhancedGasRecovery)
+            else if (ViewModel.Zone.Yield.CO2Yield.CO2_Method == CO2InjectionStorageMethod.DepletedGasReservoirResidualGasZone)
             {
                 // Enhanced gas recovery keeps CO2 and primary gas only. The shrinkage panel stays
                 // visible; the primary and secondary panels are hidden.

@@ -68,12 +68,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                         // the newly active prospect, so the old one stops sampling.
                         this.SimulationRunner?.ViewModel?.Dispose();
 
-                        this.SimulationRunner.FixedVsRandomLabel.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.DistributionSettings.RandomNumberSequenceOption == RandomNumberSequenceGenerationOptions.Fixed ? "Fixed Seed" : "Random Seed";
+                        this.SimulationRunner.FixedVsRandomLabel.Text = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.DistributionSettings.RandomNumberSequenceOption == RandomNumberSequenceGenerationOptions.UseFixedSequence ? "Fixed Seed" : "Random Seed";
                     })
                     .Select(
                         prospect => new SimulationRunnerViewModel(
                             simulator: null,
-                            variableSampler: prospect.Distributions,
+                            map: prospect.Distributions,
                             config: prospect.Config
                         )
                         {
@@ -265,13 +265,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
                 switch (ViewModel.Prospect.Data.ProspectChanceDependence)
                 {
-                    case ProductTypes.ChanceDependence.Independent:
+                    case ProductTypes.ChanceDependence.FullyIndependent:
                         ChanceDependenceCallout.HTML = $"Chance Dependence Setting: <b>FULLY INDEPENDENT</b>";
                         break;
                     case ProductTypes.ChanceDependence.VariableConditionalProspect:
                         ChanceDependenceCallout.HTML = $"Chance Dependence Setting: <b>VARIABLE CONDITIONAL DEPENDENCE at the PROSPECT Pg LEVEL</b>";
                         break;
-                    case ProductTypes.ChanceDependence.VariableConditionalZoneLevel:
+                    case ProductTypes.ChanceDependence.VariableConditionalZone:
                         ChanceDependenceCallout.HTML = $"Chance Dependence Setting: <b>VARIABLE CONDITIONAL DEPENDENCE at the ZONE CHANCE COMPONENT LEVEL</b>";
                         break;
                     default:
@@ -399,8 +399,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                             // state.
                             foreach (var item1 in item.Pwells)
                             {
-                                if (ViewModel.Prospect.Data.Zones[item1.ZoneGuid].Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.MethodAR && 
-                                    ViewModel.Prospect.Data.Zones[item1.ZoneGuid].Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.MethodMMRA && 
+                                if (ViewModel.Prospect.Data.Zones[item1.ZoneGuid].Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.AreaXNet && 
+                                    ViewModel.Prospect.Data.Zones[item1.ZoneGuid].Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.NetRockVolume && 
                                     ViewModel.Prospect.Data.Zones[item1.ZoneGuid].IsActive)
                                 {
                                     item1.IsActive = true;
@@ -535,8 +535,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 {
                     foreach (PwellModel pwell in well.Pwells)
                     {
-                        if (ViewModel.Prospect.Data.Zones[pwell.ZoneGuid].Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.MethodAR && 
-                            ViewModel.Prospect.Data.Zones[pwell.ZoneGuid].Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.MethodMMRA && 
+                        if (ViewModel.Prospect.Data.Zones[pwell.ZoneGuid].Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.AreaXNet && 
+                            ViewModel.Prospect.Data.Zones[pwell.ZoneGuid].Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.NetRockVolume && 
                             ViewModel.Prospect.Data.Zones[pwell.ZoneGuid].IsActive)
                         {
                             TotalPwell_++;
@@ -594,12 +594,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
             }
             else
             {
-                string gs = ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.ThousandCubicMetres ||
-                    ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MillionCubicMetres ||
-                    ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BillionCubicMetres ?
+                string gs = ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MCubicMetres ||
+                    ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MMCubicMetres ||
+                    ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BCubicMetres ?
                     "Cubic Metre Gas" : "MCF Gas";
-                string oils = ViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.Barrels ||
-                    ViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MillionBarrels ?
+                string oils = ViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MBO ||
+                    ViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MMBO ?
                     "Barrel Oil" : "Cubic Metre Oil";
                 // Min and Max throw on an empty sequence, so this branch needs at least one zone.
                 double minimum = ViewModel.Prospect.Data.Zones.Min(x => x.GasConversionFactor);
@@ -608,18 +608,18 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 string maxim = maximum.ToString("N3");
                 // The red highlight applies only to barrel-based liquids: metric gas with a factor
                 // above 1, or MCF-family gas with a factor below 1.
-                if (ViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.Barrels || ViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MillionBarrels)
+                if (ViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MBO || ViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MMBO)
                 {
-                    if (ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MillionCubicMetres ||
-                        ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BillionCubicMetres ||
-                        ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.ThousandCubicMetres)
+                    if (ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MMCubicMetres ||
+                        ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BCubicMetres ||
+                        ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MCubicMetres)
                     {
                         if ( minimum > 1 || maximum > 1)
                         {
                             RedText = true;
                         }
                     }
-                    if (ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MillionMCF || ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BillionMCF)
+                    if (ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MMCubicF || ViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BCubicF)
                     {
                         if (minimum < 1 || maximum < 1)
                         {

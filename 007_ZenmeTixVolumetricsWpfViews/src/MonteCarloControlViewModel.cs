@@ -15,6 +15,7 @@ using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using ReactiveUI;
+using Splat;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views
 {

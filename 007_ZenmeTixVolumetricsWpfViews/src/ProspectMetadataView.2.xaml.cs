@@ -46,7 +46,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
 				// The trailing predicate accepts only a non-blank name, so whitespace-only text is
 				// not written into the metadata name.
-				this.BindTextInput(ViewModel, vm => vm.Prospect.Data.Metadata.Name, v => v.NameInput.Text, null, null, null, null, x => x.IsNotNullOrWhiteSpace())
+				this.BindTextInput(ViewModel, vm => vm.Prospect.Data.Metadata.Name, v => v.NameInput.Text, null, null, null, null, x => ValidationHelper.IsNotNullOrWhiteSpace(x))
 					.DisposeWith(disposables);
 
 				this.BindTextInput(ViewModel, vm => vm.Prospect.Data.Metadata.AnalystName, v => v.AnalystNameInput.Text)

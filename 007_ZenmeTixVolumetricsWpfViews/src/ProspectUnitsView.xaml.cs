@@ -84,10 +84,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
                 // The stored value is the enum registered here, not what the control name
                 // suggests. MBO_Option stores Bbl and MMBO_Option stores MBbl.
-                radioButtons.Register(this.MBO_Option, ResourceUnits.Bbl);
-                radioButtons.Register(this.MMBO_Option, ResourceUnits.MBbl);
-                radioButtons.Register(this.MCuM_Option, ResourceUnits.MCubicM);
-                radioButtons.Register(this.MMCuM_Option, ResourceUnits.MMCubicM);
+                radioButtons.Register(this.MBO_Option, ResourceUnits.MBO);
+                radioButtons.Register(this.MMBO_Option, ResourceUnits.MMBO);
+                radioButtons.Register(this.MCuM_Option, ResourceUnits.MCubicMetres);
+                radioButtons.Register(this.MMCuM_Option, ResourceUnits.MMCubicMetres);
                 radioButtons.Bind(this.WhenAnyValue(x => x.ViewModel.Prospect.Config.ProspectUnits.LiquidUnit), x => this.ViewModel.Prospect.Config.ProspectUnits.LiquidUnit = x);
 
                 // Gas has its own helper so its choice goes to GasUnit apart from LiquidUnit. This
@@ -96,9 +96,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
                 radioButtons2.Register(this.MMCF_Option, ResourceUnits.MMCubicF);
                 radioButtons2.Register(this.BCF_Option, ResourceUnits.BCubicF);
-                radioButtons2.Register(this.MCuM_Gas_Option, ResourceUnits.MCubicM);
-                radioButtons2.Register(this.MMCuM_Gas_Option, ResourceUnits.MMCubicM);
-                radioButtons2.Register(this.BCuM_Gas_Option, ResourceUnits.BCubicM);
+                radioButtons2.Register(this.MCuM_Gas_Option, ResourceUnits.MCubicMetres);
+                radioButtons2.Register(this.MMCuM_Gas_Option, ResourceUnits.MMCubicMetres);
+                radioButtons2.Register(this.BCuM_Gas_Option, ResourceUnits.BCubicMetres);
                 radioButtons2.Bind(this.WhenAnyValue(x => x.ViewModel.Prospect.Config.ProspectUnits.GasUnit), x => this.ViewModel.Prospect.Config.ProspectUnits.GasUnit = x);
 
                 ZenmeTix.Wpf.RadioButtonHelper<EquivalentResource> radioButtons3 = new ZenmeTix.Wpf.RadioButtonHelper<EquivalentResource>();
@@ -117,7 +117,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
                 radioButtons5.Register(this.AcresOption, AreaUnits.Acres);
                 radioButtons5.Register(this.HectaresOption, AreaUnits.Hectares);
-                radioButtons5.Register(this.SquareKMOption, AreaUnits.KmSquare);
+                radioButtons5.Register(this.SquareKMOption, AreaUnits.SquareKm);
                 radioButtons5.Bind(this.WhenAnyValue(x => x.ViewModel.Prospect.Config.ProspectUnits.AreaUnits), x => this.ViewModel.Prospect.Config.ProspectUnits.AreaUnits = x).DisposeWith(disposables);
           
                 ZenmeTix.Wpf.RadioButtonHelper<RockVolumeUnits> radioButtons6 = new ZenmeTix.Wpf.RadioButtonHelper<RockVolumeUnits>();
@@ -131,23 +131,23 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 
                 ZenmeTix.Wpf.RadioButtonHelper<YieldUnits> radioButtons7 = new ZenmeTix.Wpf.RadioButtonHelper<YieldUnits>();
 
-                radioButtons7.Register(this.YieldAcreFeetOption, YieldUnits.BblOrMCFPerAcreFeet);
-                radioButtons7.Register(this.YieldMetresOption, YieldUnits.CubicMPerHectare);
-                radioButtons7.Register(this.YieldKiloMetresOption, YieldUnits.CubicMPerkmSquared);
+                radioButtons7.Register(this.YieldAcreFeetOption, YieldUnits.BblMCF_AcreFeet);
+                radioButtons7.Register(this.YieldMetresOption, YieldUnits.MetresCubed_Hectare);
+                radioButtons7.Register(this.YieldKiloMetresOption, YieldUnits.MetresCubed_KilometreSquared);
                 radioButtons7.Bind(this.WhenAnyValue(x => x.ViewModel.Prospect.Config.ProspectUnits.YieldUnits), x => this.ViewModel.Prospect.Config.ProspectUnits.YieldUnits = x).DisposeWith(disposables);
           
                 ZenmeTix.Wpf.RadioButtonHelper<CO2Units> radioButtons8 = new ZenmeTix.Wpf.RadioButtonHelper<CO2Units>();
 
-                radioButtons8.Register(this.Gt_Option, CO2Units.Gigatonnes);
-                radioButtons8.Register(this.Mt_Option, CO2Units.Megatonnes);
-                radioButtons8.Register(this.Kt_Option, CO2Units.Kilotonnes);
-                radioButtons8.Register(this.t_Option, CO2Units.Tonnes);
+                radioButtons8.Register(this.Gt_Option, CO2Units.Gigaton);
+                radioButtons8.Register(this.Mt_Option, CO2Units.Megaton);
+                radioButtons8.Register(this.Kt_Option, CO2Units.kiloton);
+                radioButtons8.Register(this.t_Option, CO2Units.ton);
                 radioButtons8.Bind(this.WhenAnyValue(x => x.ViewModel.Prospect.Config.ProspectUnits.CO2Units), x => this.ViewModel.Prospect.Config.ProspectUnits.CO2Units = x).DisposeWith(disposables);
 
                 ZenmeTix.Wpf.RadioButtonHelper<CO2DensityUnits> radioButtons9 = new ZenmeTix.Wpf.RadioButtonHelper<CO2DensityUnits>();
 
-                radioButtons9.Register(this.kg_mCubed_Option, CO2DensityUnits.kg_metreCubed);
-                radioButtons9.Register(this.g_cmCubed_Option, CO2DensityUnits.g_centimetreCubed);
+                radioButtons9.Register(this.kg_mCubed_Option, CO2DensityUnits.kg_m_cubed);
+                radioButtons9.Register(this.g_cmCubed_Option, CO2DensityUnits.g_cm_cubed);
                 radioButtons9.Bind(this.WhenAnyValue(x => x.ViewModel.Prospect.Config.ProspectUnits.CO2DensityUnits), x => this.ViewModel.Prospect.Config.ProspectUnits.CO2DensityUnits = x).DisposeWith(disposables);
 
                 // Visibility and enabled state come from two different flags, so the CO2 section

@@ -24,7 +24,6 @@ using Serilog;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Data;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views
 {
@@ -218,7 +217,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                                 tuple.prospect,
                                 tuple.path,
                                 ZenmeTixApp.Current.Serializer,
-                                ITrialDataStorageExt.JsonDumpFormat.WithAncillaryData
+                                ITrialDataStorageExt.JsonDumpFormat.AsJson
                             );
 
                             return true;

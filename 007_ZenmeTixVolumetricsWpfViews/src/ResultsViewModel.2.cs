@@ -107,17 +107,17 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
             string volumeType = "NA";
 
-            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.Conical)
+            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopDepth)
             {
                 volumeType = "AvD (Top Only)"; //Assuming AfWC
             }
 
-            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.Trapezoidal)
+            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopAndBaseDepth)
             {
                 volumeType = "AvD (Top and Bottom)";  //Assuming AfWC
             }
 
-            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.GrossRockVolume)
+            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDGRV)
             {
                 volumeType = "GRVvD";
             }
@@ -125,33 +125,33 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
             {
                 volumeType = "NRV";
             }
-            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaXNetPay)
+            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaXNet)
             {
                 volumeType = "Area by Net Pay";
             }
 
             string waterContactMethod = "NA";
             // Water contact only applies to the AvD-style methods; the other methods keep "NA".
-            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.Conical || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.Trapezoidal
-                || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.GrossRockVolume)
+            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopDepth || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopAndBaseDepth
+                || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDGRV)
             {
-                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.PK)
+                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.ProdArea)
                 {
                     waterContactMethod = "Productive Area";
                 }
-                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.CH)
+                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.ColumnHeight)
                 {
                     waterContactMethod = "Column Height";
                 }
-                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.CP)
+                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.PercentFill)
                 {
                     waterContactMethod = "Percent Fill";
                 }
-                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.GR)
+                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.GRV)
                 {
                     waterContactMethod = "GRV";
                 }
-                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.WC)
+                if (zone.Volume.AvDRockVolume.Options.WaterContactSample == Options.AvDOptionsTypes.WaterContactSample.Contacts)
                 {
                     waterContactMethod = "Water Contacts";
                 }
@@ -159,51 +159,51 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
             string complexTrapOption = "NA";
 
-            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.Conical || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.Trapezoidal
-                || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.GrossRockVolume)
+            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopDepth || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopAndBaseDepth
+                || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDGRV)
             {
-                if (zone.Volume.AvDRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.Option1)
+                if (zone.Volume.AvDRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap1)
                 {
                     complexTrapOption = "One Complex Trap";
                 }
-                if (zone.Volume.AvDRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.Option2)
+                if (zone.Volume.AvDRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap2)
                 {
                     complexTrapOption = "Two Complex Traps";
                 }
             }
             // Each volume method keeps its own complex-trap settings, so the option is read from
             // the one matching the chosen method.
-            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaXNetPay)
+            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaXNet)
             {
-                if (zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.Option1)
+                if (zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap1)
                 {
                     complexTrapOption = "One Complex Trap";
                 }
-                if (zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.Option2)
+                if (zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap2)
                 {
                     complexTrapOption = "Two Complex Traps";
                 }
             }
             if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.NetRockVolume)
             {
-                if (zone.Volume.NetRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.Option1)
+                if (zone.Volume.NetRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap1)
                 {
                     complexTrapOption = "One Complex Trap";
                 }
-                if (zone.Volume.NetRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.Option2)
+                if (zone.Volume.NetRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap2)
                 {
                     complexTrapOption = "Two Complex Traps";
                 }
             }
 
             string netPayMethod = "NA";
-            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaXNetPay)
+            if (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaXNet)
             {
                 if (zone.Volume.AreaXNetPayRockVolume.NetPayMethod == Volume.NetPayMethods.Direct)
                 {
                     netPayMethod = "Direct";
                 }
-                if (zone.Volume.AreaXNetPayRockVolume.NetPayMethod == Volume.NetPayMethods.GCFAvDBased)
+                if (zone.Volume.AreaXNetPayRockVolume.NetPayMethod == Volume.NetPayMethods.AvDBasedGCF)
                 {
                     netPayMethod = "AvD based GCF";
                 }
@@ -416,10 +416,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
             // Cleared first so repeated runs replace the stored results rather than append to
             // them.
             Prospect.Data.AppraData.ProspectAggregateResults.Results.Clear();
-            Prospect.Data.AppraData.SetResults(ProspectAppraData.ResultCategory.Total,
+            Prospect.Data.AppraData.SetResults(ProspectAppraData.ResultCategory.GrossGeolSuccCase,
                 UnfilteredTrialDataStorage.GetTrialData<IProspect, IProspectResult>(Prospect, x => x.Results).Skip(1).Where(x => x.GeologicOutcome.IsSuccessful && x.GeologicOutcome.Notes?.Contains("LocFail") == false).Select(x => x.Resources).ToList());
 
-            Prospect.Data.AppraData.SetResults(ProspectAppraData.ResultCategory.Commercial,
+            Prospect.Data.AppraData.SetResults(ProspectAppraData.ResultCategory.GrossCommSuccCase,
                 UnfilteredTrialDataStorage.GetTrialData<IProspect, IProspectResult>(Prospect, x => x.Results).Skip(1).Where(x => x.GeologicOutcome.IsSuccessful && x.GeologicOutcome.Notes?.Contains("LocFail") == false && x.CommercialOutcome.IsSuccessful).Select(x => x.CommercialResources).ToList());
 
             // Probabilities are computed from every trial from index 1 on, unfiltered, unlike the

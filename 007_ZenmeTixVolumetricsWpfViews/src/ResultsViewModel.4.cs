@@ -1,4 +1,3 @@
-using MahApps.Metro.Converters;
 using ClosedXML.Excel;
 using DynamicData;
 using DynamicData.Binding;

@@ -36,7 +36,7 @@ public partial class ResultsViewModel : ReactiveObject
         List<(Guid id, ZoneCombinationResult)> commResults   = [];
         List<(Guid, double)>                   meanScopeData = [], coverageData = [];
         bool mean = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean 
-                 == DistributionMeanType.Arithmetic;
+                 == DistributionMeanType.AverageOfAll;
 
         foreach (IZone z in activeZones)
         {

@@ -95,12 +95,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 // variable chance. Example: independent, A succeeds at 0.5 and B fails at 0.4,
                 // giving 0.5 * 0.6 = 0.3. Dependent, a shared chance of 0.8 with A succeeding at
                 // 0.5 gives 0.8 * 0.5 = 0.4.
-                var zcp = Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.Independent ? 1 : Prospect.Data.ComponentImpliedSharedChance;
+                var zcp = Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.FullyIndependent ? 1 : Prospect.Data.ComponentImpliedSharedChance;
                 foreach (var zone in memberZones)
                 {
                     var tmp = 0.0;
                     
-                    if(Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.Independent)
+                    if(Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.FullyIndependent)
                     {
                         // A zone with no geologic chance counts as certain to succeed.
                         tmp = zone.Chances.GeologicChance?.Chance ?? 1;
@@ -212,7 +212,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
             result.SuccessZones = successZones;
             result.FailureZones = failureZones;
             // Same shared-chance rule as the geologic path: 1 when zones are independent.
-            result.SharedChance = Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.Independent ? 1 : Prospect.Data.ComponentImpliedSharedChance;
+            result.SharedChance = Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.FullyIndependent ? 1 : Prospect.Data.ComponentImpliedSharedChance;
             
             var prob = 0.0;
             var count = 0.0;

@@ -13,8 +13,6 @@ using System.Reactive.Subjects;
 using System.Windows;
 using System.Xml.Serialization;
 using OxyPlot;
-using SciChart.Charting.ViewportManagers;
-using SciChart.Charting.Visuals.PointMarkers;
 using System.Runtime.CompilerServices;
 using ZenmeTix.Volumetrics.Models.Results;
 using ZenmeTix.Extensions;
@@ -144,7 +142,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
                 // Only the in-place equivalent follows the prospect's equivalent resource unit:
                 // oil-equivalent for the oil setting, gas-equivalent for any other value.
-                if (Prospect.Config.ProspectUnits.EquivalentResource == Options.ProspectUnitsTypes.EquivalentResource.oil)
+                if (Prospect.Config.ProspectUnits.EquivalentResource == Options.ProspectUnitsTypes.EquivalentResource.Oil)
                 {
                     Prospect.Data.PortfolioRAData.SetTotalInPlaceResourceString(successfulResults.Select(r => r.Resources.InPlaceOilEquivalent).ToList());
                 }

@@ -195,7 +195,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
       // order, and then the three comment sections.
       dt.Rows.Add(description + $"Prospect Name", $"Prospect Name", Prospect.Data.Metadata.Name);
 
-      foreach (var textInput in Prospect.Data.ProspectTextInputs.GetExportList())
+      foreach ((string key, string descriptor, string units, string value) textInput in Prospect.Data.ProspectTextInputs.GetExportList())
       {
         // Sanitize receives the units together with the value, so the cleaning may depend on
         // whether the input is numeric.
@@ -270,7 +270,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
       dt.Rows.Add(description + $"Zones Included in Stratigraphic Level", $"Zones Included in Stratigraphic Level", zoneMembers);
       dt.Rows.Add(description + $"Stratigraphic Level Name/ID", $"Stratigraphic Level Name/ID", lstModel.Name);
 
-      foreach (var textInput in lstModel.TextInputs.GetExportList())
+      foreach ((string key, string descriptor, string units, string value) textInput in lstModel.TextInputs.GetExportList())
       {
         var text = Sanitize(textInput.units, textInput.value);
         if (textInput.units != "")
@@ -339,7 +339,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
       dt.Rows.Add(description + $"Zones Included in Prospect Segment", $"Zones Included in Prospect Segment", zoneMembers);
       dt.Rows.Add(description + $"Prospect Segment Name/ID", $"Prospect Segment Name/ID", lstModel.Name);
 
-      foreach (var textInput in lstModel.TextInputs.GetExportList())
+      foreach ((string key, string descriptor, string units, string value) textInput in lstModel.TextInputs.GetExportList())
       {
         var text = Sanitize(textInput.units, textInput.value);
         if (textInput.units != "")
@@ -406,7 +406,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
       dt.Rows.Add(description + $"Zones Included in Well", $"Zones Included in Well", zoneMembers);
       dt.Rows.Add(description + $"Well Name/ID", $"Well Name/ID", lstModel.Name);
 
-      foreach (var textInput in lstModel.TextInputs.GetExportList())
+      foreach ((string key, string descriptor, string units, string value) textInput in lstModel.TextInputs.GetExportList())
       {
         var text = Sanitize(textInput.units, textInput.value);
         if (textInput.units != "")

@@ -26,7 +26,7 @@ using ZenmeTix.Wpf.Converters;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views
 {
-    using ResultsContext = InteractionContext<(ITrialDataStorage trials, IProspect prospect), string>;
+    using ResultsContext = IInteractionContext<(ITrialDataStorage trials, IProspect prospect), string>;
     using ProspectPortfolio = IPortfolio<IProspectData, IProspectResult, IProspectConfig, IZone, IZoneResult>;
 
     public partial class ResultsWindowShellView : ResultsWindowShellViewBase

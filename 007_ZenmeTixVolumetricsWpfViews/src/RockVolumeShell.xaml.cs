@@ -50,11 +50,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
              {
                DistributionMapHelpers.MakeRockVolumeDistributionsInactive(ViewModel.Zone.Guid);
 
-               if (a == VolumeEvaluationMethod.Calculated)
+               if (a == VolumeEvaluationMethod.NetRockVolume)
                {
                  RockVolumeViewHost.ViewModel = ViewModel.NRVVM;
                }
-               else if (a == VolumeEvaluationMethod.Archie)
+               else if (a == VolumeEvaluationMethod.AreaXNet)
                {
                  RockVolumeViewHost.ViewModel = ViewModel.AxNPVM;
                }

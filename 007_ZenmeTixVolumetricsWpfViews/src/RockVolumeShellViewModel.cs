@@ -22,10 +22,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views {
         /// distinct objects; they compare equal only through Key.
         /// </summary>
         public ReactiveList<RockVolumeMethodSelectionViewModel> MainMethods => new ReactiveList<RockVolumeMethodSelectionViewModel> {
-            new RockVolumeMethodSelectionViewModel(VolumeEvaluationMethod.Top, "Top", "AvD (Top Surface ONLY)"),
-            new RockVolumeMethodSelectionViewModel(VolumeEvaluationMethod.Base, "Base", "AvD (Top and Base Surfaces)"),
-            new RockVolumeMethodSelectionViewModel(VolumeEvaluationMethod.GrossRockVolume, "GRV", "GRVvD"),
-            new RockVolumeMethodSelectionViewModel(VolumeEvaluationMethod.AreaXNetPayRockVolume, "AxNP", "Area x Net Pay"),
+            new RockVolumeMethodSelectionViewModel(VolumeEvaluationMethod.AvDTopDepth, "Top", "AvD (Top Surface ONLY)"),
+            new RockVolumeMethodSelectionViewModel(VolumeEvaluationMethod.AvDTopAndBaseDepth, "Base", "AvD (Top and Base Surfaces)"),
+            new RockVolumeMethodSelectionViewModel(VolumeEvaluationMethod.AvDGRV, "GRV", "GRVvD"),
+            new RockVolumeMethodSelectionViewModel(VolumeEvaluationMethod.AreaXNet, "AxNP", "Area x Net Pay"),
             new RockVolumeMethodSelectionViewModel(VolumeEvaluationMethod.NetRockVolume, "NRV", "Net Rock Volume")
         };
 
@@ -50,15 +50,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views {
                     NRVVM = null;
                     AxNPVM = null;
                     // Top, Base and GrossRockVolume all share the area-versus-depth screen.
-                    if (SelectedMethod.MainOption == VolumeEvaluationMethod.Top) {
+                    if (SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopDepth) {
                         AvDVM = new AreaVsDepthViewModel(Zone);
-                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.Base) {
+                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopAndBaseDepth) {
                         AvDVM = new AreaVsDepthViewModel(Zone);
-                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.GrossRockVolume) {
+                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.AvDGRV) {
                         AvDVM = new AreaVsDepthViewModel(Zone);
                     } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.NetRockVolume) {
                         NRVVM = new NetRockVolumeViewModel(Zone);
-                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.AreaXNetPayRockVolume) {
+                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.AreaXNet) {
                         AxNPVM = new AreaByNetPayViewModel(Zone);
                     }
                     
@@ -82,15 +82,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views {
                     AvDVM = null;
                     NRVVM = null;
                     AxNPVM = null;
-                    if (SelectedMethod.MainOption == VolumeEvaluationMethod.Top) {
+                    if (SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopDepth) {
                         AvDVM = new AreaVsDepthViewModel(Zone);
-                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.Base) {
+                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopAndBaseDepth) {
                         AvDVM = new AreaVsDepthViewModel(Zone);
-                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.GrossRockVolume) {
+                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.AvDGRV) {
                         AvDVM = new AreaVsDepthViewModel(Zone);
                     } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.NetRockVolume) {
                         NRVVM = new NetRockVolumeViewModel(Zone);
-                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.AreaXNetPayRockVolume) {
+                    } else if (SelectedMethod.MainOption == VolumeEvaluationMethod.AreaXNet) {
                         AxNPVM = new AreaByNetPayViewModel(Zone);
                     }
                     
@@ -151,9 +151,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views {
             if (Zone == null) return;
 
             // The area-versus-depth model also stores which of its three variants is in use.
-            if (SelectedMethod.MainOption == VolumeEvaluationMethod.Top ||
-                SelectedMethod.MainOption == VolumeEvaluationMethod.Base ||
-                SelectedMethod.MainOption == VolumeEvaluationMethod.GrossRockVolume) {
+            if (SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopDepth ||
+                SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopAndBaseDepth ||
+                SelectedMethod.MainOption == VolumeEvaluationMethod.AvDGRV) {
                 
                 
                 Zone.Volume.AvDRockVolume.MainMethod = SelectedMethod.MainOption;
@@ -166,7 +166,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views {
                 IsComparable = Zone.Volume.NetRockVolume.IsComparable;
             }
 
-            if (SelectedMethod.MainOption == VolumeEvaluationMethod.AreaXNetPayRockVolume) {
+            if (SelectedMethod.MainOption == VolumeEvaluationMethod.AreaXNet) {
                 IsComparable = Zone.Volume.AreaXNetPayRockVolume.IsComparable;
             }
         }
@@ -185,9 +185,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views {
             
             if (SelectedMethod == null) return;
 
-            if (SelectedMethod.MainOption == VolumeEvaluationMethod.Top ||
-                SelectedMethod.MainOption == VolumeEvaluationMethod.Base ||
-                SelectedMethod.MainOption == VolumeEvaluationMethod.GrossRockVolume) {
+            if (SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopDepth ||
+                SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopAndBaseDepth ||
+                SelectedMethod.MainOption == VolumeEvaluationMethod.AvDGRV) {
                 // Needs the matching child view model to exist; it is null until the
                 // SelectedMethod subscription has built it.
                 AvDVM.Zone.Volume.AvDRockVolume.IsComparable = IsComparable;
@@ -197,7 +197,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views {
                 NRVVM.Zone.Volume.NetRockVolume.IsComparable = IsComparable;
             }
 
-            if (SelectedMethod.MainOption == VolumeEvaluationMethod.AreaXNetPayRockVolume) {
+            if (SelectedMethod.MainOption == VolumeEvaluationMethod.AreaXNet) {
                 AxNPVM.Zone.Volume.AreaXNetPayRockVolume.IsComparable = IsComparable;
             }
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
@@ -307,7 +308,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
             this.BookList.ImportModernizeCheckHandler = filename =>
             {
                 // Returning true stops the import; the user is told to update the file first.
-                bool shouldModernize = Volumetrics.Modernizer.Helpers.ShouldUpdate(filename, Volumetrics.Modernizer.Models.FileType.MMRAVolumetric);
+                bool shouldModernize = Volumetrics.Modernizer.Helpers.ShouldUpdate(filename, Volumetrics.Modernizer.Models.FileType.ProspectFile);
 
                 if (shouldModernize)
                 {

@@ -35,7 +35,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                     // Concat with Never keeps the stream from ever completing, and RefCount lets
                     // the three pipelines below share one underlying subscription to Zones.
                     var changeSet =
-                        Prospect.Data.Zones.ToObservableChangeSet()
+                        Prospect.Data.Zones.ToObservableChangeSet<IZoneCollection, IZone>()
                             .Concat(Observable.Never<IChangeSet<IZone>>())
                             .RefCount();
 

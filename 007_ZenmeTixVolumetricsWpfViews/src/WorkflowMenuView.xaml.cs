@@ -11,7 +11,6 @@ using ZenmeTix;
 using ZenmeTix.Extensions;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Converters;
-using MahApps.Metro.IconPacks;
 using ReactiveUI;
 using ZenmeTixApp = ZenmeTix.Wpf.ZenmeTixApp;
 

@@ -77,7 +77,7 @@ namespace ZenmeTix.Wpf
 
 			this._isDataPathPredicate = isDataPathPredicate
 				?? (dp => dp.ToString().StartsWith(DataPath.DefaultRoot));
-			this._portfolios.WhenItemAdded()
+			this._portfolios.WhenItemAdded<IPortfolioCollection<T>, T>()
 				.Do(portfolio =>
 				{
 					// Replaces any cached list for this Uid. The current options are copied into
@@ -97,7 +97,7 @@ namespace ZenmeTix.Wpf
 				})
 				.Subscribe();
 
-			this._portfolios.WhenItemRemoved()
+			this._portfolios.WhenItemRemoved<IPortfolioCollection<T>, T>()
 				.Do(portfolio =>
 				{
 					// Only the cache entry goes; view models already handed out stay alive.

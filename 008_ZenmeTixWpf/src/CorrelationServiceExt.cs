@@ -19,7 +19,7 @@ namespace ZenmeTix.Wpf
 			var result = new Correlation(
 				dataPath1, dataPath2,
 				rho, definition,
-				CorrelationType.Monte,
+				CorrelationType.PearsonLinear,
 				options ?? svc.OptionsProvider?.Invoke());
 			return svc.Add(result, portfolio);
 		}

@@ -57,7 +57,7 @@ namespace ZenmeTix.Wpf
             /// <summary>
             /// A new environment is created on every read, keyed by the app name.
             /// </summary>
-            public IO.IEnvironment Environment => new Wpf.ZenmeTixEnvironment(Name);
+            public IO.IEnvironment Environment => new IO.ZenmeTixEnvironment(Name);
 
             protected override Newtonsoft.Json.JsonSerializer GetSerializer()
             {

@@ -11,6 +11,7 @@ using System.Linq.Expressions;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Windows;
+using Reflection = ZenmeTix.Helpers.Reflection;
 
 namespace ZenmeTix.Wpf
 {

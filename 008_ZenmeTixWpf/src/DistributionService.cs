@@ -182,7 +182,7 @@ namespace ZenmeTix.Wpf
         /// <summary>
         /// Only the listed types are wrapped; any other parameters are returned unchanged.
         /// </summary>
-        public static IDistributionParameters MaybeApplyLimits<T>(T parameters)
+        public static IDistributionParameters MaybeApplyLimits<T>(this T parameters)
              where T : IDistributionParameters
         {
             if(limitableDistributionTypes.Contains(parameters.VirtualType))

@@ -16,6 +16,8 @@ namespace ZenmeTix.Wpf
             // NumericConverter.
             Splat.Locator.CurrentMutable.Register(
                 () => new Converters.NumericConverter(), typeof(ReactiveUI.IBindingTypeConverter));
+            // Views count as activated once loaded and hit-testable (see ActivationForViewFetcher).
+            Splat.Locator.CurrentMutable.Register(() => new ActivationForViewFetcher(), typeof(ReactiveUI.IActivationForViewFetcher));
 
             // Wpf2023 views
             Splat.Locator.CurrentMutable.Register(() => new StatisticsOneLine(), typeof(ReactiveUI.IViewFor<StatisticsOneLineViewModel>));

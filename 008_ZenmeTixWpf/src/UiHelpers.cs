@@ -15,7 +15,7 @@ namespace ZenmeTix.Wpf
         /// Without a file name it asks through a save dialog and returns without saving when the
         /// dialog is cancelled.
         /// </summary>
-        public static void SaveUIElementAsPng(UserControl userControl, string fileName = null, int? overrideHeight = null, int? overrideWidth = null)
+        public static void SaveUIElementAsPng(this UserControl userControl, string fileName = null, int? overrideHeight = null, int? overrideWidth = null)
         {
             var directory = Directory.GetCurrentDirectory();
             if(!Directory.Exists(Path.Combine(directory, "Screenshots")))

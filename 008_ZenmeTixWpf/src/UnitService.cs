@@ -76,7 +76,7 @@ namespace ZenmeTix.Wpf
         {
             config = getUnitsConfig(config);
             if (config is null) return Enumerable.Empty<UnitOfMeasurement>();
-            return Units.UnitHelpers.UnitsForProduct(product, config.Units);
+            return UnitHelpers.UnitsForProduct(product, config.Units);
         }
         
         public static IEnumerable<UnitOfMeasurement> AvailableUnits(UnitOfMeasurementType type, IList<UnitOfMeasurement> units)

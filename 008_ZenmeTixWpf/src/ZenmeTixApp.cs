@@ -78,13 +78,13 @@ namespace ZenmeTix.Wpf
                     });
                 }
 
-                // Emits true while a simulation is in any state other than None, Completed or
-                // Cancelled. It starts with false, skips repeats, is delivered on the UI thread,
+                // Emits true while a simulation is in any state other than Initialized, Completed or
+                // EndSimulation. It starts with false, skips repeats, is delivered on the UI thread,
                 // and replays the latest value to new subscribers.
                 ShouldBlockProbabilisticInputUpdates = CurrentMonteCarlo.Simulator?.Engine.StateChanged
-                                                                        .Select(x => x.Event != SimulationEvents.None
+                                                                        .Select(x => x.Event != SimulationEvents.Initialized
                                                                                      && x.Event != SimulationEvents.Completed
-                                                                                     && x.Event != SimulationEvents.Cancelled)
+                                                                                     && x.Event != SimulationEvents.EndSimulation)
                                                                         .StartWith(false)
                                                                         .DistinctUntilChanged()
                                                                         .ObserveOn(RxApp.MainThreadScheduler)

@@ -19,17 +19,19 @@ namespace ZenmeTix.Json
 
         protected override JsonContract CreateContract(Type objectType)
         {
-            var contract = base.CreateContract(objectType);
-
             if (_container != null
                 && (objectType.IsInterface || objectType.IsAbstract)
                 && _container.CanResolve(objectType))
             {
+                // The contract of the type the container builds, so its own members (also the
+                // non-public ones marked [JsonProperty]) are read and written.
+                var contract = base.CreateContract(_container.Resolve(objectType).GetType());
                 contract.DefaultCreator = () => _container.Resolve(objectType);
                 contract.DefaultCreatorNonPublic = false;
+                return contract;
             }
 
-            return contract;
+            return base.CreateContract(objectType);
         }
     }
 }

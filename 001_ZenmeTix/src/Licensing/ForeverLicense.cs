@@ -3,29 +3,26 @@ using System;
 namespace ZenmeTix.Licensing
 {
     /// <summary>
-    /// A permanent licence held by the application itself: it needs no licence server, its seats are
-    /// checked out and in locally and it never expires.
+    /// The licence an application is created with before its real licence is applied. No key or
+    /// licence server stands behind it, so it grants nothing: checking out a seat is refused.
     /// </summary>
     public sealed class ForeverLicense : ILicense
     {
         public static ForeverLicense Default { get; } = new ForeverLicense();
 
-        private int checkedOut;
-
         public void CheckOut(int count)
         {
-            checkedOut += count;
+            throw new UnauthorizedAccessException("No licence is available: this copy holds no licence key.");
         }
 
         public void CheckIn()
         {
-            checkedOut = 0;
         }
 
-        public DateTime Expiration => DateTime.MaxValue;
+        public DateTime Expiration => DateTime.MinValue;
 
-        public int DaysUntilExpiration => (int)(Expiration - DateTime.Now).TotalDays;
+        public int DaysUntilExpiration => 0;
 
-        public bool IsPermanent => true;
+        public bool IsPermanent => false;
     }
 }

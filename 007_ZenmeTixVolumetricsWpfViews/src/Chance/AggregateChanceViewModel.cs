@@ -15,7 +15,6 @@ using ZenmeTix.Wpf;
 using ZenmeTix.Volumetrics.Models;
 
 using Telerik.Windows;
-using Telerik.Windows.Data;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 
@@ -211,9 +210,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 				.Subscribe((model) =>
 				{
 					this.InitializeViewModelCollection<Models.AggregateChance<Models.SimpleChance>, ChanceComponentViewModel>(
-						models: model.Components,
-						createViewModel: (x) => new ChanceComponentViewModel(x),
-						destroyViewModel: (vm) =>
+						baseCollection: model.Components,
+						selector: (x) => new ChanceComponentViewModel(x),
+						removeAction: (vm) =>
 						{
 							// Removing a child view model also removes its component from the
 							// model, keeping the two lists in step.
@@ -223,7 +222,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 
 					// Minimum aggregation: components with chances 0.8 and 0.5 give a total of
 					// 0.5.
-					this.ChanceModel.Strategy = ChanceAggregationStrategy.Minimum;
+					this.ChanceModel.Strategy = ChanceAggregationStrategy.WeakestLink;
 					this.ChanceModel.CalculateChance();
 
 					// Each model change adds another AddComponent subscription, so one execution

@@ -70,8 +70,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
                 this.BindTextInput(ViewModel,
                     vm => vm.DependenceValue,
                     v => v.ChanceSliderValue.Text,
-                    format: "N2",
-                    converter: NumericConverter.Instance,
+                    conversionHint: "N2",
+                    vmToViewConverterOverride: NumericConverter.Instance,
                     validator: new Validator<double>((x) => 
                     {
                         // The slider is limited to 0..1 and the view-model clamps values above 1,

@@ -133,7 +133,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
             }
             
             ChanceLineViewModels.Clear();
-            if (ChanceDependenceType == ChanceDependence.ProspectLevelVariable)
+            if (ChanceDependenceType == ChanceDependence.VariableConditionalProspect)
             {
                 if (Zones == null)
                 {
@@ -150,7 +150,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
                 }
             }
 
-            if (ChanceDependenceType == ChanceDependence.ComponentLevelVariable)
+            if (ChanceDependenceType == ChanceDependence.VariableConditionalZone)
             {
                 if (Zones == null || Zones.Count == 0)
                 {

@@ -32,8 +32,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
                 // button in step with SelDependentChance both ways.
                 var radioButtonHelper = new RadioButtonHelper<ChanceDependence>();
                 radioButtonHelper.Register(RdFullyInDep, ChanceDependence.FullyIndependent);
-                radioButtonHelper.Register(RdLarIndpend, ChanceDependence.Lar);
-                radioButtonHelper.Register(RdLardpend, ChanceDependence.ZoneCommonPoint);
+                radioButtonHelper.Register(RdLarIndpend, ChanceDependence.VariableConditionalZone);
+                radioButtonHelper.Register(RdLardpend, ChanceDependence.VariableConditionalProspect);
 
                 radioButtonHelper.Bind(this.WhenAnyValue(x => x.ViewModel.SelDependentChance), x => ViewModel.SelDependentChance = x)
                     .DisposeWith(disposables);
@@ -43,8 +43,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
                     {
                         // LAR and zone common point show the detailed dependence view and leave
                         // zone values untouched.
-                        if (ViewModel.SelDependentChance == ChanceDependence.ZoneCommonPoint) { DependenceViewHost.Visibility = Visibility.Visible; return; }
-                        if (ViewModel.SelDependentChance == ChanceDependence.Lar) { DependenceViewHost.Visibility = Visibility.Visible; return; }
+                        if (ViewModel.SelDependentChance == ChanceDependence.VariableConditionalProspect) { DependenceViewHost.Visibility = Visibility.Visible; return; }
+                        if (ViewModel.SelDependentChance == ChanceDependence.VariableConditionalZone) { DependenceViewHost.Visibility = Visibility.Visible; return; }
                         if (DependenceViewHost != null) DependenceViewHost.Visibility = Visibility.Collapsed;
 
                         // Fully independent resets every zone's variable dependence to its

@@ -48,7 +48,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 
                     // Unset is never written to the prospect, so a cleared selection keeps the
                     // last stored dependence.
-                    if (SelDependentChance == ChanceDependence.Unset) return;
+                    if (SelDependentChance == ChanceDependence.None) return;
 
                     Prospect.Data.ProspectChanceDependence = SelDependentChance;
                     SetDependenceVM();
@@ -65,23 +65,23 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
         {
             if (Prospect == null) return;
 
-            if (SelDependentChance == ChanceDependence.Unset) return;
+            if (SelDependentChance == ChanceDependence.None) return;
 
             // A mismatch here means the prospect data has not yet taken the selection; the
             // SelDependentChance subscription writes it first and then calls this method again.
             if (SelDependentChance != Prospect.Data.ProspectChanceDependence) return;
 
-            else if (SelDependentChance == ChanceDependence.VariableByLAS)
+            else if (SelDependentChance == ChanceDependence.VariableConditionalZone)
             {
                 // A new view-model is created on every call, so any previous one for this type is
                 // replaced rather than reused.
-                ConditionalZoneViewModel = new VariableConditionalDependenceViewModel(ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active, ChanceDependence.VariableByLAS);
+                ConditionalZoneViewModel = new VariableConditionalDependenceViewModel(ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active, ChanceDependence.VariableConditionalZone);
                 SelectedDependenceViewModel = ConditionalZoneViewModel;
             }
 
-            else if (SelDependentChance == ChanceDependence.VariableByProspect)
+            else if (SelDependentChance == ChanceDependence.VariableConditionalProspect)
             {
-                ConditionalProspectViewModel = new VariableConditionalDependenceViewModel(ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active, ChanceDependence.VariableByProspect);
+                ConditionalProspectViewModel = new VariableConditionalDependenceViewModel(ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active, ChanceDependence.VariableConditionalProspect);
                 SelectedDependenceViewModel = ConditionalProspectViewModel;
             }
             else // independence

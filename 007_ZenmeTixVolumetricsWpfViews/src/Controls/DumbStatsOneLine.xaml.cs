@@ -99,7 +99,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.DistributionMean,
                         v => v.MeanHeader.Visibility,
-                        value => value == DistributionMeanType.Unadjusted ? Visibility.Visible : Visibility.Collapsed)
+                        value => value == DistributionMeanType.AverageOfAll ? Visibility.Visible : Visibility.Collapsed)
                     .DisposeWith(disposables);
 
                 this
@@ -107,7 +107,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.DistributionMean,
                         v => v.Mean.Visibility,
-                        value => value == DistributionMeanType.Unadjusted ? Visibility.Visible : Visibility.Collapsed)
+                        value => value == DistributionMeanType.AverageOfAll ? Visibility.Visible : Visibility.Collapsed)
                     .DisposeWith(disposables);
 
                 this
@@ -115,7 +115,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.DistributionMean,
                         v => v.ClippedMeanHeader.Visibility,
-                        value => value == DistributionMeanType.Clipped ? Visibility.Visible : Visibility.Collapsed)
+                        value => value == DistributionMeanType.AverageBetweenP99_P01 ? Visibility.Visible : Visibility.Collapsed)
                     .DisposeWith(disposables);
 
                 this
@@ -123,7 +123,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.DistributionMean,
                         v => v.ClippedMean.Visibility,
-                        value => value == DistributionMeanType.Clipped ? Visibility.Visible : Visibility.Collapsed)
+                        value => value == DistributionMeanType.AverageBetweenP99_P01 ? Visibility.Visible : Visibility.Collapsed)
                     .DisposeWith(disposables);
 
                 this
@@ -367,7 +367,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.LabelTextBlock.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -375,7 +375,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.P99.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -383,7 +383,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.P90.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -391,7 +391,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.P50.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -399,7 +399,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.P10.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -407,7 +407,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.P01.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -415,7 +415,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.Mean.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -423,7 +423,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.ClippedMean.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -431,7 +431,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.P10P90Ratio.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -439,7 +439,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.PMean.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -447,7 +447,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.CalcOrInput.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 // The shape cell shows DistributionShape but is named CalcOrInput; its visibility
@@ -464,7 +464,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.Min.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -472,7 +472,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.Max.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
 
                 this
@@ -480,7 +480,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
                         this.ViewModel,
                         v => v.PropertyStatus,
                         v => v.Correls.Foreground,
-                        value => value == V.Models.Zone.PropertyStatus.Calculated ? Brushes.Blue : Brushes.Black)
+                        value => value == V.Models.Zone.PropertyStatus.used ? Brushes.Blue : Brushes.Black)
                     .DisposeWith(disposables);
             });
         }

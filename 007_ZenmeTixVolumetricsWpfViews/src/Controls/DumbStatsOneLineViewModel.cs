@@ -99,7 +99,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
             // application-wide distribution setting.
             if (model.MeanOverride == true)
             {
-                DistributionMean = DistributionMeanType.Mean;
+                DistributionMean = DistributionMeanType.AverageOfAll;
             }
             else
             {

@@ -47,7 +47,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     // scalar: true is used for the inputs given in percent, which are divided by
                     // 100 below. scalar: false inputs such as FVF, GOR, GEF and condensate keep
                     // their own units.
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                     Prospect.Distributions.Add(distMap);
 
@@ -63,7 +63,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                         // The percentile-method mean is drawn using the shared RNG, so the result
                         // can vary between runs unless RNG is seeded.
                         tmpZone.Yield.PorositySample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.PercentileMethod, default, RNG) / 100; // 0-1
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, default, RNG) / 100; // 0-1
                     }
                 }
                 else
@@ -82,7 +82,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 mmraDistribution = GetMMRADistribution("LWizard_Saturation");
                 if (!mmraDistribution.IsDeterministic)
                 {
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                     Prospect.Distributions.Add(distMap);
 
@@ -94,7 +94,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     else
                     {
                         tmpZone.Yield.SaturationSample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG) / 100;
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100;
                     }
                 }
                 else
@@ -119,12 +119,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 {
                     // FVF is not a percentage, so the mean is stored unscaled. A mean of 1.25
                     // stays 1.25.
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: false);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: false);
 
                     Prospect.Distributions.Add(distMap);
 
                     tmpZone.Yield.OilYield.FormationVolumeFactorSample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG);
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG);
                 }
                 else
                 {
@@ -142,14 +142,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 mmraDistribution = GetMMRADistribution("LWizard_Recovery", "OIL");
                 if (!mmraDistribution.IsDeterministic)
                 {
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                     Prospect.Distributions.Add(distMap);
 
                     // Oil recovery efficiency always uses the percentile mean and never the mode.
                     // Only porosity, saturation and gas recovery use the mode.
                     tmpZone.Yield.OilYield.RecoveryEfficiencySample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG) / 100; // 0-1
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
                 }
                 else
                 {
@@ -168,12 +168,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                         mmraDistribution = GetMMRADistribution("LWizard_SolnGas");
                         if (!mmraDistribution.IsDeterministic)
                         {
-                            distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: false);
+                            distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: false);
 
                             Prospect.Distributions.Add(distMap);
 
                             tmpZone.Yield.OilYield.SolutionGasGORSample = distMap
-                                .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG);
+                                .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG);
                         }
                         else
                         {
@@ -187,7 +187,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
                     // When solution gas is consumed, no recovery-efficiency distribution is added
                     // and the sample is fixed at full recovery.
-                    if (tmpZone.Yield.OilYield.SolutionGasRecoveryType != SolutionGasRecoveryType.Consume)
+                    if (tmpZone.Yield.OilYield.SolutionGasRecoveryType != SolutionGasRecoveryType.PressureSupport)
                     {
                         #region Solution Gas Recovery Efficiency
 
@@ -195,12 +195,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                         mmraDistribution = GetMMRADistribution("LWizard_SolnGas_RE");
                         if (!mmraDistribution.IsDeterministic)
                         {
-                            distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                            distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                             Prospect.Distributions.Add(distMap);
 
                             tmpZone.Yield.OilYield.SolutionGasRecoveryEfficiencySample = distMap
-                                .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG) / 100; // 0-1
+                                .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
                         }
                         else
                         {
@@ -234,12 +234,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     mmraDistribution = GetMMRADistribution("LWizard_Cond2");
                     if (!mmraDistribution.IsDeterministic)
                     {
-                        distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: false);
+                        distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: false);
 
                         Prospect.Distributions.Add(distMap);
 
                         tmpZone.Yield.OilYield.CondensateSample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG);
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG);
                     }
                     else
                     {
@@ -262,12 +262,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 mmraDistribution = GetMMRADistribution("LWizard_GER");
                 if (!mmraDistribution.IsDeterministic)
                 {
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: false);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: false);
 
                     Prospect.Distributions.Add(distMap);
 
                     tmpZone.Yield.GasYield.GasExpansionFactorSample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG);
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG);
                 }
                 else
                 {
@@ -285,7 +285,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 mmraDistribution = GetMMRADistribution("LWizard_Recovery", "GAS");
                 if (!mmraDistribution.IsDeterministic)
                 {
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                     Prospect.Distributions.Add(distMap);
 
@@ -297,7 +297,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     else
                     {
                         tmpZone.Yield.GasYield.RecoveryEfficiencySample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG) / 100; // 0-1
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
                     }
                 }
                 else
@@ -317,12 +317,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     mmraDistribution = GetMMRADistribution("LWizard_Cond1");
                     if (!mmraDistribution.IsDeterministic)
                     {
-                        distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: false);
+                        distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: false);
 
                         Prospect.Distributions.Add(distMap);
 
                         tmpZone.Yield.GasYield.CondensateSample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG);
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG);
                     }
                     else
                     {
@@ -341,13 +341,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     mmraDistribution = GetMMRADistribution("LWizard_Cond1_RE");
                     if (!mmraDistribution.IsDeterministic)
                     {
-                        distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                        distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                         Prospect.Distributions.Add(distMap);
 
                         // The recovery efficiency is a percentage and is scaled to 0-1.
                         tmpZone.Yield.GasYield.CondensateRecoveryEfficiencySample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG) / 100; // 0-1
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
                     }
                     else
                     {
@@ -375,12 +375,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 {
                     // Each call adds a separate distribution entry, bound to its own property
                     // expression.
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                     Prospect.Distributions.Add(distMap);
 
                     tmpZone.Yield.GasYield.FreeGasShrinkageSample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG) / 100; // 0-1
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
                 }
                 else
                 {
@@ -401,11 +401,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 mmraDistribution = GetMMRADistribution("Lsim_SurfLoss");
                 if (!mmraDistribution.IsDeterministic)
                 {
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                     Prospect.Distributions.Add(distMap);
 
-                    tmpZone.Yield.OilYield.SolutionGasShrinkageSample = distMap.GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG) / 100; // 0-1
+                    tmpZone.Yield.OilYield.SolutionGasShrinkageSample = distMap.GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
                 }
                 else
                 {
@@ -426,12 +426,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 mmraDistribution = GetMMRADistribution("Lsim_SurfLoss");
                 if (!mmraDistribution.IsDeterministic)
                 {
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                     Prospect.Distributions.Add(distMap);
 
                     tmpZone.Yield.GasYield.SurfaceLossNonHCSample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG) / 100; // 0-1
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
                 }
                 else
                 {
@@ -451,12 +451,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 mmraDistribution = GetMMRADistribution("Lsim_SurfLoss");
                 if (!mmraDistribution.IsDeterministic)
                 {
-                    distMap = BuildDistribution(mmraDistribution, expression, dependent: true, scalar: true);
+                    distMap = BuildDistribution(mmraDistribution, expression, isEnabled: true, isPercent: true);
 
                     Prospect.Distributions.Add(distMap);
 
                     tmpZone.Yield.GasYield.SurfaceLossFlaredSample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.PercentileMethod, null, RNG) / 100; // 0-1
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
                 }
                 else
                 {

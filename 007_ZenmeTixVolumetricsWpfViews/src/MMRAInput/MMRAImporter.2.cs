@@ -18,12 +18,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             // empty cell, selects gas.
             if (units.ToUpper() == "OIL")
             {
-                Prospect.Config.ProspectUnits.EquivalentResource = ProspectUnitsTypes.EquivalentResource.OilVolume;
+                Prospect.Config.ProspectUnits.EquivalentResource = ProspectUnitsTypes.EquivalentResource.Oil;
                 Logger.Write("SET: Equivalent Resource: OIL");
             }
             else
             {
-                Prospect.Config.ProspectUnits.EquivalentResource = ProspectUnitsTypes.EquivalentResource.GasVolume;
+                Prospect.Config.ProspectUnits.EquivalentResource = ProspectUnitsTypes.EquivalentResource.Gas;
                 Logger.Write("SET: Equivalent Resource: GAS");
             }
             units = MMRAWorkbook.Cell("Lsim_Oil_Units").Value.ToString();
@@ -38,10 +38,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     Prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MMBO;
                     break;
                 case "MCM":
-                    Prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MCM;
+                    Prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MCubicMetres;
                     break;
                 case "MMCM":
-                    Prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MMCM;
+                    Prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MMCubicMetres;
                     break;
                 default:
                     Prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MMBO;
@@ -53,22 +53,22 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             switch (units)
             {
                 case "MMCF":
-                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MMCF;
+                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MMCubicF;
                     break;
                 case "BCF":
-                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BCF;
+                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BCubicF;
                     break;
                 case "MCM":
-                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MCM;
+                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MCubicMetres;
                     break;
                 case "MMCM":
-                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MMCM;
+                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MMCubicMetres;
                     break;
                 case "BCM":
-                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BCM;
+                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BCubicMetres;
                     break;
                 default:
-                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BCF;
+                    Prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BCubicF;
                     break;
             }
             // These two lines log only after both switches have run, so they report the final
@@ -76,21 +76,21 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             Logger.Write("SET: Liquid Resources: " + Prospect.Config.ProspectUnits.LiquidUnitStringAbrv);
             Logger.Write("SET: Gas Resources: " + Prospect.Config.ProspectUnits.GasUnitStringAbrv);
 
-            // Hcpv is what the "ATR" estimating mode maps to; every other method reads the rock
+            // AreaXNet is what the "ATR" estimating mode maps to; every other method reads the rock
             // volume unit from a single named column chosen below.
-            if (RockVolumeEstimatingMethod != VolumeEvaluationMethod.Hcpv)
+            if (RockVolumeEstimatingMethod != VolumeEvaluationMethod.AreaXNet)
             {
-                // Each non-Hcpv method sets this column. If a method matched neither branch below,
+                // Each non-AreaXNet method sets this column. If a method matched neither branch below,
                 // Cell would be asked for an empty name.
                 string column = "";
-                if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.TopReservoirDepth ||
-                    RockVolumeEstimatingMethod == VolumeEvaluationMethod.TopBaseReservoirDepth ||
-                    RockVolumeEstimatingMethod == VolumeEvaluationMethod.GrossRockVolumeDepth)
+                if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDTopDepth ||
+                    RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDTopAndBaseDepth ||
+                    RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDGRV)
                 {
                     column = "AreaDepth_units_volume";
                 }
 
-                if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.Lwizard)
+                if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.NetRockVolume)
                 {
                     column = "Lwizard_NRV_units";
                 }
@@ -99,16 +99,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 switch (units)
                 {
                     case "AcreFt":
-                        Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.BaseAcreFeet;
+                        Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.AcreFeet;
                         break;
                     case "Thousand_AcreFt":
-                        Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.ThousandAcreFeet;
+                        Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.ThousandsOfAcreFeet;
                         break;
                     case "Million_Cu_M":
-                        Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.MillionCubicMetres;
+                        Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.MillionsOfCubicMetres;
                         break;
                     case "Billion_Cu_M":
-                        Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.BillionCubicMetres;
+                        Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.BillionsOfCubicMetres;
                         break;
                     // An unrecognised code leaves RockVolumeUnits at whatever value it already
                     // held, unlike the liquid and gas switches, which fall back to a default.
@@ -124,36 +124,36 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 if (MMRAWorkbook.Cell("Lwizard_area_units").Value.ToString() == "Acres" && 
                     MMRAWorkbook.Cell("Lwizard_thickness_units").Value.ToString() == "Feet")
                 {
-                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.BaseAcreFeet;
+                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.AcreFeet;
                 }
                 else if (MMRAWorkbook.Cell("Lwizard_area_units").Value.ToString() == "SqKm" &&
                          MMRAWorkbook.Cell("Lwizard_thickness_units").Value.ToString() == "Metres")
                 {
-                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.BillionCubicMetres;
+                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.BillionsOfCubicMetres;
                 }
                 else if (MMRAWorkbook.Cell("Lwizard_area_units").Value.ToString() == "Hectares" &&
                          MMRAWorkbook.Cell("Lwizard_thickness_units").Value.ToString() == "Metres")
                 {
-                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.MillionCubicMetres;
+                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.MillionsOfCubicMetres;
                 }
                 else if (MMRAWorkbook.Cell("Default_NRV_Units").Value.ToString() == "Thousands of Acre-Feet (10E3 ac-ft)")
                 {
-                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.ThousandAcreFeet;
+                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.ThousandsOfAcreFeet;
                 }
                 else if (MMRAWorkbook.Cell("Default_NRV_Units").Value.ToString() == "Millions of Cubic Metres (10E6 cu m)")
                 {
-                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.MillionCubicMetres;
+                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.MillionsOfCubicMetres;
                 }
                 else if (MMRAWorkbook.Cell("Default_NRV_Units").Value.ToString() == "Billions of Cubic Metres (10E9 cu m)")
                 {
-                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.BillionCubicMetres;
+                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.BillionsOfCubicMetres;
                 }
                 else
                 {
                     // The last resort when neither the unit pair nor the Default_NRV_Units label
                     // matches. That label must match the full text exactly, including case and the
                     // parenthesised scale.
-                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.BaseAcreFeet;
+                    Prospect.Config.ProspectUnits.RockVolumeUnits = ProspectUnitsTypes.RockVolumeUnits.AcreFeet;
                 }
                 
             }
@@ -162,10 +162,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
             // This is the same three-method test used to pick the rock volume column. Area-depth
             // methods read their area and thickness units from AreaDepth_* cells, and every other
-            // method, including Hcpv, reads them from the Lwizard_* cells.
-            if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.TopReservoirDepth ||
-                RockVolumeEstimatingMethod == VolumeEvaluationMethod.TopBaseReservoirDepth ||
-                RockVolumeEstimatingMethod == VolumeEvaluationMethod.GrossRockVolumeDepth)
+            // method, including AreaXNet, reads them from the Lwizard_* cells.
+            if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDTopDepth ||
+                RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDTopAndBaseDepth ||
+                RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDGRV)
             {
                 units = MMRAWorkbook.Cell("AreaDepth_units_area").Value.ToString();
                 // There is no default case, so an unrecognised area code keeps the previous
@@ -179,7 +179,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                         Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.Hectares;
                         break;
                     case "SqKm":
-                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.SqKm;
+                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.SquareKm;
                         break;
                 }
                 Logger.Write("SET: Area Units: " + Prospect.Config.ProspectUnits.AreaUnits.ToString());
@@ -211,7 +211,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                         Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.Hectares;
                         break;
                     case "SqKm":
-                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.SqKm;
+                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.SquareKm;
                         break;
                 }
                 Logger.Write("SET: Area Units: " + Prospect.Config.ProspectUnits.AreaUnits.ToString());
@@ -234,11 +234,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             // blank, selects Fraction.
             if (units == "Metric")
             {
-                Prospect.Config.ProspectUnits.YieldUnits = ProspectUnitsTypes.YieldUnits.FractionAndPercentage;
+                Prospect.Config.ProspectUnits.YieldUnits = ProspectUnitsTypes.YieldUnits.MetresCubed_Hectare;
             }
             else
             {
-                Prospect.Config.ProspectUnits.YieldUnits = ProspectUnitsTypes.YieldUnits.Fraction;
+                Prospect.Config.ProspectUnits.YieldUnits = ProspectUnitsTypes.YieldUnits.BblMCF_AcreFeet;
             }
             Logger.Write("SET: Yield Units: " + Prospect.Config.ProspectUnits.YieldUnits.ToString());
         }
@@ -250,10 +250,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
         public void SetRockVolumeEstimatingMethod()
         {
             //Start by assuming Lwizard
-            RockVolumeEstimatingMethod = VolumeEvaluationMethod.Lwizard;
+            RockVolumeEstimatingMethod = VolumeEvaluationMethod.NetRockVolume;
             string approachGross = MMRAWorkbook.Cell("Lsim_Estimating_Mode").Value.ToString();
-            if (approachGross.ToUpper() == "NRV") RockVolumeEstimatingMethod = VolumeEvaluationMethod.Lwizard;
-            if (approachGross.ToUpper() == "ATR") RockVolumeEstimatingMethod = VolumeEvaluationMethod.Hcpv;
+            if (approachGross.ToUpper() == "NRV") RockVolumeEstimatingMethod = VolumeEvaluationMethod.NetRockVolume;
+            if (approachGross.ToUpper() == "ATR") RockVolumeEstimatingMethod = VolumeEvaluationMethod.AreaXNet;
             // If the mode is AREADEPTH but the AreaDepth_Method is unrecognised, the method stays
             // Lwizard, and SetUnits then reads the Lwizard_NRV_units column.
             if (approachGross.ToUpper() == "AREADEPTH")
@@ -261,9 +261,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 string areaDepthMethod = MMRAWorkbook.Cell("AreaDepth_Method").Value.ToString();
                 // These tests are independent ifs on mutually exclusive values, so at most one of
                 // them takes effect.
-                if (areaDepthMethod.ToUpper() == "TOPRESERVOIR_DEPTH") RockVolumeEstimatingMethod = VolumeEvaluationMethod.TopReservoirDepth;
-                if (areaDepthMethod.ToUpper() == "TOPBASERESERVOIR_DEPTH") RockVolumeEstimatingMethod = VolumeEvaluationMethod.TopBaseReservoirDepth;
-                if (areaDepthMethod.ToUpper() == "GRV_DEPTH") RockVolumeEstimatingMethod = VolumeEvaluationMethod.GrossRockVolumeDepth;
+                if (areaDepthMethod.ToUpper() == "TOPRESERVOIR_DEPTH") RockVolumeEstimatingMethod = VolumeEvaluationMethod.AvDTopDepth;
+                if (areaDepthMethod.ToUpper() == "TOPBASERESERVOIR_DEPTH") RockVolumeEstimatingMethod = VolumeEvaluationMethod.AvDTopAndBaseDepth;
+                if (areaDepthMethod.ToUpper() == "GRV_DEPTH") RockVolumeEstimatingMethod = VolumeEvaluationMethod.AvDGRV;
                 
             }
             // This assignment also sets StatusMessage, so the chosen method appears in the bound

@@ -26,9 +26,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
         /// </summary>
         public void SetRockVolumeSubMethod(Zone tmpZone)
         {
-            if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.AreaDepthConstantFluidContacts ||
-                RockVolumeEstimatingMethod == VolumeEvaluationMethod.AreaDepthVariableFluidContacts ||
-                RockVolumeEstimatingMethod == VolumeEvaluationMethod.AreaDepthFractionOfColumn)
+            if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDTopDepth ||
+                RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDTopAndBaseDepth ||
+                RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDGRV)
             {
                 // The sample type is matched exactly, including case. A value that matches none of
                 // the five names leaves WaterContactSample as it was, and the log below reports
@@ -37,23 +37,23 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
                 if (temp == "Sample_ProdArea")
                 {
-                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.Top;
+                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.ProdArea;
                 }
                 if (temp == "Sample_ColumnHeight")
                 {
-                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.Base;
+                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.ColumnHeight;
                 }
                 if (temp == "Sample_GRV")
                 {
-                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.Interpolated_GRV;
+                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.GRV;
                 }
                 if (temp == "Sample_PercentFill")
                 {
-                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.Interpolated_PercentFill;
+                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.PercentFill;
                 }
                 if (temp == "Sample_Contacts")
                 {
-                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.Independent_Boundaries;
+                    tmpZone.Volume.AvDRockVolume.Options.WaterContactSample = AvDOptionsTypes.WaterContactSample.Contacts;
                 }
 
                 // StatusMessage is assigned inside each call, so the status display always shows
@@ -62,18 +62,18 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             }
 
 
-            if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.GrossVolumeXNetPayFraction)
+            if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.AreaXNet)
             {
                 string areaChoice = MMRAWorkbook.Cell("Lwizard_area_mode").Value.ToString();
                 // Any area mode other than "DirectEntry", including blank, selects fraction
                 // fitting.
                 if (areaChoice == "DirectEntry")
                 {
-                    tmpZone.Volume.AreaXNetPayRockVolume.AreaMethod = AreaMethods.DirectEnter;
+                    tmpZone.Volume.AreaXNetPayRockVolume.AreaMethod = AreaMethods.Direct;
                 }
                 else
                 {
-                    tmpZone.Volume.AreaXNetPayRockVolume.AreaMethod = AreaMethods.UsingFractionFitting;
+                    tmpZone.Volume.AreaXNetPayRockVolume.AreaMethod = AreaMethods.Calculated;
                 }
 
                 Logger.Write(StatusMessage = "SET: Rock Volume Productive Area Method: " + tmpZone.Volume.AreaXNetPayRockVolume.AreaMethod.ToString());
@@ -104,11 +104,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                             // a blank or non-numeric cell falls to fraction fitting.
                             if (gclarge == 1 && gcsmall == 1)
                             {
-                                tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.DirectEnter;
+                                tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.Direct;
                             }
                             else
                             {
-                                tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.UsingFractionFitting;
+                                tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.GCF;
                             }
                         }
 
@@ -116,36 +116,36 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                         // the gross-contact values are.
                         if (netPayChoice == "GrossIntRatio")
                         {
-                            tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.GrossIntRatio;
+                            tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.LegacyGCF;
                         }
                         break;
 
                     case "None":
-                        tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.DirectEnter;
+                        tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.Direct;
                         break;
 
                     case "GCF_TrapStyle":
 
-                        tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.TrapStyleRatio;
+                        tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.AvDBasedGCF;
 
                         // Trap-style codes 1 to 5 map to the styles below. Any other code leaves
                         // TrapStyle unchanged.
                         switch (MMRAWorkbook.Cell("LWizard_GCF_TrapStyle").Value.ToString())
                         {
                             case "1":
-                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.Uniform;
+                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.SteepeningUpward;
                                 break;
                             case "2":
-                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.Descritis;
+                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.FaultBlock;
                                 break;
                             case "3":
-                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.Spindle;
+                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.Anticline;
                                 break;
                             case "4":
-                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.Theta;
+                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.HorstBlock;
                                 break;
                             case "5":
-                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.Wedge;
+                                tmpZone.Volume.AreaXNetPayRockVolume.TrapStyle = TrapStyle.TruncatedHorstBlock;
                                 break;
                         }
 
@@ -154,11 +154,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                         // Use netpaychoice to determine what was used
                         if (netPayChoice == "DirectEntry")
                         {
-                            tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.UsingFractionFitting;
+                            tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.GCF;
                         }
                         if (netPayChoice == "GrossIntRatio")
                         {
-                            tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.GrossIntRatio;
+                            tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = NetPayMethods.LegacyGCF;
                         }
 
                         break;
@@ -199,11 +199,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 string checker = MMRAWorkbook.Cell("Lwizard_NRV_Components").Value.ToString().ToUpper();
                 if (checker == "TRUE")
                 {
-                    tmpZone.Volume.NetRockVolume.Method = NetRockVolumeMethod.EstimatingNetGrvAndRDF;
+                    tmpZone.Volume.NetRockVolume.Method = NetRockVolumeMethod.GRVNet2GrossPctFill;
                 }
                 else
                 {
-                    tmpZone.Volume.NetRockVolume.Method = NetRockVolumeMethod.DirectEnteringNetRockVolume;
+                    tmpZone.Volume.NetRockVolume.Method = NetRockVolumeMethod.NRVDirect;
                 }
 
                 Logger.Write(StatusMessage = "SET: Rock Volume NRV Method: " + tmpZone.Volume.NetRockVolume.Method.ToString());
@@ -229,7 +229,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             }
             else
             {
-                tmpZone.Yield.OilYield.SolutionGasRecoveryType = SolutionGasRecoveryType.ChargingGOR;
+                tmpZone.Yield.OilYield.SolutionGasRecoveryType = SolutionGasRecoveryType.PressureDepletion;
             }
 
             checker = MMRAWorkbook.Cell("LWizard_Retrograde").Value.ToString().ToUpper();
@@ -239,7 +239,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             }
             else
             {
-                tmpZone.Yield.GasYield.CondensateRecoveryType = CondensateRecoveryType.CGR;
+                tmpZone.Yield.GasYield.CondensateRecoveryType = CondensateRecoveryType.NonRetrograde;
             }
         }
 
@@ -508,7 +508,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             int startingRow = 15;
             int endingRow = 15;
 
-            if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.AreaDepthConstantFluidContacts)
+            if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDTopDepth)
             {
                 IXLWorksheet temp_areadepthinput = MMRAWorkbook.Worksheet("Area Depth Input");
                 IXLRangeRows areaDepthInput = temp_areadepthinput.Range("B15:B20000").Rows();
@@ -528,7 +528,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 }
             }
 
-            else if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.AreaDepthVariableFluidContacts)
+            else if (RockVolumeEstimatingMethod == VolumeEvaluationMethod.AvDTopAndBaseDepth)
             {
                 int indexAreaLast = MMRAWorkbook.Worksheet("Area Depth Input").Range("B15:B20000").LastRowUsed().RowNumber();
                 int indexDepthLast = MMRAWorkbook.Worksheet("Area Depth Input").Range("D15:D20000").LastRowUsed().RowNumber();

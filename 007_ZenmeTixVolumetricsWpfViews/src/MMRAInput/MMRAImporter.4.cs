@@ -73,7 +73,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 // The mean is estimated from 10000 Monte Carlo draws. It consumes the shared RNG,
                 // so later draws depend on this call.
                 tmpZone.Volume.NetRockVolume.CrossCheckProductiveAreaSample = nrvAreaCrossCheckMapping.GetMean(
-                    meanMethod: DistributionMeanCalculationMethod.MonteCarloIteration,
+                    meanMethod: DistributionMeanCalculationMethod.Sampled,
                     recipe:     null,
                     rng:        RNG,
                     sampleSize: 10000);
@@ -94,10 +94,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 switch (MMRAWorkbook.Cell("Lwizard_NRV_Crosscheck_ThicknessUnits").Value.ToString().ToUpper())
                 {
                     case "FEET":
-                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = ProspectUnitsTypes.DepthAndThicknessUnits.FEET;
+                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = ProspectUnitsTypes.DepthAndThicknessUnits.Feet;
                         break;
                     case "METRES":
-                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = ProspectUnitsTypes.DepthAndThicknessUnits.METRES;
+                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = ProspectUnitsTypes.DepthAndThicknessUnits.Metres;
                         break;
                     default:
                         break;
@@ -108,13 +108,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 switch (MMRAWorkbook.Cell("Lwizard_NRV_Crosscheck_AreaUnits").Value.ToString().ToUpper().Replace(" ", ""))
                 {
                     case "ACRES":
-                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.ACRES;
+                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.Acres;
                         break;
                     case "HECTARES":
-                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.HECTARES;
+                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.Hectares;
                         break;
                     case "SQKM":
-                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.SQKM;
+                        Prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.SquareKm;
                         break;
                     default:
                         break;

@@ -33,13 +33,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             ZenmeTix.MonteCarlo.DistributionMapping tmpDistMap = new ZenmeTix.MonteCarlo.DistributionMapping();
 
             //set area wizard variables
-            if (tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaDepth | tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.LWizard | tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.RWizard)
+            if (tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopDepth | tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopAndBaseDepth | tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDGRV)
             {
                 // Only one water-contact input is read, chosen by the zone's sample option. Any
                 // option not listed here reads nothing in this switch.
                 switch (tmpZone.Volume.AvDRockVolume.Options.WaterContactSample)
                 {
-                    case AvDOptionsTypes.WaterContactSample.ProductiveArea:
+                    case AvDOptionsTypes.WaterContactSample.ProdArea:
                         // The key is a property path built from the zone GUID in braces ("B"
                         // format), followed by the target property name. The key's property name
                         // must match the property that receives the mean.
@@ -58,7 +58,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                             tmpZone.Volume.AvDRockVolume.ProductiveAreaSample = tmpDistribution.P90;
                         Logger.Write("SET: AvD Productive Area");
                         break;
-                    case AvDOptionsTypes.WaterContactSample.PercentOfClosure:
+                    case AvDOptionsTypes.WaterContactSample.PercentFill:
                         Key = "x.Data.Zones[" + tmpZone.Guid.ToString("B") + "].Volume.AvDRockVolume.PercentFillSample";
                         tmpDistribution = GetMMRADistribution("AreaDepth_PercentFill");
                         if (!tmpDistribution.IsDeterministic)
@@ -74,7 +74,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                             tmpZone.Volume.AvDRockVolume.PercentFillSample = tmpDistribution.P90 / 100.0d;
                         Logger.Write("SET: AvD Percent Fill");
                         break;
-                    case AvDOptionsTypes.WaterContactSample.GrossRockVolume:
+                    case AvDOptionsTypes.WaterContactSample.GRV:
                         Key = "x.Data.Zones[" + tmpZone.Guid.ToString("B") + "].Volume.AvDRockVolume.GrossRockVolumeSample";
                         tmpDistribution = GetMMRADistribution("AreaDepth_GRV");
                         if (!tmpDistribution.IsDeterministic)
@@ -100,7 +100,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                             tmpZone.Volume.AvDRockVolume.ColumnHeightSample = tmpDistribution.P90;
                         Logger.Write("SET: AvD Column Height");
                         break;
-                    case AvDOptionsTypes.WaterContactSample.FluidContactDepth:
+                    case AvDOptionsTypes.WaterContactSample.Contacts:
                         // set the gas_water contact
                         if (Products.IsPrimaryGasOnly(tmpZone.ProductIdentification.Products))
                         {
@@ -313,7 +313,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
 
             // set net rock volume wizard variables
-            if (tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.NRVWizard)
+            if (tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.NetRockVolume)
             {
                 // The complex-trap values are read only when the option cell says "COMPLEX TRAP",
                 // compared without regard to case.
@@ -324,20 +324,20 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     // an empty cell, means two elements.
                     if (ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_NRV_ComplexTrap").Value, double.NaN) == 1d)
                     {
-                        tmpZone.Volume.NetRockVolume.ComplexTrap.Option = Volume.RockVolumeOption.SingleRV;
+                        tmpZone.Volume.NetRockVolume.ComplexTrap.Option = Volume.RockVolumeOption.ComplexTrap1;
                     }
                     else
                     {
-                        tmpZone.Volume.NetRockVolume.ComplexTrap.Option = Volume.RockVolumeOption.RangeRVs;
+                        tmpZone.Volume.NetRockVolume.ComplexTrap.Option = Volume.RockVolumeOption.ComplexTrap2;
                     }
-                    if (tmpZone.Volume.NetRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.SingleRV)
+                    if (tmpZone.Volume.NetRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap1)
                     {
                         tmpZone.Volume.NetRockVolume.ComplexTrap.ComplexTrapElement1 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_NRV_Element1_Value").Value, double.NaN);
                         // Chances are entered as percentages and stored as fractions, so 30
                         // becomes 0.3. Element values are stored as entered.
                         tmpZone.Volume.NetRockVolume.ComplexTrap.ComplexTrapChance1 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_NRV_Element1_chance").Value, double.NaN) / 100.0d;
                     }
-                    else if (tmpZone.Volume.NetRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.RangeRVs)
+                    else if (tmpZone.Volume.NetRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap2)
                     {
                         // The range option reads both elements. The first element is read the same
                         // way as in the single case.
@@ -353,7 +353,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
                 // A direct net rock volume replaces the gross-volume, fill and net-to-gross
                 // inputs. Those three are read only for the other methods.
-                if (tmpZone.Volume.NetRockVolume.Method == Volume.NetRockVolumeMethod.Direct)
+                if (tmpZone.Volume.NetRockVolume.Method == Volume.NetRockVolumeMethod.NRVDirect)
                 {
                     Key = "x.Data.Zones[" + tmpZone.Guid.ToString("B") + "].Volume.NetRockVolume.NetRockVolumeSample";
                     tmpDistribution = GetMMRADistribution("Lwizard_DirectNRV");
@@ -438,7 +438,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             }
 
             // set area ethod variables
-            if (tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaNetPay)
+            if (tmpZone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaXNet)
             {
                 //Set Complex Trap
                 if (MMRAWorkbook.Cell("LWizard_ComplexTrap_Checkbox").Value.ToString().ToUpper() == "TRUE")
@@ -447,20 +447,20 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     // selects two.
                     if (ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_ComplexTrap").Value, double.NaN) == 1d)
                     {
-                        tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option = Volume.RockVolumeOption.SingleRV;
+                        tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option = Volume.RockVolumeOption.ComplexTrap1;
                     }
                     else
                     {
-                        tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option = Volume.RockVolumeOption.RangeRVs;
+                        tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option = Volume.RockVolumeOption.ComplexTrap2;
                     }
-                    if (tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.SingleRV)
+                    if (tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap1)
                     {
                         // Here the element area is also divided by 100, so both area and chance
                         // are stored as fractions. For example, 40 and 25 become 0.4 and 0.25.
                         tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.ComplexTrapElement1 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_Element1_area").Value, double.NaN) / 100.0d;
                         tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.ComplexTrapChance1 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_Element1_chance").Value, double.NaN) / 100.0d;
                     }
-                    else if (tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.RangeRVs)
+                    else if (tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == Volume.RockVolumeOption.ComplexTrap2)
                     {
                         tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.ComplexTrapElement1 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_Element1_area").Value, double.NaN) / 100.0d;
                         tmpZone.Volume.AreaXNetPayRockVolume.ComplexTrap.ComplexTrapChance1 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_Element1_chance").Value, double.NaN) / 100.0d;
@@ -581,7 +581,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     Logger.Write("SET: AxNP GCF");
 
                 }
-                else if (tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod == Volume.NetPayMethods.CrestalSpillShallow)
+                else if (tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod == Volume.NetPayMethods.LegacyGCF)
                 {
                     Key = "x.Data.Zones[" + tmpZone.Guid.ToString("B") + "].Volume.AreaXNetPayRockVolume.GrossIntervalSampleArray";
                     tmpDistribution = GetMMRADistribution("LWizard_GrossInterval");
@@ -617,7 +617,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     Logger.Write("SET: AxNP Net to Gross Ratio");
 
                 }
-                else if (tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod == Volume.NetPayMethods.AverageNetThickness)
+                else if (tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod == Volume.NetPayMethods.GCF)
                 {
                     Key = "x.Data.Zones[" + tmpZone.Guid.ToString("B") + "].Volume.AreaXNetPayRockVolume.AverageNetThicknessSampleArray";
                     // Average net thickness is read from the same cell as direct net pay.
@@ -689,7 +689,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                         tmpZone.Volume.AreaXNetPayRockVolume.NetToGrossSample = tmpDistribution.P90 / 100.0d;
                     Logger.Write("SET: AxNP Net to Gross Ratio");
                 }
-                else if (tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod == Volume.NetPayMethods.CrestalSpillDeep)
+                else if (tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod == Volume.NetPayMethods.AvDBasedGCF)
                 {
                     Key = "x.Data.Zones[" + tmpZone.Guid.ToString("B") + "].Volume.AreaXNetPayRockVolume.GrossIntervalSampleArray";
                     tmpDistribution = GetMMRADistribution("LWizard_GrossInterval");

@@ -160,23 +160,23 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             {
                 NetGross_Prod_Corr3 = NetGross_Prod_Corr3 / 100;
                 // Number of pay zones (6) is correlated with whichever thickness parameter the
-                // zone's net pay method samples. Both column-height methods use gross interval
+                // zone's net pay method samples. Both gross-interval methods (LegacyGCF, AvDBasedGCF) use gross interval
                 // (2). Any method not listed leaves the sands correlation unset.
                 switch (tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod)
                 {
-                    case NetPayMethods.AverageNetThickness:
+                    case NetPayMethods.GCF:
                         rockVolAxNPCorrelation.CorrelationMatrix[3, 6] = NetGross_Prod_Corr3;
                         rockVolAxNPCorrelation.CorrelationMatrix[6, 3] = NetGross_Prod_Corr3;
                         break;
-                    case NetPayMethods.NetPay:
+                    case NetPayMethods.Direct:
                         rockVolAxNPCorrelation.CorrelationMatrix[1, 6] = NetGross_Prod_Corr3;
                         rockVolAxNPCorrelation.CorrelationMatrix[6, 1] = NetGross_Prod_Corr3;
                         break;
-                    case NetPayMethods.OilColumnHeight:
+                    case NetPayMethods.LegacyGCF:
                         rockVolAxNPCorrelation.CorrelationMatrix[2, 6] = NetGross_Prod_Corr3;
                         rockVolAxNPCorrelation.CorrelationMatrix[6, 2] = NetGross_Prod_Corr3;
                         break;
-                    case NetPayMethods.GasColumnHeight:
+                    case NetPayMethods.AvDBasedGCF:
                         rockVolAxNPCorrelation.CorrelationMatrix[2, 6] = NetGross_Prod_Corr3;
                         rockVolAxNPCorrelation.CorrelationMatrix[6, 2] = NetGross_Prod_Corr3;
                         break;
@@ -203,16 +203,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 // either changes.
                 switch (tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod)
                 {
-                    case NetPayMethods.NetPay:
+                    case NetPayMethods.Direct:
                         rockVolAxNPCorrelation.ForceConsistency((1, 6));
                         break;
-                    case NetPayMethods.AverageNetThickness:
+                    case NetPayMethods.GCF:
                         rockVolAxNPCorrelation.ForceConsistency((3, 6));
                         break;
-                    case NetPayMethods.OilColumnHeight:
+                    case NetPayMethods.LegacyGCF:
                         rockVolAxNPCorrelation.ForceConsistency((2, 6));
                         break;
-                    case NetPayMethods.GasColumnHeight:
+                    case NetPayMethods.AvDBasedGCF:
                         rockVolAxNPCorrelation.ForceConsistency((2, 6));
                         break;
                 }

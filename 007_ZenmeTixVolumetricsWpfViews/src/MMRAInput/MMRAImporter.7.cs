@@ -41,12 +41,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
             var inverted = ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>().Config.P10IsLargerValue;
 
-            // Either truncation option triggers the same percentile-based tightening of Minimum
+            // Either P99/P01 limit option triggers the same percentile-based tightening of Minimum
             // and Maximum below; any other option keeps the record's LClip and HClip as they are.
-            bool truncateToLimits = (Prospect.Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.TruncateBoundaryExceedsPhysicalLimits
+            bool truncateToLimits = (Prospect.Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01
                                      ||
                                      Prospect.Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions
-                                         .TruncateAllExceedsPhysicalLimits);
+                                         .ReadOnlyMinMaxAndLimitToP99andP01);
             
             // Every value read from the record is divided by this, so a percent input of 25
             // becomes 0.25 and a fractional input passes through unchanged.

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using Options = ZenmeTix.Volumetrics.Models.Options;
 using Volume = ZenmeTix.Volumetrics.Models.Volume;
@@ -20,45 +21,45 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
         /// </summary>
         public void LoadQuickLookZone(Models.Zone tmpZone)
         {
-            // The AreaXNetPayRockVolume method is kept only when the importer's method is exactly
+            // The AreaXNet method is kept only when the importer's method is exactly
             // that value. Any other method leaves the zone on NetRockVolume with net-to-gross
             // sampling.
-            if (RockVolumeEstimatingMethod == Volume.VolumeEvaluationMethod.AreaXNetPayRockVolume)
+            if (RockVolumeEstimatingMethod == Volume.VolumeEvaluationMethod.AreaXNet)
             {
-                tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = Volume.NetPayMethods.UseNetPaySample;
-                tmpZone.Volume.AreaXNetPayRockVolume.AreaMethod = Volume.AreaMethods.RockVolumeArea;
+                tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod = Volume.NetPayMethods.Direct;
+                tmpZone.Volume.AreaXNetPayRockVolume.AreaMethod = Volume.AreaMethods.Direct;
                 // The assignment inside the call also updates StatusMessage, so the UI shows the
                 // same text that is logged.
                 Logger.Write(StatusMessage = "SET: Rock Volume Productive Area Method: " + tmpZone.Volume.AreaXNetPayRockVolume.AreaMethod.ToString());
                 Logger.Write(StatusMessage = "SET: Rock Volume Net Pay Method: " + tmpZone.Volume.AreaXNetPayRockVolume.NetPayMethod.ToString());
-                tmpZone.Volume.RockVolumeEvaluationMethod = Volume.VolumeEvaluationMethod.AreaXNetPayRockVolume;
+                tmpZone.Volume.RockVolumeEvaluationMethod = Volume.VolumeEvaluationMethod.AreaXNet;
             }
             else
             {
                 tmpZone.Volume.RockVolumeEvaluationMethod = Volume.VolumeEvaluationMethod.NetRockVolume;
-                tmpZone.Volume.NetRockVolume.Method = Volume.NetRockVolumeMethod.UseNetToGrossSampleOnly;
+                tmpZone.Volume.NetRockVolume.Method = Volume.NetRockVolumeMethod.GRVNet2GrossPctFill;
                 Logger.Write(StatusMessage = "SET: Rock Volume NRV Method: " + tmpZone.Volume.NetRockVolume.Method.ToString());
             }
 
             //=C446 1
             // Set prospect units
-            if (RockVolumeEstimatingMethod == Volume.VolumeEvaluationMethod.AreaXNetPayRockVolume)
+            if (RockVolumeEstimatingMethod == Volume.VolumeEvaluationMethod.AreaXNet)
             {
                 // The cell value is compared as text. Only "1" and "2" are matched, so an empty or
                 // any other value falls to metric depth with square kilometres.
                 switch (((MMRAWorkbook).Cell("QL_ATY_Units").Value).ToString())
                 {
                     case "1":
-                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.English;
+                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Feet;
                         Prospect.Config.ProspectUnits.AreaUnits = Options.ProspectUnitsTypes.AreaUnits.Acres;
                         break;
                     case "2":
-                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Metric;
+                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Metres;
                         Prospect.Config.ProspectUnits.AreaUnits = Options.ProspectUnitsTypes.AreaUnits.Hectares;
                         break;
                     default:
-                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Metric;
-                        Prospect.Config.ProspectUnits.AreaUnits = Options.ProspectUnitsTypes.AreaUnits.SqKm;
+                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Metres;
+                        Prospect.Config.ProspectUnits.AreaUnits = Options.ProspectUnitsTypes.AreaUnits.SquareKm;
                         break;
                 }
             }
@@ -70,29 +71,29 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 {
                     case "1":
                         Prospect.Config.ProspectUnits.RockVolumeUnits = Options.ProspectUnitsTypes.RockVolumeUnits.AcreFeet;
-                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.English;
+                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Feet;
                         Prospect.Config.ProspectUnits.AreaUnits = Options.ProspectUnitsTypes.AreaUnits.Acres;
                         break;
                     case "2":
-                        Prospect.Config.ProspectUnits.RockVolumeUnits = Options.ProspectUnitsTypes.RockVolumeUnits.CubicMeters;
-                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.English;
+                        Prospect.Config.ProspectUnits.RockVolumeUnits = Options.ProspectUnitsTypes.RockVolumeUnits.ThousandsOfCubicMetres;
+                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Feet;
                         Prospect.Config.ProspectUnits.AreaUnits = Options.ProspectUnitsTypes.AreaUnits.Acres;
                         break;
                     case "3":
-                        Prospect.Config.ProspectUnits.RockVolumeUnits = Options.ProspectUnitsTypes.RockVolumeUnits.Mmbbls;
-                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Metric;
+                        Prospect.Config.ProspectUnits.RockVolumeUnits = Options.ProspectUnitsTypes.RockVolumeUnits.ThousandsOfAcreFeet;
+                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Metres;
                         Prospect.Config.ProspectUnits.AreaUnits = Options.ProspectUnitsTypes.AreaUnits.Hectares;
                         break;
                     default:
-                        Prospect.Config.ProspectUnits.RockVolumeUnits = Options.ProspectUnitsTypes.RockVolumeUnits.MillionCubicMeters;
-                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Metric;
-                        Prospect.Config.ProspectUnits.AreaUnits = Options.ProspectUnitsTypes.AreaUnits.SqKm;
+                        Prospect.Config.ProspectUnits.RockVolumeUnits = Options.ProspectUnitsTypes.RockVolumeUnits.MillionsOfCubicMetres;
+                        Prospect.Config.ProspectUnits.DepthAndThicknessUnits = Options.ProspectUnitsTypes.DepthAndThicknessUnits.Metres;
+                        Prospect.Config.ProspectUnits.AreaUnits = Options.ProspectUnitsTypes.AreaUnits.SquareKm;
                         break;
                 }
             }
 
             //=C447
-            double OilProportion = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_OilProportion").Value) / 100;
+            double OilProportion = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_OilProportion").Value) / 100;
             // The cell holds a percentage, so 100 becomes 1 and 0 stays 0. The equality tests are
             // exact. For example, 99.5 gives 0.995 and adds both oil and gas.
             if (OilProportion == 1)
@@ -113,7 +114,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
             // The fraction, not the percentage, is stored on whichever rock-volume model was
             // chosen above.
-            if (RockVolumeEstimatingMethod == Volume.VolumeEvaluationMethod.AreaXNetPayRockVolume)
+            if (RockVolumeEstimatingMethod == Volume.VolumeEvaluationMethod.AreaXNet)
             {
                 tmpZone.Volume.AreaXNetPayRockVolume.OilProportionPercentSample = OilProportion;
             }
@@ -129,11 +130,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             MMRA_Distribution NameRowsData = new MMRA_Distribution();
             ZenmeTix.MonteCarlo.DistributionMapping DistributionData = new ZenmeTix.MonteCarlo.DistributionMapping();
 
-            if (RockVolumeEstimatingMethod == Volume.VolumeEvaluationMethod.AreaXNetPayRockVolume)
+            if (RockVolumeEstimatingMethod == Volume.VolumeEvaluationMethod.AreaXNet)
             {
                 //A1387 bb.QL_Area_P90
-                double AreaP90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_Area_P90").Value);
-                double AreaP10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_Area_P10").Value);
+                double AreaP90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_Area_P90").Value);
+                double AreaP10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_Area_P10").Value);
                 if (AreaP90 == AreaP10)
                 {
                     tmpZone.Volume.AreaXNetPayRockVolume.ProductiveAreaSample = AreaP90;
@@ -157,13 +158,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     // The stored sample is a weighted-average mean drawn from 10000 samples with
                     // the shared RNG. It depends on the RNG state and is not the midpoint of P90
                     // and P10.
-                    tmpZone.Volume.AreaXNetPayRockVolume.ProductiveAreaSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                    tmpZone.Volume.AreaXNetPayRockVolume.ProductiveAreaSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                     Logger.Write("SET: AxNP Productive Area");
                 }
 
                 //A1388 bb.QL_NetPay_P90
-                double NetPayP90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_NetPay_P90").Value);
-                double NetPayP10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_NetPay_P10").Value);
+                double NetPayP90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_NetPay_P90").Value);
+                double NetPayP10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_NetPay_P10").Value);
                 if (NetPayP90 == NetPayP10)
                 {
                     // P10 is taken here because it equals P90 in this branch. Either end gives the
@@ -182,7 +183,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     DistributionData = BuildDistribution(NameRowsData, NameRowsPath, true, false);
                     Prospect.Distributions.Add(DistributionData);
                     tmpZone.Volume.AreaXNetPayRockVolume.isNetPaySampled = true;
-                    tmpZone.Volume.AreaXNetPayRockVolume.NetPaySample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                    tmpZone.Volume.AreaXNetPayRockVolume.NetPaySample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                     Logger.Write("SET: AxNP NetPay");
                 }
             }
@@ -193,8 +194,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 // reduction.
                 tmpZone.Volume.NetRockVolume.PercentFillSample = 1;
                 //A1392 bb.QL_GRV_P90
-                double GRVP90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_GRV_P90").Value);
-                double GRVP10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_GRV_P10").Value);
+                double GRVP90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_GRV_P90").Value);
+                double GRVP10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_GRV_P10").Value);
                 if (GRVP90 == GRVP10)
                 {
                     tmpZone.Volume.NetRockVolume.GrossRockVolumeSample = GRVP90;
@@ -210,13 +211,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     NameRowsData.Shape = "LOGNORMAL";
                     DistributionData = BuildDistribution(NameRowsData, NameRowsPath, true, false);
                     Prospect.Distributions.Add(DistributionData);
-                    tmpZone.Volume.NetRockVolume.GrossRockVolumeSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                    tmpZone.Volume.NetRockVolume.GrossRockVolumeSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                     Logger.Write("SET: NRV Gross Rock Volume");
                 }
 
                 //A1393 bb.QL_NetGross_P90
-                double NetGRVP90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_NetGross_P90").Value) / 100;
-                double NetGRVP10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_NetGross_P10").Value) / 100;
+                double NetGRVP90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_NetGross_P90").Value) / 100;
+                double NetGRVP10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_NetGross_P10").Value) / 100;
                 if (NetGRVP90 == NetGRVP10)
                 {
                     tmpZone.Volume.NetRockVolume.NetToGrossRatioSample = NetGRVP90;
@@ -232,7 +233,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     NameRowsData.Shape = "LOGNORMAL";
                     DistributionData = BuildDistribution(NameRowsData, NameRowsPath, true, false);
                     Prospect.Distributions.Add(DistributionData);
-                    tmpZone.Volume.NetRockVolume.NetToGrossRatioSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                    tmpZone.Volume.NetRockVolume.NetToGrossRatioSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                     Logger.Write("SET: NRV Net Rock Volume");
                 }
             }
@@ -277,7 +278,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                             );
 
             //=C478 'QL_SolnGas
-            double SolutionGas = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_SolnGas").Value);
+            double SolutionGas = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_SolnGas").Value);
             // The ratio is stored even when it is zero. The solution-gas product is added only for
             // a positive value.
             tmpZone.Yield.OilYield.SolutionGasGORSample = SolutionGas;
@@ -287,7 +288,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             }
 
             //=C479 'QL_Cond1
-            double CondensateFromFreeGas = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_Cond1").Value);
+            double CondensateFromFreeGas = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_Cond1").Value);
             // Condensate is stored as read. The condensate-from-free-gas product is added only
             // when the value is positive, so zero or negative values leave the product list
             // unchanged.
@@ -305,8 +306,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             }
 
             //=C480  'QL_Porosity_P90
-            double PorosityP90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_Porosity_P90").Value) / 100;
-            double PorosityP10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_Porosity_P10").Value) / 100;
+            double PorosityP90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_Porosity_P90").Value) / 100;
+            double PorosityP10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_Porosity_P10").Value) / 100;
             if (PorosityP90 == PorosityP10)
             {
                 tmpZone.Yield.PorositySample = PorosityP90;
@@ -322,13 +323,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 NameRowsData.Shape = "LOGNORMAL";
                 DistributionData = BuildDistribution(NameRowsData, NameRowsPath, true, false);
                 Prospect.Distributions.Add(DistributionData);
-                tmpZone.Yield.PorositySample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                tmpZone.Yield.PorositySample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                 Logger.Write("SET: Yield Porosity");
             }
 
             //=C481  'QL_Saturation_P90
-            double SaturationP90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_Saturation_P90").Value) / 100;
-            double SaturationP10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_Saturation_P10").Value) / 100;
+            double SaturationP90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_Saturation_P90").Value) / 100;
+            double SaturationP10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_Saturation_P10").Value) / 100;
             if (SaturationP90 == SaturationP10)
             {
                 tmpZone.Yield.SaturationSample = SaturationP90;
@@ -344,13 +345,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 NameRowsData.Shape = "LOGNORMAL";
                 DistributionData = BuildDistribution(NameRowsData, NameRowsPath, true, false);
                 Prospect.Distributions.Add(DistributionData);
-                tmpZone.Yield.SaturationSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                tmpZone.Yield.SaturationSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                 Logger.Write("SET: Yield SaturationSample");
             }
 
             //=C482   'QL_FVF_P90
-            double FVFP90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_FVF_P90").Value);
-            double FVFP10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_FVF_P10").Value);
+            double FVFP90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_FVF_P90").Value);
+            double FVFP10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_FVF_P10").Value);
             if (FVFP90 == FVFP10)
             {
                 tmpZone.Yield.OilYield.FormationVolumeFactorSample = FVFP90;
@@ -366,13 +367,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 NameRowsData.Shape = "LOGNORMAL";
                 DistributionData = BuildDistribution(NameRowsData, NameRowsPath, true, false);
                 Prospect.Distributions.Add(DistributionData);
-                tmpZone.Yield.OilYield.FormationVolumeFactorSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                tmpZone.Yield.OilYield.FormationVolumeFactorSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                 Logger.Write("SET: FVF");
             }
 
             //=C483   'QL_RE_Oil_P90
-            double RE_OIL_P90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_RE_Oil_P90").Value) / 100;
-            double RE_OIL_P10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_RE_Oil_P10").Value) / 100;
+            double RE_OIL_P90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_RE_Oil_P90").Value) / 100;
+            double RE_OIL_P10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_RE_Oil_P10").Value) / 100;
             if (RE_OIL_P90 == RE_OIL_P10)
             {
                 tmpZone.Yield.OilYield.RecoveryEfficiencySample = RE_OIL_P90;
@@ -388,13 +389,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 NameRowsData.Shape = "LOGNORMAL";
                 DistributionData = BuildDistribution(NameRowsData, NameRowsPath, true, false);
                 Prospect.Distributions.Add(DistributionData);
-                tmpZone.Yield.OilYield.RecoveryEfficiencySample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                tmpZone.Yield.OilYield.RecoveryEfficiencySample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                 Logger.Write("SET: Oil Recovery Efficiency");
             }
 
             //=C484   'QL_RE_Gas_P90
-            double RE_Gas_P90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_RE_Gas_P90").Value) / 100;
-            double RE_Gas_P10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_RE_Gas_P10").Value) / 100;
+            double RE_Gas_P90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_RE_Gas_P90").Value) / 100;
+            double RE_Gas_P10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_RE_Gas_P10").Value) / 100;
             if (RE_Gas_P90 == RE_Gas_P10)
             {
                 tmpZone.Yield.GasYield.RecoveryEfficiencySample = RE_Gas_P90;
@@ -410,13 +411,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 NameRowsData.Shape = "LOGNORMAL";
                 DistributionData = BuildDistribution(NameRowsData, NameRowsPath, true, false);
                 Prospect.Distributions.Add(DistributionData);
-                tmpZone.Yield.GasYield.RecoveryEfficiencySample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                tmpZone.Yield.GasYield.RecoveryEfficiencySample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                 Logger.Write("SET: Gas Recovery Efficiency");
             }
 
             //=C485   'QL_GER_P90
-            double GER_P90 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_GER_P90").Value);
-            double GER_P10 = System.LSiConvert.ToDouble((MMRAWorkbook).Cell("QL_GER_P10").Value);
+            double GER_P90 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_GER_P90").Value);
+            double GER_P10 = ZenmeTixConvert.ToDouble((MMRAWorkbook).Cell("QL_GER_P10").Value);
             if (GER_P90 == GER_P10)
             {
                 // P10 is used here, which equals P90 in this branch.
@@ -433,7 +434,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 NameRowsData.Shape = "LOGNORMAL";
                 DistributionData = BuildDistribution(NameRowsData, NameRowsPath, true, false);
                 Prospect.Distributions.Add(DistributionData);
-                tmpZone.Yield.GasYield.GasExpansionFactorSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.WeightedAverage, null, RNG, 10000);
+                tmpZone.Yield.GasYield.GasExpansionFactorSample = DistributionData.GetMean(ZenmeTix.MonteCarlo.DistributionMeanCalculationMethod.Sampled, null, RNG, 10000);
                 Logger.Write("SET: Gas ExpansionFactorSample");
             }
         }

@@ -88,7 +88,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 // Unlike the other cells, this one is read through RichText with no
                 // null-conditional, so a missing "depth_elevation" name throws and ends the whole
                 // import here.
-                SetTextItem(Prospect.Data.ProspectTextInputs, "Elevation", MMRAWorkbook.Cell("depth_elevation").RichText, typeof(double), false);
+                SetTextItem(Prospect.Data.ProspectTextInputs, "Elevation", MMRAWorkbook.Cell("depth_elevation").GetRichText(), typeof(double), false);
 
                 // WaterDepth                                                       
                 SetTextItem(Prospect.Data.ProspectTextInputs, "WaterDepth", MMRAWorkbook.Cell("Depth_water")?.Value, typeof(double), false);

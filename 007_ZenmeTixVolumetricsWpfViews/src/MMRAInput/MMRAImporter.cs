@@ -122,14 +122,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 // gas.
                 if (EquivTo == "MMBOE")
                 {
-                    Prospect.Config.ProspectUnits.EquivalentResource = Models.Options.ProspectUnitsTypes.EquivalentResource.oil;
-                    Prospect.Config.ProspectUnits.LiquidUnit = Models.Options.ProspectUnitsTypes.ResourceUnits.mbbl;
+                    Prospect.Config.ProspectUnits.EquivalentResource = Models.Options.ProspectUnitsTypes.EquivalentResource.Oil;
+                    Prospect.Config.ProspectUnits.LiquidUnit = Models.Options.ProspectUnitsTypes.ResourceUnits.MBO;
                     Logger.Write("SET: Equivalent Resource: OIL");
                 }
                 else
                 {
-                    Prospect.Config.ProspectUnits.EquivalentResource = Models.Options.ProspectUnitsTypes.EquivalentResource.gas;
-                    Prospect.Config.ProspectUnits.GasUnit = Models.Options.ProspectUnitsTypes.ResourceUnits.mmscf;
+                    Prospect.Config.ProspectUnits.EquivalentResource = Models.Options.ProspectUnitsTypes.EquivalentResource.Gas;
+                    Prospect.Config.ProspectUnits.GasUnit = Models.Options.ProspectUnitsTypes.ResourceUnits.MMCubicF;
                     Logger.Write("SET: Equivalent Resource: GAS");
                 }
 
@@ -137,11 +137,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 // Any mode other than "CLASSIC_ATY" falls back to the net-to-gross method.
                 if (Calc_Mode == "CLASSIC_ATY")
                 {
-                    RockVolumeEstimatingMethod = VolumeEvaluationMethod.VolumetricsGRV;
+                    RockVolumeEstimatingMethod = VolumeEvaluationMethod.AreaXNet;
                 }
                 else
                 {
-                    RockVolumeEstimatingMethod = VolumeEvaluationMethod.VolumetricsN2G; ;
+                    RockVolumeEstimatingMethod = VolumeEvaluationMethod.NetRockVolume; ;
                 }
             }
             else
@@ -286,9 +286,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             // unset.
             switch (RockVolumeEstimatingMethod)
             {
-                case VolumeEvaluationMethod.VolumetricsN2G:
-                case VolumeEvaluationMethod.VolumetricsGRV:
-                case VolumeEvaluationMethod.VolumetricsSgGRV:
+                case VolumeEvaluationMethod.AvDTopDepth:
+                case VolumeEvaluationMethod.AvDTopAndBaseDepth:
+                case VolumeEvaluationMethod.AvDGRV:
                     LoadAreaDepthPairs(Z);
                     break;
                 default:

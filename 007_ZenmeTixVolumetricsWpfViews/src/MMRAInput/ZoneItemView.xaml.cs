@@ -27,13 +27,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     {
                         switch (c)
                         {
-                            case ZenmeTix.Volumetrics.Models.Volume.VolumeEvaluationMethod.AreaVsNetPay:
+                            case ZenmeTix.Volumetrics.Models.Volume.VolumeEvaluationMethod.AreaXNet:
                                 return "Area v Net Pay";
-                            case ZenmeTix.Volumetrics.Models.Volume.VolumeEvaluationMethod.GrossVsDepth:
+                            case ZenmeTix.Volumetrics.Models.Volume.VolumeEvaluationMethod.AvDGRV:
                                 return "GRV v Depth";
-                            case ZenmeTix.Volumetrics.Models.Volume.VolumeEvaluationMethod.AreaVsDepthTopAndBase:
+                            case ZenmeTix.Volumetrics.Models.Volume.VolumeEvaluationMethod.AvDTopAndBaseDepth:
                                 return "AvD Top & Base";
-                            case ZenmeTix.Volumetrics.Models.Volume.VolumeEvaluationMethod.AreaVsDepthTop:
+                            case ZenmeTix.Volumetrics.Models.Volume.VolumeEvaluationMethod.AvDTopDepth:
                                 return "AvD Top";
                         }
 

@@ -51,7 +51,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Pwell
                 // Read once per activation and captured by the formatter below; a units change
                 // shows only after the view is activated again.
                 bool isKM2 = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.AreaUnits ==
-                    ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes.AreaUnits.km;
+                    ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes.AreaUnits.SquareKm;
 
                 this.BindTextInput(ViewModel, vm => vm.Pwell.Area, v => v.PwellArea.Text)
                     .DisposeWith(disposables);

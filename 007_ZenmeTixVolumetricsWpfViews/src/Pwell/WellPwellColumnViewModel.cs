@@ -55,10 +55,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Pwell
             foreach (var zone in prospect.Data.Zones.OrderBy(x => x.Index))
             {
                 // A zone is usable only when it is active and its rock volume uses one of these
-                // three methods. Otherwise its row is marked empty.
-                var isActive = (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.VolumeVolumeMethod
-                    || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaThicknessMethod
-                    || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaThicknessPermeabilityThicknessMethod) && zone.IsActive;
+                // three area-vs-depth methods. Otherwise its row is marked empty.
+                var isActive = (zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopDepth
+                    || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopAndBaseDepth
+                    || zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDGRV) && zone.IsActive;
 
                 // A pwell is created only when none matches the zone and the well lists the zone
                 // as a member. Its IsActive starts from the zone's usability.

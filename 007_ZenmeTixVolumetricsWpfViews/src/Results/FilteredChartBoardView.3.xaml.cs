@@ -42,25 +42,25 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                     new DynamicProbitViewModel<IProspect, IZone>(
                         this.ViewModel.ResultsVM.Prospect,
                         this.ViewModel.TrialFilterVm.Viewer,
-                        PortfolioOrBookDataSource.PortfolioAndBook
+                        PortfolioOrBookDataSource.Both
                     ),
                     resultsViewModel.Prospect
                 );
-                // Product selection is set to All only on this first build, not when Apply
+                // Product selection is set to MultipleSelection only on this first build, not when Apply
                 // rebuilds the chart.
-                this.Probit0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.All;
+                this.Probit0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection;
 
                 this.Scatter0.ViewModel = this.addSelections(
                     new DynamicScatterViewModel<IProspect, IZone>(
                         this.ViewModel.ResultsVM.Prospect,
                         this.ViewModel.TrialFilterVm.Viewer,
-                        PortfolioOrBookDataSource.PortfolioAndBook
+                        PortfolioOrBookDataSource.Both
                     ),
                     resultsViewModel.Prospect
                 );
-                this.Scatter0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.All;
+                this.Scatter0.ViewModel.SelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection;
                 // The scatter has a separate Y selector, so its mode is set on its own.
-                this.Scatter0.ViewModel.YSelectorVm.ProductSelectorVM.Mode = SelectorMode.All;
+                this.Scatter0.ViewModel.YSelectorVm.ProductSelectorVM.Mode = SelectorMode.MultipleSelection;
 
                 // Monitor the results vm filter for "Apply" - the apply value property will change (to
                 // any non-null value) when the apply button is pressed. Here, when we detect this change
@@ -76,7 +76,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                             new DynamicProbitViewModel<IProspect, IZone>(
                                 this.ViewModel.ResultsVM.Prospect,
                                 this.ViewModel.TrialFilterVm.Viewer,
-                                PortfolioOrBookDataSource.PortfolioAndBook
+                                PortfolioOrBookDataSource.Both
                             ),
                             resultsViewModel.Prospect
                         );
@@ -88,7 +88,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                             new DynamicScatterViewModel<IProspect, IZone>(
                                 this.ViewModel.ResultsVM.Prospect,
                                 this.ViewModel.TrialFilterVm.Viewer,
-                                PortfolioOrBookDataSource.PortfolioAndBook
+                                PortfolioOrBookDataSource.Both
                             ),
                             resultsViewModel.Prospect
                         );

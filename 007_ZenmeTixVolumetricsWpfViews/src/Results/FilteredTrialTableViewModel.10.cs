@@ -8,7 +8,6 @@ using ZenmeTix.Volumetrics.Models;
 using Microsoft.Win32;
 using ReactiveUI;
 using Xceed.Wpf.DataGrid;
-using Xceed.Wpf.DataGrid.Converters;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results
 {
@@ -17,10 +16,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
         #region HelperFunctions
         /// <summary>
         /// Builds one read-only, unsortable grid column bound to the property path; the delegate is
-        /// kept in Tag so each row's value can also be read without the binding. An empty colorHex
-        /// falls back to a light grey, and an empty numberFormat leaves values unformatted.
+        /// kept in Tag so each row's value can also be read without the binding. An empty parentColor
+        /// falls back to a light grey, and an empty stringFormat leaves values unformatted.
         /// </summary>
-        private Column GetBindedColumn(string header, string property, Func<TrialDataWithInfo<IProspectResult>, object> propertyExpression, string numberFormat, MergedColumn mergedColumn = null, string colorHex = "")
+        private Column GetBindedColumn(string field, string inputFieldMethod, Func<TrialDataWithInfo<IProspectResult>, object> method, string stringFormat, MergedColumn parent = null, string parentColor = "")
         {
             // FieldName is the header plus the parent merged column's FieldName with all spaces
             // removed, so "Gross Volume" under a parent named "Oil" becomes "GrossVolumeOil". The
@@ -28,17 +27,17 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             // header under the same parent would repeat it.
             var column = new Column
             {
-                FieldName = (header + mergedColumn?.FieldName).Replace(" ", ""),
-                Description = header,
-                Title = header,
+                FieldName = (field + parent?.FieldName).Replace(" ", ""),
+                Description = field,
+                Title = field,
                 TextWrapping = TextWrapping.WrapWithOverflow,
-                DisplayMemberBindingInfo = new DataGridBindingInfo() { Path = new PropertyPath(property), ReadOnly = true },
+                DisplayMemberBindingInfo = new DataGridBindingInfo() { Path = new PropertyPath(inputFieldMethod), ReadOnly = true },
                 ReadOnly = true,
-                Tag = propertyExpression
+                Tag = method
             };
-            // Only an exact empty string skips formatting; a null numberFormat goes to the else
+            // Only an exact empty string skips formatting; a null stringFormat goes to the else
             // branch and yields "{0:}".
-            if (numberFormat == "")
+            if (stringFormat == "")
             {
                 column.CellContentStringFormat = null;
             }
@@ -46,34 +45,34 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             {
                 // Wraps a bare .NET format specifier into a composite format, so "N2" becomes
                 // "{0:N2}" and 1234.5 shows as "1,234.50" in an English culture.
-                column.CellContentStringFormat = "{0:" + numberFormat + "}";
+                column.CellContentStringFormat = "{0:" + stringFormat + "}";
             }
             column.AllowSort = false;
-            if (mergedColumn != null)
+            if (parent != null)
             {
-                column.ParentMergedColumn = mergedColumn;
+                column.ParentMergedColumn = parent;
             }
 
             // The default is applied before both templates and the HeaderColorHex resource are
             // built, so the cell tint, the title and the stored resource all agree on one colour.
-            if (colorHex == "")
+            if (parentColor == "")
             {
-                colorHex = "#F5F6F7";
+                parentColor = "#F5F6F7";
             }
 
-            var cellColorHex = colorHex;
+            var cellColorHex = parentColor;
             // The cell template takes the column colour with a 0.2 factor, while the title
             // template below takes the plain colour.
             var cellTemplate = VolumetricsUiHelpers.CreateCellContentTemplate(cellColorHex, 0.2);
 
             column.CellContentTemplate = cellTemplate;
-            column.TitleTemplate = VolumetricsUiHelpers.CreateTitleContentTemplate(colorHex);
+            column.TitleTemplate = VolumetricsUiHelpers.CreateTitleContentTemplate(parentColor);
 
             // The parent colour is read from the merged column's own resources; white is used when
             // that entry is absent or null.
-            if (mergedColumn != null)
+            if (parent != null)
             {
-                column.Resources["ParentColorHex"] = mergedColumn.Resources["ParentColorHex"]?.ToString() ?? "#FFFFFF";
+                column.Resources["ParentColorHex"] = parent.Resources["ParentColorHex"]?.ToString() ?? "#FFFFFF";
                 // Every child column rebuilds the parent's title template, so the last child added
                 // decides it. Each rebuild uses the same parent colour, so the result does not
                 // change.
@@ -82,8 +81,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
 
             // Colour and format are also stored as resources so later code can read them back from
             // the column.
-            column.Resources["HeaderColorHex"] = colorHex;
-            column.Resources["ColumnNumberFormat"] = numberFormat;
+            column.Resources["HeaderColorHex"] = parentColor;
+            column.Resources["ColumnNumberFormat"] = stringFormat;
             return column;
         }
         #endregion

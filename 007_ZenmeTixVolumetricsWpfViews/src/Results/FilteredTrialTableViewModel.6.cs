@@ -39,7 +39,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             var zone = (Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid];
             var usedProperty = zone.IsPropertyUsed(expression);
 
-            if (!(usedProperty == Zone.PropertyStatus.NotFound))
+            if (!(usedProperty == Zone.PropertyStatus.unused))
             {
                 var column = GetBindedColumn(header,
                 BuildZoneBindingString(expression),
@@ -48,7 +48,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 mergedColumn,
                 colorHex);
 
-                if (usedProperty == Zone.PropertyStatus.Used)
+                if (usedProperty == Zone.PropertyStatus.input)
                 {
                     column.Description = "Input";
                 }
@@ -98,7 +98,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             // Initial build for the selection passed in; the subscription above skips its first
             // value, so without these calls the table would start empty.
             SetupTableColumns();
-            TrialFilterVm.PropertySelectorVm.Mode = SelectorMode.Multi;
+            TrialFilterVm.PropertySelectorVm.Mode = SelectorMode.MultipleSelection;
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using ReactiveUI;
 using Serilog;
-using Telerik.Windows.Data;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results
 {
@@ -164,17 +163,17 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 "Commercial | HC Equivalent EUR",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.HCEquivalentEUR,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Total Liquid Resources",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.TotalLiquids,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Total Gas Resources",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.TotalGas,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             // These entries mirror the geologic list one for one, but read CommercialResources
             // instead of Resources. A measure added to one block usually needs a matching entry in
             // the other.
@@ -182,89 +181,89 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 "Commercial | Oil",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.OilEUR,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Solution Gas from Oil",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.SolutionGasSalesCalculated,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Condensate from Solution Gas",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.CondensateFromSolutionGasCalculated,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Raw Gas",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.RecoverableRawGasEUR,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Sales Gas",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.RecoverableSalesGas,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Condensate from Raw Gas",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.CondensateFromRawGasCalculated,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             // Commercial in-place and rock volumes use the same successful-and-positive rule as
             // the recoverable volumes.
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | In-Place Oil",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.InPlaceOilEUR,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | In-Place Solution Gas",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.InPlaceSolutionGasEUR,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | In-Place Condensate from Solution Gas",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.InPlaceCondensateFromSolutionGasEUR,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | In-Place Gas",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.InPlaceGasRawEUR,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | In-Place Condensate from Raw Gas",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.InPlaceCondensateFromRawGasEUR,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Gross Rock Volume",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.GrossRockVolume,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Gross Oil Rock Volume",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.GrossOilRockVolume,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Gross Gas Rock Volume",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.GrossGasRockVolume,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Net Rock Volume",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.NetRockVolume,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Net Oil Rock Volume",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.NetOilRockVolume,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
             TrialFilterVm.Register<IProspectResult>(
                 "Commercial | Net Gas Rock Volume",
                 portfolio => portfolio.Results,
                 results => results.CommercialResources.NetGasRockVolume,
-                filter: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
+                predicate: (results, n) => { return results.CommercialOutcome.IsSuccessful && n > 0; });
         }
     }
 }

@@ -288,9 +288,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
         {
             if (results == null)
                 return new TornadoChartViewModel(null, null);
-            // For the AreaAndDepth and AreaAndVolumetricThickness methods, the productive area and
+            // For the AvDGRV and NetRockVolume methods, the productive area and
             // net pay bars are left out of the chart.
-            bool hasAreasAndThickness = method != VolumeEvaluationMethod.AreaAndDepth && method != VolumeEvaluationMethod.AreaAndVolumetricThickness;
+            bool hasAreasAndThickness = method != VolumeEvaluationMethod.AvDGRV && method != VolumeEvaluationMethod.NetRockVolume;
             List<TornadoBar> items = new List<TornadoBar>();
             List<double> netOilRockVolumes = new List<double> { 1, 1, 1, 1, 1 };
             List<double> netPays = new List<double> { 1, 1, 1, 1, 1 };
@@ -378,7 +378,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
         {
             if (results == null)
                 return new TornadoChartViewModel(null, null);
-            bool hasAreasAndThickness = method != VolumeEvaluationMethod.AreaAndDepth && method != VolumeEvaluationMethod.AreaAndVolumetricThickness;
+            bool hasAreasAndThickness = method != VolumeEvaluationMethod.AvDGRV && method != VolumeEvaluationMethod.NetRockVolume;
             List<TornadoBar> items = new List<TornadoBar>();
             List<double> netGasRockVolumes = new List<double> { 1, 1, 1, 1, 1 };
             List<double> netPays = new List<double> { 1, 1, 1, 1, 1 };
@@ -758,17 +758,17 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             TornadoBar bar10 = new TornadoBar(BulkRockCompressibilitiesStats, "Bulk Rock Compressibility");
             TornadoBar bar11 = new TornadoBar(WaterCompressibilitiesStats, "Water Compressibility");
 
-            // The storage method decides which bar is the parent. VolumetricAndDisplacement
+            // The storage method decides which bar is the parent. DepletedGasReservoirResidualGasZone
             // matches both tests, so both bars become parents. Bar0 is then checked first and wins
             // the chart title.
             var StorageMethod = zone.Yield.CO2Yield.CO2_Method;
-            if (StorageMethod == CO2InjectionStorageMethod.Volumetric ||
-                StorageMethod == CO2InjectionStorageMethod.Displacement ||
-                StorageMethod == CO2InjectionStorageMethod.VolumetricAndDisplacement)
+            if (StorageMethod == CO2InjectionStorageMethod.SalineAquiferOpenSystem ||
+                StorageMethod == CO2InjectionStorageMethod.BrineFilledTrap ||
+                StorageMethod == CO2InjectionStorageMethod.DepletedGasReservoirResidualGasZone)
                 bar0.IsParent = true;
-            if (StorageMethod == CO2InjectionStorageMethod.VolumetricAndVolumetric ||
-                StorageMethod == CO2InjectionStorageMethod.DisplacementAndVolumetric ||
-                StorageMethod == CO2InjectionStorageMethod.VolumetricAndDisplacement)
+            if (StorageMethod == CO2InjectionStorageMethod.CO2EnhancedOilRecovery ||
+                StorageMethod == CO2InjectionStorageMethod.DepletedOilReservoirResidualOilZone ||
+                StorageMethod == CO2InjectionStorageMethod.DepletedGasReservoirResidualGasZone)
                 bar1.IsParent = true;
             // Reseeding with the same value before drawing colors makes every zone get the same
             // color sequence, so a given bar keeps its color from zone to zone and from run to
@@ -789,29 +789,29 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             
             // A bar is shown only when the zone does not mark its property as Unused, so the chart
             // lists just the inputs the chosen storage method depends on.
-            if (zone.IsPropertyUsed(x => x.MicroscopicDisplacementEfficiency) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.MicroscopicDisplacementEfficiency) != Zone.PropertyStatus.unused)
                 items.Add(bar2);
-            if (zone.IsPropertyUsed(x => x.VerticalDisplacementEfficiency) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.VerticalDisplacementEfficiency) != Zone.PropertyStatus.unused)
                 items.Add(bar3);
-            if (zone.IsPropertyUsed(x => x.HorizontalDisplacementEfficiency) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.HorizontalDisplacementEfficiency) != Zone.PropertyStatus.unused)
                 items.Add(bar4);
-            if (zone.IsPropertyUsed(x => x.Accessibility) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.Accessibility) != Zone.PropertyStatus.unused)
                 items.Add(bar5);
-            if (zone.IsPropertyUsed(x => x.OriginalGasCompressibilityFactor) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.OriginalGasCompressibilityFactor) != Zone.PropertyStatus.unused)
                 items.Add(bar6);
-            if (zone.IsPropertyUsed(x => x.CO2CompressibilityFactor) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.CO2CompressibilityFactor) != Zone.PropertyStatus.unused)
                 items.Add(bar7);
-            if (zone.IsPropertyUsed(x => x.FinalReservoirPressure) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.FinalReservoirPressure) != Zone.PropertyStatus.unused)
                 items.Add(bar8);
-            if (zone.IsPropertyUsed(x => x.InitialReservoirPressure) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.InitialReservoirPressure) != Zone.PropertyStatus.unused)
                 items.Add(bar9);
-            if (zone.IsPropertyUsed(x => x.BulkRockCompressibility) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.BulkRockCompressibility) != Zone.PropertyStatus.unused)
                 items.Add(bar10);
-            if (zone.IsPropertyUsed(x => x.WaterCompressibility) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.WaterCompressibility) != Zone.PropertyStatus.unused)
                 items.Add(bar11);
-            if (zone.IsPropertyUsed(x => x.VolumetricAndDisplacementEfficiency) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.VolumetricAndDisplacementEfficiency) != Zone.PropertyStatus.unused)
                 items.Add(bar1);
-            if (zone.IsPropertyUsed(x => x.StorageEfficiency) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.StorageEfficiency) != Zone.PropertyStatus.unused)
                 items.Add(bar0);
             
             // A chart with one bar or none has nothing to compare against the parent, so it is
@@ -907,15 +907,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             bar4.MarkerColor = GetColor(ColorScheme.Random, Luminosity.Dark);
             bar5.MarkerColor = GetColor(ColorScheme.Random, Luminosity.Dark);
 
-            if (zone.IsPropertyUsed(x => x.StorageEfficiency) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.StorageEfficiency) != Zone.PropertyStatus.unused)
                 items.Add(bar1);
-            if (zone.IsPropertyUsed(x => x.CO2TrappedInPores) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.CO2TrappedInPores) != Zone.PropertyStatus.unused)
                 items.Add(bar2);
-            if (zone.IsPropertyUsed(x => x.CO2DissolvedInOil) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.CO2DissolvedInOil) != Zone.PropertyStatus.unused)
                 items.Add(bar3);
-            if (zone.IsPropertyUsed(x => x.CO2DissolvedInBrine) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.CO2DissolvedInBrine) != Zone.PropertyStatus.unused)
                 items.Add(bar4);
-            if (zone.IsPropertyUsed(x => x.TotalTrappedAndDissolvedCO2) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.TotalTrappedAndDissolvedCO2) != Zone.PropertyStatus.unused)
                 items.Add(bar5);
             items.Add(bar0);
             // A count of one means only the parent was added, with no input bars to show.
@@ -970,11 +970,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             bar0.MarkerColor = GetColor(ColorScheme.Random, Luminosity.Dark);
             bar1.MarkerColor = GetColor(ColorScheme.Random, Luminosity.Dark);
 
-            if (zone.IsPropertyUsed(x => x.CO2Density) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.CO2Density) != Zone.PropertyStatus.unused)
                 items.Add(bar0);
-            if (zone.IsPropertyUsed(x => x.FinalCO2Saturation) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.FinalCO2Saturation) != Zone.PropertyStatus.unused)
                 items.Add(bar1);
-            if (zone.IsPropertyUsed(x => x.CO2TrappedInPores) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.CO2TrappedInPores) != Zone.PropertyStatus.unused)
                 items.Add(bar2);
 
             if (items.Count == 1)
@@ -1041,13 +1041,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             bar1.MarkerColor = GetColor(ColorScheme.Random, Luminosity.Dark);
             bar2.MarkerColor = GetColor(ColorScheme.Random, Luminosity.Dark);
 
-            if (zone.IsPropertyUsed(x => x.InitialOilSaturation) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.InitialOilSaturation) != Zone.PropertyStatus.unused)
                 items.Add(bar0);
-            if (zone.IsPropertyUsed(x => x.OilSwellingFactor) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.OilSwellingFactor) != Zone.PropertyStatus.unused)
                 items.Add(bar1);
-            if (zone.IsPropertyUsed(x => x.FinalOilCO2Concentration) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.FinalOilCO2Concentration) != Zone.PropertyStatus.unused)
                 items.Add(bar2);
-            if (zone.IsPropertyUsed(x => x.FinalOilSaturation) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.FinalOilSaturation) != Zone.PropertyStatus.unused)
                 items.Add(bar3);
             items.Add(bar4);
             if (items.Count == 1)
@@ -1119,15 +1119,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             bar4.MarkerColor = GetColor(ColorScheme.Random, Luminosity.Dark);
           
 
-            if (zone.IsPropertyUsed(x => x.FinalWaterSaturation) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.FinalWaterSaturation) != Zone.PropertyStatus.unused)
                 items.Add(bar0);
-            if (zone.IsPropertyUsed(x => x.FinalGasSaturation) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.FinalGasSaturation) != Zone.PropertyStatus.unused)
                 items.Add(bar1);
-            if (zone.IsPropertyUsed(x => x.FinalBrineCO2Concentration) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.FinalBrineCO2Concentration) != Zone.PropertyStatus.unused)
                 items.Add(bar2);
-            if (zone.IsPropertyUsed(x => x.FinalOilSaturation) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.FinalOilSaturation) != Zone.PropertyStatus.unused)
                 items.Add(bar3);
-            if (zone.IsPropertyUsed(x => x.FinalCO2Saturation) != Zone.PropertyStatus.Unused)
+            if (zone.IsPropertyUsed(x => x.FinalCO2Saturation) != Zone.PropertyStatus.unused)
                 items.Add(bar4);
             items.Add(bar5);
             if (items.Count == 1)

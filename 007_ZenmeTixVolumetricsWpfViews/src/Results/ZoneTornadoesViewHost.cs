@@ -74,10 +74,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 //co2
                 var isCO2 = this.ViewModel.Zone.ProductIdentification.Products.HasCO2();
                 // Checks every active zone of the active prospect, not just this one. If any of
-                // them uses the storage method, the oil yield chart stays visible here too.
-                var CO2Storage = Lookup.ActiveProspect().Data.Zones.Where(x => x.IsActive).Any(x => x.Yield.CO2Yield.CO2_Method == Models.Options.ProductTypes.CO2InjectionStorageMethod.Storage);
+                // them uses CO2 enhanced oil recovery, the oil yield chart stays visible here too.
+                var CO2Storage = Lookup.ActiveProspect().Data.Zones.Where(x => x.IsActive).Any(x => x.Yield.CO2Yield.CO2_Method == Models.Options.ProductTypes.CO2InjectionStorageMethod.CO2EnhancedOilRecovery);
                 // A CO2 zone keeps NRV and the CO2 charts visible. Volume and yield charts are
-                // collapsed, except oil yield when storage is in use anywhere. Visibility is set
+                // collapsed, except oil yield when CO2-EOR is in use anywhere. Visibility is set
                 // once on activation and does not follow later changes to products or methods.
                 if (isCO2)
                 {

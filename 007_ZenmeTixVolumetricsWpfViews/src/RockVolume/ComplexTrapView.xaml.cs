@@ -58,8 +58,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume
                     this.ViewModel,
                     vm => vm.RockVolume.ComplexTrap.ComplexTrapElement1,
                     v => v.Top.Text,
-                    format: "0.#",
-                    converter: NumericConverter.Instance)
+                    conversionHint: "0.#",
+                    vmToViewConverterOverride: NumericConverter.Instance)
                     .DisposeWith(disposables);
 
                 // Chances are fractions in the model and percentages on screen; the validator
@@ -81,8 +81,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume
                     this.ViewModel,
                     vm => vm.RockVolume.ComplexTrap.ComplexTrapElement2,
                     v => v.Bottom.Text,
-                    format: "0.#",
-                    converter: NumericConverter.Instance)
+                    conversionHint: "0.#",
+                    vmToViewConverterOverride: NumericConverter.Instance)
                     .DisposeWith(disposables);
 
                 // This uses the same 0 to 1 range check as the first chance, so both elements

@@ -28,12 +28,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume
             Zone = zone;
 
             // Net rock volume
-            if (Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.ByNetRockVolume)
+            if (Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.NetRockVolume)
             {
                 RockVolume = zone.Volume.NetRockVolume;
             }
             // Area x Net Pay
-            else if (Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.ByAreaXNetPay)
+            else if (Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AreaXNet)
             {
                 RockVolume = zone.Volume.AreaXNetPayRockVolume;
             }

@@ -39,7 +39,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                         ViewModel,
                         vm => vm.Config.ProspectUnits.CO2MassVolumeConversion.CO2Tons_to_Gas_ConversionFactor,
                         v => v.CO2GasConversion.Text,
-                        format: "N5"
+                        conversionHint: "N5"
                      ).DisposeWith(disposables);
 
                     // The factor field is editable only while the factor is not locked, so the

@@ -133,7 +133,7 @@ public class CustomAggregateItemViewModel : ReactiveObject, IZoneAggregateViewMo
 			// keeps a Guid that no longer exists.
 			foreach (SmallZoneListItemViewModel zoneItemVM in ZoneItemVMs)
 			{
-				if (GroupingType == ZoneGroupingType.Stratigraphic && zoneItemVM.Zone.GroupMemberships.StratigraphicLevelGuid == Model.Guid)
+				if (GroupingType == ZoneGroupingType.StratigraphicLevel && zoneItemVM.Zone.GroupMemberships.StratigraphicLevelGuid == Model.Guid)
 				{
 					zoneItemVM.Zone.GroupMemberships.StratigraphicLevelGuid = Guid.Empty;
 				}
@@ -146,21 +146,21 @@ public class CustomAggregateItemViewModel : ReactiveObject, IZoneAggregateViewMo
 					zoneItemVM.Zone.GroupMemberships.WellGuids.Remove(Model.Guid);
 				}
 			}
-			if (GroupingType == ZoneGroupingType.Stratigraphic)
+			if (GroupingType == ZoneGroupingType.StratigraphicLevel)
 			{
 				// The lookup is fresh each time, so the removal applies to whichever prospect is
 				// active when the command runs.
-				App app = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+				Volumetrics.App app = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 				app.Prospects.Active.Data.StratigraphicLevels.Remove(Model as StratigraphicLevelModel);
 			}
 			else if (GroupingType == ZoneGroupingType.ProspectSegment)
 			{
-				App app2 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+				Volumetrics.App app2 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 				app2.Prospects.Active.Data.ProspectSegments.Remove(Model as ProspectSegmentModel);
 			}
 			else if (GroupingType == ZoneGroupingType.Well)
 			{
-				App app3 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+				Volumetrics.App app3 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 				app3.Prospects.Active.Data.Wells.Remove(Model as WellModel);
 			}
 			Updated++;
@@ -175,30 +175,30 @@ public class CustomAggregateItemViewModel : ReactiveObject, IZoneAggregateViewMo
 			if (Model.Index != 0)
 			{
 				Model.Index--;
-				if (GroupingType == ZoneGroupingType.Stratigraphic)
+				if (GroupingType == ZoneGroupingType.StratigraphicLevel)
 				{
-					App app5 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app5 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					// After the decrement, the neighbour at the new position in the list still
 					// holds the old index and is pushed one place down, so the two swap. This
 					// relies on each item's Index matching its list position.
 					app5.Prospects.Active.Data.StratigraphicLevels[Model.Index].Index++;
-					App app6 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app6 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					// Re-sort so list order follows the swapped indices again, keeping the next
 					// lookup by position correct.
 					app6.Prospects.Active.Data.StratigraphicLevels.Sort((StratigraphicLevelModel x, StratigraphicLevelModel y) => x.Index.CompareTo(y.Index));
 				}
 				else if (GroupingType == ZoneGroupingType.ProspectSegment)
 				{
-					App app7 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app7 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					app7.Prospects.Active.Data.ProspectSegments[Model.Index].Index++;
-					App app8 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app8 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					app8.Prospects.Active.Data.ProspectSegments.Sort((ProspectSegmentModel x, ProspectSegmentModel y) => x.Index.CompareTo(y.Index));
 				}
 				else if (GroupingType == ZoneGroupingType.Well)
 				{
-					App app9 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app9 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					app9.Prospects.Active.Data.Wells[Model.Index].Index++;
-					App app10 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app10 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					app10.Prospects.Active.Data.Wells.Sort((WellModel x, WellModel y) => x.Index.CompareTo(y.Index));
 				}
 				Updated++;
@@ -212,46 +212,46 @@ public class CustomAggregateItemViewModel : ReactiveObject, IZoneAggregateViewMo
 		{
 			// Stays 0 for an unknown grouping type, so num - 1 is -1 and the move still runs.
 			int num = 0;
-			if (GroupingType == ZoneGroupingType.Stratigraphic)
+			if (GroupingType == ZoneGroupingType.StratigraphicLevel)
 			{
-				App app = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+				Volumetrics.App app = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 				num = app.Prospects.Active.Data.StratigraphicLevels.Count;
 			}
 			else if (GroupingType == ZoneGroupingType.ProspectSegment)
 			{
-				App app2 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+				Volumetrics.App app2 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 				num = app2.Prospects.Active.Data.ProspectSegments.Count;
 			}
 			else if (GroupingType == ZoneGroupingType.Well)
 			{
-				App app3 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+				Volumetrics.App app3 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 				num = app3.Prospects.Active.Data.Wells.Count;
 			}
 			// The last position is num - 1; an item already there does not move.
 			if (Model.Index != num - 1)
 			{
 				Model.Index++;
-				if (GroupingType == ZoneGroupingType.Stratigraphic)
+				if (GroupingType == ZoneGroupingType.StratigraphicLevel)
 				{
-					App app4 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app4 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					// The neighbour below, still at the new position, takes the old index, so the
 					// two swap places as in MoveUp.
 					app4.Prospects.Active.Data.StratigraphicLevels[Model.Index].Index--;
-					App app5 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app5 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					app5.Prospects.Active.Data.StratigraphicLevels.Sort((StratigraphicLevelModel x, StratigraphicLevelModel y) => x.Index.CompareTo(y.Index));
 				}
 				else if (GroupingType == ZoneGroupingType.ProspectSegment)
 				{
-					App app6 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app6 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					app6.Prospects.Active.Data.ProspectSegments[Model.Index].Index--;
-					App app7 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app7 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					app7.Prospects.Active.Data.ProspectSegments.Sort((ProspectSegmentModel x, ProspectSegmentModel y) => x.Index.CompareTo(y.Index));
 				}
 				else if (GroupingType == ZoneGroupingType.Well)
 				{
-					App app8 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app8 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					app8.Prospects.Active.Data.Wells[Model.Index].Index--;
-					App app9 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+					Volumetrics.App app9 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 					app9.Prospects.Active.Data.Wells.Sort((WellModel x, WellModel y) => x.Index.CompareTo(y.Index));
 				}
 				Updated++;
@@ -263,7 +263,7 @@ public class CustomAggregateItemViewModel : ReactiveObject, IZoneAggregateViewMo
 		IObservable<Unit> copy = Copy;
 		Action<Unit> onNext5 = delegate
 		{
-			if (GroupingType == ZoneGroupingType.Stratigraphic)
+			if (GroupingType == ZoneGroupingType.StratigraphicLevel)
 			{
 				StratigraphicLevelModel stratigraphicLevelModel = (Model as StratigraphicLevelModel).Copy();
 				// The copy gets a fresh Guid and no members, so zones that point to the original
@@ -273,7 +273,7 @@ public class CustomAggregateItemViewModel : ReactiveObject, IZoneAggregateViewMo
 				// With Index 0 the copy ties with the first item until a later sort or
 				// renumbering; Add alone places it last in the list.
 				stratigraphicLevelModel.Index = 0;
-				App app = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+				Volumetrics.App app = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 				app.Prospects.Active.Data.StratigraphicLevels.Add(stratigraphicLevelModel);
 				Updated++;
 			}
@@ -283,7 +283,7 @@ public class CustomAggregateItemViewModel : ReactiveObject, IZoneAggregateViewMo
 				prospectSegmentModel.Guid = Guid.NewGuid();
 				prospectSegmentModel.ZoneMembers = new List<Guid>();
 				prospectSegmentModel.Index = 0;
-				App app2 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+				Volumetrics.App app2 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 				app2.Prospects.Active.Data.ProspectSegments.Add(prospectSegmentModel);
 				Updated++;
 			}
@@ -293,7 +293,7 @@ public class CustomAggregateItemViewModel : ReactiveObject, IZoneAggregateViewMo
 				wellModel.Guid = Guid.NewGuid();
 				wellModel.ZoneMembers = new List<Guid>();
 				wellModel.Index = 0;
-				App app3 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
+				Volumetrics.App app3 = ZenmeTixApp.GetCurrent<Volumetrics.App>();
 				app3.Prospects.Active.Data.Wells.Add(wellModel);
 				Updated++;
 			}
@@ -306,7 +306,7 @@ public class CustomAggregateItemViewModel : ReactiveObject, IZoneAggregateViewMo
 				// Each grouping type shifts the blended colour by a different amount, so the three
 				// kinds of groups differ even with the same zones.
 				int offset = 0;
-				if (GroupingType == ZoneGroupingType.Stratigraphic)
+				if (GroupingType == ZoneGroupingType.StratigraphicLevel)
 				{
 					offset = 0;
 				}

@@ -49,7 +49,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
             // another prospect becomes active.
             _Prospect = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.ActiveChanged
                 .WhereNotNull()
-                .ToProperty(this, x => x.Prospect, default, false, null);
+                .ToProperty(this, x => x.Prospect, default(IProspect), false, null);
 
             // A group raising "Updated" causes a full rebuild; it is posted to the UI thread
             // because the rebuild clears and refills a bound list.

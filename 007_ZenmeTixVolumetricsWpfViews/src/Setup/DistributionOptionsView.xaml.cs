@@ -54,9 +54,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                                         x => { ViewModel.ParameterViewType = x; });
 
                     var radioAutoUpdates = new RadioButtonHelper<CurrentInputAutoUpdateOptions>();
-                    radioAutoUpdates.Register(UpdateCurrentOnMeanChangeOption, CurrentInputAutoUpdateOptions.UpdateOnMeanChange);
-                    radioAutoUpdates.Register(UpdateCurrentOnMeanChangeForNewDistributionsOption, CurrentInputAutoUpdateOptions.UpdateOnMeanChangeForNewDistributions);
-                    radioAutoUpdates.Register(DoNotUpdateCurrentInputOption, CurrentInputAutoUpdateOptions.DoNotUpdateCurrentInput);
+                    radioAutoUpdates.Register(UpdateCurrentOnMeanChangeOption, CurrentInputAutoUpdateOptions.UpdateToMeanOnStatisticsChange);
+                    radioAutoUpdates.Register(UpdateCurrentOnMeanChangeForNewDistributionsOption, CurrentInputAutoUpdateOptions.UpdateToMeanOnFirstStatisticsChange);
+                    radioAutoUpdates.Register(DoNotUpdateCurrentInputOption, CurrentInputAutoUpdateOptions.DoNotUpdateAutomatically);
                     radioAutoUpdates.Bind(this.WhenAnyValue(x => x.ViewModel.CurrentInputAutoUpdateOption),
                                         x => { ViewModel.CurrentInputAutoUpdateOption = x; });
 
@@ -72,8 +72,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                     // When the application limits distributions by minimum-and-maximum or by
                     // maximum percentile, clips are forced off and cannot be changed here,
                     // whatever the prospect config says.
-                    if (ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.MinimumAndMaximum
-                        || ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.MaximumPercentile)
+                    if (ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00
+                        || ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionLimitOption == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
                     {
                         ShouldAllowClips.IsChecked = false;
                         ShouldAllowClips.IsEnabled = false;
@@ -95,7 +95,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                             return DialogHelpers.DisplayAlert(this,
                                 "Confirm Irreversible Action",
                                 "Do you really want to turn OFF numerical clips?" + Environment.NewLine + "Doing so will delete any changes to maximum and minimum inputs." + Environment.NewLine + "This cannot be undone.",
-                                DialogHelpers.DialogIdentifierSearchStrategy.MostRecentDialogWindow,
+                                DialogHelpers.DialogIdentifierSearchStrategy.LowestLevel,
                                 "Yes", "No")
                             .Do(selection =>
                             {

@@ -27,7 +27,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                 {
                     CurrentInputAutoUpdateOption = Prospect.Config.DistributionSettings.CurrentInputAutoUpdateOption;
                     ParameterViewType = Prospect.Config.DistributionSettings.IsViewTypeExpanded ?
-                        DistributionParameterViewType.Expanded : DistributionParameterViewType.Simplified;
+                        DistributionParameterViewType.Expanded : DistributionParameterViewType.Condensed;
                 })
                 .Subscribe();
 
@@ -38,11 +38,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
             this.WhenAnyValue(x => x.Prospect.Config.ShouldAllowClips)
                 .Subscribe(shouldAllowClips => {
                     if (!shouldAllowClips) {
-                        if (ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption == DistributionLimitOptions.UseClipping) {
-                            ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption = DistributionLimitOptions.UseStatistical;
+                        if (ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00) {
+                            ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption = DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00;
                         }
-                        if (ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption == DistributionLimitOptions.UsePrerequisite) {
-                            ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption = DistributionLimitOptions.UseFields;
+                        if (ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01) {
+                            ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption = DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01;
                         }
                     }
                     else {

@@ -60,7 +60,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         // (re)set the correlation when the case view is built/rebuilt
                         CorrelationService.Current.GetPairsFor(
                                 DataPathHelper.To<double>(zone, z => z.Yield.PorositySample),
-                                CorrelatedPairDataPathCardinality.MeasuredBinomial
+                                CorrelatedPairDataPathCardinality.Either
                             )
                             .ForEach(x => { x.IsEnabled = false; });
                     })

@@ -104,8 +104,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                                                         // runs.
                                                         if (ViewModel.Zone.ProductIdentification.Products.HasCO2 ())
                                                         {
-                                                            if (ViewModel.Zone.Yield.CO2Yield.CO2_Method == ProductTypes.CO2InjectionStorageMethod.DissolvedGas ||
-                                                                ViewModel.Zone.Yield.CO2Yield.CO2_Method == ProductTypes.CO2InjectionStorageMethod.DissolvedGasAquifer)
+                                                            if (ViewModel.Zone.Yield.CO2Yield.CO2_Method == ProductTypes.CO2InjectionStorageMethod.SalineAquiferOpenSystem ||
+                                                                ViewModel.Zone.Yield.CO2Yield.CO2_Method == ProductTypes.CO2InjectionStorageMethod.SalineAquiferClosedSystem)
                                                             {
                                                                 HydrocarbonSaturationInputPanel.Visibility = Visibility.Collapsed;
                                                             }

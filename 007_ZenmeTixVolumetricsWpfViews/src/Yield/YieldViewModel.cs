@@ -108,38 +108,38 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         this.CO2ReservoirParametersVM = new CO2ReservoirParametersViewModel(Zone);
 
                         // If Method is Saline Aquifer, do the following:: Open Saline Aquifer (Unconfined) VM.
-                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.SalineAquifersOpen)
+                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.SalineAquiferOpenSystem)
                         {
                             this.CO2InjectionVM = new ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views.MethodSalineAquaferUnconfinedViewModel(Zone);
                         }
 
                         // If Method is Brine Filled Trap, do the following:: Open Brine Filled Trap VM.
-                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.BrineFilledTraps)
+                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.BrineFilledTrap)
                         {
                             this.CO2InjectionVM = new ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views.MethodBrineFilledTrapViewModel(Zone);
                         }
 
                         // If Method is CO2-EOR, do the following:: Open CO2-EOR VM.
-                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.EnhancedOilRecoveryCO2)
+                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.CO2EnhancedOilRecovery)
                         {
                             this.CO2InjectionVM = new ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views.Method_CO2EORViewModel(Zone);
                         }
 
                         // If Method is DepletedOilReservoir, do the following:: Open DepletedOilReservoir VM.
-                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.DepletedOilWaterDrive)
+                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.DepletedOilReservoirResidualOilZone)
                         {
                             this.CO2InjectionVM = new ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views.Method_DepletedOilReservoirROZViewModel(Zone);
                         }
 
                         // If Method is DepletedGasReservoirRGZ, do the following:: Open DepletedGasReservoirRGZ VM.
-                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.DepletedGasNoConnectedWater)
+                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.DepletedGasReservoirResidualGasZone)
                         {
                             this.CO2InjectionVM = new ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views.Method_DepletedGasReservoirRGZViewModel(Zone);
                         }
 
 
                         // If Method is Saline Aquifer Closed, do the following:: Open Saline Aquifer (Closed) VM
-                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.SalineAquifersClosed)
+                        if (Zone.Yield.CO2Yield.CO2_Method == ZenmeTix.Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.SalineAquiferClosedSystem)
                         {
                             this.CO2InjectionVM = new ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views.MethodSalineAquiferClosedSystemViewModel(Zone);
                         }
@@ -172,7 +172,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                 {
                     foreach (var c in HCYieldMiniSimViewModel.ChartVMs)
                     {
-                        if (c.ChartType == MiniSimChartType.TornadoBar)
+                        if (c.ChartType == MiniSimChartType.Tornado)
                         {
                             // Tornado charts are matched by substring in their title. A title
                             // containing more than one of "Oil", "Gas" and "CO2" is configured
@@ -643,7 +643,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     MarkerColor = Colors.Green,
                     CalcOrInput = !isNGLComponentPresent ? "Calc" : "Input",
                     NumberFormat = "N0",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.No,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Parent,
                     TornadoChartGroup = oilChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -657,7 +657,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     MarkerColor = Colors.Red,
                     CalcOrInput = !isNGLComponentPresent ? "Calc" : "Input",
                     NumberFormat = "N0",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.No,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Parent,
                     TornadoChartGroup = gasChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -671,7 +671,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     MarkerColor = Colors.Blue,
                     CalcOrInput = !isNGLComponentPresent ? "Calc" : "Input",
                     NumberFormat = "N0",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -684,7 +684,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     MarkerColor = Colors.Brown,
                     CalcOrInput = !isNGLComponentPresent ? "Calc" : "Input",
                     NumberFormat = "N0",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -700,7 +700,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P01",
                     GroupName = "Reservoir Parameters",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = gasOilChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -716,7 +716,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     SeparatorVisable = true,
                     NumberFormat = "P01",
                     GroupName = "Reservoir Parameters",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = gasOilChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -732,7 +732,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     SeparatorVisable = true,
                     NumberFormat = "P01",
                     GroupName = "Reservoir Parameters",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -746,7 +746,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P01",
                     GroupName = "Reservoir Parameters",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = co2ChartGroup,
                     HistogramChartGroup = co2HistoChartGroup
                 });
@@ -760,7 +760,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "N04",
                     GroupName = "Volume Factor and Recovery Efficiency Detail",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = oilChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -775,7 +775,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P01",
                     GroupName = "Volume Factor and Recovery Efficiency Detail",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = oilChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -790,7 +790,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "N01",
                     GroupName = "Volume Factor and Recovery Efficiency Detail",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = gasChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -805,7 +805,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P01",
                     GroupName = "Volume Factor and Recovery Efficiency Detail",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = gasChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -820,7 +820,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P02",
                     GroupName = "Volume Factor and Recovery Efficiency Detail",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = gasChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -835,7 +835,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P02",
                     GroupName = "Volume Factor and Recovery Efficiency Detail",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = gasChartGroup,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
@@ -851,7 +851,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     MarkerColor = Colors.DarkOliveGreen,
                     CalcOrInput = "Input",
                     GroupName = "Solution Gas and Condensate from Solution Gas",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -866,7 +866,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P01",
                     GroupName = "Solution Gas and Condensate from Solution Gas",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -881,7 +881,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "N02",
                     GroupName = "Solution Gas and Condensate from Solution Gas",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -896,7 +896,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P02",
                     GroupName = "Solution Gas and Condensate from Solution Gas",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -911,7 +911,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "N02",
                     GroupName = "Condensate from Non-Associated Gas",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -925,7 +925,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P01",
                     GroupName = "Condensate from Non-Associated Gas",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -940,7 +940,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     CalcOrInput = "Input",
                     NumberFormat = "P02",
                     GroupName = "Condensate from Non-Associated Gas",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = gasOilHistoChartGroup
                 });
             }
@@ -948,9 +948,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
 
             if (isCO2ComponentPresent)
             {
-                // A property used as probabilistic is shown as "Input", and one used as
-                // deterministic is shown as "Calc". Any other status adds no series.
-                if (z.IsPropertyUsed(x => x.VolumetricAndDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                // A property with status input is shown as "Input", and one with status
+                // used is shown as "Calc". Any other status adds no series.
+                if (z.IsPropertyUsed(x => x.VolumetricAndDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.VolumetricAndDisplacementEfficiency, "Volumetric & Displacement Efficiency, EV", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -959,12 +959,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "P01",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.VolumetricAndDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsDeterministic)
+                if (z.IsPropertyUsed(x => x.VolumetricAndDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.used)
                 {
                     VM.CreateSeries(x => x.VolumetricAndDisplacementEfficiency, "Volumetric & Displacement Efficiency, EV", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -973,12 +973,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Calc",
                         NumberFormat = "P01",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.VerticalDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.VerticalDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.VerticalDisplacementEfficiency, "Vertical Displacement Efficiency, Ev", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -987,12 +987,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "P01",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.HorizontalDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.HorizontalDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.HorizontalDisplacementEfficiency, "Horizontal Displacement Efficiency, Eh", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1001,12 +1001,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "P01",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.Accessibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.Accessibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.Accessibility, "Accessibility, Ea", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1015,12 +1015,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "P01",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.CO2CompressibilityFactor) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.CO2CompressibilityFactor) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.CO2CompressibilityFactorSample, "CO₂ Compressibility Factor, Zco₂if", " ", false, new MiniSimSeriesOptions
                     {
@@ -1029,12 +1029,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.OriginalGasCompressibilityFactor) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.OriginalGasCompressibilityFactor) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.OriginalGasCompressibilityFactorSample, "Original Gas Compressibility Factor, Zgas_or", " ", false, new MiniSimSeriesOptions
                     {
@@ -1043,12 +1043,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.MicroscopicDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.MicroscopicDisplacementEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.MicroscopicDisplacementEfficiency, "Microscopic Displacement Efficiency, Ed", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1057,12 +1057,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "P01",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.StorageEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.StorageEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.StorageEfficiencySample, "Storage Efficiency, Es", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1071,12 +1071,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "P01",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.StorageEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsDeterministic)
+                if (z.IsPropertyUsed(x => x.StorageEfficiency) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.used)
                 {
                     VM.CreateSeries(x => x.StorageEfficiency, "Storage Efficiency, Es", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1085,12 +1085,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Calc",
                         NumberFormat = "P01",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.CO2Density) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.CO2Density) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.CO2Density, "CO₂ Density, " , CO2DensityStr, false, new MiniSimSeriesOptions
                     {
@@ -1099,12 +1099,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N02",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.FinalWaterSaturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsDeterministic)
+                if (z.IsPropertyUsed(x => x.FinalWaterSaturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.used)
                 {
                     VM.CreateSeries(x => x.FinalWaterSaturation, "Final Water Saturation", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1113,12 +1113,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "P1",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.FinalGasSaturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.FinalGasSaturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.FinalGasSaturationSample, "Final Gas Saturation", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1127,12 +1127,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "P1",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.FinalCO2Saturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.FinalCO2Saturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.FinalCO2Saturation, "Final CO₂ Saturation", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1141,12 +1141,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Calc",
                         NumberFormat = "P1",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.InitialOilSaturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.InitialOilSaturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.InitialOilSaturation, "Initial Oil Saturation", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1155,12 +1155,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "P1",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.FinalOilCO2Concentration) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.FinalOilCO2Concentration) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.FinalOilCO2Concentration, "Final Concentration of CO₂ in Oil, RCof ", "(kg/m³)", false, new MiniSimSeriesOptions
                     {
@@ -1169,12 +1169,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.FinalBrineCO2Concentration) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.FinalBrineCO2Concentration) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.FinalBrineCO2Concentration, "Final Concentration of CO₂ in Brine, RCwf", "(kg/m³)", false, new MiniSimSeriesOptions
                     {
@@ -1183,12 +1183,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.FinalOilSaturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsDeterministic)
+                if (z.IsPropertyUsed(x => x.FinalOilSaturation) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.used)
                 {
                     VM.CreateSeries(x => x.FinalOilSaturation, "Final Oil Saturation", "(%)", false, new MiniSimSeriesOptions
                     {
@@ -1197,12 +1197,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Calc",
                         NumberFormat = "P1",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.OilSwellingFactor) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.OilSwellingFactor) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.OilSwellingFactor, "Oil Swelling Factor", "(m³/m³)", false, new MiniSimSeriesOptions
                     {
@@ -1211,12 +1211,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.WaterCompressibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.WaterCompressibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.WaterCompressibilitySample, "Water Compressibility, Cw", CO2ViscosityUnitStr, false, new MiniSimSeriesOptions
                     {
@@ -1225,12 +1225,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.BulkRockCompressibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.BulkRockCompressibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.BulkRockCompressibilitySample, "Bulk Rock Compressibility, CB", CO2ViscosityUnitStr, false, new MiniSimSeriesOptions
                     {
@@ -1239,12 +1239,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.PoreCompressibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.PoreCompressibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.PoreCompressibility, "Pore Compressibility, Cɸ", CO2ViscosityUnitStr, false, new MiniSimSeriesOptions
                     {
@@ -1253,12 +1253,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.PoreCompressibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsDeterministic)
+                if (z.IsPropertyUsed(x => x.PoreCompressibility) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.used)
                 {
                     VM.CreateSeries(x => x.PoreCompressibility, "Pore Compressibility, Cɸ", CO2ViscosityUnitStr, false, new MiniSimSeriesOptions
                     {
@@ -1267,12 +1267,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Calc",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.InitialReservoirPressure) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.InitialReservoirPressure) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.FinalReservoirPressureSample, "Final Reservoir Pressure, PCO₂f", CO2PressureUnitStr, false, new MiniSimSeriesOptions
                     {
@@ -1281,12 +1281,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.FinalReservoirPressure) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsProbablistic)
+                if (z.IsPropertyUsed(x => x.FinalReservoirPressure) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.InitialReservoirPressureSample, "Initial Reservoir Pressure, PCO₂i", CO2PressureUnitStr, false, new MiniSimSeriesOptions
                     {
@@ -1295,7 +1295,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Input",
                         NumberFormat = "N2",
                         GroupName = "CO₂ Injection Parameters",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
@@ -1310,13 +1310,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                     MarkerColor = Colors.DarkOliveGreen,
                     CalcOrInput = "Calc",
                     NumberFormat = "N02",
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.No,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Parent,
                     TornadoChartGroup = co2ChartGroup,
                     HistogramChartGroup = co2HistoChartGroup
                 });
 
                 // Conditions for Saline Aquifer and other
-                if (z.IsPropertyUsed(x => x.CO2TrappedInPores) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsDeterministic)
+                if (z.IsPropertyUsed(x => x.CO2TrappedInPores) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.used)
                 {
                     VM.CreateSeries(x => x.CO2TrappedInPores, "CO₂ Trapped in Pores", "(kg/m³)", false, new MiniSimSeriesOptions
                     {
@@ -1325,12 +1325,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Calc",
                         NumberFormat = "N02",
                         GroupName = "CO₂ Trapped and Dissolved Calculations",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.CO2DissolvedInOil) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsDeterministic)
+                if (z.IsPropertyUsed(x => x.CO2DissolvedInOil) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.used)
                 {
                     VM.CreateSeries(x => x.CO2DissolvedInOil, "CO₂ Dissolved in Oil", "(kg/m³)", false, new MiniSimSeriesOptions
                     {
@@ -1339,12 +1339,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Calc",
                         NumberFormat = "N02",
                         GroupName = "CO₂ Trapped and Dissolved Calculations",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.CO2DissolvedInBrine) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsDeterministic)
+                if (z.IsPropertyUsed(x => x.CO2DissolvedInBrine) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.used)
                 {
                     VM.CreateSeries(x => x.CO2DissolvedInBrine, "CO₂ Dissolved in Brine", "(kg/m³)", false, new MiniSimSeriesOptions
                     {
@@ -1353,12 +1353,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Calc",
                         NumberFormat = "N02",
                         GroupName = "CO₂ Trapped and Dissolved Calculations",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.TotalTrappedAndDissolvedCO2) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.UsedAsDeterministic)
+                if (z.IsPropertyUsed(x => x.TotalTrappedAndDissolvedCO2) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.used)
                 {
                     VM.CreateSeries(x => x.TotalTrappedAndDissolvedCO2, "Total Trapped and Dissolved CO₂", "(kg/m³)", false, new MiniSimSeriesOptions
                     {
@@ -1367,7 +1367,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         CalcOrInput = "Calc",
                         NumberFormat = "N02",
                         GroupName = "CO₂ Trapped and Dissolved Calculations",
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NoAndRelated,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = co2ChartGroup,
                         HistogramChartGroup = co2HistoChartGroup
                     });

@@ -114,6 +114,22 @@ namespace ZenmeTix.Wpf.Charting
 
         public TornadoBarItemCollection ZenmeTixSeries { get; }
 
+        /// <summary>
+        /// The bars are rebuilt from the inputs at once, and again whenever the inputs or BarLimit
+        /// change; a change of either axis bound asks the view to redraw.
+        /// </summary>
+        public TornadoChartViewModel(IEnumerable<TornadoBar> initialContents = null, string title = null, int barLimit = 8)
+        {
+            ZenmeTixSeries = new TornadoBarItemCollection(initialContents ?? Enumerable.Empty<TornadoBar>());
+            Title = title;
+            BarLimit = barLimit;
+
+            ZenmeTixSeries.CollectionChanged += (_, __) => RebuildSeries(ZenmeTixSeries);
+            this.WhenAnyValue(x => x.BarLimit).Subscribe(_ => RebuildSeries(ZenmeTixSeries));
+            this.WhenAnyValue(x => x.XAxisMax).Skip(1).Subscribe(UpdateViewOnValueChanged);
+            this.WhenAnyValue(x => x.XAxisMin).Skip(1).Subscribe(UpdateViewOnOtherValueChanged);
+        }
+
         public BarSeries HighSideSeries { get; set; }
         public BarSeries LowSideSeries { get; set; }
         public TornadoBarItem ParentHighSideBarItem { get; set; }

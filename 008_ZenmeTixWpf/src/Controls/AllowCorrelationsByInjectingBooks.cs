@@ -8,6 +8,7 @@ using System.Reactive.Subjects;
 using System.Reactive.Concurrency;
 using ZenmeTix.Annotations;
 using ZenmeTix.MonteCarlo;
+using ZenmeTix.Units;
 using ZenmeTix.Extensions;
 using ZenmeTix.Utility;
 using Autofac;

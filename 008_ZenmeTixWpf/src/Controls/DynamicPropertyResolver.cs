@@ -204,7 +204,7 @@ namespace ZenmeTix.Wpf.Controls
             return resultExpression;
         }
 
-        public void CompileValueFetcher(TBook book, Product? product)
+        public void CompileValueFetcher(TBook book = null, Product? product = null)
         {
             Ensure.ArgumentNotNull(ResolverExpression, nameof(ResolverExpression));
             

@@ -28,8 +28,8 @@ namespace ZenmeTix.Wpf.Controls
         {
             this.PortfolioAndBookSelectorVM = portfolioAndBookSelectorVM
                                            ?? new PortfolioAndBookSelectorViewModel(
-                                                  selectorType            : PortfolioOrBookDataSource.Both,
-                                                  defaultDataSourceType   : PortfolioOrBookDataSource.Portfolio,
+                                                  dataSource              : PortfolioOrBookDataSource.Both,
+                                                  defaultSelection        : PortfolioOrBookDataSource.Portfolio,
                                                   portfolio               : null);
             this.ProductSelectorVM          = productSelectorVM
                                            ?? new ProductSelectorViewModel(null);

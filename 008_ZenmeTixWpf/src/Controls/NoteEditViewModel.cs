@@ -133,7 +133,7 @@ namespace ZenmeTix.Wpf.Controls
             var result = _original?.Copy();
             if(result == null)
             {
-                result = new DataModels.Note(Lookup);
+                result = new Note(Lookup);
             }
             return Observable.Return(result);
         }

@@ -71,12 +71,12 @@ namespace ZenmeTix.Wpf.Controls
 
                 // Bind the colors of the header
                 d(this.WhenAnyValue(x => x.HeaderBackgroundBrushResolver, x => x.ViewModel.NotesHaver)
-                    .Select(x => x?.Item1?.Invoke(x.Item2) ?? defaultHeaderBackgroundBrushResolver(x.Item2))
+                    .Select(x => x.Item1?.Invoke(x.Item2) ?? defaultHeaderBackgroundBrushResolver(x.Item2))
                     .BindTo(this, x => x.HeaderColorZone.Background));
 
                 // The same rule as the background, with the black default.
                 d(this.WhenAnyValue(x => x.HeaderForegroundBrushResolver, x => x.ViewModel.NotesHaver)
-                    .Select(x => x?.Item1?.Invoke(x.Item2) ?? defaultHeaderForegroundBrushResolver(x.Item2))
+                    .Select(x => x.Item1?.Invoke(x.Item2) ?? defaultHeaderForegroundBrushResolver(x.Item2))
                     .BindTo(this, x => x.HeaderColorZone.Foreground));
             });
         }

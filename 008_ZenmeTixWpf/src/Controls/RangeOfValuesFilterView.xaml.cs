@@ -143,7 +143,7 @@ namespace ZenmeTix.Wpf.Controls
             // on the lower side of the curve, we want to return the first trial at or less than our value
             //                  these are both represented by the first trial deemed 'equal' or 'greater than'
             //                  if greater than, we also want the previous trial
-            var possibleUpperFirstTrial = ParentVm.Viewer.UnfilteredTrialInfos.FindIndex( info => info.Value >= value );
+            var possibleUpperFirstTrial = ParentVm.Viewer.UnfilteredTrialInfos.ToList().FindIndex( info => info.Value >= value );
             // When no trial reaches the value, falls back to the last index, so the result is the
             // second-to-last trial's percentile.
             if ( possibleUpperFirstTrial == -1 ) possibleUpperFirstTrial = ParentVm.Viewer.UnfilteredTrialInfos.Count - 1;

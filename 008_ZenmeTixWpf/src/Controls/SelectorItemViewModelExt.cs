@@ -4,6 +4,7 @@ using ZenmeTix.Helpers;
 using ReactiveUI;
 using ReactiveUI.Legacy;
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;

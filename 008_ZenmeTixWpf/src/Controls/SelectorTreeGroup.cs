@@ -8,7 +8,7 @@ namespace ZenmeTix.Wpf.Controls
 	/// <summary>
 	/// A tree node that groups child items and takes ownership of their disposal.
 	/// </summary>
-	internal class SelectorTreeGroup : ISelectorTreeNode
+	internal class SelectorTreeGroup : ISelectorTreeNode, INotifyPropertyChanged
 	{
 		private bool _IsExpanded;
 		private bool _isDisposed;

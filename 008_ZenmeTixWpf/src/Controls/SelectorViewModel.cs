@@ -18,9 +18,9 @@ namespace ZenmeTix.Wpf.Controls
         {
             ItemVMs = new ReactiveUI.Legacy.ReactiveList<T> { ChangeTrackingEnabled = true };
 
-            // Changes are acted on only in single-selection mode. Then every other entry in
+            // When an entry becomes selected in single-selection mode, every other entry in
             // ItemVMs is deselected.
-            ItemVMs.WhenAny(x => x.IsSelected, y => y.Value)
+            ItemVMs.ItemChanged.Where(x => x.PropertyName == nameof(ISelectorItemViewModel.IsSelected) && x.Sender.IsSelected).Select(x => x.Sender)
                 .Where(a => Mode == SelectorMode.SingleSelection)
                 .Subscribe(item =>
                 {

@@ -74,7 +74,7 @@ namespace ZenmeTix.Wpf.Controls
             // prettifier.
             DataPathPrettifier = x => x;
 
-            WhenActivated(disposables =>
+            this.WhenActivated(disposables =>
             {
                 this.WhenAnyValue(v => v.ViewModel)
                     .BindTo(this, v => v.DataContext)

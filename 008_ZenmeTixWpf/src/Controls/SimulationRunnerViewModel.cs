@@ -195,13 +195,13 @@ namespace ZenmeTix.Wpf.Controls
             //====================================================================================================
             // Local observable from the onChanged of the driver (from the renderer).
             //====================================================================================================
-            _IsChurning                     = stateChanged.Select(x => x.IsRunning && x.Event != SimulationEvents.ChurningStopConfirmed)
+            _IsChurning                     = stateChanged.Select(x => x.IsRunning && x.Event != SimulationEvents.Completed)
                                                 .DistinctUntilChanged()
-                                                .ToProperty(this, x => x.IsChurning, false).DisposeWith(disposables);
+                                                .ToProperty(this, x => x.IsChurning, initialValue: false).DisposeWith(disposables);
 
-            // AllowChanges is true only after a TerminationRequestAccepted event; any other engine
-            // event turns it false until the next termination.
-            _AllowChanges                   = stateChanged.Select(x => x.Event == SimulationEvents.TerminationRequestAccepted)
+            // AllowChanges is true only after an Initialized event (a reset); any other engine
+            // event turns it false until the next reset.
+            _AllowChanges                   = stateChanged.Select(x => x.Event == SimulationEvents.Initialized)
                                                 .ToProperty(this, x => x.AllowChanges, initialValue: true).DisposeWith(disposables);
 
             _CurrentTrialNumber             = stateChanged.Select(x => x.Trial)
@@ -210,7 +210,7 @@ namespace ZenmeTix.Wpf.Controls
 
             // CompletedTrials only moves on a completed trial or an accepted termination, so other
             // events cannot reset the count shown.
-            _CompletedTrials                = stateChanged.Where(x => x.Event == SimulationEvents.TrialCompleted || x.Event == SimulationEvents.TerminationRequestAccepted)
+            _CompletedTrials                = stateChanged.Where(x => x.Event == SimulationEvents.EndTrial || x.Event == SimulationEvents.Initialized)
                                                 .Select(x => x.CompletedTrials)
                                                 .ToProperty(this, x => x.CompletedTrials, initialValue: 0).DisposeWith(disposables);
 
@@ -231,7 +231,7 @@ namespace ZenmeTix.Wpf.Controls
             // accepted termination or a confirmed churning stop; both stay disabled until the
             // engine emits such a state.
             var enabled                     = this.WhenAnyValue(x => x.Trials, enoughTrials => enoughTrials > 0)
-                                                .CombineLatest(stateChanged.Select(x => x.Event == SimulationEvents.TerminationRequestAccepted || x.Event == SimulationEvents.ChurningStopConfirmed), (enoughTrials, isInitialized) => enoughTrials && isInitialized)
+                                                .CombineLatest(stateChanged.Select(x => x.Event == SimulationEvents.Initialized || x.Event == SimulationEvents.Completed), (enoughTrials, isInitialized) => enoughTrials && isInitialized)
                                                 .StartWith(false);
 
             ValidateThenRun                 = ReactiveCommand.CreateFromObservable(() => validateThenRunAsync(), enabled);
@@ -254,7 +254,7 @@ namespace ZenmeTix.Wpf.Controls
 
             // Reset is allowed only while the engine is paused or stopped, never while it is
             // churning.
-            var resetEnabled                = stateChanged.Select(x => x.Event == SimulationEvents.ChurningPauseConfirmed || x.Event == SimulationEvents.ChurningStopConfirmed)
+            var resetEnabled                = stateChanged.Select(x => x.Event == SimulationEvents.Paused || x.Event == SimulationEvents.Completed)
                                                           .DistinctUntilChanged()
                                                           .StartWith(false);
 
@@ -265,7 +265,7 @@ namespace ZenmeTix.Wpf.Controls
                          .DisposeWith(disposables);
 
             // Pause is allowed only while the engine reports running and has not confirmed a stop.
-            var pauseEnabled                = stateChanged.Select(x => x.IsRunning && x.Event != SimulationEvents.ChurningStopConfirmed)
+            var pauseEnabled                = stateChanged.Select(x => x.IsRunning && x.Event != SimulationEvents.Completed)
                                                 .DistinctUntilChanged()
                                                 .StartWith(false);
 

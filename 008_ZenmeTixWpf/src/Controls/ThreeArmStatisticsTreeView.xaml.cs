@@ -180,7 +180,7 @@ namespace ZenmeTix.Wpf.Controls
         {
             switch (method)
             {
-                case ThreeArmTrunkCalculationMethod.SwansonsMeanTriArm:
+                case ThreeArmTrunkCalculationMethod.Swansons:
                     return "Swanson's Mean";
                 default:
                     return "N/A";

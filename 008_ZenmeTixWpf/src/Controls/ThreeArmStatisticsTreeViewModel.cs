@@ -161,7 +161,7 @@ namespace ZenmeTix.Wpf.Controls
 
             switch (TrunkCalculationMethod)
             {
-                case ThreeArmTrunkCalculationMethod.SwansonsMeanTriArm:
+                case ThreeArmTrunkCalculationMethod.Swansons:
                     trunk = calculateSwansons(upper, middle, lower);
                     break;
             }

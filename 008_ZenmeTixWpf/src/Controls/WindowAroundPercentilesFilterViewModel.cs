@@ -164,9 +164,9 @@ namespace ZenmeTix.Wpf.Controls
                 WindowHalfWidth = WindowHalfWidth
             };
 
-            // When the mean is unticked, NoCalculation turns off the mean window, and only the
+            // When the mean is unticked, None turns off the mean window, and only the
             // listed percentages are used.
-            result.MeanCalculationMethod = ShouldUseMean ? UiConfig.WindowedPercentileFilter_MeanCalculationMethod : MeanCalculationMethod.NoCalculation;
+            result.MeanCalculationMethod = ShouldUseMean ? ZenmeTixApp.UiConfig.WindowedPercentileFilter_MeanCalculationMethod : MeanCalculationMethod.None;
 
             // The order is fixed as P90, P50, P10, then the two custom values. A custom value is
             // added as is, so NaN is added if the box is ticked with no value set.
@@ -190,18 +190,18 @@ namespace ZenmeTix.Wpf.Controls
         {
             var filter = new WindowAroundPercentilesFilter();
             filter.WindowHalfWidth = windowHalfWidth;
-            filter.MeanCalculationMethod = ShouldUseMean ? UiConfig.WindowedPercentileFilter_MeanCalculationMethod : MeanCalculationMethod.NoCalculation;
+            filter.MeanCalculationMethod = ShouldUseMean ? ZenmeTixApp.UiConfig.WindowedPercentileFilter_MeanCalculationMethod : MeanCalculationMethod.None;
 
             // A valid percentile in [0, 1] replaces the mean, so each preview shows one target and
             // never a mix of the two.
             if (!double.IsNaN(percentile) && percentile >= 0 && percentile <= 1)
             {
-                filter.MeanCalculationMethod = MeanCalculationMethod.NoCalculation;
+                filter.MeanCalculationMethod = MeanCalculationMethod.None;
                 filter.Percentages = Enumerable.Repeat(percentile, 1);
             }
             // If there is neither a percentage nor a mean to centre on, the viewer is not asked,
             // and the default pair is returned.
-            if (filter.Percentages.IsNullOrEmpty() && filter.MeanCalculationMethod == MeanCalculationMethod.NoCalculation)
+            if (filter.Percentages.IsNullOrEmpty() && filter.MeanCalculationMethod == MeanCalculationMethod.None)
                 return (TrialInfo.Default, TrialInfo.Default);
 
             var result = ParentVm.Viewer.PreviewFilter(filter);

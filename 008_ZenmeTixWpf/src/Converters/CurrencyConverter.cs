@@ -43,7 +43,7 @@ namespace ZenmeTix.Wpf.Converters
                     out dFloat))
             {
                 var converter = (conversionHint as CurrencyFormatter) ?? new CurrencyFormatter();
-                result = dFloat * Convert.ToSingle(converter.Divisor);
+                result = dFloat * System.Convert.ToSingle(converter.Divisor);
                 return true;
             }
 

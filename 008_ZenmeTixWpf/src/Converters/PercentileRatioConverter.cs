@@ -49,7 +49,7 @@ namespace ZenmeTix.Wpf.Converters
             else if (value.GetType().IsNumeric() && toType == typeof(string))
             {
                 var format = (conversionHint as string) ?? "0.##";
-                var dblValue = Convert.ToDouble(value);
+                var dblValue = System.Convert.ToDouble(value);
 
                 result = Double.IsNaN(dblValue)
                     ? string.Empty

@@ -128,7 +128,7 @@ namespace ZenmeTix.Volumetrics.Models.Yield
 
     public double InPlace
     {
-      // Example: porosity 0.2, saturation 0.8, expansion factor 25 and MMcf__Btu_Acre give 0.2 *
+      // Example: porosity 0.2, saturation 0.8, expansion factor 25 and BblMCF_AcreFeet give 0.2 *
       // 0.8 * 25 * 43.56 = 174.24.
       get => this.PorositySample * this.SaturationSample * this.GasExpansionFactorSample * this.CF_GasYield;
     }

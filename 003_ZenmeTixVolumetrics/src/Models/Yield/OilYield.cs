@@ -141,7 +141,7 @@ namespace ZenmeTix.Volumetrics.Models.Yield
     {
       get
       {
-        // Example: porosity 0.2, saturation 0.8, factor 1.0 and MMcf__Btu_Acre give 0.2 * 0.8 /
+        // Example: porosity 0.2, saturation 0.8, factor 1.0 and BblMCF_AcreFeet give 0.2 * 0.8 /
         // 1.0 * 7758 = 1241.28. A factor of 0 gives an infinite or NaN result through double
         // division, not an exception.
         return this.PorositySample * this.SaturationSample / this.FormationVolumeFactorSample * this.CF_OilYield;

@@ -80,11 +80,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
 
             LoadData
                 .Select(meanVMs => buildTree(meanVMs))
-                .ToProperty(this, x => x.DecisionTree, out _DecisionTree, null);
+                .ToProperty(this, x => x.DecisionTree, out _DecisionTree);
 
             LoadData
                 .Select(_ => buildThreeArmViewModel())
-                .ToProperty(this, x => x.ThreeArmViewModel, out _ThreeArmViewModel, null);
+                .ToProperty(this, x => x.ThreeArmViewModel, out _ThreeArmViewModel);
 
             Invalidate = ReactiveCommand.Create(() => Unit.Default);
 
@@ -123,7 +123,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
                 // running its calculation.
                 var threeArmVm1 = new ThreeArmStatisticsTreeViewModel(
                     new List<double> { 0 },
-                    ThreeArmBranchStatisticsCalculationMethod.FUNC);
+                    ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
                 return threeArmVm1;
             }
 
@@ -142,7 +142,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
 
                 var threeArmVm =  new ThreeArmStatisticsTreeViewModel(
                     prospectResults.Select(x => x.CommercialResources.HCEquivalentEUR),
-                    ThreeArmBranchStatisticsCalculationMethod.FUNC);
+                    ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
                 // The calculation command likewise starts only when subscribed.
                 threeArmVm.DoCalculations.Execute().Subscribe();
 
@@ -162,7 +162,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
 
                 var threeArmVm =  new ThreeArmStatisticsTreeViewModel(
                     results.Select(x => x.Resources.HCEquivalentEUR),
-                    ThreeArmBranchStatisticsCalculationMethod.FUNC);
+                    ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
 
                 threeArmVm.DoCalculations.Execute().Subscribe();
 
@@ -258,11 +258,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
                 return null;
             }
 
-            // This setting picks the mean everywhere below. Iteration uses the clipped mean from
+            // This setting picks the mean everywhere below. AverageBetweenP99_P01 uses the clipped mean from
             // GetStatistics; otherwise a plain arithmetic average is used.
             var iterationMeanIsChecked =
                 ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean ==
-                DistributionMeanType.Iteration;
+                DistributionMeanType.AverageBetweenP99_P01;
 
             // Trial 0 is skipped everywhere, and gambler's-ruin trials are added to the
             // denominator. For example, 1001 stored trials and 200 gambler's-ruin trials give 1000

@@ -141,7 +141,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
                 // null view model.
                 var values = new List<double>() {0};
 
-                return new ThreeArmStatisticsTreeViewModel(values, ThreeArmBranchStatisticsCalculationMethod.Average);
+                return new ThreeArmStatisticsTreeViewModel(values, ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
             }
 
             if (this.SelectedResult.Type == ResultsSelectionType.ProspectAggregate)
@@ -157,7 +157,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
 
                 // The aggregate item carries Guid.Empty, so the selector above yields the prospect
                 // result itself, which this cast relies on.
-                var vm = new ThreeArmStatisticsTreeViewModel(ignored.Select(x => ((ProspectResult)x).Resources.HCEquivalentEUR), ThreeArmBranchStatisticsCalculationMethod.Average);
+                var vm = new ThreeArmStatisticsTreeViewModel(ignored.Select(x => ((ProspectResult)x).Resources.HCEquivalentEUR), ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
 
                 // Calculations start at once, so the statistics are filled before the view binds.
                 vm.DoCalculations.Execute().Subscribe();
@@ -175,7 +175,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
                     .Where(y => y.GeologicOutcome.Notes?.Contains("GR") != true)
                     .ToList();
 
-                var vm = new ThreeArmStatisticsTreeViewModel(ignored.Select(x => ((ZoneResult)x).Resources.HCEquivalentEUR), ThreeArmBranchStatisticsCalculationMethod.Average);
+                var vm = new ThreeArmStatisticsTreeViewModel(ignored.Select(x => ((ZoneResult)x).Resources.HCEquivalentEUR), ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
 
                 vm.DoCalculations.Execute().Subscribe();
 
@@ -288,7 +288,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
 
             // The setting is read on each load, so a change takes effect on the next Invalidate or
             // selection change.
-            var clippedMean = config.DistributionSettings.DistributionMean == DistributionMeanType.Clipped;
+            var clippedMean = config.DistributionSettings.DistributionMean == DistributionMeanType.AverageBetweenP99_P01;
 
 
             var storage = this.ResultsViewModel;

@@ -374,8 +374,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.InputOutputTable
 				RockVolumeViewModel = new RockVolumeStatisticsViewModel("Rock Volume" + suffix, zoneResults, this.SelectedResult.Guid, false, buildSilently);
 
 				// YIELD (oil/gas only)
-				if (ZenmeTix.Products.HasPrimaryGas(zone.ProductIdentification.Products)
-					|| ZenmeTix.Products.HasPrimaryOil(zone.ProductIdentification.Products))
+				if (ZenmeTix.Volumetrics.Products.HasPrimaryGas(zone.ProductIdentification.Products)
+					|| ZenmeTix.Volumetrics.Products.HasPrimaryOil(zone.ProductIdentification.Products))
 				{
 					// Yield is only built for zones with primary oil or gas. A zone that also
 					// holds CO2 gets both tables.
@@ -387,7 +387,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.InputOutputTable
 				}
 
 				// CO2 STORAGE (co2 only)
-				if (ZenmeTix.Products.HasCO2(zone.ProductIdentification.Products))
+				if (ZenmeTix.Volumetrics.Products.HasCO2(zone.ProductIdentification.Products))
 				{
 					CO2ViewModel = new CO2StatisticsViewModel("CO₂ Storage" + suffix, zoneResults, this.SelectedResult.Guid, buildSilently);
 				}
@@ -490,7 +490,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.InputOutputTable
 			dtThree.Columns.Add("P99", typeof(string));
 			dtThree.Columns.Add("P90", typeof(string));
 			dtThree.Columns.Add("P50", typeof(string));
-			dtThree.Columns.Add(distType == DistributionMeanType.Arithmetic ? "Mean" : "P99-P01 Mean", typeof(string));
+			dtThree.Columns.Add(distType == DistributionMeanType.AverageOfAll ? "Mean" : "P99-P01 Mean", typeof(string));
 			dtThree.Columns.Add("P10", typeof(string));
 			dtThree.Columns.Add("P01", typeof(string));
 			dtThree.Columns.Add("P10:P90 Ratio", typeof(string));

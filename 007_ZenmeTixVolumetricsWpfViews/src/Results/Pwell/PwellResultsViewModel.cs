@@ -454,7 +454,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell
             headersTable.Columns.Add("P50", typeof(string));
             // Header follows the app's mean setting, so the column label matches how the Mean row
             // was computed.
-            headersTable.Columns.Add(distributionSettings.DistributionMean == Models.Options.DistributionMeanType.StatisticalMean ? "Mean" : "P99-P01 Mean", typeof(string));
+            headersTable.Columns.Add(distributionSettings.DistributionMean == Models.Options.DistributionMeanType.AverageOfAll ? "Mean" : "P99-P01 Mean", typeof(string));
             headersTable.Columns.Add("P10", typeof(string));
             headersTable.Columns.Add("P01", typeof(string));
             headersTable.Columns.Add("P10:P90 Ratio", typeof(string));

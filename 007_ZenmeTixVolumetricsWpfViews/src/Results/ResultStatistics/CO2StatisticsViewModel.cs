@@ -75,7 +75,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.CO2Porosity,
                 nameof(ZoneResult.CO2Porosity),
-                nameof(Zone.PorositySample),
+                nameof(Models.Yield.CO2Yield.PorositySample),
                 "Porosity, ɸ",
                 "%",
                 "",
@@ -85,7 +85,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>
                 (c => c.CO2Density,
                 nameof(ZoneResult.CO2Density),
-                nameof(Zone.CO2Density),
+                nameof(Models.Yield.CO2Yield.CO2DensitySample),
                 "CO₂ Density, ρCO₂",
                 CO2DensityStr,
                 "",
@@ -94,7 +94,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.StorageEfficiency,
                 nameof(ZoneResult.StorageEfficiency),
-                nameof(Zone.StorageEfficiency),
+                nameof(Models.Yield.CO2Yield.StorageEfficiency),
                 "Storage Efficiency, Es",
                 "%",
                 "",
@@ -103,7 +103,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.VolumetricAndDisplacementEfficiency,
                 nameof(ZoneResult.VolumetricAndDisplacementEfficiency),
-                nameof(Zone.VolumetricAndDisplacementEfficiency),
+                nameof(Models.Yield.CO2Yield.VolumetricAndDisplacementEfficiency),
                 "Volumetric & Displacement Efficiency, EV",
                 "%",
                 "",
@@ -112,7 +112,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.MicroscopicDisplacementEfficiency,
                 nameof(ZoneResult.MicroscopicDisplacementEfficiency),
-                nameof(Zone.MicroscopicDisplacementEfficiency),
+                nameof(Models.Yield.CO2Yield.MicroscopicDisplacementEfficiencySample),
                 "Microscopic Displacement Efficiency, Ed",
                 "%",
                 "",
@@ -121,7 +121,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.VerticalDisplacementEfficiency,
                 nameof(ZoneResult.VerticalDisplacementEfficiency),
-                nameof(Zone.VerticalDisplacementEfficiency),
+                nameof(Models.Yield.CO2Yield.VerticalDisplacementEfficiencySample),
                 "Vertical Displacement Efficiency, Ev",
                 "%",
                 "",
@@ -130,7 +130,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.HorizontalDisplacementEfficiency,
                 nameof(ZoneResult.HorizontalDisplacementEfficiency),
-                nameof(Zone.HorizontalDisplacementEfficiency),
+                nameof(Models.Yield.CO2Yield.HorizontalDisplacementEfficiencySample),
                 "Horizontal Displacement Efficiency, Eh",
                 "%",
                 "",
@@ -139,7 +139,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.Accessibility,
                 nameof(ZoneResult.Accessibility),
-                nameof(Zone.Accessibility),
+                nameof(Models.Yield.CO2Yield.AccessibilitySample),
                 "Accessibility, Ea",
                 "%",
                 "",
@@ -148,7 +148,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.CO2CompressibilityFactor,
                 nameof(ZoneResult.CO2CompressibilityFactor),
-                nameof(Zone.CO2CompressibilityFactorSample),
+                nameof(Models.Yield.CO2Yield.CO2CompressibilityFactorSample),
                 "CO₂ Compressibility Factor, Zco₂if",
                 ZStr,
                 "",
@@ -157,7 +157,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.OriginalGasCompressibilityFactor,
                 nameof(ZoneResult.OriginalGasCompressibilityFactor),
-                nameof(Zone.OriginalGasCompressibilityFactorSample),
+                nameof(Models.Yield.CO2Yield.OriginalGasCompressibilityFactorSample),
                 "Original Gas Compressibility Factor, Zgas_or",
                 ZStr,
                 "",
@@ -166,7 +166,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.FinalWaterSaturation,
                 nameof(ZoneResult.FinalWaterSaturation),
-                nameof(Zone.FinalWaterSaturationSample),
+                nameof(Models.Yield.CO2Yield.FinalWaterSaturation),
                 "Final Water Saturation, Swf",
                 "%",
                 "",
@@ -175,7 +175,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.InitialOilSaturation,
                 nameof(ZoneResult.InitialOilSaturation),
-                nameof(Zone.InitialOilSaturationSample),
+                nameof(Models.Yield.CO2Yield.InitialOilSaturationSample),
                 "Initial Oil Saturation, Soi",
                 "%",
                 "",
@@ -184,7 +184,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.OilSwellingFactor,
                 nameof(ZoneResult.OilSwellingFactor),
-                nameof(Zone.OilSwellingFactorSample),
+                nameof(Models.Yield.CO2Yield.OilSwellingFactorSample),
                 "Oil Swelling Factor, SF",
                 "m³/m³",
                 "",
@@ -193,7 +193,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.FinalBrineCO2Concentration,
                 nameof(ZoneResult.FinalBrineCO2Concentration),
-                nameof(Zone.FinalBrineCO2SaturationSample),
+                nameof(Models.Yield.CO2Yield.FinalBrineCO2ConcentrationSample),
                 "Final Brine CO₂ Concentration, RCWf",
                 "kg/m³",
                 "",
@@ -202,7 +202,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.FinalOilCO2Concentration,
                 nameof(ZoneResult.FinalOilCO2Concentration),
-                nameof(Zone.FinalOilCO2SaturationSample),
+                nameof(Models.Yield.CO2Yield.FinalOilCO2ConcentrationSample),
                 "Final Oil CO₂ Concentration, RCOf",
                 "kg/m³",
                 "",
@@ -211,7 +211,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.FinalCO2Saturation,
                 nameof(ZoneResult.FinalCO2Saturation),
-                nameof(Zone.FinalCO2Saturation),
+                nameof(Models.Yield.CO2Yield.FinalCO2SaturationSample),
                 "Final CO₂ Saturation, SCO2f",
                 "%",
                 "",
@@ -220,7 +220,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.FinalOilSaturation,
                 nameof(ZoneResult.FinalOilSaturation),
-                nameof(Zone.FinalOilSaturation),
+                nameof(Models.Yield.CO2Yield.FinalOilSaturation),
                 "Final Oil Saturation, Sof",
                 "%",
                 "",
@@ -229,7 +229,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.FinalGasSaturation,
                 nameof(ZoneResult.FinalGasSaturation),
-                nameof(Zone.FinalGasSaturationSample),
+                nameof(Models.Yield.CO2Yield.FinalGasSaturationSample),
                 "Final Gas Saturation, Sgf",
                 "%",
                 "",
@@ -238,7 +238,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.WaterCompressibility,
                 nameof(ZoneResult.WaterCompressibility),
-                nameof(Zone.WaterCompressibilitySample),
+                nameof(Models.Yield.CO2Yield.WaterCompressibilitySample),
                 "Water Compressibility, Cw",
                 ZStr,
                 "",
@@ -247,7 +247,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.BulkRockCompressibility,
                 nameof(ZoneResult.BulkRockCompressibility),
-                nameof(Zone.BulkRockCompressibilitySample),
+                nameof(Models.Yield.CO2Yield.BulkRockCompressibilitySample),
                 "Bulk Rock Compressibility, CB",
                 ZStr,
                 "",
@@ -256,7 +256,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.PoreCompressibility,
                 nameof(ZoneResult.PoreCompressibility),
-                nameof(Zone.PoreCompressibility),
+                nameof(Models.Yield.CO2Yield.PoreCompressibility),
                 "Pore Compressibility, Cɸ",
                 ZStr,
                 "",
@@ -265,7 +265,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.InitialReservoirPressure,
                 nameof(ZoneResult.InitialReservoirPressure),
-                nameof(Zone.InitialReservoirPressureSample),
+                nameof(Models.Yield.CO2Yield.InitialReservoirPressureSample),
                 "Initial Reservoir Pressure, PCO₂i",
                 PCO2iStr,
                 "",
@@ -274,7 +274,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.FinalReservoirPressure,
                 nameof(ZoneResult.FinalReservoirPressure),
-                nameof(Zone.FinalReservoirPressureSample),
+                nameof(Models.Yield.CO2Yield.FinalReservoirPressureSample),
                 "Final Reservoir Pressure, PCO₂f",
                 PCO2iStr,
                 "",
@@ -283,7 +283,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.CO2TrappedInPores,
                 nameof(ZoneResult.CO2TrappedInPores),
-                nameof(Zone.CO2TrappedInPores),
+                nameof(Models.Yield.CO2Yield.CO2TrappedInPores),
                 "CO₂ Trapped in Pores",
                 "kg/m³",
                 "",
@@ -292,7 +292,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.CO2DissolvedInOil,
                 nameof(ZoneResult.CO2DissolvedInOil),
-                nameof(Zone.CO2DissolvedInOil),
+                nameof(Models.Yield.CO2Yield.CO2DissolvedInOil),
                 "CO₂ Dissolved in Oil",
                 "kg/m³",
                 "",
@@ -301,7 +301,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.CO2DissolvedInBrine,
                 nameof(ZoneResult.CO2DissolvedInBrine),
-                nameof(Zone.CO2DissolvedInBrine),
+                nameof(Models.Yield.CO2Yield.CO2DissolvedInBrine),
                 "CO₂ Dissolved in Brine",
                 "kg/m³",
                 "",
@@ -310,7 +310,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.TotalTrappedAndDissolvedCO2,
                 nameof(ZoneResult.TotalTrappedAndDissolvedCO2),
-                nameof(Zone.TotalTrappedAndDissolvedCO2),
+                nameof(Models.Yield.CO2Yield.TotalTrappedAndDissolvedCO2),
                 "Total Trapped and Dissolved CO₂",
                 "kg/m³",
                 "",
@@ -319,7 +319,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertYieldProperty<ZoneResult>(
                 c => c.CO2StorageYield,
                 nameof(ZoneResult.CO2StorageYield),
-                nameof(Zone.CO2StorageYield),
+                nameof(Models.Yield.CO2Yield.CO2StorageYield),
                 "CO₂ Storage Yield",
                 CO2StorageYieldStr,
                 "",
@@ -359,10 +359,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             // inputs that then get no row.
             var stats = values.ToArray().GetStatisticsExtended();
             var propStatus = ((Zone)ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[ZoneGuid]).IsPropertyUsed(expression);
-            if (propStatus != Zone.PropertyStatus.Undefined)
+            if (propStatus != Zone.PropertyStatus.unused)
             {
                 ResultStatisticsModel model;
-                if (propStatus == Zone.PropertyStatus.Deterministic)
+                if (propStatus == Zone.PropertyStatus.input)
                 {
                     string libCorrelStr = "Deterministic";
                     var correlStr = String.Empty;
@@ -390,7 +390,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
                         var correls = CorrelationService.Current.GetPairsFor(
                             distMapEntry.Property,
-                            CorrelatedPairDataPathCardinality.DeterministicAndStochastic);
+                            CorrelatedPairDataPathCardinality.Either);
 
                         // Only correlations whose rho is not almost zero and whose primary
                         // parameter has a display name are listed, joined as "Name: r=0.75; Other:
@@ -438,7 +438,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             table.Columns.Add(BuildDataColumn($"P99", typeof(double), headerColor, "#000000"));
             table.Columns.Add(BuildDataColumn($"P90", typeof(double), headerColor, "#000000"));
             table.Columns.Add(BuildDataColumn($"P50", typeof(double), headerColor, "#000000"));
-            table.Columns.Add(BuildDataColumn(mean == Models.Options.DistributionMeanType.Clipped ?
+            table.Columns.Add(BuildDataColumn(mean == Models.Options.DistributionMeanType.AverageBetweenP99_P01 ?
                 $"P99-P01 Mean":
                 $"Mean", typeof(double), headerColor, "#000000"));
             table.Columns.Add(BuildDataColumn($"P10", typeof(double), headerColor, "#000000"));
@@ -464,7 +464,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                         rs.Statistics.P99,
                         rs.Statistics.P90,
                         rs.Statistics.P50,
-                        mean == Models.Options.DistributionMeanType.Clipped ?
+                        mean == Models.Options.DistributionMeanType.AverageBetweenP99_P01 ?
                         rs.Statistics.ClippedMean:
                         rs.Statistics.Mean,
                         rs.Statistics.P10,

@@ -230,7 +230,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             AggregatePc = AggregatePthreshold * AggregatePg;
             // With independent chances the shared chance is reported as 1. Otherwise it is the
             // value implied by the prospect's components.
-            SharedChance = ResultsViewModel.Prospect.Data.ProspectChanceDependence == ChanceDependence.Independent ? 1 : ResultsViewModel.Prospect.Data.ComponentImpliedSharedChance;
+            SharedChance = ResultsViewModel.Prospect.Data.ProspectChanceDependence == ChanceDependence.FullyIndependent ? 1 : ResultsViewModel.Prospect.Data.ComponentImpliedSharedChance;
             // Pg is applied to the mean of successful outcomes. For example, a mean of 40 with Pg
             // 0.25 gives 10.
             ChanceWeightedMean = geologicalMean * AggregatePg;
@@ -300,7 +300,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             // Correlation is reported as 1 in that case, which also covers empty lists, since All
             // returns true on an empty sequence.
             if (data1.All(x => x == 0) || data2.All(x => x == 0)) return 1;
-            return Correlation.Pearson(data1, data2);
+            return MathNet.Numerics.Statistics.Correlation.Pearson(data1, data2);
         }
 
         public DataTable GetDataTable()

@@ -80,8 +80,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                        // Guid is present in Prospect.Data.Zones. Volume rows are only hidden when
                        // the zone has neither primary gas nor primary oil; no branch sets them
                        // back to Visible.
-                       if (!ZenmeTix.Products.HasPrimaryGas(ViewModel.ResultsViewModel.Prospect.Data.Zones[ViewModel.SelectedResult.Guid].ProductIdentification.Products) &&
-                           !ZenmeTix.Products.HasPrimaryOil(ViewModel.ResultsViewModel.Prospect.Data.Zones[ViewModel.SelectedResult.Guid].ProductIdentification.Products))
+                       if (!ZenmeTix.Volumetrics.Products.HasPrimaryGas(ViewModel.ResultsViewModel.Prospect.Data.Zones[ViewModel.SelectedResult.Guid].ProductIdentification.Products) &&
+                           !ZenmeTix.Volumetrics.Products.HasPrimaryOil(ViewModel.ResultsViewModel.Prospect.Data.Zones[ViewModel.SelectedResult.Guid].ProductIdentification.Products))
                        {
                            // Collapses the threshold and commercial rows too, overriding whatever
                            // the HasCommercial bindings set, so zones with no primary oil or gas

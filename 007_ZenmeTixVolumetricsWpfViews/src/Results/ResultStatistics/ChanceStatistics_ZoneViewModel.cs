@@ -59,8 +59,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             ZonePg = faultBlock.Chances.GeologicChance?.Chance ?? 1d;
             // Under independent dependence the shared chance is 1, so the whole zone chance sits
             // in the local column.
-            SharedChance = ResultsViewModel.Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.Independent ? 1 : ResultsViewModel.Prospect.Data.ComponentImpliedSharedChance;
-            ZoneConditionalPg = ResultsViewModel.Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.Independent ?
+            SharedChance = ResultsViewModel.Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.FullyIndependent ? 1 : ResultsViewModel.Prospect.Data.ComponentImpliedSharedChance;
+            ZoneConditionalPg = ResultsViewModel.Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.FullyIndependent ?
                ZonePg : faultBlock.Chances.ZoneVariableChanceDependence;
             // Fraction of geologic successes that are also commercial, e.g. 300 commercial of 600
             // geologic gives 0.5. With no geologic success the division is 0/0 and gives NaN.
@@ -69,14 +69,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
             // Only positive EUR values count, so the mean is conditional on success; it is scaled
             // by ZonePg further down.
-            if (distMeanType == Models.Options.DistributionMeanType.Mean)
+            if (distMeanType == Models.Options.DistributionMeanType.AverageOfAll)
                 ChanceWeightedMean = trialResults.Select(x => ((IHasZoneResultsCollection)x).ZoneResults[SelectedResult.Guid].Resources.HCEquivalentEUR)
                                          .Where(x => x > 0).ToArray().GetStatistics().Mean;
             else
                 ChanceWeightedMean = trialResults.Select(x => ((IHasZoneResultsCollection)x).ZoneResults[SelectedResult.Guid].Resources.HCEquivalentEUR)
                                          .Where(x => x > 0).ToArray().GetStatistics().ClippedMean;
 
-            if (distMeanType == Models.Options.DistributionMeanType.Mean)
+            if (distMeanType == Models.Options.DistributionMeanType.AverageOfAll)
                 CommercialChanceWeightedMean = trialResults.Select(x => ((IHasZoneResultsCollection)x).ZoneResults[SelectedResult.Guid].CommercialResources.HCEquivalentEUR)
                                               .Where(x => x > 0).ToArray().GetStatistics().Mean;
             else
@@ -125,7 +125,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 return 1;
             }
             // If one series is constant but not all zero, the Pearson result may be NaN.
-            return Correlation.Pearson(data1, data2);
+            return MathNet.Numerics.Statistics.Correlation.Pearson(data1, data2);
         }
 
         public ResultsViewModel ResultsViewModel

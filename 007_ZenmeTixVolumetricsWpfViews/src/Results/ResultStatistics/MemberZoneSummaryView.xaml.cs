@@ -1,4 +1,5 @@
 using ZenmeTix.Extensions;
+using ZenmeTix.MonteCarlo;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
 using ZenmeTix.Wpf;
@@ -33,7 +34,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 // units is not reflected until the view is activated again.
                 var unit = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
                 var Co2 = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Config.ProspectUnits.CO2UnitsStringAbrv;
-                var Dist = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.Standard ? "" : "P99-P01";
+                var Dist = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.AverageOfAll ? "" : "P99-P01";
 
                 this.OneWayBind(ViewModel, vm => vm.ZoneData, v => v.ZonesList.ItemsSource).DisposeWith(disposables);
 
@@ -51,8 +52,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
                 // Both gas unit variants show as "MCF Gas" and both liquid unit variants show as
                 // "Barrels Oil". Any other unit falls back to the metric label.
-                var gasUnit = ViewModel.ResultsViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MCFGas || ViewModel.ResultsViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MSCFGas ? "MCF Gas" : "Metres³ Gas";
-                var liquidUnit = ViewModel.ResultsViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.Barrels || ViewModel.ResultsViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.STB ? "Barrels Oil" : "Metres³ Oil";
+                var gasUnit = ViewModel.ResultsViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MMCubicF || ViewModel.ResultsViewModel.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BCubicF ? "MCF Gas" : "Metres³ Gas";
+                var liquidUnit = ViewModel.ResultsViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MMBO || ViewModel.ResultsViewModel.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MBO ? "Barrels Oil" : "Metres³ Oil";
 
                 GasOilConversionFactorUnit.Text = "(" + gasUnit + " / " + liquidUnit + ")";
 
@@ -124,10 +125,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             // the bound control is not told to refresh when a rebuild happens.
             ZoneData.Clear();
 
-            // The choice is read once for each rebuild. Under Standard the plain mean is used, and
+            // The choice is read once for each rebuild. Under AverageOfAll the plain mean is used, and
             // under any other setting the clipped mean is used instead, which matches the
             // "P99-P01" label that the view shows.
-            var averageOfAll = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.Standard;
+            var averageOfAll = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.AverageOfAll;
             var data = ResultsViewModel.UnfilteredTrialDataStorage.GetTrialData(ResultsViewModel.Prospect, z => z.Results).ToList();
             var zoneMembers = ResultsViewModel.Prospect.Data.Zones.Where(x => x.IsActive).Select(y => y.Guid).ToList();
 

@@ -52,7 +52,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
             // Unit strings here and below are read once per activation. A change to the active
             // prospect's units shows only after the view is activated again.
-            string effectiveAreaUnits = ZenmeTixApp.GetCurrent< App > ( )
+            string effectiveAreaUnits = ZenmeTixApp.GetCurrent<Volumetrics.App> ( )
                                               .Prospects.Active.Config.ProspectUnits.AreaUnitsStringAbrv;
 
             PwellAreaLabel.Text = "Pwell Area (" + effectiveAreaUnits + ")";
@@ -67,25 +67,25 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             this.OneWayBind ( ViewModel,
                               vm => vm.Direction,
                               v => v.Dip1.Text,
-                              a => a == DipDirection.Updip ? "Updip " : "Downdip " )
+                              a => a == DipDirection.Up ? "Updip " : "Downdip " )
                .DisposeWith ( disposables );
 
             this.OneWayBind ( this.ViewModel,
                               vm => vm.Direction,
                               v => v.Dip2.Text,
-                              a => a == DipDirection.Updip ? "Updip " : "Downdip " )
+                              a => a == DipDirection.Up ? "Updip " : "Downdip " )
                .DisposeWith ( disposables );
 
             this.OneWayBind ( this.ViewModel,
                               vm => vm.Direction,
                               v => v.Dip3.Text,
-                              a => a == DipDirection.Updip ? "Updip " : "Downdip " )
+                              a => a == DipDirection.Up ? "Updip " : "Downdip " )
                .DisposeWith ( disposables );
 
             this.OneWayBind ( this.ViewModel,
                               vm => vm.Direction,
                               v => v.Dip4.Text,
-                              a => a == DipDirection.Updip ? "Updip " : "Downdip " )
+                              a => a == DipDirection.Up ? "Updip " : "Downdip " )
                .DisposeWith ( disposables );
 
             // The text is rebuilt only when PwellTrialsCount changes. TotalSuccessTrialsCount is
@@ -136,7 +136,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             this.OneWayBind ( ViewModel,
                               vm => vm.Direction,
                               v => v.NoRegretsResourcePanel.Visibility,
-                              a => a == DipDirection.Updip
+                              a => a == DipDirection.Up
                                       ? Visibility.Visible
                                       : Visibility.Collapsed )
                .DisposeWith ( disposables );
@@ -144,20 +144,20 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             this.OneWayBind ( ViewModel,
                               vm => vm.Direction,
                               v => v.NoRegretsResourceLabelPanel.Visibility,
-                              a => a == DipDirection.Updip
+                              a => a == DipDirection.Up
                                       ? Visibility.Visible
                                       : Visibility.Collapsed )
                .DisposeWith ( disposables );
 
             // The leading space separates the unit from the number in the neighbouring TextBlock.
-            NoRegretsResourceUnit.Text = " " + ZenmeTixApp.GetCurrent< App > ( )
+            NoRegretsResourceUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App> ( )
                                                      .Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
 
             // Captured once per activation and used by both No Regrets formats: km² gets two
             // decimals, any other unit one. For example, 12.345 shows "12.35" for km² and "12.3"
             // otherwise.
-            bool isKM2 = ZenmeTixApp.GetCurrent< App > ( )
-                               .Prospects.Active.Config.ProspectUnits.AreaUnits == ProspectUnitsTypes.AreaUnits.KM2;
+            bool isKM2 = ZenmeTixApp.GetCurrent<Volumetrics.App> ( )
+                               .Prospects.Active.Config.ProspectUnits.AreaUnits == ProspectUnitsTypes.AreaUnits.SquareKm;
 
             this.OneWayBind ( ViewModel,
                               vm => vm.NoRegretsResource,
@@ -168,7 +168,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             this.OneWayBind ( ViewModel,
                               vm => vm.Direction,
                               v => v.NoRegretsResourceInPlacePanel.Visibility,
-                              a => a == DipDirection.Updip
+                              a => a == DipDirection.Up
                                       ? Visibility.Visible
                                       : Visibility.Collapsed )
                .DisposeWith ( disposables );
@@ -176,12 +176,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             this.OneWayBind ( ViewModel,
                               vm => vm.Direction,
                               v => v.NoRegretsResourceInPlaceLabelPanel.Visibility,
-                              a => a == DipDirection.Updip
+                              a => a == DipDirection.Up
                                       ? Visibility.Visible
                                       : Visibility.Collapsed )
                .DisposeWith ( disposables );
 
-            NoRegretsResourceInPlaceUnit.Text = " " + ZenmeTixApp.GetCurrent< App > ( )
+            NoRegretsResourceInPlaceUnit.Text = " " + ZenmeTixApp.GetCurrent<Volumetrics.App> ( )
                                                             .Prospects.Active.Config.ProspectUnits.EquivalentUnitStringAbrv;
 
             this.OneWayBind ( ViewModel,

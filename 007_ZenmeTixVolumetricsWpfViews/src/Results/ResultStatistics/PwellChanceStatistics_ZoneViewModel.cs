@@ -203,8 +203,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
                 double P_C_REC = 0;
                 var avgCondYield = overPwellSuccessResults.Select(x => x.CondensateYield).Average();
-                if (zone.Yield.GasYield.CondensateRecoveryType == CondensateRecoveryType.StaticYield) {
-                    // The divisions by 1000 scale the yield and GOR products. Static yield uses no
+                if (zone.Yield.GasYield.CondensateRecoveryType == CondensateRecoveryType.NonRetrograde) {
+                    // The divisions by 1000 scale the yield and GOR products. NonRetrograde uses no
                     // recovery efficiency.
                     P_C_REC = avgCondYield * P_G_REC / 1000;
                 } else {
@@ -215,11 +215,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 var avgSolGor = overPwellSuccessResults.Select(x => x.SolutionGasGOR).Average();
                 var avgSrec = overPwellSuccessResults.Select(x => x.OilRecoveryEfficiency).Average();
                 var avgSgrec = overPwellSuccessResults.Select(x => x.SolutionGasRecoveryEfficiency).Average();
-                if (zone.Yield.OilYield.SolutionGasRecoveryType == SolutionGasRecoveryType.StaticYield) {
-                    // Static yield uses the oil recovery efficiency. Dynamic yield uses the
+                if (zone.Yield.OilYield.SolutionGasRecoveryType == SolutionGasRecoveryType.PressureSupport) {
+                    // PressureSupport uses the oil recovery efficiency. PressureDepletion uses the
                     // solution gas recovery efficiency.
                     P_SolGasGOR_Rec = P_O_INPLACE * avgSolGor * avgSrec / 1000.0;
-                } else {//DynamicYield
+                } else {//PressureDepletion
                     P_SolGasGOR_Rec = P_O_INPLACE * avgSolGor * avgSgrec / 1000.0;
                 }
 
@@ -239,7 +239,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 // Repeats the solution gas volume from above without the /1000. The division is
                 // applied after the surface fraction, in the next multiplication.
                 double P_SolGasGOR_SurfRec = P_O_INPLACE * avgSolGor * avgSrec; // way easier then the alternative
-                if (zone.Yield.OilYield.SolutionGasRecoveryType == SolutionGasRecoveryType.DynamicYield) {
+                if (zone.Yield.OilYield.SolutionGasRecoveryType == SolutionGasRecoveryType.PressureDepletion) {
                     P_SolGasGOR_SurfRec = P_O_INPLACE * avgSolGor * avgSgrec;
                 }
                 double P_SolGasGOR_SurfRec_Mult = P_SolGasGOR_SurfRec * solGasSurfRecPercent / 1000.0;
@@ -256,7 +256,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 // Reuses P_C_REC, overwriting the recoverable condensate with the in-place
                 // condensate. The recoverable total above must already have consumed the old
                 // value.
-                if (zone.Yield.GasYield.CondensateRecoveryType == CondensateRecoveryType.StaticYield) {
+                if (zone.Yield.GasYield.CondensateRecoveryType == CondensateRecoveryType.NonRetrograde) {
                     //use YieldMethod value
                     P_C_REC = (avgCondYield * P_G_INPLACE / 1000.0);
                 } else {

@@ -200,7 +200,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             DistributionMeanType meanType = ((ZenmeTix.App<IProspect, IAppConfig>)ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>()).Config.DistributionSettings.DistributionMean;
             if (MeanOverride)
             {
-                meanType = DistributionMeanType.AnalyticalMean;
+                meanType = DistributionMeanType.AverageOfAll;
             }
 
             if (table.TableName.Contains("("))
@@ -220,7 +220,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             // The column header and the value chosen at the row-add step both follow meanType, so
             // the label always matches the figure. For example, with the clipped setting and no
             // override, the header reads "P99-P01 Mean" and the cell holds ClippedMean.
-            table.Columns.Add(BuildDataColumn(meanType == DistributionMeanType.AnalyticalMean ? "Mean" : "P99-P01 Mean", typeof(double), color));
+            table.Columns.Add(BuildDataColumn(meanType == DistributionMeanType.AverageOfAll ? "Mean" : "P99-P01 Mean", typeof(double), color));
             table.Columns.Add(BuildDataColumn("P10", typeof(double), color));
             table.Columns.Add(BuildDataColumn("P01", typeof(double), color));
             table.Columns.Add(BuildDataColumn("P10:P90 Ratio", typeof(double), color));
@@ -265,7 +265,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 }
                 // Supplies 11 values for the 15 columns, so Shape, Min Clip, Max Clip and Correls
                 // are always left DBNull.
-                table.Rows.Add(rs.LongDescription, rs.Name, unit, rs.Statistics.P99, rs.Statistics.P90, rs.Statistics.P50, meanType == DistributionMeanType.AnalyticalMean ? rs.Statistics.Mean : rs.Statistics.ClippedMean, rs.Statistics.P10, rs.Statistics.P01, rs.Statistics.P10P90Ratio, rs.Statistics.PMean);
+                table.Rows.Add(rs.LongDescription, rs.Name, unit, rs.Statistics.P99, rs.Statistics.P90, rs.Statistics.P50, meanType == DistributionMeanType.AverageOfAll ? rs.Statistics.Mean : rs.Statistics.ClippedMean, rs.Statistics.P10, rs.Statistics.P01, rs.Statistics.P10P90Ratio, rs.Statistics.PMean);
             }
 
             // Stored as a List<int> of row indices. Indices are only valid while the table's rows

@@ -130,7 +130,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
         /// <summary>
         /// The hideEmpty argument is accepted but not stored.
         /// </summary>
-        public ResultStatisticsModel(string key = "", string name = "", string unit = "", string category = "", string numberFormat = "N1", IDistributionStatistics stats = null, PropertyStatus propertyStatus = PropertyStatus.None, string shape = "", bool hideEmpty = false, bool meanOverride = false, string correlString = null) 
+        public ResultStatisticsModel(string key = "", string name = "", string unit = "", string category = "", string numberFormat = "N1", IDistributionStatistics stats = null, PropertyStatus propertyStatus = PropertyStatus.unused, string shape = "", bool hideEmpty = false, bool meanOverride = false, string correlString = null) 
         {
             Key = key;
             Name = name;
@@ -149,7 +149,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
         /// <summary>
         /// The same as the constructor above, without a status or shape. Here the row always starts
-        /// as a non-input with PropertyStatus.None.
+        /// as a non-input with PropertyStatus.unused.
         /// </summary>
         public ResultStatisticsModel(string key = "", string name = "", string unit = "", string category = "", string numberFormat = "N1", IDistributionStatistics stats = null, bool hideEmpty = false, bool meanOverride = false, string correlString = null)
         {
@@ -159,7 +159,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             Category = category;
             NumberFormat = numberFormat;
             Statistics = stats ?? new DistributionStatistics();
-            PropertyStatus = PropertyStatus.None;
+            PropertyStatus = PropertyStatus.unused;
             // An empty shape leaves IsInput false.
             DistributionShape = "";
             MeanOverride = meanOverride;

@@ -172,8 +172,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
         }
 
         /// <summary>
-        /// Adds one row only if the zone uses the property that expression points to. NotUsed
-        /// properties get no row at all, so the row count depends on the zone setup. Deterministic
+        /// Adds one row only if the zone uses the property that expression points to. Unused
+        /// properties get no row at all, so the row count depends on the zone setup. Input
         /// properties are enriched with the name of any enabled input distribution and its non-zero
         /// correlations. Other statuses get a row with no distribution name and a null correlation
         /// string.
@@ -184,9 +184,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             // property turns out to be unused.
             var distStats = values.ToArray().GetStatisticsExtended();
             var status = ((Models.Zone)ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>().Prospects.Active.Data.Zones[ZoneGuid]).IsPropertyUsed( expression );
-            if ( status == Models.Zone.PropertyStatus.NotUsed ) return;
+            if ( status == Models.Zone.PropertyStatus.unused ) return;
             ResultStatisticsModel resultStat;
-            if ( status == Models.Zone.PropertyStatus.Deterministic ) 
+            if ( status == Models.Zone.PropertyStatus.input ) 
             {
                 var distName = "Deterministic";
                 var inputCorrels = String.Empty;
@@ -215,7 +215,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                                                                          .FirstOrDefault();
                     // Falls back to "Deterministic" when the distribution has no display name.
                     distName = dist.DisplayName ?? "Deterministic";
-                    var correls = CorrelationService.Current.GetPairsFor( distMapping.Property, ZenmeTix.Wpf.Controls.CorrelatedPairDataPathCardinality.Primary );
+                    var correls = CorrelationService.Current.GetPairsFor( distMapping.Property, ZenmeTix.Wpf.Controls.CorrelatedPairDataPathCardinality.AsPrimary );
                     // Drops pairs whose rho is effectively zero or whose primary parameter has a
                     // blank name. The rest are joined with "; ", for example "Porosity: r=0.45;
                     // Area: r=-0.30".
@@ -242,7 +242,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             var meanOption = ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>().Config.DistributionSettings.DistributionMean;
             // MeanOverride forces the arithmetic mean whatever the application setting is. The
             // Mean column header below follows the same choice.
-            if ( MeanOverride ) meanOption = DistributionMeanType.Mean;
+            if ( MeanOverride ) meanOption = DistributionMeanType.AverageOfAll;
 
             // Add the columns
             var headerColor = "#a6a6a6";
@@ -255,7 +255,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             tbl.Columns.Add(BuildDataColumn("P50", typeof(double), headerColor));
             // The header names the mean that is actually used for meanVal below, so the two must
             // stay in step.
-            tbl.Columns.Add(BuildDataColumn(meanOption == DistributionMeanType.Mean ? "Mean" : "P99-P01 Mean", typeof(double), headerColor));
+            tbl.Columns.Add(BuildDataColumn(meanOption == DistributionMeanType.AverageOfAll ? "Mean" : "P99-P01 Mean", typeof(double), headerColor));
             tbl.Columns.Add(BuildDataColumn("P10", typeof(double), headerColor));
             tbl.Columns.Add(BuildDataColumn("P01", typeof(double), headerColor));
             tbl.Columns.Add(BuildDataColumn("P10:P90 Ratio", typeof(double), headerColor));
@@ -290,7 +290,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
                 // A NaN mean, for example from an empty sample, is written as 0 so the double
                 // column holds a number.
-                var meanVal = meanOption == DistributionMeanType.Mean ? stat.Statistics.Mean : stat.Statistics.ClippedMean;
+                var meanVal = meanOption == DistributionMeanType.AverageOfAll ? stat.Statistics.Mean : stat.Statistics.ClippedMean;
                 if (Double.IsNaN(meanVal))
                     meanVal = 0.0;
 

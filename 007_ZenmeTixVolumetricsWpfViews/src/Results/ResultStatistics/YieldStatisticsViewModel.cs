@@ -108,10 +108,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics {
         /// </summary>
         private void InsertYieldProperty(System.Linq.Expressions.Expression<Func<ZoneResult, object>> expression, string key, string inputKey, string title, string unit, string category, string numFormat, IEnumerable<double> values) {
             var stats = values.ToArray().GetStatisticsExtended();
-            var propStatus = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[ZoneGuid].IsPropertyUsed(expression);
-            if(propStatus != Zone.PropertyStatus.Fixed) {
+            var propStatus = ((Zone)ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[ZoneGuid]).IsPropertyUsed(expression);
+            if(propStatus != Zone.PropertyStatus.unused) {
                 ResultStatisticsModel result;
-                if(propStatus == Zone.PropertyStatus.Distribution) {
+                if(propStatus == Zone.PropertyStatus.input) {
                     var dist = "Deterministic";
                     string correl = string.Empty;
                     var distributionMap = ((IMonteCarloPortfolio)ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active).Distributions;
@@ -122,7 +122,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics {
                         var distInfo = DistributionService.DistributionsFromMap(distributionMap, inputDistri.Property).FirstOrDefault();
                         // Falls back to "Deterministic" when the distribution has no display name.
                         dist = distInfo.DisplayName ?? "Deterministic";
-                        var correlationPairs = CorrelationService.Current.GetPairsFor(inputDistri.Property,Controls.CorrelatedPairDataPathCardinality.Primary);
+                        var correlationPairs = CorrelationService.Current.GetPairsFor(inputDistri.Property,ZenmeTix.Wpf.Controls.CorrelatedPairDataPathCardinality.AsPrimary);
                         // Only correlations with a nonzero rho (tolerance 1E-9) and a named
                         // partner are listed, e.g. "Porosity: r=0.50; Saturation: r=-0.30".
                         correl = String.Join("; ", correlationPairs.Where(x => !MoreMath.AlmostEquals(x.Rho,0,1E-9)).Where(x => !string.IsNullOrWhiteSpace(x.PrimaryParameterInfo.DisplayName)).Select(x => $"{x.PrimaryParameterInfo.DisplayName}: r={x.Rho.ToString("N2")}"));
@@ -160,7 +160,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics {
 
             // The mean column header and value both follow the same mean setting, so the label
             // always describes the number shown.
-            dataTable.Columns.Add(BuildDataColumn(meanType == Options.DistributionMeanType.ScriptMean ? "Mean" : "P99-P01 Mean", typeof(double), headerColor));
+            dataTable.Columns.Add(BuildDataColumn(meanType == Options.DistributionMeanType.AverageOfAll ? "Mean" : "P99-P01 Mean", typeof(double), headerColor));
             dataTable.Columns.Add(BuildDataColumn("P10", typeof(double), headerColor));
             dataTable.Columns.Add(BuildDataColumn("P01", typeof(double), headerColor));
             dataTable.Columns.Add(BuildDataColumn("P10:P90 Ratio", typeof(double), headerColor));
@@ -185,7 +185,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics {
                 // distribution was clipped inside those percentiles.
                 dataTable.Rows.Add(i.LongDescription, i.Name, tempUnit,
                     i.Statistics.P99, i.Statistics.P90, i.Statistics.P50,
-                    meanType == Options.DistributionMeanType.ScriptMean ? i.Statistics.Mean : i.Statistics.ClippedMean,
+                    meanType == Options.DistributionMeanType.AverageOfAll ? i.Statistics.Mean : i.Statistics.ClippedMean,
                     i.Statistics.P10, i.Statistics.P01, double.IsNaN(i.Statistics.P10P90Ratio) ? 0.0 : i.Statistics.P10P90Ratio,
                     i.Statistics.PMean, 
                     i.DistributionShape, i.Statistics.Minimum > i.Statistics.P99 ? i.Statistics.Minimum.ToString() : string.Empty, i.Statistics.Maximum < i.Statistics.P01 ? i.Statistics.Maximum.ToString() : string.Empty,

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using ReactiveUI;
 using ZenmeTix.Extensions;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Navigation;
 using System.Reactive.Disposables;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable

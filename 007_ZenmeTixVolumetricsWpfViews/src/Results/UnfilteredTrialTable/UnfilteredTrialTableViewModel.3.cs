@@ -150,7 +150,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 		#endregion
 
 		private Column GetBindedColumn(string header, string property,
-			Func<IProspectResult, object> propertyExpression, string numberFormat,
+			Func<IProspectResult, object> propertyExpression, string format,
 			MergedColumn mergedColumn = null, string colorHex = "")
 		{
 			var column = new Column();
@@ -173,14 +173,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 			// step when either changes.
 			column.Tag = propertyExpression;
 
-			if (numberFormat == "")
+			if (format == "")
 			{
 				column.CellContentStringFormat = null;
 			}
 			else
 			{
 				// The doubled braces are literal braces, so "N1" becomes "{0:N1}".
-				column.CellContentStringFormat = string.Format("{{0:{0}}}", numberFormat);
+				column.CellContentStringFormat = string.Format("{{0:{0}}}", format);
 			}
 
 			column.AllowSort = true;
@@ -210,7 +210,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 				column.ParentMergedColumn.TitleTemplate = VolumetricsUiHelpers.CreateTitleContentTemplate( column.Resources["ParentColorHex"].ToString() );
 			}
 			column.Resources["HeaderColorHex"] = colorHex;
-			column.Resources["ColumnNumberFormat"] = numberFormat;
+			column.Resources["ColumnNumberFormat"] = format;
 
 			return column;
 		}

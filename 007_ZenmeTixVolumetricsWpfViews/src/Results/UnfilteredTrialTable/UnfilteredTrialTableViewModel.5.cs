@@ -24,7 +24,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
         {
             var level = new MergedColumn
             {
-                FieldName = nameof(AggregateResult.StratigraphicLevelOutcome),
+                FieldName = "StratigraphicLevelOutcome",
                 Description = "Stratigraphic Level Outcome",
                 Title = "Stratigraphic Level Outcome"
             };
@@ -372,7 +372,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
         /// </summary>
         private string BuildStratLevelBindingString(Expression<Func<AggregateResult, object>> expression)
         {
-            var dictionaryStringBase = $"{nameof(AggregateResult.StratigraphicLevelResults)}[{SelectedResult.Guid}].";
+            var dictionaryStringBase = $"{nameof(ProspectResult.StratigraphicLevelResults)}[{SelectedResult.Guid}].";
             // The lambda is written against AggregateResult only so the member path can be turned
             // into text; it is never invoked, so the object it would walk need not exist.
             var levelResString = NameOf<AggregateResult>.Full(expression);

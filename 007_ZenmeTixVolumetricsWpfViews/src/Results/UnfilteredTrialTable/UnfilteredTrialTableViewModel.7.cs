@@ -6,11 +6,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Xml.Serialization;
-using Telerik.Windows.Data;
 using Xceed.Wpf.DataGrid;
-using Xceed.Wpf.DataGrid.ContextMenu;
-using Xceed.Wpf.DataGrid.Converters;
-using Xceed.Wpf.DataGrid.Editors;
 using Xceed.Wpf.DataGrid.Views;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
@@ -45,14 +41,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
             // density column and the storage-yield column carry different units.
             var addCO2UnitsD = $" ({Lookup.ActiveProspect().Config.ProspectUnits.CO2UnitString_CO2DensityStr})";
 
-            // Only bcf and mmcf map to the imperial gas label; any other gas unit, including ones
+            // Only BCubicF and MMCubicF map to the imperial gas label; any other gas unit, including ones
             // added to ResourceUnits later, falls through to the metric label, so a new imperial
             // unit has to be listed here to be named correctly.
-            var addGasUnitString = ((ResultsVM.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.bcf || ResultsVM.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.mmcf) ? "MCF Gas" : "Metres³ Gas");
-            // Same rule for liquids: only mmbbl and mstb give the barrels label, every other
+            var addGasUnitString = ((ResultsVM.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BCubicF || ResultsVM.Prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MMCubicF) ? "MCF Gas" : "Metres³ Gas");
+            // Same rule for liquids: only MMBO and MBO give the barrels label, every other
             // liquid unit is shown as metric. The gas and liquid units are judged independently,
             // so a header can mix a metric gas label with a barrels oil label.
-            var addOilUnitString = ((ResultsVM.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.mmbbl || ResultsVM.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.mstb) ? "Barrels Oil" : "Metres³ Oil");
+            var addOilUnitString = ((ResultsVM.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MMBO || ResultsVM.Prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MBO) ? "Barrels Oil" : "Metres³ Oil");
             // Appended to every equivalent-resource header so the reader sees the gas-to-oil ratio
             // the equivalents were computed with. For a factor of 6 on an imperial prospect the
             // suffix reads " (Gas-Oil Conversion Factor = 6 (MCF Gas / Barrels Oil))". ToString

@@ -18,10 +18,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 		/// "ZoneResults[&lt;guid&gt;].&lt;property path&gt;". The property path comes from the
 		/// expression, so renaming a ZoneResult member keeps the binding in step.
 		/// </summary>
-		private string BuildZoneBindingString<T>(Expression<Func<ZoneResult, T>> expression)
+		private string BuildZoneBindingString<T>(Expression<Func<T, object>> expression)
 		{
 			string zoneResultBinding = "ZoneResults[" + SelectedResult.Guid.ToString() + "].";
-			string zoneResultPropertyBinding = NameOf<ZoneResult>.Full(expression);
+			string zoneResultPropertyBinding = NameOf<T>.Full(expression);
 
 			return zoneResultBinding + zoneResultPropertyBinding;
 		}
@@ -34,7 +34,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 			string header,
 			Expression<Func<ZoneResult, object>> expression,
 			Func<IProspectResult, object> propertyExpression,
-			string numberFormat,
+			string format,
 			MergedColumn mergedColumn = null,
 			string colorHex = "")
 		{
@@ -42,14 +42,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 			// in the binding string, so both must refer to the same zone.
 			var isProperyUsed = ((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(expression);
 
-			// A property marked NotUsed gets no column at all.
-			if (isProperyUsed != Zone.PropertyStatus.NotUsed)
+			// A property marked unused gets no column at all.
+			if (isProperyUsed != Zone.PropertyStatus.unused)
 			{
-				Column column = this.GetBindedColumn(header, BuildZoneBindingString(expression), propertyExpression, numberFormat, mergedColumn, colorHex);
+				Column column = this.GetBindedColumn(header, BuildZoneBindingString(expression), propertyExpression, format, mergedColumn, colorHex);
 
-				// Group-status properties are still shown, but their column is labelled "Input"
+				// Input-status properties are still shown, but their column is labelled "Input"
 				// through its description.
-				if (isProperyUsed == Zone.PropertyStatus.Group)
+				if (isProperyUsed == Zone.PropertyStatus.input)
 				{
 					column.Description = "Input";
 				}
@@ -67,7 +67,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 
             // Per-pay-zone arrays exist only for the area × net thickness rock volume method. For
             // any other method, no columns are added.
-            if (!ResultsVM.Prospect.Data.Zones[SelectedResult.Guid].Volume.RockVolumeEvaluationMethod.Equals(Models.Volume.VolumeEvaluationMethod.AreaXNetThickness))
+            if (!ResultsVM.Prospect.Data.Zones[SelectedResult.Guid].Volume.RockVolumeEvaluationMethod.Equals(Models.Volume.VolumeEvaluationMethod.AreaXNet))
             {
                 return;
             }
@@ -97,7 +97,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
             // Blocks run in a fixed order, and columns are appended in that order. Reordering the
             // blocks reorders the table. Each block adds columns only when its array is in use for
             // the zone.
-            if (zone.IsPropertyUsed(x => x.GeometricCorrectionFactorArray) != Zone.PropertyStatus.NotUsed)
+            if (zone.IsPropertyUsed(x => x.GeometricCorrectionFactorArray) != Zone.PropertyStatus.unused)
             {
                 // The column count is the maximum pay-zone count rounded up. For example, 2.3
                 // gives 3 columns, headed [1] to [3] and bound to indices 0 to 2. A maximum of 0
@@ -119,7 +119,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.NetToGrossArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.NetToGrossArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -130,7 +130,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GrossIntervalArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GrossIntervalArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -141,7 +141,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GrossReservoirArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GrossReservoirArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -152,7 +152,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.NetPayArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.NetPayArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -163,7 +163,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GrossPayArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GrossPayArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -174,7 +174,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.ProductiveAreaArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.ProductiveAreaArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -185,7 +185,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.ClosedAreaArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.ClosedAreaArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -196,7 +196,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.PercentFillArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.PercentFillArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -207,7 +207,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.ColumnHeightArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.ColumnHeightArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -218,7 +218,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.AverageNetThicknessArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.AverageNetThicknessArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -229,7 +229,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.CrestalDepthArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.CrestalDepthArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -240,7 +240,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.MaximumSpillPointArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.MaximumSpillPointArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -251,7 +251,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.OilWaterContactArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.OilWaterContactArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -265,7 +265,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GasOilContactArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GasOilContactArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {
@@ -276,7 +276,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             }
 
-            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GasWaterContactArray) != Zone.PropertyStatus.NotUsed)
+            if (((Zone)ResultsVM.Prospect.Data.Zones[SelectedResult.Guid]).IsPropertyUsed(x => x.GasWaterContactArray) != Zone.PropertyStatus.unused)
             {
                 for (int i = 0; i < Math.Ceiling(maxValue).ToInt(); i++)
                 {

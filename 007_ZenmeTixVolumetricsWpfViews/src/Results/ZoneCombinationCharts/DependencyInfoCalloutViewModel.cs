@@ -29,7 +29,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts
                 DependencyMethod = "Dependence Method: Fully Independent with Shared Chance = ";
                 SharedChance = "100%.";
             }
-            else if (dependenceApproach == ChanceDependence.ProspectConditionalDependence)
+            else if (dependenceApproach == ChanceDependence.VariableConditionalProspect)
             {
                 // Exact comparisons: only exactly 0 or 1 give the fully independent or fully
                 // dependent labels, and any other value counts as partially dependent.
@@ -52,7 +52,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts
                 // 25.00%, with culture-dependent formatting.
                 SharedChance = Prospect.Data.ComponentImpliedSharedChance.ToString("P2") + ".";
             }
-            else if (dependenceApproach == ChanceDependence.ZoneChanceConditionalDependence)
+            else if (dependenceApproach == ChanceDependence.VariableConditionalZone)
             {
                 // All() is true for an empty sequence, so a prospect with no component values is
                 // labelled fully independent.

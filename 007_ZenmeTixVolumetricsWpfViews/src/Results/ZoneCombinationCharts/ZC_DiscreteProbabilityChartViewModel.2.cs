@@ -107,8 +107,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts
                 // With dependence, the shared chance scales the independent part. Otherwise a
                 // factor of 1.0 means no shared risk.
                 var charg_dependency =
-                    this.ResultsViewModel.Prospect.Data.ProspectChanceDependence ==
-                    Models.Options.ProductTypes.ChanceDependence.Dependence
+                    this.ResultsViewModel.Prospect.Data.ProspectChanceDependence !=
+                    Models.Options.ProductTypes.ChanceDependence.FullyIndependent
                         ? this.ResultsViewModel.Prospect.Data.ComponentImpliedSharedChance
                         : 1.0;
 

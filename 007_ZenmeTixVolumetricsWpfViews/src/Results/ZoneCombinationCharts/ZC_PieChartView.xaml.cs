@@ -206,8 +206,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts
                 // The prospect is read from the active app prospect here, not from
                 // ResultsViewModel as in the commercial branch below.
                 var prospectData = ZenmeTix.Wpf.ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active;
-                var charg_dependency = prospectData.Data.ProspectChanceDependence ==
-                    Models.Options.ProductTypes.ChanceDependence.Dependence
+                var charg_dependency = prospectData.Data.ProspectChanceDependence !=
+                    Models.Options.ProductTypes.ChanceDependence.FullyIndependent
                     ? prospectData.Data.ComponentImpliedSharedChance
                     : 1.0;
 

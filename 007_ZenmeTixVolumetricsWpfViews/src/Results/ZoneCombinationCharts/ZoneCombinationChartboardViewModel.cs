@@ -9,7 +9,6 @@ using ReactiveUI.Legacy;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Results;
 using System.Windows;
-using SciChart.Charting.Model.ChartSeries;
 
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts

@@ -77,7 +77,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
                         // Tag.ToString() assume every item is a ComboBoxItem with a non-null Tag
                         // and that something is selected.
                         ViewModel.SelectedCumulativeOrEveryCombination = (((ComboBoxItem)CumulativeOrEveryCombinationSelector.SelectedItem).Tag.ToString() == "ZoneCombinations") ?
-                                                                          CumulativeOrEveryCombination.EveryCombination :
+                                                                          CumulativeOrEveryCombination.Every :
                                                                           CumulativeOrEveryCombination.Cumulative;
 
                         // The selected entry is collapsed so the drop-down lists only the other

@@ -5,6 +5,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using ZenmeTix.Extensions;
 using ZenmeTix.MonteCarlo.DataExport;
+using ExcelExporter = ZenmeTix.MonteCarlo.DataExport.ExcelExporter;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationCharts;
 using ReactiveUI;

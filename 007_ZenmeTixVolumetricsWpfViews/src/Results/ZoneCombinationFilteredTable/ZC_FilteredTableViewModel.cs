@@ -60,7 +60,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
                 ResultsVM.UnfilteredTrialDataStorage
             );
 
-            TrialFilterVm.PropertySelectorVm.Mode = SelectorMode.CurveTablePageBasic;
+            TrialFilterVm.PropertySelectorVm.Mode = SelectorMode.SingleSelection;
         }
 
         public void Update()
@@ -199,7 +199,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
             var window = SelectedCriteria.Item4 / 100;
             // When true, each band's headline value is the plain arithmetic average of its trial
             // values; otherwise it is the ClippedMean from GetStatistics.
-            bool isMean = ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.Arithmetic;
+            bool isMean = ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>().Config.DistributionSettings.DistributionMean == DistributionMeanType.AverageOfAll;
 
             {
                 // Both ends of the band are inclusive. Percentiles here are fractions in 0..1, not

@@ -273,7 +273,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
 
             // Under independent chance, the shared chance is taken as 1, so
             // PercentSharedFailureLocalSuccess becomes 0.
-            double componentImpliedSharedChance = ResultsVM.Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.Independent ? 1 : ResultsVM.Prospect.Data.ComponentImpliedSharedChance;
+            double componentImpliedSharedChance = ResultsVM.Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.FullyIndependent ? 1 : ResultsVM.Prospect.Data.ComponentImpliedSharedChance;
             // This is one minus the sum of the table probabilities, which is the failure mass not
             // shown in the table.
             double sumZoneCombinationProbabilities = 1 - SelectedResultZoneCombinations.Sum(x => x.ZoneCombinationProbability);

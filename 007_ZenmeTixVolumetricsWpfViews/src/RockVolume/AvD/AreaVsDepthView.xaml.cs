@@ -111,7 +111,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 
         private VolumeEvaluationMethod _Method;
         /// <summary>
-        /// AverageArea, RectangleMethod and TrapezoidalMethod map to MainMethods positions 0, 1 and
+        /// AvDTopDepth, AvDTopAndBaseDepth and AvDGRV map to MainMethods positions 0, 1 and
         /// 2, so that list's order must match; any other value changes only the backing field.
         /// </summary>
         public VolumeEvaluationMethod Method
@@ -119,15 +119,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
             get { return _Method; }
             set
             {
-                if (value == VolumeEvaluationMethod.AverageArea)
+                if (value == VolumeEvaluationMethod.AvDTopDepth)
                 {
                     this.ViewModel.SelectedMethod = this.ViewModel.MainMethods[0];
                 }
-                if (value == VolumeEvaluationMethod.RectangleMethod)
+                if (value == VolumeEvaluationMethod.AvDTopAndBaseDepth)
                 {
                     this.ViewModel.SelectedMethod = this.ViewModel.MainMethods[1];
                 }
-                if (value == VolumeEvaluationMethod.TrapezoidalMethod)
+                if (value == VolumeEvaluationMethod.AvDGRV)
                 {
                     this.ViewModel.SelectedMethod = this.ViewModel.MainMethods[2];
                 }

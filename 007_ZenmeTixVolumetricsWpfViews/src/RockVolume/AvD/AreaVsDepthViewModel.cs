@@ -51,8 +51,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 return new ReactiveList<AvDRockVolumeOptionViewModel>()
                 {
                     new AvDRockVolumeOptionViewModel(RockVolumeOption.None, "none", "None", true),
-                    new AvDRockVolumeOptionViewModel(RockVolumeOption.SimpleTop, "complextrap1", "Use One Complex Trap Element",true),
-                    new AvDRockVolumeOptionViewModel(RockVolumeOption.SimpleBase, "complextrap2", "Use Two Complex Trap Elements",true),
+                    new AvDRockVolumeOptionViewModel(RockVolumeOption.ComplexTrap1, "complextrap1", "Use One Complex Trap Element",true),
+                    new AvDRockVolumeOptionViewModel(RockVolumeOption.ComplexTrap2, "complextrap2", "Use Two Complex Trap Elements",true),
                 };
             }
         }
@@ -119,14 +119,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 			RVOption, WCOption, SpecialOption
         }
         /// <summary>
-        /// SimpleTop and SimpleBase are pushed onto the model's complex trap. Any other option
+        /// ComplexTrap1 and ComplexTrap2 are pushed onto the model's complex trap. Any other option
         /// clears the selected item's ViewModel instead.
         /// </summary>
         public void SetOption()
         {
-            if (SelectedOption?.Option == RockVolumeOption.SimpleTop) Zone.Volume.AvDRockVolume.ComplexTrap.Option = RockVolumeOption.SimpleTop;
-            else if (SelectedOption?.Option == RockVolumeOption.SimpleBase) Zone.Volume.AvDRockVolume.ComplexTrap.Option = RockVolumeOption.SimpleBase;
-            else if (SelectedOption?.Option == RockVolumeOption.Specific) SelectedOption.ViewModel = null;
+            if (SelectedOption?.Option == RockVolumeOption.ComplexTrap1) Zone.Volume.AvDRockVolume.ComplexTrap.Option = RockVolumeOption.ComplexTrap1;
+            else if (SelectedOption?.Option == RockVolumeOption.ComplexTrap2) Zone.Volume.AvDRockVolume.ComplexTrap.Option = RockVolumeOption.ComplexTrap2;
+            else if (SelectedOption?.Option == RockVolumeOption.None) SelectedOption.ViewModel = null;
             else SelectedOption.ViewModel = null;
         }
 
@@ -148,9 +148,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 {
                     new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.ProdArea, "ProdArea",
                         "Productive Area", new OptionProdAreaViewModel(this.Zone)),
-                    new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.ColHeight, "ColHeight",
+                    new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.ColumnHeight, "ColHeight",
                         "Column Height", new OptionColumnHeightViewModel(this.Zone)),
-                    new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.WaterContact, "WaterContact",
+                    new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.Contacts, "WaterContact",
                         "Fluid Contacts", new OptionWaterContactsViewModel(this.Zone)),
                     new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.PercentFill, "PercentFill",
                         "Percent Fill", new OptionPercentFillViewModel(this.Zone))
@@ -158,9 +158,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 
                 this.GRVWaterContactMethods = new ReactiveList<AvDMethodSelectionViewModel>()
                 {
-                    new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.ColHeight, "GRVColHeight",
+                    new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.ColumnHeight, "GRVColHeight",
                         "Column Height", new OptionColumnHeightViewModel(this.Zone)),
-                    new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.WaterContact, "GRVWaterContact",
+                    new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.Contacts, "GRVWaterContact",
                         "Fluid Contacts", new OptionWaterContactsViewModel(this.Zone)),
                     new AvDMethodSelectionViewModel(AvDOptionsTypes.WaterContactSample.PercentFill, "GRVPercentFill",
                         "Percent Fill", new OptionPercentFillViewModel(this.Zone)),
@@ -184,11 +184,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 // lists as they stand after the insertions above.
                 this.MainMethods = new ReactiveList<AvDMethodSelectionViewModel>()
                 {
-                    new AvDMethodSelectionViewModel(VolumeEvaluationMethod.Top, "Top",
+                    new AvDMethodSelectionViewModel(VolumeEvaluationMethod.AvDTopDepth, "Top",
                         "Top Surface ONLY", WaterContactMethods, new MethodTopViewModel(this.Zone)),
-                    new AvDMethodSelectionViewModel(VolumeEvaluationMethod.Base, "Base",
+                    new AvDMethodSelectionViewModel(VolumeEvaluationMethod.AvDTopAndBaseDepth, "Base",
                         "Top and Base Surfaces", WaterContactMethods, new MethodTopAndBaseViewModel(this.Zone)),
-                    new AvDMethodSelectionViewModel(VolumeEvaluationMethod.GRV, "GRV",
+                    new AvDMethodSelectionViewModel(VolumeEvaluationMethod.AvDGRV, "GRV",
                         "GRV", GRVWaterContactMethods, new MethodGRVViewModel(this.Zone))
                 };
 
@@ -203,7 +203,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     this.Zone.Volume.AvDRockVolume.Products = this.Zone.ProductIdentification.Products;
                 });
 
-                // Restores the selection from the model. Only None, SimpleTop and SimpleBase are
+                // Restores the selection from the model. Only None, ComplexTrap1 and ComplexTrap2 are
                 // listed, so any other stored option matches nothing and yields null. Going
                 // through the setter also writes the option back and calls SetOption.
                 this.SelectedOption = this.Options.FirstOrDefault(x => x.Option == this.Zone.Volume.AvDRockVolume.ComplexTrap.Option);
@@ -335,9 +335,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 
             // Acre-feet volumes are shown with two decimals and all other volume units as whole
             // numbers, through the N2/N0 choice below.
-            var isNot3D = this.Zone.Prospect.Config.ProspectUnits.RockVolumeUnits == ProspectUnitsTypes.RockVolumeUnits.ac_ft;
+            var isNot3D = this.Zone.Prospect.Config.ProspectUnits.RockVolumeUnits == ProspectUnitsTypes.RockVolumeUnits.AcreFeet;
 
-            bool GrvMethodSelected = this.SelectedMethod.MainOption == VolumeEvaluationMethod.GRV;
+            bool GrvMethodSelected = this.SelectedMethod.MainOption == VolumeEvaluationMethod.AvDGRV;
 
             bool GRVSelected = this.SelectedSubMethod?.ContactOption == AvDOptionsTypes.WaterContactSample.GRV;
 
@@ -355,7 +355,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 CalcOrInput = this.GetParamType("Gross Rock Volume"),
                 NumberFormat = isNot3D ? "N2" : "N0",
                 LabelWidth = 195,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                 TornadoChartGroup = GRVParams,
                 HistogramChartGroup = NRVParams
             });
@@ -367,7 +367,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 CalcOrInput = this.GetParamType("Gross Rock Volume"),
                 NumberFormat = isNot3D ? "N2" : "N0",
                 LabelWidth = 195,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                 TornadoChartGroup = GRVParams,
                 HistogramChartGroup = NRVParams
             });
@@ -379,7 +379,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 CalcOrInput = this.GetParamType("Gross Rock Volume"),
                 NumberFormat = isNot3D ? "N2" : "N0",
                 LabelWidth = 195,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                 TornadoChartGroup = GRVParams,
                 HistogramChartGroup = NRVParams
             });
@@ -406,7 +406,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 CalcOrInput = "Calc",
                 NumberFormat = isNot3D ? "N2" : "N0",
                 LabelWidth = 195,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.False,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                 HistogramChartGroup = NRVParams
             });
 
@@ -418,7 +418,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 NumberFormat = isNot3D ? "N2" : "N0",
                 LabelWidth = 195,
                 SeparatorVisable = true,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.False,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                 HistogramChartGroup = NRVParams
             });
 
@@ -434,7 +434,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     NumberFormat = "N2",
                     GroupName = "Area Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -446,7 +446,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     CalcOrInput = this.GetParamType("HC Column Height"),
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Area Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams,
                 });
@@ -459,7 +459,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     NumberFormat = "P01",
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Area Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -478,7 +478,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                         CalcOrInput = this.GetParamType("HC Column Height"),
                         GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Net Pay Detail",
                         LabelWidth = 155,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = GRVParams,
                         HistogramChartGroup = NRVParams
                     });
@@ -492,7 +492,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     NumberFormat = "P01",
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Net Pay Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -506,7 +506,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     NumberFormat = "P01",
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Net Pay Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -519,7 +519,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     CalcOrInput = this.GetParamType("HC Column Height"),
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "GRV Modifiers Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -534,7 +534,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     CalcOrInput = this.GetParamType("Gross Interval"),
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Net Pay Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams 
                 });
@@ -547,7 +547,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     NumberFormat = "N2",
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Net Pay Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -561,7 +561,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     NumberFormat = "P01",
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Net Pay Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -575,7 +575,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     NumberFormat = "N2",
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Net Pay Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -589,7 +589,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     NumberFormat = "P01",
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Net Pay Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -602,7 +602,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     NumberFormat = "N2",
                     GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "Net Pay Detail",
                     LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = GRVParams,
                     HistogramChartGroup = NRVParams
                 });
@@ -617,7 +617,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 NumberFormat = "P01",
                 GroupName = "AvD Depths & Contacts",
                 LabelWidth = 155,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.True,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                 TornadoChartGroup = GRVParams,
                 HistogramChartGroup = NRVParams
             });
@@ -630,7 +630,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 NumberFormat = "N0",
                 GroupName = "AvD Depths & Contacts",
                 LabelWidth = 155,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.False,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                 HistogramChartGroup = NRVParams
             });
 
@@ -642,7 +642,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 NumberFormat = "N0",
                 GroupName = "AvD Depths & Contacts",
                 LabelWidth = 155,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.False,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                 HistogramChartGroup = NRVParams
             });
 
@@ -654,7 +654,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 NumberFormat = "N0",
                 GroupName = "AvD Depths & Contacts",
                 LabelWidth = 155,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.False,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                 HistogramChartGroup = NRVParams
             });
 
@@ -690,7 +690,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     }
                 case "HC Column Height":
                     {
-                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.ColHeight) return inCol; else return calCol;
+                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.ColumnHeight) return inCol; else return calCol;
                     }
                 case "Percent Trap Fill (%)":
                     {
@@ -700,7 +700,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     {
                         // Unlike the other cases, this one depends on the main method: the gross
                         // interval is an input only for the top-surface-only method.
-                        if (this.SelectedMethod.MainOption == VolumeEvaluationMethod.Top) return inCol; else return calCol;
+                        if (this.SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopDepth) return inCol; else return calCol;
                     }
                 case "Net/Gross (%)":
                     {
@@ -710,21 +710,21 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     {
                         // Oil proportion is the reverse of the contacts: it is derived when fluid
                         // contacts are chosen and sampled otherwise.
-                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.WaterContact) return calCol; else return inCol;
+                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.Contacts) return calCol; else return inCol;
                     }
                 // The contacts are inputs only when the fluid-contacts sub-method is chosen, and
                 // derived otherwise.
                 case "Gas/Oil Contact":
                     {
-                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.WaterContact) return inCol; else return calCol;
+                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.Contacts) return inCol; else return calCol;
                     }
                 case "Oil/Water Contact":
                     {
-                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.WaterContact) return inCol; else return calCol;
+                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.Contacts) return inCol; else return calCol;
                     }
                 case "Gas/Water Contact":
                     {
-                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.WaterContact) return inCol; else return calCol;
+                        if (this.SelectedSubMethod.ContactOption == AvDOptionsTypes.WaterContactSample.Contacts) return inCol; else return calCol;
                     }
                 // Net reservoir, geometric correction and net pay are always derived.
                 case "Avg Net Reservoir":

@@ -76,7 +76,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                         MaxColumnHeightUnit.Text = ViewModel.RockVolumeModel.GlobalOptions.DepthAndThicknessUnitsString;
                         // Voidage units use the single-line unit string under a line break. Other
                         // units use the double-height string on the same line.
-                        GRVColumn.Header = ViewModel.Zone.Volume.AvDRockVolume.GlobalOptions.RockVolumeUnits == ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes.RockVolumeUnits.Voidage_cbbl
+                        GRVColumn.Header = ViewModel.Zone.Volume.AvDRockVolume.GlobalOptions.RockVolumeUnits == ZenmeTix.Volumetrics.Models.Options.ProspectUnitsTypes.RockVolumeUnits.ThousandsOfCubicMetres
                             ? "GRV" + Environment.NewLine + "(" + ViewModel.Zone.Volume.AvDRockVolume.GlobalOptions.RockVolumeUnitsString + ")"
                             : "GRV (" + ViewModel.Zone.Volume.AvDRockVolume.GlobalOptions.RockVolumeUnitsStringDoubleHeight + ")";
                         DepthColumn.Header = "Depth" + Environment.NewLine + "(" + ViewModel.Zone.Volume.AvDRockVolume.GlobalOptions.DepthAndThicknessUnitsString + ")";
@@ -174,7 +174,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 lnsrcGOcontact.ItemsSource = null;
                 lnsrcGWcontact.ItemsSource = null;
                 lnsrcOWcontact.ItemsSource = null;
-                AreaAxis.HorizontalAlignment = HorizontalAlignment.Center;
+                AreaAxis.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 AreaAxis.Title = "GRV (" + ViewModel.Zone.Volume.AvDRockVolume.GlobalOptions.RockVolumeUnitsString + ")";
                 DepthAxis.Title = "Depth (" + ViewModel.Zone.Volume.AvDRockVolume.GlobalOptions.DepthAndThicknessUnitsString + ")";
 

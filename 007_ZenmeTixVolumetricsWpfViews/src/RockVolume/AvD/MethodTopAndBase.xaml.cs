@@ -14,7 +14,6 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
     using System.Diagnostics.CodeAnalysis;
     using Telerik.Windows.Controls;
     using Telerik.Windows.Controls.GridView;
-    using Telerik.Windows.Data;
 
 	public partial class MethodTopAndBase : MethodTopAndBaseViewBase
 	{

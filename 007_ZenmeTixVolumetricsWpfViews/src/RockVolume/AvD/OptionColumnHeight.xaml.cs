@@ -70,7 +70,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 
                 // The evaluation method is checked only once, at activation. If the method later
                 // changes while the view is active, the panel is not shown or hidden again.
-                if (ViewModel.Zone.Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.AvDTop)
+                if (ViewModel.Zone.Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.AvDTopDepth)
                 {
                     GrossIntervalInputPanel.Visibility = System.Windows.Visibility.Collapsed;
                 }
@@ -136,7 +136,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                         CorrelationService.Current.GetPairsFor(x).ForEach(y => y.IsEnabled = false);
                     });
 
-                        var isAvDTop = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTop;
+                        var isAvDTop = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth;
                         // The column height with net-to-gross pair is always enabled. The pair is
                         // matched whichever way round it is stored, primary or secondary.
                         CorrelationService.Current.GetPairsFor(columnHeightPath)
@@ -151,6 +151,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                             .Where(x => x.SecondaryDataPath == columnHeightPath || x.PrimaryDataPath == columnHeightPath)
                             .ForEach(x => x.IsEnabled = isAvDTop);
                     })
+                    .Subscribe()
                     .DisposeWith(disposables);
 
                 #region TheInput
@@ -302,10 +303,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     .Subscribe(_ =>
                     {
 
-                    // The complex trap panel is shown only for the Complex and OpenCMS options.
+                    // The complex trap panel is shown only for the ComplexTrap1 and ComplexTrap2 options.
                     // Every other option hides it.
-                    if (ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.Complex ||
-                    ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.OpenCMS)
+                    if (ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap1 ||
+                    ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap2)
                         {
                             ComplexTrapPanel.Visibility = System.Windows.Visibility.Visible;
                         }
@@ -610,7 +611,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 return;
             }
 
-            if (ViewModel.Zone.Volume.AvDRockVolume.Options.WaterContactSample != WaterContactSample.Defined)
+            if (ViewModel.Zone.Volume.AvDRockVolume.Options.WaterContactSample != WaterContactSample.ColumnHeight)
             {
                 ColumnHeightInput.ViewModel.SelectedDistributionInfo.Mapping.IsEnabled = false;
             }

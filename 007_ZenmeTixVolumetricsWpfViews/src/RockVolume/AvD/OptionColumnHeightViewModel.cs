@@ -34,15 +34,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
             {
                 // The column height input is only built when water contacts are sampled
                 // proportionally; otherwise any existing ComplexTrapVM is left as it was.
-                if (zone.Volume.AvDRockVolume.Options.WaterContactSample != AvDOptionsTypes.WaterContactSample.Proportional)
+                if (zone.Volume.AvDRockVolume.Options.WaterContactSample != AvDOptionsTypes.WaterContactSample.ColumnHeight)
                 {
                     return;
                 }
 
                 // A new ComplexTrapViewModel replaces the previous one each time a measured GRV
                 // option is selected; other options leave it unchanged.
-                if (RockVolumeModel.ComplexTrap.Option == RockVolumeOption.GRVFullyMeasured
-                || RockVolumeModel.ComplexTrap.Option == RockVolumeOption.GRVPartiallyMeasured)
+                if (RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap1
+                || RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap2)
                 {
                     var key = DataPathHelper.To(Zone, "Volume", "AvDRockVolume", "ColumnHeightSample");
                     ComplexTrapVM = new ComplexTrapViewModel(Zone, key);

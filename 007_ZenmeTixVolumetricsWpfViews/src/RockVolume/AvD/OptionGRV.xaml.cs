@@ -177,11 +177,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                         // direction. Reversing the steps would leave that pair disabled too.
                         foreach (var path in mcDataPath)
                         {
-                            CorrelationService.Current.GetPairsFor(path, CorrelatedPairDataPathCardinality.Family, null)
+                            CorrelationService.Current.GetPairsFor(path, CorrelatedPairDataPathCardinality.Either, null)
                                 .ForEach(x => x.IsEnabled = false);
                         }
 
-                        CorrelationService.Current.GetPairsFor(DataPathHelper.To<double>(zone, z => z.Volume.AvDRockVolume.GrossRockVolumeSample), CorrelatedPairDataPathCardinality.Family, null)
+                        CorrelationService.Current.GetPairsFor(DataPathHelper.To<double>(zone, z => z.Volume.AvDRockVolume.GrossRockVolumeSample), CorrelatedPairDataPathCardinality.Either, null)
                             .Where(x => x.SecondaryDataPath == DataPathHelper.To<double>(zone, z => z.Volume.AvDRockVolume.NetToGrossSample) || x.PrimaryDataPath == DataPathHelper.To<double>(zone, z => z.Volume.AvDRockVolume.NetToGrossSample))
                             .ForEach(x => x.IsEnabled = true);
                     })
@@ -195,11 +195,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                         vm => vm.Zone.Volume.AvDRockVolume.NetToGrossSample,
                         v => v.NetToGrossRatioInput,
                         this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To<double>(zone, z => z.Volume.AvDRockVolume.NetToGrossSample)),
-                        ViewModel.DisableProbabalisticInputsUpdate,
-                        displayFormat: "P0",
-                        targetToControlConverter: PercentageConverter.Instance,
-                        controlToTargetConverter: PercentageConverter.Instance,
-                        available: view,
+                        blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                        conversionHint: "P0",
+                        vmToViewConverterOverride: PercentageConverter.Instance,
+                        viewToVmConverterOverride: PercentageConverter.Instance,
+                        viewTypeSignal: view,
                         validator: _ =>
                             _.Initialize()
                              .IsGreaterThanOrEqualTo(0, "Must be ≥ 0%", "N0")
@@ -217,14 +217,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                         vm => vm.Zone.Volume.AvDRockVolume.GrossRockVolumeSample,
                         v => v.GRVInput,
                         this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To<double>(zone, z => z.Volume.AvDRockVolume.GrossRockVolumeSample)),
-                        ViewModel.DisableProbabalisticInputsUpdate,
-                        displayFormat: "N2",
-                        targetToControlConverter: NumericConverter.Instance,
-                        controlToTargetConverter: NumericConverter.Instance,
-                        available: view,
+                        blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                        conversionHint: "N2",
+                        vmToViewConverterOverride: NumericConverter.Instance,
+                        viewToVmConverterOverride: NumericConverter.Instance,
+                        viewTypeSignal: view,
                         validator: _ =>
                             _.Initialize()
-                             .IsGreaterThanOrEqualTo(0.01, decimals: "N0")
+                             .IsGreaterThanOrEqualTo(0.01, limitFormat: "N0")
                              .Validate())
                     .DisposeWith(disposables);
 
@@ -239,11 +239,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone =>
                     DataPathHelper.To(zone, nameof(IZone.Volume), nameof(VolumeModel.AvDRockVolume),
                         nameof(AreaVsDepthRockVolumeModel.OilProportionPercentSample))),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    displayFormat: "P1",
-                    targetToControlConverter: PercentageConverter.Instance,
-                    controlToTargetConverter: PercentageConverter.Instance,
-                    available: view,
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "P1",
+                    vmToViewConverterOverride: PercentageConverter.Instance,
+                    viewToVmConverterOverride: PercentageConverter.Instance,
+                    viewTypeSignal: view,
                     validator: _ =>
                         _.Initialize()
                          .IsGreaterThanOrEqualTo(0, "Must be ≥ 0%", "N0")

@@ -58,9 +58,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 // UI config is not seen by the inputs bound below until the view is activated
                 // again.
                 IObservable<DistributionParameterViewType> distParamViewType = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
-                // The gross interval input is shown only for the planimetric area method. With any
+                // The gross interval input is shown only for the top-depth (AvDTopDepth) method. With any
                 // other method it is hidden for as long as this view is active.
-                if (ViewModel.Zone.Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.Planimetric_Area)
+                if (ViewModel.Zone.Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.AvDTopDepth)
                     GrossIntervalInputPanel.Visibility = Visibility.Collapsed;
 
                 this.WhenAnyValue(x =>
@@ -107,21 +107,21 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                         // including all gross interval pairs.
                         foreach (var dp in disableDP)
                         {
-                            CorrelationService.Current.GetPairsFor(dp, CorrelatedPairDataPathCardinality.Specific).ForEach(x => x.IsEnabled = false);
+                            CorrelationService.Current.GetPairsFor(dp, CorrelatedPairDataPathCardinality.Either).ForEach(x => x.IsEnabled = false);
                         }
 
                         // This must run after the loop above. The loop disabled every gross
                         // interval pair, and this turns the gross interval and net-to-gross pairs
-                        // back on only for the planimetric area method.
-                        CorrelationService.Current.GetPairsFor(grossInt, CorrelatedPairDataPathCardinality.Specific)
+                        // back on only for the AvDTopDepth method.
+                        CorrelationService.Current.GetPairsFor(grossInt, CorrelatedPairDataPathCardinality.Either)
                             .Where(x => x.SecondaryDataPath == net2GrossPath || x.PrimaryDataPath == net2GrossPath)
-                            .ForEach(x => x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.Planimetric_Area);
+                            .ForEach(x => x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth);
 
                         // This follows the same rule for the gross interval and percent fill
                         // pairs.
-                        CorrelationService.Current.GetPairsFor(grossInt, CorrelatedPairDataPathCardinality.Specific)
+                        CorrelationService.Current.GetPairsFor(grossInt, CorrelatedPairDataPathCardinality.Either)
                             .Where(x => x.SecondaryDataPath == pctFillPath || x.PrimaryDataPath == pctFillPath)
-                            .ForEach(x => x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.Planimetric_Area);
+                            .ForEach(x => x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth);
                     })
                     .Subscribe()
                     .DisposeWith(disposables);
@@ -261,7 +261,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 this.WhenAnyValue(x => x.ViewModel.RockVolumeModel.ComplexTrap.Option)
                     .Subscribe(_ =>
                     {
-                        if (ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.Anticlinal || ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.Monoclinal)
+                        if (ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap1 || ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap2)
                         {
                             ComplexTrapPanel.Visibility = Visibility.Visible;
                         }
@@ -446,7 +446,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
         /// </summary>
         public void SetOilProp()
         {
-            if (ZenmeTix.Products.IsPrimaryOilOnly(ViewModel.Zone.ProductIdentification.Products))
+            if (ZenmeTix.Volumetrics.Products.IsPrimaryOilOnly(ViewModel.Zone.ProductIdentification.Products))
             {
                 // Deterministic mode is switched on before the value is written, so the fixed
                 // value is taken as a single number rather than a distribution.
@@ -467,7 +467,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
             // The gas and CO₂ checks form one if/else chain. The oil check above and the
             // oil-and-gas check below are separate ifs, so more than one branch can run for the
             // same product list.
-            if (ZenmeTix.Products.IsPrimaryGasOnly(ViewModel.Zone.ProductIdentification.Products))
+            if (ZenmeTix.Volumetrics.Products.IsPrimaryGasOnly(ViewModel.Zone.ProductIdentification.Products))
             {
                 OilProportionInput.IsDeterministicCheckBox.IsChecked = true;
                 if(OilProportionInput.ViewModel?.SelectedDistributionInfo?.Mapping != null)
@@ -478,7 +478,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 OilPropMessage.Visibility = Visibility.Visible;
                 OilPropMessage.Content = $"Primary product is gas. Oil Proportion set to 0%."; 
             }
-            else if (ZenmeTix.Products.IsCO2Only(ViewModel.Zone.ProductIdentification.Products))
+            else if (ZenmeTix.Volumetrics.Products.IsCO2Only(ViewModel.Zone.ProductIdentification.Products))
             {
                 OilProportionInput.IsDeterministicCheckBox.IsChecked = true;
                 if (OilProportionInput.ViewModel?.SelectedDistributionInfo?.Mapping != null)
@@ -492,7 +492,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 
             // Only this branch shows the input again after an earlier oil, gas or CO₂ setting had
             // collapsed it.
-            if (ZenmeTix.Products.IsPrimaryOilAndGas(ViewModel.Zone.ProductIdentification.Products))
+            if (ZenmeTix.Volumetrics.Products.IsPrimaryOilAndGas(ViewModel.Zone.ProductIdentification.Products))
             {
                 OilProportionInput.Visibility = Visibility.Visible;
                 OilPropMessage.Visibility = Visibility.Collapsed;

@@ -30,11 +30,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
             {
                 // Reads the options from the zone, not RockVolumeModel, so a later RockVolumeModel
                 // assignment does not change this check.
-                if (zone.Volume.AvDRockVolume.Options.WaterContactSample != AvDOptionsTypes.WaterContactSample.ProbSample) return;
+                if (zone.Volume.AvDRockVolume.Options.WaterContactSample != AvDOptionsTypes.WaterContactSample.PercentFill) return;
 
                 // For any other option ComplexTrapVM keeps its previous value rather than being
                 // cleared.
-                if (this.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.Distribution || this.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.Sample)
+                if (this.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap1 || this.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap2)
                 {
                     string name = "PercentFillSample";
                     var dp = DataPathHelper.To(zone, "Volume", "AvDRockVolume", name);

@@ -52,9 +52,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 
                 var disasterParameterViewType = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
 
-                // The gross interval input is used only by the Complex method, so for other
+                // The gross interval input is used only by the AvDTopDepth method, so for other
                 // methods it is hidden.
-                if (this.ViewModel.Zone.Volume.AvDRockVolume.MainMethod != VolumeEvaluationMethod.Complex)
+                if (this.ViewModel.Zone.Volume.AvDRockVolume.MainMethod != VolumeEvaluationMethod.AvDTopDepth)
                 {
                     this.GrossIntervalInputPanel.Visibility = Visibility.Collapsed;
                 }
@@ -115,13 +115,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     // linking them is switched on, whichever of the two is the primary side.
                     CorrelationService.Current.GetPairsFor(prodAreaPath).Where(x => x.SecondaryDataPath == net2GrossPath || x.PrimaryDataPath == net2GrossPath).ForEach(x => x.IsEnabled = true);
 
-                    // Gross interval is only shown for the Complex method, so its pairs are
-                    // enabled only when the zone's rock volume method is Complex.
-                    CorrelationService.Current.GetPairsFor(gIntervalPath).Where(x => x.SecondaryDataPath == net2GrossPath || x.PrimaryDataPath == net2GrossPath).ForEach(x => x.IsEnabled = this.ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.Complex);
+                    // Gross interval is only shown for the AvDTopDepth method, so its pairs are
+                    // enabled only when the zone's rock volume method is AvDTopDepth.
+                    CorrelationService.Current.GetPairsFor(gIntervalPath).Where(x => x.SecondaryDataPath == net2GrossPath || x.PrimaryDataPath == net2GrossPath).ForEach(x => x.IsEnabled = this.ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth);
 
                     CorrelationService.Current.GetPairsFor(gIntervalPath).Where(x => x.SecondaryDataPath == prodAreaPath || x.PrimaryDataPath == prodAreaPath).ForEach(x => x.IsEnabled = true);
 
-                    CorrelationService.Current.GetPairsFor(gIntervalPath).Where(x => x.SecondaryDataPath == prodAreaPath || x.PrimaryDataPath == prodAreaPath).ForEach(x => x.IsEnabled = this.ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.Complex);
+                    CorrelationService.Current.GetPairsFor(gIntervalPath).Where(x => x.SecondaryDataPath == prodAreaPath || x.PrimaryDataPath == prodAreaPath).ForEach(x => x.IsEnabled = this.ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth);
                 }).Subscribe().DisposeWith(disposables);
 
                 //Net to Gross Ratio
@@ -129,11 +129,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     vm => vm.RockVolumeModel.NetToGrossSample,
                     v => v.NetToGrossRatioInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "NetToGrossSample")),
-                    enableBinding: this.ViewModel.DisableProbabalisticInputsUpdate,
-                    format: "P1",
-                    valueConverter: PercentageConverter.Instance,
-                    unitConverter: PercentageConverter.Instance,
-                    validationRules: new Validator<double>(x => ValidationHelper.Initialize(x)
+                    blockViewUpdatesSignal: this.ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "P1",
+                    vmToViewConverterOverride: PercentageConverter.Instance,
+                    viewToVmConverterOverride: PercentageConverter.Instance,
+                    validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0, "Must be ≥ 0%", "N0")
                         .IsLessThanOrEqualTo(1, "Must be ≤ 100%", "N0")
                         .Validate()
@@ -147,12 +147,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     vm => vm.RockVolumeModel.GrossIntervalSample,
                     v => v.GrossIntervalInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To<double>(zone, x => x.Volume.AvDRockVolume.GrossIntervalSample)),
-                    enableBinding: this.ViewModel.DisableProbabalisticInputsUpdate,
-                    format: "N2",
-                    valueConverter: NumericConverter.Instance,
-                    unitConverter: NumericConverter.Instance,
-                    parameterViewTypes: disasterParameterViewType,
-                    validationRules: new Validator<double>(x => ValidationHelper.Initialize(x)
+                    blockViewUpdatesSignal: this.ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "N2",
+                    vmToViewConverterOverride: NumericConverter.Instance,
+                    viewToVmConverterOverride: NumericConverter.Instance,
+                    viewTypeSignal: disasterParameterViewType,
+                    validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0.1, null, "N0")
                         .Validate()
                     )).DisposeWith(disposables);
@@ -165,12 +165,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     vm => vm.RockVolumeModel.ProductiveAreaSample,
                     v => v.ProdAreaInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To<double>(zone, x => x.Volume.AvDRockVolume.ProductiveAreaSample)),
-                    enableBinding: this.ViewModel.DisableProbabalisticInputsUpdate,
-                    format: "N2",
-                    valueConverter: NumericConverter.Instance,
-                    unitConverter: NumericConverter.Instance,
-                    parameterViewTypes: disasterParameterViewType,
-                    validationRules: new Validator<double>(x => ValidationHelper.Initialize(x)
+                    blockViewUpdatesSignal: this.ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "N2",
+                    vmToViewConverterOverride: NumericConverter.Instance,
+                    viewToVmConverterOverride: NumericConverter.Instance,
+                    viewTypeSignal: disasterParameterViewType,
+                    validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0.01, null, "N0")
                         .Validate()
                     )).DisposeWith(disposables);
@@ -183,12 +183,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     vm => vm.RockVolumeModel.OilProportionPercentSample,
                     v => v.OilProportionInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "OilProportionPercentSample")),
-                    enableBinding: this.ViewModel.DisableProbabalisticInputsUpdate,
-                    format: "P1",
-                    valueConverter: PercentageConverter.Instance,
-                    unitConverter: PercentageConverter.Instance,
-                    parameterViewTypes: disasterParameterViewType,
-                    validationRules: new Validator<double>(x => ValidationHelper.Initialize(x)
+                    blockViewUpdatesSignal: this.ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "P1",
+                    vmToViewConverterOverride: PercentageConverter.Instance,
+                    viewToVmConverterOverride: PercentageConverter.Instance,
+                    viewTypeSignal: disasterParameterViewType,
+                    validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0, "Must be ≥ 0%", "N0")
                         .IsLessThanOrEqualTo(1, "Must be ≤ 100%", "N0")
                         .Validate()
@@ -253,18 +253,18 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     }
                 }).DisposeWith(disposables);
 
-                // Oil proportion can only be correlated when the water contact is OWC. This
+                // Oil proportion can only be correlated when the water contact sample is ProdArea. This
                 // re-applies that rule each time the contact option changes.
                 this.WhenAnyValue(x => x.ViewModel.Zone.Volume.AvDRockVolume.Options.WaterContactSample).Subscribe(_ =>
                 {
                     this.SetProbabilisticInputs();
                 }).DisposeWith(disposables);
 
-                // The complex trap panel is visible only for the Inverse and MaximumArea options.
+                // The complex trap panel is visible only for the ComplexTrap1 and ComplexTrap2 options.
                 // For every other option it is collapsed.
                 this.WhenAnyValue(x => x.ViewModel.RockVolumeModel.ComplexTrap.Option).Subscribe(_ =>
                 {
-                    if (this.ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.Inverse || this.ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.MaximumArea)
+                    if (this.ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap1 || this.ViewModel.RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap2)
                     {
                         this.ComplexTrapPanel.Visibility = Visibility.Visible;
                     }
@@ -506,7 +506,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
         }
 
         /// <summary>
-        /// Turns the oil proportion correlation on only for an OWC water contact. It does nothing
+        /// Turns the oil proportion correlation on only for the ProdArea water contact sample. It does nothing
         /// when no mapping is selected.
         /// </summary>
         public void SetProbabilisticInputs()
@@ -517,7 +517,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
             }
 
             if (ViewModel.Zone.Volume.AvDRockVolume.Options.WaterContactSample !=
-                Models.Options.AvDOptionsTypes.WaterContactSample.OWC)
+                Models.Options.AvDOptionsTypes.WaterContactSample.ProdArea)
             {
                 this.OilProportionInput.ViewModel.SelectedDistributionInfo.Mapping.IsEnabled = false;
                  return;

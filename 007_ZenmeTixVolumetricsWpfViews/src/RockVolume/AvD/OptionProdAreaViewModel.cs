@@ -46,10 +46,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 // No editor is built until the water contact sample is set to a known value; a
                 // null AvDRockVolume or Options also returns here.
                 if ((zone.Volume.AvDRockVolume?.Options?.WaterContactSample == null)
-                    || (zone.Volume.AvDRockVolume?.Options?.WaterContactSample == AvDOptionsTypes.WaterContactSample.Unknown))
+                    || (zone.Volume.AvDRockVolume?.Options?.WaterContactSample == AvDOptionsTypes.WaterContactSample.GRV))
                     return;
-                if (RockVolumeModel.ComplexTrap.Option == RockVolumeOption.Deterministic
-                   || RockVolumeModel.ComplexTrap.Option == RockVolumeOption.Probabalistic)
+                if (RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap1
+                   || RockVolumeModel.ComplexTrap.Option == RockVolumeOption.ComplexTrap2)
                 {
                     string distributionPath = DataPathHelper.To(zone, "Volume", "AvDRockVolume", nameof(zone.Volume.AvDRockVolume.ProductiveAreaSample));
                     this.ComplexTrapVM = new ComplexTrapViewModel(Zone, distributionPath);

@@ -61,11 +61,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 #region ZenmeTixApp Settings
 
                 IObservable<DistributionParameterViewType> distributionParameterViewType = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
-                IObservable<DistributionLimitOptions> distributionLimitOptions = Observable.Return(DistributionLimitOptions.Both);
+                IObservable<DistributionLimitOptions> distributionLimitOptions = Observable.Return(DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00);
 
-                // Gross interval is entered only under the AUTO evaluation method; the panel is
+                // Gross interval is entered only under the AvDTopDepth evaluation method; the panel is
                 // hidden for any other method.
-                if (ViewModel.Zone.Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.AUTO)
+                if (ViewModel.Zone.Volume.RockVolumeEvaluationMethod != VolumeEvaluationMethod.AvDTopDepth)
                 {
                     GrossIntervalInputPanel.Visibility = Visibility.Collapsed;
                 }
@@ -148,16 +148,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 
                 this
                    .BindProbabilisticInput(
-                       prefix: "RockVolume.AvD.OilWaterContact",
-                       viewModel: ViewModel,
-                       projection: vm => vm.RockVolumeModel.OilWaterContactSample,
-                       view: v => v.OilWaterInput,
-                       correlationDependency: this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "OilWaterContactSample")),
-                       disableUpdate: ViewModel.DisableProbabalisticInputsUpdate,
-                       format: "N0",
-                       sourceConverter: AbsoluteValueConverter.Instance,
-                       targetConverter: AbsoluteValueConverter.Instance,
-                       distributionParameterViewType: distributionParameterViewType
+                       variableId: "RockVolume.AvD.OilWaterContact",
+                       instance: ViewModel,
+                       propertySelector: vm => vm.RockVolumeModel.OilWaterContactSample,
+                       inputSelector: v => v.OilWaterInput,
+                       dataPathObservable: this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "OilWaterContactSample")),
+                       blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                       conversionHint: "N0",
+                       vmToViewConverterOverride: AbsoluteValueConverter.Instance,
+                       viewToVmConverterOverride: AbsoluteValueConverter.Instance,
+                       viewTypeSignal: distributionParameterViewType
                    )
                    .DisposeWith(disposables);
 
@@ -172,16 +172,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 // limits keep values between 0% and 100%.
                 this
                    .BindProbabilisticInput(
-                       prefix: "RockVolume.AvD.ColumnHeightPercent",
-                       viewModel: ViewModel,
-                       projection: vm => vm.RockVolumeModel.ColumnHeightPercentSample,
-                       view: v => v.ColumnHeightPercentInput,
-                       correlationDependency: this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "ColumnHeightPercentSample")),
-                       disableUpdate: ViewModel.DisableProbabalisticInputsUpdate,
-                       format: "P1",
-                       sourceConverter: PercentageConverter.Instance,
-                       targetConverter: PercentageConverter.Instance,
-                       distributionParameterViewType: distributionParameterViewType,
+                       variableId: "RockVolume.AvD.ColumnHeightPercent",
+                       instance: ViewModel,
+                       propertySelector: vm => vm.RockVolumeModel.ColumnHeightPercentSample,
+                       inputSelector: v => v.ColumnHeightPercentInput,
+                       dataPathObservable: this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "ColumnHeightPercentSample")),
+                       blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                       conversionHint: "P1",
+                       vmToViewConverterOverride: PercentageConverter.Instance,
+                       viewToVmConverterOverride: PercentageConverter.Instance,
+                       viewTypeSignal: distributionParameterViewType,
                        validator: x =>
                            x.Initialize()
                            .IsGreaterThanOrEqualTo(0, "Must be ≥ 0%", "N0")
@@ -198,19 +198,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 #region Gross Interval
                 this
                     .BindProbabilisticInput(
-                        prefix: "RockVolume.AvD.GrossInterval",
-                        viewModel: ViewModel,
-                        projection: vm => vm.Zone.Volume.AvDRockVolume.GrossIntervalSample,
-                        view: v => v.GrossIntervalInput,
-                        correlationDependency: this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => DataPathHelper.To<double>(zone, x => x.Volume.AvDRockVolume.GrossIntervalSample)),
-                        disableUpdate: ViewModel.DisableProbabalisticInputsUpdate,
-                        format: "N2",
-                        sourceConverter: NumericConverter.Instance,
-                        targetConverter: NumericConverter.Instance,
-                        distributionParameterViewType: distributionParameterViewType,
+                        variableId: "RockVolume.AvD.GrossInterval",
+                        instance: ViewModel,
+                        propertySelector: vm => vm.Zone.Volume.AvDRockVolume.GrossIntervalSample,
+                        inputSelector: v => v.GrossIntervalInput,
+                        dataPathObservable: this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => DataPathHelper.To<double>(zone, x => x.Volume.AvDRockVolume.GrossIntervalSample)),
+                        blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                        conversionHint: "N2",
+                        vmToViewConverterOverride: NumericConverter.Instance,
+                        viewToVmConverterOverride: NumericConverter.Instance,
+                        viewTypeSignal: distributionParameterViewType,
                         validator: x =>
                             x.Initialize()
-                            .IsGreaterThanOrEqualTo(0.1, format: "N0")
+                            .IsGreaterThanOrEqualTo(0.1, limitFormat: "N0")
                             .Validate()
                     )
                     .DisposeWith(disposables);
@@ -223,16 +223,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 #region Net to Gross
                 this
                         .BindProbabilisticInput(
-                            prefix: "RockVolume.AvD.NetToGross",
-                            viewModel: ViewModel,
-                            projection: vm => vm.RockVolumeModel.NetToGrossSample,
-                            view: v => v.NetToGrossRatioInput,
-                            correlationDependency: this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "NetToGrossSample")),
-                            disableUpdate: ViewModel.DisableProbabalisticInputsUpdate,
-                            format: "P1",
-                            sourceConverter: PercentageConverter.Instance,
-                            targetConverter: PercentageConverter.Instance,
-                            distributionParameterViewType: distributionParameterViewType,
+                            variableId: "RockVolume.AvD.NetToGross",
+                            instance: ViewModel,
+                            propertySelector: vm => vm.RockVolumeModel.NetToGrossSample,
+                            inputSelector: v => v.NetToGrossRatioInput,
+                            dataPathObservable: this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "NetToGrossSample")),
+                            blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                            conversionHint: "P1",
+                            vmToViewConverterOverride: PercentageConverter.Instance,
+                            viewToVmConverterOverride: PercentageConverter.Instance,
+                            viewTypeSignal: distributionParameterViewType,
                              validator: x =>
                                 x.Initialize()
                                 .IsGreaterThanOrEqualTo(0, "Must be ≥ 0%", "N0")

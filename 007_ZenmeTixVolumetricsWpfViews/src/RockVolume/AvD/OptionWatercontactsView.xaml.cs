@@ -78,7 +78,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     IObservable<DistributionParameterViewType> distTypeDefault = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
 
                     // show the gross interval input only for the unitized method
-                    this.OneWayBind(ViewModel, x => x.Zone.Volume.AvDRockVolume.MainMethod, v => v.GrossIntervalInputPanel.Visibility, a => a == VolumeEvaluationMethod.Unitized ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+                    this.OneWayBind(ViewModel, x => x.Zone.Volume.AvDRockVolume.MainMethod, v => v.GrossIntervalInputPanel.Visibility, a => a == VolumeEvaluationMethod.AvDTopDepth ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
 
                     // The checks run one after another and never reset a panel to visible. A panel
                     // therefore stays collapsed if any matching product check hides it, and all
@@ -141,32 +141,32 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                             };
                            // Every two-variable pair touching these paths is disabled first. The
                            // gross interval path appears here too, so its pairs are switched off
-                           // here and then re-enabled below only when the method is Unitized.
+                           // here and then re-enabled below only when the method is AvDTopDepth.
                            foreach (string path in zeroOnePaths)
                            {
-                               CorrelationService.Current.GetPairsFor(path, CorrelatedPairDataPathCardinality.TwoVariable)
+                               CorrelationService.Current.GetPairsFor(path, CorrelatedPairDataPathCardinality.Either)
                                    .ForEach(x => { x.IsEnabled = false; });
                            }
                            /*
                             * Pairs of the gross interval with the net:gross ratio,
                             * the OW, GO and GW contacts are enabled only in the Unitized method.
                             */ 
-                           CorrelationService.Current.GetPairsFor(GRVPath, CorrelatedPairDataPathCardinality.TwoVariable)
+                           CorrelationService.Current.GetPairsFor(GRVPath, CorrelatedPairDataPathCardinality.Either)
                                .Where(x => x.SecondaryDataPath == net2GrossPath || x.PrimaryDataPath == net2GrossPath)
-                               .ForEach(x => { x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.Unitized; });
+                               .ForEach(x => { x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth; });
                            // Each of these blocks enables or disables a gross-interval pair
                            // against one contact, matching the pair whichever side holds the
                            // contact path. The method is read from ViewModel.Zone at the time the
                            // pipeline runs, not from the emitted zone.
-                           CorrelationService.Current.GetPairsFor(GRVPath, CorrelatedPairDataPathCardinality.TwoVariable)
+                           CorrelationService.Current.GetPairsFor(GRVPath, CorrelatedPairDataPathCardinality.Either)
                                .Where(x => x.SecondaryDataPath == OWPath || x.PrimaryDataPath == OWPath)
-                               .ForEach(x => { x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.Unitized; });
-                           CorrelationService.Current.GetPairsFor(GRVPath, CorrelatedPairDataPathCardinality.TwoVariable)
+                               .ForEach(x => { x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth; });
+                           CorrelationService.Current.GetPairsFor(GRVPath, CorrelatedPairDataPathCardinality.Either)
                                .Where(x => x.SecondaryDataPath == GOPath || x.PrimaryDataPath == GOPath)
-                               .ForEach(x => { x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.Unitized; });
-                           CorrelationService.Current.GetPairsFor(GRVPath, CorrelatedPairDataPathCardinality.TwoVariable)
+                               .ForEach(x => { x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth; });
+                           CorrelationService.Current.GetPairsFor(GRVPath, CorrelatedPairDataPathCardinality.Either)
                                .Where(x => x.SecondaryDataPath == GWPath || x.PrimaryDataPath == GWPath)
-                               .ForEach(x => { x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.Unitized; });
+                               .ForEach(x => { x.IsEnabled = ViewModel.Zone.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth; });
                        })
                        .Subscribe()
                        .DisposeWith(disposables);
@@ -175,12 +175,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     // The gross interval must be at least 0.1, both in validation and in the input
                     // limits. With a value of 0.05 validation fails and the control's limit blocks
                     // it.
-                    this.BindProbabilisticInput("RockVolume.AvD.GrossInterval", ViewModel, x => x.RockVolumeModel.GrossIntervalSample, v => v.GrossIntervalInput, this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "GrossIntervalSample")), ViewModel.DisableProbabalisticInputsUpdate, "N2", NumericConverter.Instance, NumericConverter.Instance, distTypeDefault, validationRule: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0.1).Validate()).DisposeWith(disposables);
+                    this.BindProbabilisticInput("RockVolume.AvD.GrossInterval", ViewModel, x => x.RockVolumeModel.GrossIntervalSample, v => v.GrossIntervalInput, this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "GrossIntervalSample")), ViewModel.DisableProbabalisticInputsUpdate, "N2", NumericConverter.Instance, NumericConverter.Instance, distTypeDefault, validator: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0.1).Validate()).DisposeWith(disposables);
                     GrossIntervalInput.SetLimits(0.1, double.PositiveInfinity);
 
                     // Net-to-gross is stored as a fraction from 0 to 1 but shown as a percentage.
                     // For example, 0.25 is displayed as "25.0 %" with the "P1" format.
-                    this.BindProbabilisticInput("RockVolume.AvD.NetToGross", ViewModel, x => x.RockVolumeModel.NetToGrossSample, v => v.NetToGrossRatioInput, this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "NetToGrossSample")), ViewModel.DisableProbabalisticInputsUpdate, "P1", PercentageConverter.Instance, PercentageConverter.Instance, distTypeDefault, validationRule: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0, "Must be ≥ 0%").IsLessThanOrEqualTo(1, "Must be ≤ 100%").Validate()).DisposeWith(disposables);
+                    this.BindProbabilisticInput("RockVolume.AvD.NetToGross", ViewModel, x => x.RockVolumeModel.NetToGrossSample, v => v.NetToGrossRatioInput, this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, "Volume", "AvDRockVolume", "NetToGrossSample")), ViewModel.DisableProbabalisticInputsUpdate, "P1", PercentageConverter.Instance, PercentageConverter.Instance, distTypeDefault, validator: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0, "Must be ≥ 0%").IsLessThanOrEqualTo(1, "Must be ≤ 100%").Validate()).DisposeWith(disposables);
                     NetToGrossRatioInput.SetLimits(0, 1);
 
                     // Contact depths are passed through an absolute-value converter and limited to
@@ -438,7 +438,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
         /// The depths tuple is not used. It is only the trigger, and each contact's display shows
         /// its view model's current value, or empty while no view model exists.
         /// </summary>
-        private void UpdateCurrentContactValues(Tuple<double, double> depths)
+        private void UpdateCurrentContactValues((double, double) depths)
         {
             OilWaterInput.Current.Text = OilWaterInput.ViewModel?.CurrentValue.ToString();
             GasOilInput.Current.Text = GasOilInput.ViewModel?.CurrentValue.ToString();

@@ -125,19 +125,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         // rule, so both turn on together for either cut-off method.
                         var dataPaths = new (string DataPath, bool IsEnabled)[]
                         {
-                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.ProductiveAreaSampleArray), methods.areaMethod == AreaMethods.ProductiveArea),
-                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.ClosedAreaSample), methods.areaMethod == AreaMethods.ClosedArea),
-                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.NetPaySampleArray), methods.netPayMethod == NetPayMethods.NetPay),
-                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.GrossIntervalSampleArray), methods.netPayMethod == NetPayMethods.CutOffOfGrossInterval || methods.netPayMethod == NetPayMethods.CutOffOfProductiveRock),
-                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.AverageNetThicknessSampleArray), methods.netPayMethod == NetPayMethods.AverageNetThickness),
-                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.NetToGrossSampleArray), methods.netPayMethod == NetPayMethods.CutOffOfGrossInterval || methods.netPayMethod == NetPayMethods.CutOffOfProductiveRock),
-                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.GeometricCorrectionFactorSampleArray), methods.netPayMethod == NetPayMethods.CutOffOfProductiveRock || methods.netPayMethod == NetPayMethods.AverageNetThickness),
+                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.ProductiveAreaSampleArray), methods.areaMethod == AreaMethods.Direct),
+                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.ClosedAreaSample), methods.areaMethod == AreaMethods.Calculated),
+                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.NetPaySampleArray), methods.netPayMethod == NetPayMethods.Direct),
+                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.GrossIntervalSampleArray), methods.netPayMethod == NetPayMethods.AvDBasedGCF || methods.netPayMethod == NetPayMethods.LegacyGCF),
+                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.AverageNetThicknessSampleArray), methods.netPayMethod == NetPayMethods.GCF),
+                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.NetToGrossSampleArray), methods.netPayMethod == NetPayMethods.AvDBasedGCF || methods.netPayMethod == NetPayMethods.LegacyGCF),
+                            (zone.To(z => z.Volume.AreaXNetPayRockVolume.GeometricCorrectionFactorSampleArray), methods.netPayMethod == NetPayMethods.LegacyGCF || methods.netPayMethod == NetPayMethods.GCF),
                         };
 
                         // Distinct keeps a pair that is reached from both its primary and its
                         // secondary path from being handled twice.
                         var correlatedPairs = dataPaths
-                            .SelectMany(x => CorrelationService.Current.GetPairsFor(x.DataPath, CorrelatedPairDataPathCardinality.Single, null))
+                            .SelectMany(x => CorrelationService.Current.GetPairsFor(x.DataPath, CorrelatedPairDataPathCardinality.Either, null))
                             .Distinct();
 
                         foreach (var pair in correlatedPairs)

@@ -79,7 +79,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                                                              Environment.NewLine + "GCF (Legacy)"),
                     new AreaXNetPayMethodSelectionViewModel(NetPayMethods.LegacyGCF, "LegacyGCF", "Gross Thickness x " +
                                                              Environment.NewLine + "GCF (Legacy) x N/G"),
-                    new AreaXNetPayMethodSelectionViewModel(NetPayMethods.AvDGCF, "AvDGCF", "Gross Thickness x " +
+                    new AreaXNetPayMethodSelectionViewModel(NetPayMethods.AvDBasedGCF, "AvDGCF", "Gross Thickness x " +
                                                              Environment.NewLine + "GCF (AvD-based GCF) x N/G"),
                 };
             }
@@ -337,7 +337,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 SelectedNetPayMethod.ViewModel = new OptionNetPayGCFLegacyViewModel(Zone);
             }
 
-            if ((NetPayMethods)SelectedNetPayMethod?.Method == NetPayMethods.AvDGCF)
+            if ((NetPayMethods)SelectedNetPayMethod?.Method == NetPayMethods.AvDBasedGCF)
             {
                 SelectedNetPayMethod.ViewModel = new OptionNetPayAvDGCFViewModel(Zone);
             }
@@ -540,12 +540,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
             bool directNP = Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.Direct;
             bool npNPAC = Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.GCF;
             bool npNPAC1 = Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.LegacyGCF;
-            bool npAvD = Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.AvDGCF;
+            bool npAvD = Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.AvDBasedGCF;
             var oilonly = Zone.ProductIdentification.Products.IsPrimaryOilOnly();
             var gasonly = Zone.ProductIdentification.Products.IsPrimaryGasOnly();
             var oilngas = Zone.ProductIdentification.Products.IsPrimaryOilAndGas();
             // SI rock volumes are shown with two decimals (N2), other units as whole numbers (N0).
-            var isSI = Zone.Prospect.Config.ProspectUnits.RockVolumeUnits == ProspectUnitsTypes.RockVolumeUnits.SI;
+            var isSI = Zone.Prospect.Config.ProspectUnits.RockVolumeUnits == ProspectUnitsTypes.RockVolumeUnits.MillionsOfCubicMetres;
 
             #region Expressions
 
@@ -562,14 +562,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
             // Direct and GCF produce net volume only.
             if (!(Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.Direct) && !(Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.GCF))
             {
-                miniSimViewModel.CreateSeries(x => x.GrossRockVolume, name: "Gross Rock Volume", units: rockvolumeUnits, info: true, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.GrossRockVolume, label: "Gross Rock Volume", unitLabel: rockvolumeUnits, isEnabled: true, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.Green,
                     CalcOrInput = "Calc",
                     NumberFormat = isSI ? "N2" : "N0",
                     LabelWidth = labelWidth1,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
@@ -577,14 +577,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
 
             if (!(Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.Direct) && !(Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.GCF))
             {
-                miniSimViewModel.CreateSeries(x => x.GrossOilRockVolume, name: "Gross Rock Volume - Oil", units: rockvolumeUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.GrossOilRockVolume, label: "Gross Rock Volume - Oil", unitLabel: rockvolumeUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Cross,
                     MarkerColor = EColors.DarkOrange,
                     CalcOrInput = "Calc",
                     NumberFormat = isSI ? "N2" : "N0",
                     LabelWidth = labelWidth1,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
@@ -592,65 +592,65 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
 
             if (!(Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.Direct) && !(Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.GCF))
             {
-                miniSimViewModel.CreateSeries(x => x.GrossGasRockVolume, name: "Gross Rock Volume - Gas", units: rockvolumeUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.GrossGasRockVolume, label: "Gross Rock Volume - Gas", unitLabel: rockvolumeUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Plus,
                     MarkerColor = EColors.YellowGreen,
                     CalcOrInput = "Calc",
                     NumberFormat = isSI ? "N2" : "N0",
                     LabelWidth = labelWidth1,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
             }
 
             // Net rock volume is always charted, whatever the methods chosen.
-            miniSimViewModel.CreateSeries(x => x.NetRockVolume, name: "Net Rock Volume", units: rockvolumeUnits, info: true, options: new MiniSimSeriesOptions()
+            miniSimViewModel.CreateSeries(x => x.NetRockVolume, label: "Net Rock Volume", unitLabel: rockvolumeUnits, isEnabled: true, options: new MiniSimSeriesOptions()
             {
                 MarkerType = MarkerType.Square,
                 MarkerColor = EColors.Black,
                 CalcOrInput = "Calc",
                 NumberFormat = isSI ? "N2" : "N0",
                 LabelWidth = labelWidth1,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Net,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Parent,
                 TornadoChartGroup = tornado,
                 HistogramChartGroup = histogram
             });
 
             // No TornadoChartGroup is given, so the oil and gas splits of net volume appear on the
             // histogram only.
-            miniSimViewModel.CreateSeries(x => x.NetOilRockVolume, name: "Net Rock Volume - Oil", units: rockvolumeUnits, info: false, options: new MiniSimSeriesOptions()
+            miniSimViewModel.CreateSeries(x => x.NetOilRockVolume, label: "Net Rock Volume - Oil", unitLabel: rockvolumeUnits, isEnabled: false, options: new MiniSimSeriesOptions()
             {
                 MarkerType = MarkerType.Triangle,
                 MarkerColor = EColors.DarkBlue,
                 CalcOrInput = "Calc",
                 NumberFormat = isSI ? "N2" : "N0",
                 LabelWidth = labelWidth1,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                 HistogramChartGroup = histogram
             });
 
-            miniSimViewModel.CreateSeries(x => x.NetGasRockVolume, name: "Net Rock Volume - Gas", units: rockvolumeUnits, info: false, options: new MiniSimSeriesOptions()
+            miniSimViewModel.CreateSeries(x => x.NetGasRockVolume, label: "Net Rock Volume - Gas", unitLabel: rockvolumeUnits, isEnabled: false, options: new MiniSimSeriesOptions()
             {
                 MarkerType = MarkerType.Diamond,
                 MarkerColor = EColors.Gray,
                 CalcOrInput = "Calc",
                 NumberFormat = isSI ? "N2" : "N0",
                 LabelWidth = labelWidth1,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                 HistogramChartGroup = histogram
             });
 
             // Oil proportion is a fraction shown as a percentage: 0.35 formats as 35.0%.
-            miniSimViewModel.CreateSeries(x => x.OilProportion, name: "Oil Proportion", units: "(%)", info: false, options: new MiniSimSeriesOptions()
+            miniSimViewModel.CreateSeries(x => x.OilProportion, label: "Oil Proportion", unitLabel: "(%)", isEnabled: false, options: new MiniSimSeriesOptions()
             {
                 MarkerType = MarkerType.Star,
                 MarkerColor = EColors.Red,
                 CalcOrInput = "Input",
                 NumberFormat = "P01",
                 LabelWidth = labelWidth1,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                 TornadoChartGroup = tornado,
                 HistogramChartGroup = histogram
             });
@@ -658,7 +658,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
             // Closed area and percent trap fill are inputs only when area is calculated from them.
             if (Zone.Volume.AreaXNetPayRockVolume.AreaMethod == AreaMethods.Calculated)
             {
-                miniSimViewModel.CreateSeries(x => x.ClosedAreaArray, name: "Closed Area", units: areaUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.ClosedAreaArray, label: "Closed Area", unitLabel: areaUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.Chocolate,
@@ -666,14 +666,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Area Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = histogram
                 });
             }
 
             if (Zone.Volume.AreaXNetPayRockVolume.AreaMethod == AreaMethods.Calculated)
             {
-                miniSimViewModel.CreateSeries(x => x.PercentTrapFillArray, name: "Percent Trap Fill", units: "(%)", info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.PercentTrapFillArray, label: "Percent Trap Fill", unitLabel: "(%)", isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Plus,
                     MarkerColor = EColors.Purple,
@@ -681,12 +681,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     GroupName = "Area Detail",
                     NumberFormat = "P01",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = histogram
                 });
             }
 
-            miniSimViewModel.CreateSeries(x => x.ProductiveAreaArray, name: "Productive Area", units: areaUnits, info: false, options: new MiniSimSeriesOptions()
+            miniSimViewModel.CreateSeries(x => x.ProductiveAreaArray, label: "Productive Area", unitLabel: areaUnits, isEnabled: false, options: new MiniSimSeriesOptions()
             {
                 MarkerType = MarkerType.Circle,
                 MarkerColor = EColors.Red,
@@ -694,7 +694,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 NumberFormat = "N2",
                 GroupName = "Area Detail",
                 LabelWidth = labelWidth2,
-                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                 TornadoChartGroup = tornado,
                 HistogramChartGroup = histogram
             });
@@ -707,19 +707,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 // number of pay zones.
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.NumOfPayZones, name: "Number of Pay Zones", units: string.Empty, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.NumOfPayZones, label: "Number of Pay Zones", unitLabel: string.Empty, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.DarkSeaGreen,
                         CalcOrInput = "Input",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.AvgNetThicknessArray, name: "Avg Net Thickness", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.AvgNetThicknessArray, label: "Avg Net Thickness", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.Maroon,
@@ -727,14 +727,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.AverageNetThicknessAggregate, name: "Avg Net Thickness Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.AverageNetThicknessAggregate, label: "Avg Net Thickness Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.DarkGray,
@@ -742,12 +742,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.GFCArray, name: "Geo. Corr. Factor", units: "(%)", info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.GFCArray, label: "Geo. Corr. Factor", unitLabel: "(%)", isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Diamond,
                     MarkerColor = EColors.DarkOrange,
@@ -755,12 +755,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "P01",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
-                miniSimViewModel.CreateSeries(x => x.NetPayArray, name: "Avg Net Pay", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.NetPayArray, label: "Avg Net Pay", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.BurlyWood,
@@ -768,14 +768,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.NetPayAggregate, name: "Avg Net Pay Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.NetPayAggregate, label: "Avg Net Pay Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.BurlyWood,
@@ -783,7 +783,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
@@ -795,19 +795,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
             {
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.NumOfPayZones, name: "Number of Pay Zones", units: string.Empty, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.NumOfPayZones, label: "Number of Pay Zones", unitLabel: string.Empty, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.DarkSeaGreen,
                         CalcOrInput = "Input",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.GrossIntervalThicknessArray, name: "Gross Pay Thickness", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.GrossIntervalThicknessArray, label: "Gross Pay Thickness", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.MediumPurple,
@@ -815,14 +815,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.GrossIntervalAggregate, name: "Gross Pay Thickness Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.GrossIntervalAggregate, label: "Gross Pay Thickness Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.Purple,
@@ -830,12 +830,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.GFCArray, name: "Geo. Corr. Factor", units: "(%)", info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.GFCArray, label: "Geo. Corr. Factor", unitLabel: "(%)", isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Diamond,
                     MarkerColor = EColors.DarkOrange,
@@ -843,12 +843,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "P01",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
-                miniSimViewModel.CreateSeries(x => x.AvgGrossPay, name: "Avg Gross Pay", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.AvgGrossPay, label: "Avg Gross Pay", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.Maroon,
@@ -856,14 +856,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.AvgGrossPayAggregate, name: "Avg Gross Pay Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.AvgGrossPayAggregate, label: "Avg Gross Pay Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.Maroon,
@@ -871,13 +871,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = tornado,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.Net2GrossArray, name: "Net/Gross", units: "(%)", info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.Net2GrossArray, label: "Net/Gross", unitLabel: "(%)", isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Square,
                     MarkerColor = EColors.IndianRed,
@@ -885,12 +885,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "P01",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
-                miniSimViewModel.CreateSeries(x => x.NetPayArray, name: "Avg Net Pay", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.NetPayArray, label: "Avg Net Pay", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.BurlyWood,
@@ -898,14 +898,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.NetPayAggregate, name: "Avg Net Pay Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.NetPayAggregate, label: "Avg Net Pay Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.BurlyWood,
@@ -913,7 +913,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
@@ -925,19 +925,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
             {
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.NumOfPayZones, name: "Number of Pay Zones", units: string.Empty, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.NumOfPayZones, label: "Number of Pay Zones", unitLabel: string.Empty, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.DarkSeaGreen,
                         CalcOrInput = "Input",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.GrossIntervalThicknessArray, name: "Gross Res. Thickness", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.GrossIntervalThicknessArray, label: "Gross Res. Thickness", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.MediumPurple,
@@ -945,14 +945,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.GrossIntervalAggregate, name: "Gross Res. Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.GrossIntervalAggregate, label: "Gross Res. Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.Purple,
@@ -960,23 +960,23 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.HCColumnHeight, name: "HC Column Height", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.HCColumnHeight, label: "HC Column Height", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Star,
                     MarkerColor = EColors.DodgerBlue,
                     CalcOrInput = "Calc",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = histogram
                 });
 
-                miniSimViewModel.CreateSeries(x => x.GrossPay, name: "Gross Pay", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.GrossPay, label: "Gross Pay", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.BurlyWood,
@@ -984,14 +984,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.GrossPayAggregate, name: "Gross Pay Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.GrossPayAggregate, label: "Gross Pay Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.Blue,
@@ -999,13 +999,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = tornado,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.GFCArray, name: "Geo. Corr. Factor", units: "(%)", info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.GFCArray, label: "Geo. Corr. Factor", unitLabel: "(%)", isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Diamond,
                     MarkerColor = EColors.DarkOrange,
@@ -1013,12 +1013,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "P01",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
-                miniSimViewModel.CreateSeries(x => x.AvgGrossPay, name: "Avg Gross Pay", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.AvgGrossPay, label: "Avg Gross Pay", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.Maroon,
@@ -1026,14 +1026,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.AvgGrossPayAggregate, name: "Avg Gross Pay Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.AvgGrossPayAggregate, label: "Avg Gross Pay Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.Gold,
@@ -1041,13 +1041,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                         TornadoChartGroup = tornado,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.Net2GrossArray, name: "Net/Gross", units: "(%)", info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.Net2GrossArray, label: "Net/Gross", unitLabel: "(%)", isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Square,
                     MarkerColor = EColors.IndianRed,
@@ -1055,14 +1055,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "P01",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 // Average net pay is always calculated under AvDGCF, so its type is fixed rather
                 // than taken from GetParamType.
-                miniSimViewModel.CreateSeries(x => x.NetPayArray, name: "Avg Net Pay", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.NetPayArray, label: "Avg Net Pay", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.BurlyWood,
@@ -1070,14 +1070,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.NetPayAggregate, name: "Avg Net Pay Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.NetPayAggregate, label: "Avg Net Pay Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.BurlyWood,
@@ -1085,30 +1085,30 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.CrestalDepthArray, name: "Crestal Depth", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.CrestalDepthArray, label: "Crestal Depth", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.DarkSlateBlue,
                     CalcOrInput = "Input",
                     GroupName = "AvD Depths & Contacts",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = histogram
                 });
 
-                miniSimViewModel.CreateSeries(x => x.MaxSpillPointArray, name: "Maximum Spill Point", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.MaxSpillPointArray, label: "Maximum Spill Point", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.RoyalBlue,
                     CalcOrInput = "Input",
                     GroupName = "AvD Depths & Contacts",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                     HistogramChartGroup = histogram
                 });
 
@@ -1117,7 +1117,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 // are present.
                 if (oilngas || oilonly)
                 {
-                    miniSimViewModel.CreateSeries(x => x.OWContactArray, name: "Oil/Water Contact", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.OWContactArray, label: "Oil/Water Contact", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.SlateBlue,
@@ -1125,14 +1125,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N0",
                         GroupName = "AvD Depths & Contacts",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
                 if (gasonly)
                 {
-                    miniSimViewModel.CreateSeries(x => x.GWContactArray, name: "Gas/Water Contact", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.GWContactArray, label: "Gas/Water Contact", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Square,
                         MarkerColor = EColors.DarkBlue,
@@ -1140,14 +1140,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N0",
                         GroupName = "AvD Depths & Contacts",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
                 if (oilngas)
                 {
-                    miniSimViewModel.CreateSeries(x => x.GOContactArray, name: "Gas/Oil Contact", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.GOContactArray, label: "Gas/Oil Contact", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Plus,
                         MarkerColor = EColors.BlueViolet,
@@ -1155,7 +1155,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N0",
                         GroupName = "AvD Depths & Contacts",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
@@ -1166,19 +1166,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
             {
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.NumOfPayZones, name: "Number of Pay Zones", units: string.Empty, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.NumOfPayZones, label: "Number of Pay Zones", unitLabel: string.Empty, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.DarkSeaGreen,
                         CalcOrInput = "Input",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
 
-                miniSimViewModel.CreateSeries(x => x.NetPayArray, name: "Avg Net Pay", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                miniSimViewModel.CreateSeries(x => x.NetPayArray, label: "Avg Net Pay", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                 {
                     MarkerType = MarkerType.Circle,
                     MarkerColor = EColors.BurlyWood,
@@ -1186,14 +1186,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     NumberFormat = "N2",
                     GroupName = "Net Pay Detail",
                     LabelWidth = labelWidth2,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.PositiveNet,
+                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
                     TornadoChartGroup = tornado,
                     HistogramChartGroup = histogram
                 });
 
                 if (numOfPayZones)
                 {
-                    miniSimViewModel.CreateSeries(x => x.NetPayAggregate, name: "Avg Net Pay Aggregate", units: depthUnits, info: false, options: new MiniSimSeriesOptions()
+                    miniSimViewModel.CreateSeries(x => x.NetPayAggregate, label: "Avg Net Pay Aggregate", unitLabel: depthUnits, isEnabled: false, options: new MiniSimSeriesOptions()
                     {
                         MarkerType = MarkerType.Circle,
                         MarkerColor = EColors.BurlyWood,
@@ -1201,7 +1201,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumberFormat = "N2",
                         GroupName = "Net Pay Detail",
                         LabelWidth = labelWidth2,
-                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.NetPositive,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None,
                         HistogramChartGroup = histogram
                     });
                 }
@@ -1240,7 +1240,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 case "GFC":
                     // GCF is calculated only under the AvD-based method. It is an input for the
                     // others.
-                    if (Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.AvDGCF)
+                    if (Zone.Volume.AreaXNetPayRockVolume.NetPayMethod == NetPayMethods.AvDBasedGCF)
                         return isCalc;
                     break;
 

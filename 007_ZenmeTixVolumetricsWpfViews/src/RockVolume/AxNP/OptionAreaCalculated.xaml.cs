@@ -41,9 +41,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     .ObserveOnDispatcher()
                     .Subscribe(_ =>
                     {
-                        // With the Prospect net pay method, gross rock volume is shown as "NA",
+                        // With the Direct net pay method, gross rock volume is shown as "NA",
                         // while net rock volume is always shown.
-                        if (ViewModel.RockVolume.NetPayMethod == Models.Volume.NetPayMethods.Prospect)
+                        if (ViewModel.RockVolume.NetPayMethod == Models.Volume.NetPayMethods.Direct)
                         {
                             CurrentGRV.Text = "NA";
                         }
@@ -85,11 +85,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         v => v.ClosedAreaInput,
                         this.WhenAnyValue(v => v.ViewModel.Zone,
                             zone => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "ClosedAreaSampleArray")),
-                        ViewModel.DisableProbabalisticInputsUpdate,
-                        valueStringFormat: "N2",
-                        converter: NumericConverter.Instance,
-                        backConverter: NumericConverter.Instance,
-                        mapCategories: dpvt,
+                        blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                        conversionHint: "N2",
+                        vmToViewConverterOverride: NumericConverter.Instance,
+                        viewToVmConverterOverride: NumericConverter.Instance,
+                        viewTypeSignal: dpvt,
                         validator: x => ValidationHelper.IsGreaterThanOrEqualTo(ValidationHelper.Initialize(x), 1, null, "N0").Validate())
                     .DisposeWith(disposables);
 
@@ -107,11 +107,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         v => v.PercentFillInput,
                         this.WhenAnyValue(v => v.ViewModel.Zone,
                             zone => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "PercentFillSampleArray")),
-                        ViewModel.DisableProbabalisticInputsUpdate,
-                        valueStringFormat: "P1",
-                        converter: PercentageConverter.Instance,
-                        backConverter: PercentageConverter.Instance,
-                        mapCategories: dpvt,
+                        blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                        conversionHint: "P1",
+                        vmToViewConverterOverride: PercentageConverter.Instance,
+                        viewToVmConverterOverride: PercentageConverter.Instance,
+                        viewTypeSignal: dpvt,
                         validator: x => ValidationHelper.IsGreaterThanOrEqualTo(ValidationHelper.Initialize(x), 0, "Must be ≥ 0%", "N0").Validate())
                     .DisposeWith(disposables);
 
@@ -146,12 +146,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 this.WhenAnyValue(x => x.ViewModel.Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option)
                     .Subscribe(_ =>
                     {
-                        // The complex trap panel is shown only when the option is ClosedArea or
-                        // PercentFill.
+                        // The complex trap panel is shown only when the option is ComplexTrap1 or
+                        // ComplexTrap2.
                         if (ViewModel.Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option ==
-                            Models.Volume.RockVolumeOption.ClosedArea ||
+                            Models.Volume.RockVolumeOption.ComplexTrap1 ||
                             ViewModel.Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option ==
-                            Models.Volume.RockVolumeOption.PercentFill
+                            Models.Volume.RockVolumeOption.ComplexTrap2
                            )
                         {
                             ComplexTrapPanel.Visibility = Visibility.Visible;

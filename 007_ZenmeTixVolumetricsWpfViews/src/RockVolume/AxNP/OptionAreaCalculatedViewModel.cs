@@ -38,16 +38,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
             Zone = zone;
             RockVolume = Zone.Volume.AreaXNetPayRockVolume;
 
-            // A new complex trap view model is built only for the Simple and ComplexTrap options;
+            // A new complex trap view model is built only for the ComplexTrap1 and ComplexTrap2 options;
             // for any other option the previous one stays in place.
             this.WhenAnyValue(x => x.Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option)
                 .Subscribe(_ =>
                 {
                     if (
                         Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option ==
-                        RockVolumeOption.Simple ||
+                        RockVolumeOption.ComplexTrap1 ||
                         Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option ==
-                        RockVolumeOption.ComplexTrap
+                        RockVolumeOption.ComplexTrap2
                     )
                     {
                         ComplexTrapVM =

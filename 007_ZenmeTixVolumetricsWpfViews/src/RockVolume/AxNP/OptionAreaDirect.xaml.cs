@@ -54,10 +54,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     {
                         // GRV is not applicable for calculated areas
                         if (
-                            ViewModel.RockVolume.NetPayMethod == NetPayMethods.Manual || 
-                            ViewModel.RockVolume.NetPayMethod == NetPayMethods.Estimated)
+                            ViewModel.RockVolume.NetPayMethod == NetPayMethods.Direct || 
+                            ViewModel.RockVolume.NetPayMethod == NetPayMethods.GCF)
                         {
-                            // For the Manual and Estimated net pay methods the gross volume is not
+                            // For the Direct and GCF net pay methods the gross volume is not
                             // shown, and NA appears in its place.
                             CurrentGRV.Text = "NA";
                         }
@@ -148,13 +148,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 this.WhenAnyValue(x => x.ViewModel.Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option)
                     .Subscribe(_ =>
                     {
-                        // The complex trap panel is shown only for the Simple and ComplexTrap
+                        // The complex trap panel is shown only for the ComplexTrap1 and ComplexTrap2
                         // options, the same condition the calculated view model uses to build its
                         // complex trap view model.
                         if (ViewModel.Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option ==
-                            RockVolumeOption.Simple ||
+                            RockVolumeOption.ComplexTrap1 ||
                             ViewModel.Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option ==
-                            RockVolumeOption.ComplexTrap)
+                            RockVolumeOption.ComplexTrap2)
                         {
                             ComplexTrapPanel.Visibility = Visibility.Visible;
                         }

@@ -34,10 +34,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
 			this.WhenAnyValue(x => x.Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option)
 				.Subscribe(_ =>
 				{
-					if (Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == RockVolumeOption.Lognormal
-					 || Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == RockVolumeOption.Normal)
+					if (Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == RockVolumeOption.ComplexTrap1
+					 || Zone.Volume.AreaXNetPayRockVolume.ComplexTrap.Option == RockVolumeOption.ComplexTrap2)
 					{
-						// The complex-trap view model is rebuilt only for the lognormal or normal
+						// The complex-trap view model is rebuilt only for the ComplexTrap1 or ComplexTrap2
 						// options. For any other option, the previous instance stays in place.
 						ComplexTrapVM = new ComplexTrapViewModel(Zone, ProdAreaProperty);
 					}

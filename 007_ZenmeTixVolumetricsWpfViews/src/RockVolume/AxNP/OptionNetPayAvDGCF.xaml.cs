@@ -109,10 +109,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     v => v.GrossIntervalInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
                         (IZone zone) => DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.GrossIntervalSampleArray)),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    stringFormat: "N2",
-                    viewToViewModelConverter: NumericConverter.Instance, viewModelToViewConverter: NumericConverter.Instance,
-                    mode: mode, validator: x
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "N2",
+                    viewToVmConverterOverride: NumericConverter.Instance, vmToViewConverterOverride: NumericConverter.Instance,
+                    viewTypeSignal: mode, validator: x
                     => x.Initialize()
                         .IsGreaterThanOrEqualTo(0.1)
                         .Validate())
@@ -136,10 +136,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     v => v.OilProportionInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
                         (IZone zone) => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "OilProportionPercentSample")),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    stringFormat: "P1",
-                    viewToViewModelConverter: PercentageConverter.Instance, viewModelToViewConverter: PercentageConverter.Instance,
-                    mode: mode, validator: x =>
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "P1",
+                    viewToVmConverterOverride: PercentageConverter.Instance, vmToViewConverterOverride: PercentageConverter.Instance,
+                    viewTypeSignal: mode, validator: x =>
                     x.Initialize()
                         .IsGreaterThanOrEqualTo(0, "Must be ≥ 0%")
                         .IsLessThanOrEqualTo(1, "Must be ≤ 100%")
@@ -155,13 +155,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     v => v.NetToGrossRatioInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
                         (IZone zone) => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "NetToGrossSampleArray")),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    stringFormat: "P1",
-                    viewToViewModelConverter: PercentageConverter.Instance, viewModelToViewConverter: PercentageConverter.Instance,
-                    mode: mode, validator: x =>
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "P1",
+                    viewToVmConverterOverride: PercentageConverter.Instance, vmToViewConverterOverride: PercentageConverter.Instance,
+                    viewTypeSignal: mode, validator: x =>
                     x.Initialize()
-                        .IsGreaterThanOrEqualTo(0, stringFormat: "N0")
-                        .IsLessThanOrEqualTo(1, stringFormat: "N0")
+                        .IsGreaterThanOrEqualTo(0, limitFormat: "N0")
+                        .IsLessThanOrEqualTo(1, limitFormat: "N0")
                         .Validate())
                 .DisposeWith(disposables);
 
@@ -188,10 +188,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     v => v.CrestalDepthInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
                         (IZone zone) => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "CrestalDepthSampleArray")),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    stringFormat: "N0",
-                    viewToViewModelConverter: NumericConverter.Instance, viewModelToViewConverter: NumericConverter.Instance,
-                    mode: mode,
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "N0",
+                    viewToVmConverterOverride: NumericConverter.Instance, vmToViewConverterOverride: NumericConverter.Instance,
+                    viewTypeSignal: mode,
                     validator: x
                     => x.Initialize().IsGreaterThan(0).Validate())
                     .DisposeWith(disposables);
@@ -217,10 +217,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     v => v.MaxSpillPointInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
                         (IZone zone) => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "MaximumSpillPointSampleArray")),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    stringFormat: "N0",
-                    viewToViewModelConverter: NumericConverter.Instance, viewModelToViewConverter: NumericConverter.Instance,
-                    mode: mode,
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "N0",
+                    viewToVmConverterOverride: NumericConverter.Instance, vmToViewConverterOverride: NumericConverter.Instance,
+                    viewTypeSignal: mode,
                     validator: x
                     => x.Initialize()
                         .IsGreaterThan(0)
@@ -246,14 +246,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     v => v.NumberOfPayZonesInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone,
                         (IZone zone) => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "NumberOfPayZonesSample")),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    stringFormat: "N0",
-                    viewToViewModelConverter: NumericConverter.Instance, viewModelToViewConverter: NumericConverter.Instance,
-                    mode: mode,
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "N0",
+                    viewToVmConverterOverride: NumericConverter.Instance, vmToViewConverterOverride: NumericConverter.Instance,
+                    viewTypeSignal: mode,
                     validator: x
                     => x.Initialize()
-                        .IsGreaterThanOrEqualTo(1, stringFormat: "N0")
-                        .IsLessThanOrEqualTo(mazPayZones, stringFormat: "N0")
+                        .IsGreaterThanOrEqualTo(1, limitFormat: "N0")
+                        .IsLessThanOrEqualTo(mazPayZones, limitFormat: "N0")
                         .Validate())
                     .DisposeWith(disposables);
                 
@@ -268,7 +268,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 // emission so only later changes to validation success refresh the percentiles.
                 this.WhenAnyValue(
                     x => x.OilProportionInput.ViewModel.ValidationResult,
-                        (ValidationResult a) => a.Success)
+                        (ZenmeTix.Utility.ValidationResult a) => a.Success)
                         .Skip(1)
                         .Subscribe(_ =>
                         {
@@ -320,7 +320,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         // Correlation pairs linking gross interval to number of pay zones are
                         // enabled in either direction. The pay zone path may be the primary or the
                         // secondary of the pair.
-                        CorrelationService.Current.GetPairsFor(DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.GrossIntervalSampleArray), CorrelatedPairDataPathCardinality.Many)
+                        CorrelationService.Current.GetPairsFor(DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.GrossIntervalSampleArray), CorrelatedPairDataPathCardinality.Either)
                             .Where(x => x.SecondaryDataPath == DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.NumberOfPayZonesSample) ||
                             x.PrimaryDataPath == DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.NumberOfPayZonesSample))
                         .ForEach(x => x.IsEnabled = true);

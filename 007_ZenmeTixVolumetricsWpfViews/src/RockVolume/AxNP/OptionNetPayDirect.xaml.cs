@@ -70,11 +70,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     x => x.Zone.Volume.AreaXNetPayRockVolume.NetPaySample,
                     v => v.NetPayInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone.To(z => z.Volume.AreaXNetPayRockVolume.NetPaySampleArray)),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    stringFormat: "N2",
-                    valueToTextConverter: NumericConverter.Instance,
-                    textToValueConverter: NumericConverter.Instance,
-                    defaultProbabilisticTab: distributionViewType, validator: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0.1).Validate())
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "N2",
+                    vmToViewConverterOverride: NumericConverter.Instance,
+                    viewToVmConverterOverride: NumericConverter.Instance,
+                    viewTypeSignal: distributionViewType, validator: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0.1).Validate())
                     .DisposeWith(disposables);
 
                 NetPayInput.SetLimits(0.1, double.PositiveInfinity);
@@ -92,11 +92,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         x => x.Zone.Volume.AreaXNetPayRockVolume.OilProportionPercentSample,
                         x => x.OilProportionInput,
                         this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone.To("Volume", "AreaXNetPayRockVolume", "OilProportionPercentSample")),
-                        ViewModel.DisableProbabalisticInputsUpdate,
-                        stringFormat: "P1",
-                        valueToTextConverter: PercentageConverter.Instance,
-                        textToValueConverter: PercentageConverter.Instance,
-                        defaultProbabilisticTab: distributionViewType,
+                        blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                        conversionHint: "P1",
+                        vmToViewConverterOverride: PercentageConverter.Instance,
+                        viewToVmConverterOverride: PercentageConverter.Instance,
+                        viewTypeSignal: distributionViewType,
                         validator: x =>
                         {
                             return ValidationHelper.Initialize(x)
@@ -117,11 +117,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                            x => x.Zone.Volume.AreaXNetPayRockVolume.NumberOfPayZonesSample,
                            x => x.NumberOfPayZonesInput,
                            this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone.To("Volume", "AreaXNetPayRockVolume", "NumberOfPayZonesSample")),
-                           ViewModel.DisableProbabalisticInputsUpdate,
-                           stringFormat: "N0",
-                           valueToTextConverter: NumericConverter.Instance,
-                           textToValueConverter: NumericConverter.Instance,
-                           defaultProbabilisticTab: distributionViewType,
+                           blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                           conversionHint: "N0",
+                           vmToViewConverterOverride: NumericConverter.Instance,
+                           viewToVmConverterOverride: NumericConverter.Instance,
+                           viewTypeSignal: distributionViewType,
                            validator: x => ValidationHelper.Initialize(x)
                                                   .IsGreaterThanOrEqualTo(1)
                                                   .IsLessThanOrEqualTo(mazPayZones)
@@ -140,7 +140,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         var pairs = CorrelationService.Current
                                                            .GetPairsFor(
                                                                 zone.To(x => x.Volume.AreaXNetPayRockVolume.NetPaySampleArray),
-                                                                CorrelatedPairDataPathCardinality.Both)
+                                                                CorrelatedPairDataPathCardinality.Either)
                                                            .Where(x => x.SecondaryDataPath == zone.To(z =>
                                                                     z.Volume.AreaXNetPayRockVolume.NumberOfPayZonesSample)
                                                                     || x.PrimaryDataPath == zone.To(z =>

@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ZenmeTix.Extensions;
+using ZenmeTix.MonteCarlo;
 using ZenmeTix.MonteCarlo.Distributions;
 using ZenmeTix.Utility;
 using ZenmeTix.Volumetrics.Models;
@@ -36,20 +37,20 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 // activation.
                 IObservable<DistributionParameterViewType> distributionParameterConfigObservable = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
                 MaxIntervalThicknessUnit.Text = $"({Lookup.ActiveProspect().Config.ProspectUnits.DepthAndThicknessUnitsStringAbrv})";
-                ViewModel
-                    .Bind(vm => vm.Zone.Volume.AreaXNetPayRockVolume.MaximumIntervalThickness, v => v.MaxIntervalThickness.Text)
+                this
+                    .Bind(ViewModel, vm => vm.Zone.Volume.AreaXNetPayRockVolume.MaximumIntervalThickness, v => v.MaxIntervalThickness.Text)
                     .DisposeWith(disposables);
 
-                ViewModel
-                    .Bind(vm => vm.Zone.Volume.AreaXNetPayRockVolume.UseMaxIntervalThickness, v => v.MaxIntervalThicknessCheckbox.IsChecked)
+                this
+                    .Bind(ViewModel, vm => vm.Zone.Volume.AreaXNetPayRockVolume.UseMaxIntervalThickness, v => v.MaxIntervalThicknessCheckbox.IsChecked)
                     .DisposeWith(disposables);
 
-                ViewModel
-                    .OneWayBind(vm => vm.Zone.Volume.AreaXNetPayRockVolume.UseMaxIntervalThickness, v => v.MaxIntervalThickness.Visibility, x => x ? Visibility.Visible : Visibility.Collapsed)
+                this
+                    .OneWayBind(ViewModel, vm => vm.Zone.Volume.AreaXNetPayRockVolume.UseMaxIntervalThickness, v => v.MaxIntervalThickness.Visibility, x => x ? Visibility.Visible : Visibility.Collapsed)
                     .DisposeWith(disposables);
 
-                ViewModel
-                    .OneWayBind(vm => vm.Zone.Volume.AreaXNetPayRockVolume.UseMaxIntervalThickness, v => v.MaxIntervalThicknessUnit.Visibility, x => x ? Visibility.Visible : Visibility.Collapsed)
+                this
+                    .OneWayBind(ViewModel, vm => vm.Zone.Volume.AreaXNetPayRockVolume.UseMaxIntervalThickness, v => v.MaxIntervalThicknessUnit.Visibility, x => x ? Visibility.Visible : Visibility.Collapsed)
                     .DisposeWith(disposables);
 
 
@@ -84,7 +85,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 // Three sources that trigger an auto-update of the GCF limits: a change to the
                 // app-wide auto-calc option, any change on the GCF input's view model, and
                 // selection of a P90/P10 uniform distribution. The uniform case always forces
-                // AlwaysLower.
+                // ReadOnlyMinMaxAndLimitToP90andP10.
                 var distributionLimitsAutoUpdateBasedOnAutoCalcChanges =
                     new IObservable<DistributionLimitOptions>[]
                     {
@@ -96,7 +97,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                                 .Select(x => ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption),
                             this.WhenAnyValue(x => x.GFCInput.ViewModel.SelectedDistributionInfo)
                                 .Where(x => x.Mapping.Parameters is ILimitingContinuousDistributionParameters<UniformParameters.WithPercentiles.P90P10>)
-                                .Select(x => DistributionLimitOptions.AlwaysLower)
+                                .Select(x => DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
                     };
 
                 var distributionLimitsAutoUpdateBasedOnAutoCalcChangesObservable =
@@ -107,11 +108,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 AvgNetThicknessInput.UnitText = $"({ViewModel.Zone.Volume.AreaXNetPayRockVolume.GlobalOptions.DepthAndThicknessUnitsString.ToLower()})";
                 this.BindProbabilisticInput("RockVolume.AxNP.AvgNetThickness", ViewModel, vm => vm.Zone.Volume.AreaXNetPayRockVolume.AverageNetThicknessSample, v => v.AvgNetThicknessInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "AverageNetThicknessSampleArray")),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    numberFormatProvider: "N2",
-                    viewToViewModelConverter: NumericConverter.Instance,
-                    viewModelToViewConverter: NumericConverter.Instance,
-                    distributionParameterConfigObservable: distributionParameterConfigObservable,
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "N2",
+                    viewToVmConverterOverride: NumericConverter.Instance,
+                    vmToViewConverterOverride: NumericConverter.Instance,
+                    viewTypeSignal: distributionParameterConfigObservable,
                     validator: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0, null, "N0").Validate()).DisposeWith(disposables);
 
                 // Limits must match the validator: net thickness ≥ 0 with no upper bound.
@@ -119,15 +120,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
 
                 // Two-way binding: toggling sampling in the input updates the model flag, and the
                 // model flag also drives the input.
-                ViewModel.Bind(vm => vm.Zone.Volume.AreaXNetPayRockVolume.isAverageNetThicknessSampled, v => v.AvgNetThicknessInput.ViewModel.SelectedDistributionInfo.Mapping.IsEnabled).DisposeWith(disposables);
+                this.Bind(ViewModel, vm => vm.Zone.Volume.AreaXNetPayRockVolume.isAverageNetThicknessSampled, v => v.AvgNetThicknessInput.ViewModel.SelectedDistributionInfo.Mapping.IsEnabled).DisposeWith(disposables);
 
                 this.BindProbabilisticInput("RockVolume.AxNP.GeometricCorrection_Legacy", ViewModel, vm => vm.Zone.Volume.AreaXNetPayRockVolume.GeometricCorrectionFactorSample, v => v.GFCInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.GeometricCorrectionFactorSampleArray)),
-                    numberFormatProvider: "P1",
-                    viewToViewModelConverter: PercentageConverter.Instance,
-                    viewModelToViewConverter: PercentageConverter.Instance,
-                    distributionLimitsAutoUpdateBasedOnAutoCalcChanges: distributionLimitsAutoUpdateBasedOnAutoCalcChangesObservable,
-                    distributionParameterConfigObservable: distributionParameterConfigObservable,
+                    conversionHint: "P1",
+                    viewToVmConverterOverride: PercentageConverter.Instance,
+                    vmToViewConverterOverride: PercentageConverter.Instance,
+                    limitAutoCalculationOptionSignal: distributionLimitsAutoUpdateBasedOnAutoCalcChangesObservable,
+                    viewTypeSignal: distributionParameterConfigObservable,
                     validator: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(.2, null, "N0").IsLessThanOrEqualTo(1, null, "N0").Validate()).DisposeWith(disposables);
 
                 // The GCF range is 0.2 to 1, shown as 20% to 100% through the percentage
@@ -142,10 +143,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
 
                 this.BindProbabilisticInput("RockVolume.AxNP.OilProportionPercent", ViewModel, vm => vm.Zone.Volume.AreaXNetPayRockVolume.OilProportionPercentSample, v => v.OilProportionInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "OilProportionPercentSample")),
-                    numberFormatProvider: "P1",
-                    viewToViewModelConverter: PercentageConverter.Instance,
-                    viewModelToViewConverter: PercentageConverter.Instance,
-                    distributionParameterConfigObservable: distributionParameterConfigObservable,
+                    conversionHint: "P1",
+                    viewToVmConverterOverride: PercentageConverter.Instance,
+                    vmToViewConverterOverride: PercentageConverter.Instance,
+                    viewTypeSignal: distributionParameterConfigObservable,
                     validator: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0, "Must be ≥ 0%", "N0").IsLessThanOrEqualTo(1, "Must be ≤ 100%", "N0").Validate()).DisposeWith(disposables);
 
                 // Oil share lies between 0 and 1, shown as 0% to 100%.
@@ -156,11 +157,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 var maxPayZonesFromConfig = ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>().Config.MaxPayZones;
                 this.BindProbabilisticInput("RockVolume.AxNP.NumberOfPayZones", ViewModel, vm => vm.Zone.Volume.AreaXNetPayRockVolume.NumberOfPayZonesSample, v => v.NumberOfPayZonesInput,
                     this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, "Volume", "AreaXNetPayRockVolume", "NumberOfPayZonesSample")),
-                    ViewModel.DisableProbabalisticInputsUpdate,
-                    numberFormatProvider: "N0",
-                    viewToViewModelConverter: NumericConverter.Instance,
-                    viewModelToViewConverter: NumericConverter.Instance,
-                    distributionParameterConfigObservable: distributionParameterConfigObservable,
+                    blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                    conversionHint: "N0",
+                    viewToVmConverterOverride: NumericConverter.Instance,
+                    vmToViewConverterOverride: NumericConverter.Instance,
+                    viewTypeSignal: distributionParameterConfigObservable,
                     validator: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(1, null, "N0").IsLessThanOrEqualTo(maxPayZonesFromConfig, null, "N0").Validate()).DisposeWith(disposables);
 
                 // Range 1 to the configured maximum, matching the validator.
@@ -185,13 +186,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         foreach (var path in paths)
                         {
                             CorrelationService.Current.GetPairsFor(path,
-                                    CorrelatedPairDataPathCardinality.OneTo0ne)
+                                    CorrelatedPairDataPathCardinality.Either)
                                 .ForEach(x => x.IsEnabled = false);
                         }
 
                         // Only the pairs that link average net thickness with number of pay zones
                         // are enabled, in either primary or secondary position.
-                        CorrelationService.Current.GetPairsFor(DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.AverageNetThicknessSampleArray), CorrelatedPairDataPathCardinality.OneTo0ne)
+                        CorrelationService.Current.GetPairsFor(DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.AverageNetThicknessSampleArray), CorrelatedPairDataPathCardinality.Either)
                                     .Where(x => x.SecondaryDataPath == DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.NumberOfPayZonesSample) ||
                                     x.PrimaryDataPath == DataPathHelper.To(zone, (IZone z) => z.Volume.AreaXNetPayRockVolume.NumberOfPayZonesSample))
                                 .ForEach(x => x.IsEnabled = true);

@@ -115,7 +115,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 // change to the app-wide setting is passed on. Later changes on the GFC view model
                 // re-read that setting, but the first four Changed notifications after the switch
                 // are dropped. Picking a distribution whose parameters limit on P90/P10 always
-                // forces Limited.
+                // forces ReadOnlyMinMaxAndLimitToP90andP10.
                 var autoUpdateOption = Observable.Merge(
                     ZenmeTixApp.UiConfig?.Changed(x => x.DistributionLimitsAutoCalculationOption),
                     this.WhenAnyValue(x => x.GFCInput.ViewModel)
@@ -125,7 +125,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         .Select(x => ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption),
                     this.WhenAnyValue(x => x.GFCInput.ViewModel.SelectedDistributionInfo)
                         .Where(x => x.Mapping.Parameters is ILimitingContinuousDistributionParameters<P90P10>)
-                        .Select(x => DistributionLimitOptions.Limited));
+                        .Select(x => DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10));
 
                 //GFC
                 this.BindProbabilisticInput(
@@ -140,7 +140,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         PercentageConverter.Instance,
                         defaultParameterViewType,
                         autoUpdateOption,
-                        validation: (Validator<double>)(x => x.Initialize().IsGreaterThanOrEqualTo(0.2, error: "Must be ≥ 20%").IsLessThanOrEqualTo(1, error: "Must be ≤ 100%").Validate()))
+                        validator: (Validator<double>)(x => x.Initialize().IsGreaterThanOrEqualTo(0.2, messageOverride: "Must be ≥ 20%").IsLessThanOrEqualTo(1, messageOverride: "Must be ≤ 100%").Validate()))
                         .DisposeWith(disposables);
 
                 // These limits match the validator. With format P1 they display as 20.0% to
@@ -165,8 +165,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         PercentageConverter.Instance,
                         PercentageConverter.Instance,
                         defaultParameterViewType,
-                        validation: (Validator<double>)(x =>
-                            x.Initialize().IsGreaterThanOrEqualTo(0, error: "Must be ≥ 0%").IsLessThanOrEqualTo(1, error: "Must be ≤ 100%").Validate()))
+                        validator: (Validator<double>)(x =>
+                            x.Initialize().IsGreaterThanOrEqualTo(0, messageOverride: "Must be ≥ 0%").IsLessThanOrEqualTo(1, messageOverride: "Must be ≤ 100%").Validate()))
                         .DisposeWith(disposables);
 
                 // A net-to-gross fraction is kept in the range 0 to 1.
@@ -188,8 +188,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         PercentageConverter.Instance,
                         PercentageConverter.Instance,
                         defaultParameterViewType,
-                        validation: (Validator<double>)(x =>
-                            x.Initialize().IsGreaterThanOrEqualTo(0, error: "Must be ≥ 0%").IsLessThanOrEqualTo(1, error: "Must be ≤ 100%").Validate()))
+                        validator: (Validator<double>)(x =>
+                            x.Initialize().IsGreaterThanOrEqualTo(0, messageOverride: "Must be ≥ 0%").IsLessThanOrEqualTo(1, messageOverride: "Must be ≤ 100%").Validate()))
                         .DisposeWith(disposables);
 
                 // An oil proportion fraction is kept in the range 0 to 1.
@@ -211,7 +211,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         NumericConverter.Instance,
                         NumericConverter.Instance,
                         defaultParameterViewType,
-                        validation: (Validator<double>)(x => x.Initialize().IsGreaterThanOrEqualTo(1, error: null, format: "N0").IsLessThanOrEqualTo(maxPayZones, error: null, format: "N0").Validate()))
+                        validator: (Validator<double>)(x => x.Initialize().IsGreaterThanOrEqualTo(1, messageOverride: null, limitFormat: "N0").IsLessThanOrEqualTo(maxPayZones, messageOverride: null, limitFormat: "N0").Validate()))
                     .DisposeWith(disposables);
 
                 // At least one pay zone is required, up to the configured maximum.
@@ -307,16 +307,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         foreach (var data in dataPaths)
                         {
                             var list = CorrelationService.Current.GetPairsFor(data,
-                                CorrelatedPairDataPathCardinality.BOTH).ToList();
+                                CorrelatedPairDataPathCardinality.Either).ToList();
                             CorrelationService.Current.GetPairsFor(data,
-                                CorrelatedPairDataPathCardinality.BOTH).ForEach(x => x.IsEnabled = false);
+                                CorrelatedPairDataPathCardinality.Either).ForEach(x => x.IsEnabled = false);
 
                         }
 
                         // Pairs between gross interval and number of pay zones are then enabled,
                         // in either primary or secondary order. This runs after the disabling
                         // loop, so it wins if a pair appears in both.
-                        CorrelationService.Current.GetPairsFor(zone.To(z => z.Volume.AreaXNetPayRockVolume.GrossIntervalSampleArray), CorrelatedPairDataPathCardinality.BOTH).Where(
+                        CorrelationService.Current.GetPairsFor(zone.To(z => z.Volume.AreaXNetPayRockVolume.GrossIntervalSampleArray), CorrelatedPairDataPathCardinality.Either).Where(
                         x => x.SecondaryDataPath == zone.To(z => z.Volume.AreaXNetPayRockVolume.NumberOfPayZonesSample)
                         || x.PrimaryDataPath == zone.To(z => z.Volume.AreaXNetPayRockVolume.NumberOfPayZonesSample))
                         .ForEach(x => x.IsEnabled = true);

@@ -200,8 +200,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                         // The complex trap panel shows only for the P90 and P10 trap options;
                         // every other option collapses it.
                         if (ViewModel.RockVolume.ComplexTrap.Option ==
-                            RockVolumeOption.P90_Trap || ViewModel.RockVolume.ComplexTrap.Option ==
-                            RockVolumeOption.P10_Trap)
+                            RockVolumeOption.ComplexTrap1 || ViewModel.RockVolume.ComplexTrap.Option ==
+                            RockVolumeOption.ComplexTrap2)
                             ComplexTrapPanel.Visibility = System.Windows.Visibility.Visible;
                         else
                             ComplexTrapPanel.Visibility = System.Windows.Visibility.Collapsed;

@@ -33,8 +33,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV {
             this.WhenAnyValue(x => x.RockVolume.ComplexTrap.Option)
                 .Subscribe(_ => {
                     // Other options keep the previous ComplexTrapVM rather than clearing it.
-                    if(RockVolume.ComplexTrap.Option == RockVolumeOption.Probabilistic ||
-                       RockVolume.ComplexTrap.Option == RockVolumeOption.Scenarios) {
+                    if(RockVolume.ComplexTrap.Option == RockVolumeOption.ComplexTrap1 ||
+                       RockVolume.ComplexTrap.Option == RockVolumeOption.ComplexTrap2) {
                         // Path points the trap sub-model at this zone's gross rock volume sample.
                         var path = DataPathHelper.To(Zone, nameof(IZone.Volume), nameof(VolumeModel.NetRockVolume), nameof(NetRockVolumeModel.GrossRockVolumeSample));
                         ComplexTrapVM = new ComplexTrapViewModel(Zone, path);

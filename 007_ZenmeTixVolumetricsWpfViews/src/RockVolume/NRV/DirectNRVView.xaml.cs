@@ -106,8 +106,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                 {
                     // The complex trap panel is visible only for these two options and collapsed
                     // for every other option.
-                    if (ViewModel.RockVolume.ComplexTrap.Option == RockVolumeOption.multiple_objectives ||
-                    ViewModel.RockVolume.ComplexTrap.Option == RockVolumeOption.single_large_pool_with_high_case_area_change_volume_controls_resources)
+                    if (ViewModel.RockVolume.ComplexTrap.Option == RockVolumeOption.ComplexTrap1 ||
+                    ViewModel.RockVolume.ComplexTrap.Option == RockVolumeOption.ComplexTrap2)
                     {
                         ComplexTrapPanel.Visibility = Visibility.Visible;
                     }

@@ -54,7 +54,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                     viewType,
                     null,
                     null,
-                    x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0.01, format: "N2").Validate()).DisposeWith(disposables);
+                    x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0.01, limitFormat: "N2").Validate()).DisposeWith(disposables);
                 // Matches the 0.01 lower bound in the validator above, so the control and the
                 // validation reject the same values.
                 this.ProdAreaInput.SetLimits(0.01, double.PositiveInfinity);
@@ -69,7 +69,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                     "0.00###",
                     NumericConverter.Instance,
                     NumericConverter.Instance,
-                    x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0, format: "N0").IsLessThanOrEqualTo(1, format: "N0").Validate()).DisposeWith(disposables);
+                    x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0, limitFormat: "N0").IsLessThanOrEqualTo(1, limitFormat: "N0").Validate()).DisposeWith(disposables);
 
                 this.OneWayBind(ViewModel, vm => vm.SelectedMethod.DisplayName, v => v.MethodLabel.Text).DisposeWith(disposables);
                 this.OneWayBind(ViewModel, vm => vm.MainMethods, v => v.MethodsList.ItemsSource).DisposeWith(disposables);
@@ -144,7 +144,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                 NetPayStats.Visibility = Visibility.Visible;
                 // Net pay statistics are shown on pass and fail alike, with thickness units read
                 // from the active prospect at click time.
-                NetPayStats.ViewModel = new DumbStatsOneLineViewModel(new ResultStatisticsModel("tk", "Avg Net Pay", ZenmeTix.Volumetrics.Wpf.Lookup.ActiveProspect().Config.ProspectUnits.DepthAndThicknessUnitsStringAbrv, "tk", "N2", netPayStats, false, false)) { DistributionMean = ZenmeTix.Volumetrics.Models.Options.DistributionMeanType.NOTHING, ShowPmean = false };
+                NetPayStats.ViewModel = new DumbStatsOneLineViewModel(new ResultStatisticsModel("tk", "Avg Net Pay", ZenmeTix.Volumetrics.Wpf.Lookup.ActiveProspect().Config.ProspectUnits.DepthAndThicknessUnitsStringAbrv, "tk", "N2", netPayStats, false, false)) { DistributionMean = ZenmeTix.Volumetrics.Models.Options.DistributionMeanType.AverageOfAll, ShowPmean = false };
             }
             else
             {
@@ -155,7 +155,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
                 NRVRatioTextFail.Text = netRockVolumeRatio.ToString("N2");
                 NetPayRatioTextFail.Text = netPayRatio.ToString("N2");
                 NetPayStats.Visibility = Visibility.Visible;
-                NetPayStats.ViewModel = new DumbStatsOneLineViewModel(new ResultStatisticsModel("tk", "Avg Net Pay", ZenmeTix.Volumetrics.Wpf.Lookup.ActiveProspect().Config.ProspectUnits.DepthAndThicknessUnitsStringAbrv, "tk", "N2", netPayStats, false, false)) { DistributionMean = ZenmeTix.Volumetrics.Models.Options.DistributionMeanType.NOTHING, ShowPmean = false };
+                NetPayStats.ViewModel = new DumbStatsOneLineViewModel(new ResultStatisticsModel("tk", "Avg Net Pay", ZenmeTix.Volumetrics.Wpf.Lookup.ActiveProspect().Config.ProspectUnits.DepthAndThicknessUnitsStringAbrv, "tk", "N2", netPayStats, false, false)) { DistributionMean = ZenmeTix.Volumetrics.Models.Options.DistributionMeanType.AverageOfAll, ShowPmean = false };
             }
         }
     }

@@ -38,8 +38,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 			{
 				return new ReactiveList<NetRockVolumeMethodSelectionViewModel>
 				{
-					new NetRockVolumeMethodSelectionViewModel( NetRockVolumeMethod.Direct,"direct", "NRV Direct Entry", null ),
-					new NetRockVolumeMethodSelectionViewModel( NetRockVolumeMethod.Calculated,"calculated", "GRV x % Fill x N/G", null )
+					new NetRockVolumeMethodSelectionViewModel( NetRockVolumeMethod.NRVDirect,"direct", "NRV Direct Entry", null ),
+					new NetRockVolumeMethodSelectionViewModel( NetRockVolumeMethod.GRVNet2GrossPctFill,"calculated", "GRV x % Fill x N/G", null )
 				};
 			}
 		}
@@ -54,9 +54,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 				return new ReactiveList<NetRockVolumeOptionViewModel>
 				{
 					new NetRockVolumeOptionViewModel( RockVolumeOption.None, "none","None",true,null),
-					new NetRockVolumeOptionViewModel(RockVolumeOption.Option1,"complextrap1","Use One Complex Trap Element", true,null),
-					new NetRockVolumeOptionViewModel(RockVolumeOption.Option2,"complextrap2","Use Two Complex Trap Elements", true,null),
-					new NetRockVolumeOptionViewModel(Models.Volume.RockVolumeOption.Option3,"areanetpaycrosscheck","Area - Net Pay Cross Check", false,null)
+					new NetRockVolumeOptionViewModel(RockVolumeOption.ComplexTrap1,"complextrap1","Use One Complex Trap Element", true,null),
+					new NetRockVolumeOptionViewModel(RockVolumeOption.ComplexTrap2,"complextrap2","Use Two Complex Trap Elements", true,null),
+					new NetRockVolumeOptionViewModel(Models.Volume.RockVolumeOption.AreaNetPayCrossCheck,"areanetpaycrosscheck","Area - Net Pay Cross Check", false,null)
 				};
 			}
 		}
@@ -96,11 +96,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 				if ( Zone.Volume.NetRockVolume != null && value != null )
 				{
 					ClearCorrelations( value );
-					if ( value.Option == RockVolumeOption.Option1 || value.Option == RockVolumeOption.Option2 || value.Option == RockVolumeOption.None )
+					if ( value.Option == RockVolumeOption.ComplexTrap1 || value.Option == RockVolumeOption.ComplexTrap2 || value.Option == RockVolumeOption.None )
 					{
 						Zone.Volume.NetRockVolume.ComplexTrap.Option = value.Option;
 					}
-					if (value.Option == RockVolumeOption.Option3)
+					if (value.Option == RockVolumeOption.AreaNetPayCrossCheck)
 					{
 						Zone.Volume.NetRockVolume.UseAreaCrossCheck = true;
 						Zone.Volume.NetRockVolume.ComplexTrap.Option = RockVolumeOption.None;
@@ -182,7 +182,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 
 			if (Zone.Volume.NetRockVolume.UseAreaCrossCheck)
 			{
-				SelectedOption = Options.FirstOrDefault(x => x.Option == RockVolumeOption.Option3);
+				SelectedOption = Options.FirstOrDefault(x => x.Option == RockVolumeOption.AreaNetPayCrossCheck);
 			}
 			else
 			{
@@ -220,14 +220,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 
 		public void SetMethod()
 		{
-			if (SelectedMethod?.Method == NetRockVolumeMethod.Direct)
+			if (SelectedMethod?.Method == NetRockVolumeMethod.NRVDirect)
 			{
 				if (Zone != null)
 				{
 					SelectedMethod.ViewModel = new DirectNRVViewModel(Zone);
 				}
 			}
-			else if (SelectedMethod?.Method == NetRockVolumeMethod.Calculated)
+			else if (SelectedMethod?.Method == NetRockVolumeMethod.GRVNet2GrossPctFill)
 			{
 				if (Zone != null)
 				{
@@ -238,21 +238,21 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 
 		public void SetOption()
 		{
-			if (SelectedOption?.Option == RockVolumeOption.Option1)
+			if (SelectedOption?.Option == RockVolumeOption.ComplexTrap1)
 			{
 				if (Zone != null)
 				{
-					Zone.Volume.NetRockVolume.ComplexTrap.Option = RockVolumeOption.Option1;
+					Zone.Volume.NetRockVolume.ComplexTrap.Option = RockVolumeOption.ComplexTrap1;
 				}
 			}
-			else if (SelectedOption?.Option == RockVolumeOption.Option2)
+			else if (SelectedOption?.Option == RockVolumeOption.ComplexTrap2)
 			{
 				if (Zone != null)
 				{
-					Zone.Volume.NetRockVolume.ComplexTrap.Option = RockVolumeOption.Option2;
+					Zone.Volume.NetRockVolume.ComplexTrap.Option = RockVolumeOption.ComplexTrap2;
 				}
 			}
-			else if (SelectedOption?.Option == RockVolumeOption.Option3)
+			else if (SelectedOption?.Option == RockVolumeOption.AreaNetPayCrossCheck)
 			{
 				SelectedOption.ViewModel = null;
 			}
@@ -308,33 +308,33 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 			var outputUnits2 = " (" + Zone.Volume.NetRockVolume.GlobalOptions.DepthAndThicknessUnitsStringAbrv + ")";
 			var outputUnits3 = " (" + Zone.Volume.NetRockVolume.GlobalOptions.AreaUnitsStringAbrv + ")";
 
-			bool IsCalc = Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.Calculated;
+			bool IsCalc = Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.GRVNet2GrossPctFill;
 			// Metric rock volume shows two decimals, and other units show whole numbers.
-			bool isMetric = ( ( IMonteCarloPortfolio<IProspectData, IProspectResult, IProspectConfig, Models.IZone, IZoneResult> ) Zone.Prospect ).Config.ProspectUnits.RockVolumeUnits == ProspectUnitsTypes.RockVolumeUnits.ThousandCubicMeters;
+			bool isMetric = ( ( IMonteCarloPortfolio<IProspectData, IProspectResult, IProspectConfig, Models.IZone, IZoneResult> ) Zone.Prospect ).Config.ProspectUnits.RockVolumeUnits == ProspectUnitsTypes.RockVolumeUnits.ThousandsOfCubicMetres;
 			var mvvm = MiniSimViewModel.Create<NetToGrossRockVolumeWrapper, NetRockVolumeOutputs>( mini );
 			var tornadoChartGroup = new List<string> { "Rock Volume" };
 			var histChartGroup = new List<string> { "Rock Volume" };
 			// The gross volume, trap fill and N/G series exist only for the calculated method.
 			if ( IsCalc )
-				mvvm.CreateSeries( x => (object)x.GrossRockVolume, "Gross Rock Volume", outputUnits, true, new MiniSimSeriesOptions { MarkerType = MarkerType.Circle, MarkerColor = Colors.Green, CalcOrInput = GetParamType( "Gross Rock Volume" ), NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.ParentCalcComponent,  TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
+				mvvm.CreateSeries( x => (object)x.GrossRockVolume, "Gross Rock Volume", outputUnits, true, new MiniSimSeriesOptions { MarkerType = MarkerType.Circle, MarkerColor = Colors.Green, CalcOrInput = GetParamType( "Gross Rock Volume" ), NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,  TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
 			if (IsCalc)
-			mvvm.CreateSeries(x => (object)x.GrossOilRockVolume, "Gross Rock Volume - Oil", outputUnits, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Cross, MarkerColor = Colors.OrangeRed, CalcOrInput = GetParamType( "Gross Rock Volume" ), NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.ParentCalcComponent, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
+			mvvm.CreateSeries(x => (object)x.GrossOilRockVolume, "Gross Rock Volume - Oil", outputUnits, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Cross, MarkerColor = Colors.OrangeRed, CalcOrInput = GetParamType( "Gross Rock Volume" ), NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
 			if (IsCalc)
-			mvvm.CreateSeries(x => (object)x.GrossGasRockVolume, "Gross Rock Volume - Gas", outputUnits, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Star, MarkerColor = Colors.GreenYellow, CalcOrInput = GetParamType("Gross Rock Volume"), NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.ParentCalcComponent, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
+			mvvm.CreateSeries(x => (object)x.GrossGasRockVolume, "Gross Rock Volume - Gas", outputUnits, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Star, MarkerColor = Colors.GreenYellow, CalcOrInput = GetParamType("Gross Rock Volume"), NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
 
-			mvvm.CreateSeries( x => (object)x.NetRockVolume, "Net Rock Volume", outputUnits, true, new MiniSimSeriesOptions { MarkerType = MarkerType.Square, MarkerColor = Colors.Black, CalcOrInput = GetParamType( "Net Rock Volume" ), NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Yes, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup } );
-			mvvm.CreateSeries(x => (object)x.NetOilRockVolume, "Net Rock Volume - Oil", outputUnits, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Triangle, MarkerColor = Colors.DarkBlue, CalcOrInput = "Calc", NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.No, HistogramChartGroup = histChartGroup } );
-			mvvm.CreateSeries(x => (object)x.NetGasRockVolume, "Net Rock Volume - Gas", outputUnits, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Diamond, MarkerColor = Colors.DarkGray, CalcOrInput = "Calc", NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.No, HistogramChartGroup = histChartGroup } );
+			mvvm.CreateSeries( x => (object)x.NetRockVolume, "Net Rock Volume", outputUnits, true, new MiniSimSeriesOptions { MarkerType = MarkerType.Square, MarkerColor = Colors.Black, CalcOrInput = GetParamType( "Net Rock Volume" ), NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Parent, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup } );
+			mvvm.CreateSeries(x => (object)x.NetOilRockVolume, "Net Rock Volume - Oil", outputUnits, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Triangle, MarkerColor = Colors.DarkBlue, CalcOrInput = "Calc", NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None, HistogramChartGroup = histChartGroup } );
+			mvvm.CreateSeries(x => (object)x.NetGasRockVolume, "Net Rock Volume - Gas", outputUnits, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Diamond, MarkerColor = Colors.DarkGray, CalcOrInput = "Calc", NumberFormat = isMetric ? "N2" : "N0", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.None, HistogramChartGroup = histChartGroup } );
 			if (IsCalc)
-				mvvm.CreateSeries(x => (object)x.PercentTrapFill, "Percent Trap Fill", "(%)", false, new MiniSimSeriesOptions { MarkerType = MarkerType.Plus, MarkerColor = Colors.Purple, CalcOrInput = GetParamType( "Percent Trap Fill (%)" ), NumberFormat = "P01", GroupName = "GRV Modifiers Detail", LabelWidth = 155, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.ParentCalcComponent, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup } );
+				mvvm.CreateSeries(x => (object)x.PercentTrapFill, "Percent Trap Fill", "(%)", false, new MiniSimSeriesOptions { MarkerType = MarkerType.Plus, MarkerColor = Colors.Purple, CalcOrInput = GetParamType( "Percent Trap Fill (%)" ), NumberFormat = "P01", GroupName = "GRV Modifiers Detail", LabelWidth = 155, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup } );
 			if (IsCalc)
-				mvvm.CreateSeries(x => (object)x.Net2Gross, "Net/Gross", "(%)", false, new MiniSimSeriesOptions { MarkerType = MarkerType.Square, MarkerColor = Colors.DarkOrange, CalcOrInput = GetParamType( "Net/Gross (%)" ), NumberFormat = "P01", GroupName = "GRV Modifiers Detail", LabelWidth = 155, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.ParentCalcComponent, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup } );
-			mvvm.CreateSeries(x => (object)x.OilProportion, "Oil Proportion", "(%)", false, new MiniSimSeriesOptions { MarkerType = MarkerType.Star, MarkerColor = Colors.Red, CalcOrInput = GetParamType( "Oil Proportion (%)" ), NumberFormat = "P01", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.ParentCalcComponent, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup } );
+				mvvm.CreateSeries(x => (object)x.Net2Gross, "Net/Gross", "(%)", false, new MiniSimSeriesOptions { MarkerType = MarkerType.Square, MarkerColor = Colors.DarkOrange, CalcOrInput = GetParamType( "Net/Gross (%)" ), NumberFormat = "P01", GroupName = "GRV Modifiers Detail", LabelWidth = 155, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup } );
+			mvvm.CreateSeries(x => (object)x.OilProportion, "Oil Proportion", "(%)", false, new MiniSimSeriesOptions { MarkerType = MarkerType.Star, MarkerColor = Colors.Red, CalcOrInput = GetParamType( "Oil Proportion (%)" ), NumberFormat = "P01", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup } );
 			// The area and net pay series appear only when the area cross-check is on.
 			if (Zone.Volume.NetRockVolume.UseAreaCrossCheck )
-				mvvm.CreateSeries(x => (object)x.ProductiveArea, "Productive Area", outputUnits3, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Diamond, MarkerColor = Colors.Blue, CalcOrInput = "input", NumberFormat = "N01", GroupName = "Area - Net Pay Cross Check Detail", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.ParentCalcComponent, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
+				mvvm.CreateSeries(x => (object)x.ProductiveArea, "Productive Area", outputUnits3, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Diamond, MarkerColor = Colors.Blue, CalcOrInput = "input", NumberFormat = "N01", GroupName = "Area - Net Pay Cross Check Detail", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
 			if (Zone.Volume.NetRockVolume.UseAreaCrossCheck)
-				mvvm.CreateSeries(x => (object)x.NetPay, "Net Pay", outputUnits2, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Circle, MarkerColor = Colors.IndianRed, CalcOrInput = "calc", NumberFormat = "N01", GroupName = "Area - Net Pay Cross Check Detail", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.ParentCalcComponent, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
+				mvvm.CreateSeries(x => (object)x.NetPay, "Net Pay", outputUnits2, false, new MiniSimSeriesOptions { MarkerType = MarkerType.Circle, MarkerColor = Colors.IndianRed, CalcOrInput = "calc", NumberFormat = "N01", GroupName = "Area - Net Pay Cross Check Detail", LabelWidth = 195, TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child, TornadoChartGroup = tornadoChartGroup, HistogramChartGroup = histChartGroup });
 			mvvm.Trials = 5000;
 			#endregion
 			return mvvm;
@@ -351,20 +351,20 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 			switch (param)
 			{
 				case "Net Rock Volume":
-					if (Zone.Volume.NetRockVolume.Method != NetRockVolumeMethod.Direct)
+					if (Zone.Volume.NetRockVolume.Method != NetRockVolumeMethod.NRVDirect)
 					{ return Calc; }
 					else return Input;
 				case "Gross Rock Volume":
-					if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.Calculated)
+					if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.GRVNet2GrossPctFill)
 					{ return Input; }
 					else return Calc;
 				case "Percent Trap Fill (%)":
-					if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.Calculated)
+					if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.GRVNet2GrossPctFill)
 					{ return Input; }
                     else 
 						return Calc;
 				case "Net/Gross (%)":
-					if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.Calculated)
+					if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.GRVNet2GrossPctFill)
 					{ return Input; }
 					else
 						return Calc;
@@ -439,7 +439,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 
 			#region NRV
 
-			if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.Direct)
+			if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.NRVDirect)
 			{
 				var nrvInputMapping = Lookup.ActiveProspect().Distributions
 				.Where(x => x.IsEnabled && x.IsActive && (x.Property.Contains(Zone.Guid.ToString()) && x.Property.Contains("NetRockVolumeSample"))) //distribution is enabled, active, and it's property contains the zone guid and input they are looking for
@@ -464,7 +464,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 				demoStdLogNPCrossCheck = Log_STD(grvP01, grvP90);
 				inputRatio = grvP01 / grvP90;
 			}
-			else if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.Calculated)
+			else if (Zone.Volume.NetRockVolume.Method == NetRockVolumeMethod.GRVNet2GrossPctFill)
 			{
 				//Find Percent fill distribution
 				var nrvInputPercentFillMapping = Lookup.ActiveProspect().Distributions

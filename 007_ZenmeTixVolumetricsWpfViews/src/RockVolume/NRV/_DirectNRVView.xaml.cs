@@ -29,7 +29,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
             this.WhenAnyValue(x => x.RockVolume.ComplexTrap.Option)
                 .Subscribe(_ =>
                            {
-                               if (RockVolume.ComplexTrap.Option == RockVolumeOption.Map || RockVolume.ComplexTrap.Option == RockVolumeOption.Sketch)
+                               if (RockVolume.ComplexTrap.Option == RockVolumeOption.ComplexTrap1 || RockVolume.ComplexTrap.Option == RockVolumeOption.ComplexTrap2)
                                {
 
                                    var distribution = DataPathHelper.To(Zone, "Volume", "NetRockVolume", "NetRockVolumeSample");

@@ -122,9 +122,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                     // "N0" shows whole numbers with group separators, for example 1234.6 displays
                     // as "1,235" in an en-US culture. The stored value keeps whatever precision
                     // the converter parses from the input.
-                    this.BindTextInput(ViewModel, vm => vm.Model.Elevation, v => v.Elevation.Text, stringFormat: "N0", converter: NumericConverter.Instance)
+                    this.BindTextInput(ViewModel, vm => vm.Model.Elevation, v => v.Elevation.Text, conversionHint: "N0", vmToViewConverterOverride: NumericConverter.Instance)
                         .DisposeWith(disposables);
-                    this.BindTextInput(ViewModel, vm => vm.Model.WaterDepth, v => v.WaterDepth.Text, stringFormat: "N0", converter: NumericConverter.Instance)
+                    this.BindTextInput(ViewModel, vm => vm.Model.WaterDepth, v => v.WaterDepth.Text, conversionHint: "N0", vmToViewConverterOverride: NumericConverter.Instance)
                         .DisposeWith(disposables);
                     this.Bind(ViewModel, vm => vm.Model.State, v => v.StateProvinceList.Text)
                         .DisposeWith(disposables);
@@ -136,9 +136,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         .DisposeWith(disposables);
                     // "0.######" shows up to six decimals with no trailing zeros, for example
                     // 12.3456789 displays as "12.345679" and 30.5 as "30.5".
-                    this.BindTextInput(ViewModel, vm => vm.Model.Latitude, v => v.Latitude.Text, stringFormat: "0.######", converter: NumericConverter.Instance)
+                    this.BindTextInput(ViewModel, vm => vm.Model.Latitude, v => v.Latitude.Text, conversionHint: "0.######", vmToViewConverterOverride: NumericConverter.Instance)
                         .DisposeWith(disposables);
-                    this.BindTextInput(ViewModel, vm => vm.Model.Longitude, v => v.Longitude.Text, stringFormat: "0.######", converter: NumericConverter.Instance)
+                    this.BindTextInput(ViewModel, vm => vm.Model.Longitude, v => v.Longitude.Text, conversionHint: "0.######", vmToViewConverterOverride: NumericConverter.Instance)
                         .DisposeWith(disposables);
                     // The block name is bound through BindTextInput without a format or converter,
                     // so the text passes through unchanged.
@@ -165,15 +165,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         ViewModel,
                         vm => vm.Model.CompanyWorkingInterest,
                         v => v.CompanyWorkingInterest.Text,
-                        stringFormat:   "P2",
-                        converter:      PercentageConverter.Instance,
-                        swapConverter:     PercentageConverter.Instance,
+                        conversionHint:   "P2",
+                        vmToViewConverterOverride:      PercentageConverter.Instance,
+                        viewToVmConverterOverride:     PercentageConverter.Instance,
                         validator:       new Validator<double>(x =>
                                              x < 0.0
                                                 ? new ValidationResult(false, "Must be ≥ 0%")
                                                 : (x > 1.0
                                                     ? new ValidationResult(false, "Must be ≤ 100%")
-                                                    : new ValidationResult(true)
+                                                    : ValidationResult.Successful
                                                 ))
                     )
                     .DisposeWith(disposables);
@@ -183,15 +183,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         ViewModel,
                         vm => vm.Model.NetRevenueBPO,
                         v => v.NetRevenueInterestBPO.Text,
-                        stringFormat:   "P2",
-                        converter:      PercentageConverter.Instance,
-                        swapConverter:     PercentageConverter.Instance,
+                        conversionHint:   "P2",
+                        vmToViewConverterOverride:      PercentageConverter.Instance,
+                        viewToVmConverterOverride:     PercentageConverter.Instance,
                         validator:       new Validator<double>(x =>
                                              x < 0.0
                                                 ? new ValidationResult(false, "Must be ≥ 0%")
                                                 : (x > 1.0
                                                     ? new ValidationResult(false, "Must be ≤ 100%")
-                                                    : new ValidationResult(true)
+                                                    : ValidationResult.Successful
                                                 ))
                         )
                     .DisposeWith(disposables);
@@ -201,15 +201,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         ViewModel,
                         vm => vm.Model.NetRevenueAPO,
                         v => v.NetRevenueInterestAPO.Text,
-                        stringFormat:   "P2",
-                        converter:      PercentageConverter.Instance,
-                        swapConverter:     PercentageConverter.Instance,
+                        conversionHint:   "P2",
+                        vmToViewConverterOverride:      PercentageConverter.Instance,
+                        viewToVmConverterOverride:     PercentageConverter.Instance,
                         validator:       new Validator<double>(x =>
                                              x < 0.0
                                                 ? new ValidationResult(false, "Must be ≥ 0%")
                                                 : (x > 1.0
                                                     ? new ValidationResult(false, "Must be ≤ 100%")
-                                                    : new ValidationResult(true)
+                                                    : ValidationResult.Successful
                                                 ))
                     )
                         .DisposeWith(disposables);
@@ -221,15 +221,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         ViewModel,
                         vm => vm.Model.Partner1WorkingInterest,
                         v => v.Partner1WorkingInterest.Text,
-                        stringFormat:   "P2",
-                        converter:      PercentageConverter.Instance,
-                        swapConverter:     PercentageConverter.Instance,
+                        conversionHint:   "P2",
+                        vmToViewConverterOverride:      PercentageConverter.Instance,
+                        viewToVmConverterOverride:     PercentageConverter.Instance,
                         validator:       new Validator<double>(x =>
                                              x < 0.0
                                                 ? new ValidationResult(false, "Must be ≥ 0%")
                                                 : (x > 1.0
                                                     ? new ValidationResult(false, "Must be ≤ 100%")
-                                                    : new ValidationResult(true)
+                                                    : ValidationResult.Successful
                                                 ))
                     )
                         .DisposeWith(disposables);
@@ -239,15 +239,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         ViewModel,
                         vm => vm.Model.Partner2WorkingInterest,
                         v => v.Partner2WorkingInterest.Text,
-                        stringFormat:   "P2",
-                        converter:      PercentageConverter.Instance,
-                        swapConverter:     PercentageConverter.Instance,
+                        conversionHint:   "P2",
+                        vmToViewConverterOverride:      PercentageConverter.Instance,
+                        viewToVmConverterOverride:     PercentageConverter.Instance,
                         validator:       new Validator<double>(x =>
                                              x < 0.0
                                                 ? new ValidationResult(false, "Must be ≥ 0%")
                                                 : (x > 1.0
                                                     ? new ValidationResult(false, "Must be ≤ 100%")
-                                                    : new ValidationResult(true)
+                                                    : ValidationResult.Successful
                                                 ))
                     )
                         .DisposeWith(disposables);
@@ -257,15 +257,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         ViewModel,
                         vm => vm.Model.Partner3WorkingInterest,
                         v => v.Partner3WorkingInterest.Text,
-                        stringFormat:   "P2",
-                        converter:      PercentageConverter.Instance,
-                        swapConverter:     PercentageConverter.Instance,
+                        conversionHint:   "P2",
+                        vmToViewConverterOverride:      PercentageConverter.Instance,
+                        viewToVmConverterOverride:     PercentageConverter.Instance,
                         validator:       new Validator<double>(x =>
                                              x < 0.0
                                                 ? new ValidationResult(false, "Must be ≥ 0%")
                                                 : (x > 1.0
                                                     ? new ValidationResult(false, "Must be ≤ 100%")
-                                                    : new ValidationResult(true)
+                                                    : ValidationResult.Successful
                                                 ))
                     )
                         .DisposeWith(disposables);
@@ -275,15 +275,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         ViewModel,
                         vm => vm.Model.Partner4WorkingInterest,
                         v => v.Partner4WorkingInterest.Text,
-                        stringFormat:   "P2",
-                        converter:      PercentageConverter.Instance,
-                        swapConverter:     PercentageConverter.Instance,
+                        conversionHint:   "P2",
+                        vmToViewConverterOverride:      PercentageConverter.Instance,
+                        viewToVmConverterOverride:     PercentageConverter.Instance,
                         validator:       new Validator<double>(x =>
                                              x < 0.0
                                                 ? new ValidationResult(false, "Must be ≥ 0%")
                                                 : (x > 1.0
                                                     ? new ValidationResult(false, "Must be ≤ 100%")
-                                                    : new ValidationResult(true)
+                                                    : ValidationResult.Successful
                                                 ))
                     )
                         .DisposeWith(disposables);
@@ -293,15 +293,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         ViewModel,
                         vm => vm.Model.Partner5WorkingInterest,
                         v => v.Partner5WorkingInterest.Text,
-                        stringFormat:   "P2",
-                        converter:      PercentageConverter.Instance,
-                        swapConverter:     PercentageConverter.Instance,
+                        conversionHint:   "P2",
+                        vmToViewConverterOverride:      PercentageConverter.Instance,
+                        viewToVmConverterOverride:     PercentageConverter.Instance,
                         validator:       new Validator<double>(x =>
                                              x < 0.0
                                                 ? new ValidationResult(false, "Must be ≥ 0%")
                                                 : (x > 1.0
                                                     ? new ValidationResult(false, "Must be ≤ 100%")
-                                                    : new ValidationResult(true)
+                                                    : ValidationResult.Successful
                                                 ))
                     )
                         .DisposeWith(disposables);
@@ -311,15 +311,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                         ViewModel,
                         vm => vm.Model.ProbabilityOfOccurrence,
                         v => v.ProbilityOfOccurence.Text,
-                        stringFormat:   "P2",
-                        converter:      PercentageConverter.Instance,
-                        swapConverter:     PercentageConverter.Instance,
+                        conversionHint:   "P2",
+                        vmToViewConverterOverride:      PercentageConverter.Instance,
+                        viewToVmConverterOverride:     PercentageConverter.Instance,
                         validator:       new Validator<double>(x =>
                                              x < 0.0
                                                 ? new ValidationResult(false, "Must be ≥ 0%")
                                                 : (x > 1.0
                                                     ? new ValidationResult(false, "Must be ≤ 100%")
-                                                    : new ValidationResult(true)
+                                                    : ValidationResult.Successful
                                                 ))
                     )
                         .DisposeWith(disposables);
@@ -330,18 +330,18 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                             ViewModel,
                             vm => vm.Model.NPV,
                             v => v.NPV.Text,
-                            stringFormat: "C",
-                            converter: CurrencyConverter.Instance,
-                            swapConverter: CurrencyConverter.Instance
+                            conversionHint: "C",
+                            vmToViewConverterOverride: CurrencyConverter.Instance,
+                            viewToVmConverterOverride: CurrencyConverter.Instance
                         )
                         .DisposeWith(disposables);
                     this.BindTextInput(
                             ViewModel,
                             vm => vm.Model.EMV,
                             v => v.EMV.Text,
-                            stringFormat: "C",
-                            converter: CurrencyConverter.Instance,
-                            swapConverter: CurrencyConverter.Instance
+                            conversionHint: "C",
+                            vmToViewConverterOverride: CurrencyConverter.Instance,
+                            viewToVmConverterOverride: CurrencyConverter.Instance
                         )
                         .DisposeWith(disposables);
                     // IRR uses the percentage converter with no range check. Rates above 100% or
@@ -350,18 +350,18 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup.TextInputs {
                             ViewModel,
                             vm => vm.Model.IRR,
                             v => v.IRR.Text,
-                            stringFormat: "P2",
-                            converter: PercentageConverter.Instance,
-                            swapConverter: PercentageConverter.Instance
+                            conversionHint: "P2",
+                            vmToViewConverterOverride: PercentageConverter.Instance,
+                            viewToVmConverterOverride: PercentageConverter.Instance
                         )
                         .DisposeWith(disposables);
                     this.BindTextInput(
                             ViewModel,
                             vm => vm.Model.IRR_Risked,
                             v => v.IRR_Risked.Text,
-                            stringFormat: "P2",
-                            converter: PercentageConverter.Instance,
-                            swapConverter: PercentageConverter.Instance
+                            conversionHint: "P2",
+                            vmToViewConverterOverride: PercentageConverter.Instance,
+                            viewToVmConverterOverride: PercentageConverter.Instance
                         )
                         .DisposeWith(disposables);
                     this.Bind(ViewModel, vm => vm.Model.Commitments, v => v.Commitments.Text)

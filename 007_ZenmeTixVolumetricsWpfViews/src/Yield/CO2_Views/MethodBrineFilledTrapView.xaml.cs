@@ -43,17 +43,17 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                 // Binds the density sample to the input both ways and rejects negative values; the
                 // zone-based observable rebinds the sample when the zone changes, and the disable
                 // stream can pause updates.
-                ProbabilisticInputHelpers
+                this
                         .BindProbabilisticInput("CO2.CO2Density",
                                                 ViewModel,
                                                 vm => vm.Zone.Yield.CO2Yield.CO2DensitySample,
                                                 v => v.CO2DensityInput,
                                                 this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone.To(z => z.Yield.CO2Yield.CO2DensitySample)),
-                                                ViewModel.DisableProbabalisticInputsUpdate,
-                                                format: "N2",
-                                                targetConverter: NumericConverter.Instance,
-                                                sourceConverter: NumericConverter.Instance,
-                                                userPercentileValuePresentationTypes: valuePresentation,
+                                                blockViewUpdatesSignal: ViewModel.DisableProbabalisticInputsUpdate,
+                                                conversionHint: "N2",
+                                                viewToVmConverterOverride: NumericConverter.Instance,
+                                                vmToViewConverterOverride: NumericConverter.Instance,
+                                                viewTypeSignal: valuePresentation,
                                                 validator: x =>
                                                              x.Initialize()
                                                                 .IsGreaterThanOrEqualTo(0)

@@ -63,12 +63,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
             .WhenAnyValue(x => x.ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod)
             .Subscribe(_ =>
             {
-              if (ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.Constant)
+              if (ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.oneParameter)
               {
                 VolumetricAndDisplacementEfficiency_Equation.HTML =
                   "E<sub><font size=\"10\">" + "V" + "</font></sub>";
               }
-              if (ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.VerticalAndAreal)
+              if (ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.threeParameters)
               {
                 VolumetricAndDisplacementEfficiency_Equation.HTML =
                   "E<sub><font size=\"10\">" + "V" + "</font></sub> " +
@@ -371,7 +371,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                 .Current
                 .GetPairsFor(
                   DataPathHelper.To<double>(zone, z => z.Yield.OilYield.SolutionGasGORSample),
-                  CorrelatedPairDataPathCardinality.ManyToMany)
+                  CorrelatedPairDataPathCardinality.Either)
                 .Where(x =>
                   x.SecondaryDataPath == DataPathHelper.To<double>(zone, z => z.Yield.OilYield.FormationVolumeFactorSample) ||
                   x.PrimaryDataPath == DataPathHelper.To<double>(zone, z => z.Yield.OilYield.FormationVolumeFactorSample)
@@ -387,7 +387,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                 .Current
                 .GetPairsFor(
                   DataPathHelper.To<double>(zone, z => z.Yield.GasYield.RecoveryEfficiencySample),
-                  CorrelatedPairDataPathCardinality.ManyToMany)
+                  CorrelatedPairDataPathCardinality.Either)
                 .Where(x =>
                   x.SecondaryDataPath == DataPathHelper.To<double>(zone, z => z.Yield.OilYield.RecoveryEfficiencySample) ||
                   x.PrimaryDataPath == DataPathHelper.To<double>(zone, z => z.Yield.OilYield.RecoveryEfficiencySample)
@@ -403,7 +403,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                 .Current
                 .GetPairsFor(
                   DataPathHelper.To<double>(zone, z => z.Yield.OilYield.SolutionGasRecoveryEfficiencySample),
-                  CorrelatedPairDataPathCardinality.ManyToMany)
+                  CorrelatedPairDataPathCardinality.Either)
                 .Where(x =>
                   x.SecondaryDataPath == DataPathHelper.To<double>(zone, z => z.Yield.OilYield.RecoveryEfficiencySample) ||
                   x.PrimaryDataPath == DataPathHelper.To<double>(zone, z => z.Yield.OilYield.RecoveryEfficiencySample)
@@ -418,7 +418,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                 .Current
                 .GetPairsFor(
                   DataPathHelper.To<double>(zone, z => z.Yield.PorositySample),
-                  CorrelatedPairDataPathCardinality.ManyToMany)
+                  CorrelatedPairDataPathCardinality.Either)
               .ForEach(x =>
                 {
                   x.IsEnabled = false;

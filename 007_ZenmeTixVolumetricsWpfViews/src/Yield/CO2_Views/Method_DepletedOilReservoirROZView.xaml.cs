@@ -56,11 +56,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                   this.WhenAnyValue(x => x.ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod)
                   .Subscribe(_ =>
                   {
-                      if (ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.AreaBased)
+                      if (ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.oneParameter)
                       {
                           VolumetricAndDisplacementEfficiency_Equation.HTML = "E<sub><font size=\"10\">V</font></sub>";
                       }
-                      if (ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.VermeulenBased)
+                      if (ViewModel.Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.threeParameters)
                       {
                           VolumetricAndDisplacementEfficiency_Equation.HTML = "E<sub><font size=\"10\">V</font></sub> =E<sub><font size=\"10\">h</font></sub> × E<sub><font size=\"10\">v</font></sub> × E<sub><font size=\"10\">a</font></sub>";
                       }
@@ -79,10 +79,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                                 v => v.CO2DensityInput,
                                 this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone!.To(z => z.Yield.CO2Yield.CO2DensitySample)),
                                 ViewModel.DisableProbabalisticInputsUpdate,
-                                numberFormat: "N2",
-                                viewConverter: NumericConverter.Instance,
-                                monteCarloValueConverter: NumericConverter.Instance,
-                                distributionParameterViewType: distributionParameterViewType,
+                                conversionHint: "N2",
+                                vmToViewConverterOverride: NumericConverter.Instance,
+                                viewToVmConverterOverride: NumericConverter.Instance,
+                                viewTypeSignal: distributionParameterViewType,
                                 null,
                                 null,
                                 x => ValidationHelper.IsGreaterThanOrEqualTo(ValidationHelper.Initialize(x), 0d, null, "N0").Validate()
@@ -114,10 +114,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                                 v => v.FinalCO2SaturationInput,
                                 this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone!.To(z => z.Yield.CO2Yield.FinalCO2SaturationSample)),
                                 ViewModel.DisableProbabalisticInputsUpdate,
-                                numberFormat: "P1",
-                                viewConverter: PercentageConverter.Instance,
-                                monteCarloValueConverter: PercentageConverter.Instance,
-                                distributionParameterViewType: distributionParameterViewType,
+                                conversionHint: "P1",
+                                vmToViewConverterOverride: PercentageConverter.Instance,
+                                viewToVmConverterOverride: PercentageConverter.Instance,
+                                viewTypeSignal: distributionParameterViewType,
                                 null,
                                 null,
                                 x => ValidationHelper.IsLessThanOrEqualTo(
@@ -139,10 +139,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                                 v => v.InitialAverageResidualOilSaturationInput,
                                 this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone!.To(z => z.Yield.SaturationSample)),
                                 ViewModel.DisableProbabalisticInputsUpdate,
-                                numberFormat: "P1",
-                                viewConverter: PercentageConverter.Instance,
-                                monteCarloValueConverter: PercentageConverter.Instance,
-                                distributionParameterViewType: distributionParameterViewType,
+                                conversionHint: "P1",
+                                vmToViewConverterOverride: PercentageConverter.Instance,
+                                viewToVmConverterOverride: PercentageConverter.Instance,
+                                viewTypeSignal: distributionParameterViewType,
                                 null,
                                 null,
                                 x => ValidationHelper.IsLessThanOrEqualTo(
@@ -160,10 +160,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                                 v => v.OilSwellingFactorInput,
                                 this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone!.To(z => z.Yield.CO2Yield.OilSwellingFactorSample)),
                                 ViewModel.DisableProbabalisticInputsUpdate,
-                                numberFormat: "N4",
-                                viewConverter: NumericConverter.Instance,
-                                monteCarloValueConverter: NumericConverter.Instance,
-                                distributionParameterViewType: distributionParameterViewType,
+                                conversionHint: "N4",
+                                vmToViewConverterOverride: NumericConverter.Instance,
+                                viewToVmConverterOverride: NumericConverter.Instance,
+                                viewTypeSignal: distributionParameterViewType,
                                 null,
                                 null,
                                 x => ValidationHelper.IsLessThanOrEqualTo(
@@ -183,10 +183,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                                 v => v.FinalBrineCO2ConcentrationInput,
                                 this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone!.To(z => z.Yield.CO2Yield.FinalBrineCO2ConcentrationSample)),
                                 ViewModel.DisableProbabalisticInputsUpdate,
-                                numberFormat: "N1",
-                                viewConverter: NumericConverter.Instance,
-                                monteCarloValueConverter: NumericConverter.Instance,
-                                distributionParameterViewType: distributionParameterViewType,
+                                conversionHint: "N1",
+                                vmToViewConverterOverride: NumericConverter.Instance,
+                                viewToVmConverterOverride: NumericConverter.Instance,
+                                viewTypeSignal: distributionParameterViewType,
                                 null,
                                 null,
                                 x => ValidationHelper.IsGreaterThanOrEqualTo(ValidationHelper.Initialize(x), 0d, "Must be ≥ 0", "N0").Validate()
@@ -204,10 +204,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                                 v => v.FinalOilCO2ConcentrationInput,
                                 this.WhenAnyValue(v => v.ViewModel.Zone).Select(zone => zone!.To(z => z.Yield.CO2Yield.FinalOilCO2ConcentrationSample)),
                                 ViewModel.DisableProbabalisticInputsUpdate,
-                                numberFormat: "N1",
-                                viewConverter: NumericConverter.Instance,
-                                monteCarloValueConverter: NumericConverter.Instance,
-                                distributionParameterViewType: distributionParameterViewType,
+                                conversionHint: "N1",
+                                vmToViewConverterOverride: NumericConverter.Instance,
+                                viewToVmConverterOverride: NumericConverter.Instance,
+                                viewTypeSignal: distributionParameterViewType,
                                 null,
                                 null,
                                 x => ValidationHelper.IsGreaterThanOrEqualTo(ValidationHelper.Initialize(x), 0d, "Must be ≥ 0", "N0").Validate()
@@ -244,8 +244,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                     // Every correlation pair where porosity is the secondary variable is switched
                     // off. This is re-applied each time the zone changes or the correlation
                     // service signals a reset, so a reset cannot re-enable them.
-                    var correlationViewModelsToBindTo = CorrelationService.Current.GetPairsFor(zone.To(z => z.Yield.PorositySample), CorrelatedPairDataPathCardinality.Secondary).ToList();
-                    CorrelationService.Current.GetPairsFor(zone.To(z => z.Yield.PorositySample), CorrelatedPairDataPathCardinality.Secondary)
+                    var correlationViewModelsToBindTo = CorrelationService.Current.GetPairsFor(zone.To(z => z.Yield.PorositySample), CorrelatedPairDataPathCardinality.AsSecondary).ToList();
+                    CorrelationService.Current.GetPairsFor(zone.To(z => z.Yield.PorositySample), CorrelatedPairDataPathCardinality.AsSecondary)
                                                   .ForEach(x => x.IsEnabled = false);
                 }
                 )

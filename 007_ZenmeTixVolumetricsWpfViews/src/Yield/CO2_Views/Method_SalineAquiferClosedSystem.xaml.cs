@@ -47,7 +47,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                 CO2DensityInput.UnitText = "(" + ViewModel.Zone.Prospect.Config.ProspectUnits.CO2UnitString_CO2DensityStr + ")";
                 // Each input rejects negative values through the validator and also clamps its
                 // limits to zero and above with SetLimits.
-                CO2DensityInput.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                     "CO2.CO2Density",
                     ViewModel,
                     vm => vm.Zone.Yield.CO2Yield.CO2DensitySample,
@@ -58,14 +58,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                     NumericConverter.Instance,
                     NumericConverter.Instance,
                     distParamView,
-                    dataLimitAutoOption: null,
-                    inputAutoUpdateOption: null,
+                    limitAutoCalculationOptionSignal: null,
+                    currentInputAutoUpdateOption: null,
                     (value) => value.Initialize().IsGreaterThanOrEqualTo(0, null, "N0").Validate()).DisposeWith(disposables);
                 // The upper limit is unbounded, so only the lower bound of zero is enforced here.
                 CO2DensityInput.SetLimits(0, double.PositiveInfinity);
 
                 WaterCompressibilityInput.UnitText = "(" + ViewModel.Zone.Prospect.Config.ProspectUnits.CompressibilityUnitStr + ")";
-                WaterCompressibilityInput.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                     "CO2.WaterCompressibility",
                     ViewModel,
                     vm => vm.Zone.Yield.CO2Yield.WaterCompressibilitySample,
@@ -76,13 +76,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                     NumericConverter.Instance,
                     NumericConverter.Instance,
                     distParamView,
-                    dataLimitAutoOption: null,
-                    inputAutoUpdateOption: null,
+                    limitAutoCalculationOptionSignal: null,
+                    currentInputAutoUpdateOption: null,
                     (value) => value.Initialize().IsGreaterThanOrEqualTo(0, null, "N0").Validate()).DisposeWith(disposables);
                 WaterCompressibilityInput.SetLimits(0, double.PositiveInfinity);
 
                 BulkRockCompressibilityInput.UnitText = "(" + ViewModel.Zone.Prospect.Config.ProspectUnits.CompressibilityUnitStr + ")";
-                BulkRockCompressibilityInput.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                     "CO2.BulkRockCompressibility",
                     ViewModel,
                     vm => vm.Zone.Yield.CO2Yield.BulkRockCompressibilitySample,
@@ -93,13 +93,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                     NumericConverter.Instance,
                     NumericConverter.Instance,
                     distParamView,
-                    dataLimitAutoOption: null,
-                    inputAutoUpdateOption: null,
+                    limitAutoCalculationOptionSignal: null,
+                    currentInputAutoUpdateOption: null,
                     (value) => value.Initialize().IsGreaterThanOrEqualTo(0, null, "N0").Validate()).DisposeWith(disposables);
                 BulkRockCompressibilityInput.SetLimits(0, double.PositiveInfinity);
 
                 InitialReservoirPressureInput.UnitText = "(" + ViewModel.Zone.Prospect.Config.ProspectUnits.PressureUnitStr + ")";
-                InitialReservoirPressureInput.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                     "CO2.InitialReservoirPressure",
                     ViewModel,
                     vm => vm.Zone.Yield.CO2Yield.InitialReservoirPressureSample,
@@ -110,13 +110,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                     NumericConverter.Instance,
                     NumericConverter.Instance,
                     distParamView,
-                    dataLimitAutoOption: null,
-                    inputAutoUpdateOption: null,
+                    limitAutoCalculationOptionSignal: null,
+                    currentInputAutoUpdateOption: null,
                     (value) => value.Initialize().IsGreaterThanOrEqualTo(0, null, "N0").Validate()).DisposeWith(disposables);
                 InitialReservoirPressureInput.SetLimits(0, double.PositiveInfinity);
 
                 FinalReservoirPressureInput.UnitText = "(" + ViewModel.Zone.Prospect.Config.ProspectUnits.PressureUnitStr + ")";
-                FinalReservoirPressureInput.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                     "CO2.FinalReservoirPressure",
                     ViewModel,
                     vm => vm.Zone.Yield.CO2Yield.FinalReservoirPressureSample,
@@ -127,8 +127,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                     NumericConverter.Instance,
                     NumericConverter.Instance,
                     distParamView,
-                    dataLimitAutoOption: null,
-                    inputAutoUpdateOption: null,
+                    limitAutoCalculationOptionSignal: null,
+                    currentInputAutoUpdateOption: null,
                     (value) => value.Initialize().IsGreaterThanOrEqualTo(0, null, "N0").Validate()).DisposeWith(disposables);
                 FinalReservoirPressureInput.SetLimits(0, double.PositiveInfinity);
 

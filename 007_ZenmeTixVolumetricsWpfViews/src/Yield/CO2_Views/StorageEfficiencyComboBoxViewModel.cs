@@ -21,9 +21,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
             {
               return new ReactiveList<StorageEfficiencySelectionItem>
                 {
-                    new StorageEfficiencySelectionItem(StorageEfficiencyType.One, "one", "One efficiency parameter: Es"),
-                    new StorageEfficiencySelectionItem(StorageEfficiencyType.Two, "two", "Two efficiency parameters (DOE-NETL method): Es = EV x Ed"),
-                    new StorageEfficiencySelectionItem(StorageEfficiencyType.Four, "four", "Four efficiency parameters: Es = Eh x Ev x Ea x Ed")
+                    new StorageEfficiencySelectionItem(StorageEfficiencyType.oneParameter, "one", "One efficiency parameter: Es"),
+                    new StorageEfficiencySelectionItem(StorageEfficiencyType.twoParameters, "two", "Two efficiency parameters (DOE-NETL method): Es = EV x Ed"),
+                    new StorageEfficiencySelectionItem(StorageEfficiencyType.fourParameters, "four", "Four efficiency parameters: Es = Eh x Ev x Ea x Ed")
                 };
             }
         }
@@ -37,9 +37,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
             Zone = zone;
 
             // A zone with no method is changed to One, so opening this view alters the model.
-            if (Zone.Yield.CO2Yield.StorageEfficiencyMethod == StorageEfficiencyType.None)
+            if (Zone.Yield.CO2Yield.StorageEfficiencyMethod == StorageEfficiencyType.notUsed)
             {
-                Zone.Yield.CO2Yield.StorageEfficiencyMethod = StorageEfficiencyType.One; // fall back to the first option when no method is set
+                Zone.Yield.CO2Yield.StorageEfficiencyMethod = StorageEfficiencyType.oneParameter; // fall back to the first option when no method is set
             }
             // Matches by method rather than by reference because the list is rebuilt on each
             // access. Yields null if the stored method is not One, Two or Four.

@@ -48,12 +48,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                         MicroscopicDisplacementEfficiencyInput.Visibility = Visibility.Collapsed;
 
                         // Select Inputs
-                        if (m == StorageEfficiencyType.StorageEfficiency)
+                        if (m == StorageEfficiencyType.oneParameter)
                         {
                             StorageEfficiencyInputPanel.Visibility = Visibility.Visible;
                         }
 
-                        if (m == StorageEfficiencyType.VolumetricAndDisplacementEfficiency)
+                        if (m == StorageEfficiencyType.twoParameters)
                         {
                             VolumetricAndDisplacementEfficiencyInputPanel.Visibility = Visibility.Visible;
                             // The microscopic input is shown for two different methods. It has no
@@ -61,7 +61,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                             MicroscopicDisplacementEfficiencyInput.Visibility = Visibility.Visible;
                         }
 
-                        if (m == StorageEfficiencyType.ArealSweep)
+                        if (m == StorageEfficiencyType.fourParameters)
                         {
                             HorizontalDisplacementEfficiencyInputPanel.Visibility = Visibility.Visible;
                             VerticalDisplacementEfficiencyInputPanel.Visibility = Visibility.Visible;

@@ -68,9 +68,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                     new ReactiveList<VolumetricAndDisplacementEfficiencySelectionItem>(new[]
                     {
                         new VolumetricAndDisplacementEfficiencySelectionItem(
-                            VolumetricAndDisplacementEfficiencyType.Standard, "one", "Volumetric & Displacement Efficiency, EV"),
+                            VolumetricAndDisplacementEfficiencyType.oneParameter, "one", "Volumetric & Displacement Efficiency, EV"),
                         new VolumetricAndDisplacementEfficiencySelectionItem(
-                            VolumetricAndDisplacementEfficiencyType.ThreeEfficiencies, "three", "Three efficiency parameters: EV = Eh x Ev x Ea")
+                            VolumetricAndDisplacementEfficiencyType.threeParameters, "three", "Three efficiency parameters: EV = Eh x Ev x Ea")
                     });
             }
         }
@@ -85,11 +85,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
             Zone = zone;
 
             //Set default method
-            if (Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.None)
+            if (Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.notUsed)
             {
                 // A zone with no method chosen yet is switched to the single-factor method, so the
                 // combo box never opens with nothing selected.
-                Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod = VolumetricAndDisplacementEfficiencyType.Standard;
+                Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod = VolumetricAndDisplacementEfficiencyType.oneParameter;
             }
 
             //Select default method

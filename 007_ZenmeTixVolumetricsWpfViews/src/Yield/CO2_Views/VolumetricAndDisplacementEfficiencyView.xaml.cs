@@ -58,11 +58,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                         this.AccessibilityInputPanel.Visibility = System.Windows.Visibility.Collapsed;
                         this.VerticalDisplacementEfficiencyInputPanel.Visibility = System.Windows.Visibility.Collapsed;
 
-                        if (m == VolumetricAndDisplacementEfficiencyType.Standard)
+                        if (m == VolumetricAndDisplacementEfficiencyType.oneParameter)
                         {
                             this.VolumetricAndDisplacementEfficiencyInputPanel.Visibility = System.Windows.Visibility.Visible;
                         }
-                        if (m == VolumetricAndDisplacementEfficiencyType.ThreeEfficiencies)
+                        if (m == VolumetricAndDisplacementEfficiencyType.threeParameters)
                         {
                             // The three component efficiencies are shown together because EV is
                             // their product (Eh x Ev x Ea); with any one hidden the product could
@@ -96,7 +96,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                 // 0 and 1 bound the distribution as fractions; the "P1" format and
                 // PercentageConverter show them as 0.0% to 100.0%, matching the ≥ 0% and ≤ 100%
                 // validation above.
-                VolumetricAndDisplacementEfficiencyInput.SetLimits(min: 0, max: 1);
+                VolumetricAndDisplacementEfficiencyInput.SetLimits(newAbsoluteMinimum: 0, newAbsoluteMaximum: 1);
 
 
                 //HorizontalDisplacementEfficiency
@@ -119,7 +119,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
 
                 // Same 0 to 1 fraction limits as the overall factor, so 0.45 is shown and entered
                 // as 45.0%.
-                HorizontalDisplacementEfficiencyInput.SetLimits(min: 0, max: 1);
+                HorizontalDisplacementEfficiencyInput.SetLimits(newAbsoluteMinimum: 0, newAbsoluteMaximum: 1);
 
 
                 //VerticalDisplacementEfficiency
@@ -142,7 +142,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
 
                 // Same 0 to 1 fraction limits, kept in step with the validation range of this
                 // input.
-                VerticalDisplacementEfficiencyInput.SetLimits(min: 0, max: 1);
+                VerticalDisplacementEfficiencyInput.SetLimits(newAbsoluteMinimum: 0, newAbsoluteMaximum: 1);
 
 
                 //Accessibility
@@ -165,7 +165,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
 
                 // Same 0 to 1 fraction limits, kept in step with the validation range of this
                 // input.
-                AccessibilityInput.SetLimits(min: 0, max: 1);
+                AccessibilityInput.SetLimits(newAbsoluteMinimum: 0, newAbsoluteMaximum: 1);
 
 
                 //Recalculate volumetric and displacement 

@@ -107,13 +107,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
                                 v => v.GasExpansionFactor,
                                 this.WhenAnyValue(v => v.ViewModel.Zone,
                                     zone => DataPathHelper.To(zone, z => z.Yield.GasYield.GasExpansionFactorSample)),
-                                defaultValue: "N1",
-                                viewConverter: NumericConverter.Instance,
-                                distributionConverter: NumericConverter.Instance,
-                                distributionParameterViewType: distributionParamViewType,
-                                inputValidationObservable: x => ValidationHelper.Initialize(x)
-                                                                .IsGreaterThanOrEqualTo(25d, format: "N0")
-                                                                .IsLessThanOrEqualTo(750d, format: "N0")
+                                conversionHint: "N1",
+                                vmToViewConverterOverride: NumericConverter.Instance,
+                                viewToVmConverterOverride: NumericConverter.Instance,
+                                viewTypeSignal: distributionParamViewType,
+                                validator: x => ValidationHelper.Initialize(x)
+                                                                .IsGreaterThanOrEqualTo(25d, limitFormat: "N0")
+                                                                .IsLessThanOrEqualTo(750d, limitFormat: "N0")
                                                                 .Validate())
                             .DisposeWith(disposables);
                     GasExpansionFactor.SetLimits(
@@ -126,13 +126,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
                                 v => v.GasRecoveryEfficiency,
                                 this.WhenAnyValue(v => v.ViewModel.Zone,
                                     zone => DataPathHelper.To(zone, z => z.Yield.GasYield.RecoveryEfficiencySample)),
-                                defaultValue: "P1",
-                                viewConverter: PercentageConverter.Instance,
-                                distributionConverter: PercentageConverter.Instance,
-                                distributionParameterViewType: distributionParamViewType,
-                                inputValidationObservable: x => ValidationHelper.Initialize(x)
-                                                                .IsGreaterThanOrEqualTo(0, errorMessage: "Must be ≥ 0%", format: "N0")
-                                                                .IsLessThanOrEqualTo(1, errorMessage: "Must be ≤ 100%", format: "N0")
+                                conversionHint: "P1",
+                                vmToViewConverterOverride: PercentageConverter.Instance,
+                                viewToVmConverterOverride: PercentageConverter.Instance,
+                                viewTypeSignal: distributionParamViewType,
+                                validator: x => ValidationHelper.Initialize(x)
+                                                                .IsGreaterThanOrEqualTo(0, messageOverride: "Must be ≥ 0%", limitFormat: "N0")
+                                                                .IsLessThanOrEqualTo(1, messageOverride: "Must be ≤ 100%", limitFormat: "N0")
                                                                 .Validate())
                             .DisposeWith(disposables);
                     GasRecoveryEfficiency.SetLimits(0, 1);
@@ -147,11 +147,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
                                 vm => vm.Zone.Yield.GasYield.CondensateSample,
                                 v => v.CondensateYield,
                                 this.WhenAnyValue(v => v.ViewModel.Zone, zone => DataPathHelper.To(zone, z => z.Yield.GasYield.CondensateSample)),
-                                defaultValue: "N0",
-                                viewConverter: NumericConverter.Instance,
-                                distributionConverter: NumericConverter.Instance,
-                                distributionParameterViewType: distributionParamViewType,
-                                inputValidationObservable: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0d, format: "N0").Validate())
+                                conversionHint: "N0",
+                                vmToViewConverterOverride: NumericConverter.Instance,
+                                viewToVmConverterOverride: NumericConverter.Instance,
+                                viewTypeSignal: distributionParamViewType,
+                                validator: x => ValidationHelper.Initialize(x).IsGreaterThanOrEqualTo(0d, limitFormat: "N0").Validate())
                             .DisposeWith(disposables);
 
                     this.BindProbabilisticInput("Yield.CondensateRecoveryEfficiency", ViewModel,
@@ -159,13 +159,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
                                 v => v.CondensateRecoveryEfficiency,
                                 this.WhenAnyValue(v => v.ViewModel.Zone,
                                     zone => DataPathHelper.To(zone, z => z.Yield.GasYield.CondensateRecoveryEfficiencySample)),
-                                defaultValue: "P1",
-                                viewConverter: PercentageConverter.Instance,
-                                distributionConverter: PercentageConverter.Instance,
-                                distributionParameterViewType: distributionParamViewType,
-                                inputValidationObservable: x => ValidationHelper.Initialize(x)
-                                                                .IsGreaterThanOrEqualTo(0, errorMessage: "Must be ≥ 0%", format: "N0")
-                                                                .IsLessThanOrEqualTo(1, errorMessage: "Must be ≤ 100%", format: "N0")
+                                conversionHint: "P1",
+                                vmToViewConverterOverride: PercentageConverter.Instance,
+                                viewToVmConverterOverride: PercentageConverter.Instance,
+                                viewTypeSignal: distributionParamViewType,
+                                validator: x => ValidationHelper.Initialize(x)
+                                                                .IsGreaterThanOrEqualTo(0, messageOverride: "Must be ≥ 0%", limitFormat: "N0")
+                                                                .IsLessThanOrEqualTo(1, messageOverride: "Must be ≤ 100%", limitFormat: "N0")
                                                                 .Validate())
                             .DisposeWith(disposables);
                     CondensateRecoveryEfficiency.SetLimits(0, 1);
@@ -177,13 +177,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
                                 v => v.CondensateFreeGasShrinkage,
                                 this.WhenAnyValue(v => v.ViewModel.Zone,
                                     zone => DataPathHelper.To(zone, z => z.Yield.GasYield.FreeGasShrinkageSample)),
-                                defaultValue: "P2",
-                                viewConverter: PercentageConverter.Instance,
-                                distributionConverter: PercentageConverter.Instance,
-                                distributionParameterViewType: distributionParamViewType,
-                                inputValidationObservable: x => ValidationHelper.Initialize(x)
-                                                                .IsGreaterThanOrEqualTo(0, errorMessage: "Must be ≥ 0%", format: "N0")
-                                                                .IsLessThanOrEqualTo(1, errorMessage: "Must be ≤ 100%", format: "N0")
+                                conversionHint: "P2",
+                                vmToViewConverterOverride: PercentageConverter.Instance,
+                                viewToVmConverterOverride: PercentageConverter.Instance,
+                                viewTypeSignal: distributionParamViewType,
+                                validator: x => ValidationHelper.Initialize(x)
+                                                                .IsGreaterThanOrEqualTo(0, messageOverride: "Must be ≥ 0%", limitFormat: "N0")
+                                                                .IsLessThanOrEqualTo(1, messageOverride: "Must be ≤ 100%", limitFormat: "N0")
                                                                 .Validate())
                             .DisposeWith(disposables);
                     CondensateFreeGasShrinkage.SetLimits(0, 1);
@@ -203,10 +203,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
                                 return;
                             }
 
-                            var correlationsForOil = CorrelationService.Current.GetPairsFor(DataPathHelper.To(zone, z => z.Yield.OilYield.RecoveryEfficiencySample), CorrelatedPairDataPathCardinality.AllDataPaths).ToList();
+                            var correlationsForOil = CorrelationService.Current.GetPairsFor(DataPathHelper.To(zone, z => z.Yield.OilYield.RecoveryEfficiencySample), CorrelatedPairDataPathCardinality.Either).ToList();
                             //everything that is using the oil recovery efficiency dp
 
-                            var allCorrelationPairs = CorrelationService.Current.GetPairsFor(DataPathHelper.To(zone, z => z.Yield.OilYield.RecoveryEfficiencySample), CorrelatedPairDataPathCardinality.AllDataPaths);
+                            var allCorrelationPairs = CorrelationService.Current.GetPairsFor(DataPathHelper.To(zone, z => z.Yield.OilYield.RecoveryEfficiencySample), CorrelatedPairDataPathCardinality.Either);
 
                             // all pairs that include Oil
                             allCorrelationPairs
@@ -274,7 +274,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
             }
 
             // Readonly
-            if ((CondensateRecoveryType)selectedItem == CondensateRecoveryType.WithCondensate)
+            if ((CondensateRecoveryType)selectedItem == CondensateRecoveryType.NonRetrograde)
             {
                 this.CondensateRecoveryEfficiency.IsEnabled = false;
 
@@ -289,17 +289,17 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Gas_Views
                 // With condensate counted in full, recovery is fixed at 1 (100%) and the input is
                 // made deterministic and disabled so the user cannot change it.
                 ViewModel.Zone.Yield.GasYield.CondensateRecoveryEfficiencySample = 1;
-                ViewModel.Zone.Yield.GasYield.CondensateRecoveryType = CondensateRecoveryType.WithCondensate;
+                ViewModel.Zone.Yield.GasYield.CondensateRecoveryType = CondensateRecoveryType.NonRetrograde;
             }
 
             //Editable
-            if ((CondensateRecoveryType)selectedItem == CondensateRecoveryType.RecoverableCondensate)
+            if ((CondensateRecoveryType)selectedItem == CondensateRecoveryType.Retrograde)
             {
                 // Switching back to recoverable condensate re-enables the input but leaves the
                 // value of 1 written by the other branch; the user must change it.
                 this.CondensateRecoveryEfficiency.Visibility = Visibility.Visible;
                 this.CondensateRecoveryEfficiency.IsEnabled = true;
-                ViewModel.Zone.Yield.GasYield.CondensateRecoveryType = CondensateRecoveryType.RecoverableCondensate;
+                ViewModel.Zone.Yield.GasYield.CondensateRecoveryType = CondensateRecoveryType.Retrograde;
             }
         }
 

@@ -48,7 +48,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
                 var prospectConfig = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active?.Config;
                 var yieldInputDistributionUnitsFormatString = $" ({prospectConfig.ProspectUnits.YieldUnitString_FVF})";
 
-                // The ComboBox items are declared in enum order (Unrecoverable, Recoverable), so
+                // The ComboBox items are declared in enum order (PressureSupport, PressureDepletion), so
                 // the list index doubles as the enum value. Reordering the XAML items or the enum
                 // members would map selections to the wrong type.
                 this.Bind(ViewModel,
@@ -99,7 +99,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
                 FormationVolumeFactor.UnitText = yieldInputDistributionUnitsFormatString;
                 // The FVF validation rule (1 to 4) and SetLimits(1, 4) below must match, so the
                 // entry bounds agree with what validation accepts.
-                FormationVolumeFactor.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                         "Yield.FormationVolumeFactor",
                         ViewModel,
                         vm => vm.Zone.Yield.OilYield.FormationVolumeFactorSample,
@@ -124,7 +124,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
 
                 // Percent inputs are stored as fractions: 0 to 1 shows as 0% to 100% through the
                 // P1 format and the percentage converter.
-                RecoveryEfficiency.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                         "Yield.OilRecoveryEfficiency",
                         ViewModel,
                         vm => vm.Zone.Yield.OilYield.RecoveryEfficiencySample,
@@ -145,7 +145,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
                 SolutionGasGOR.UnitText = $"({ViewModel.Zone.Prospect.Config.ProspectUnits.YieldUnitString_SolutionGas})";
 
                 // GOR and condensate yield have only a lower bound of 0 and no upper limit.
-                SolutionGasGOR.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                         "Yield.SolutionGasGOR",
                         ViewModel,
                         vm => vm.Zone.Yield.OilYield.SolutionGasGORSample,
@@ -161,7 +161,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
                         x => x.Initialize().IsGreaterThanOrEqualTo(0).Validate())
                     .DisposeWith(disposables);
 
-                SolutionGasRecoveryEfficiency.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                         "Yield.SolutionGasRecoveryEfficiency",
                         ViewModel,
                         vm => vm.Zone.Yield.OilYield.SolutionGasRecoveryEfficiencySample,
@@ -180,7 +180,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
                 SolutionGasRecoveryEfficiency.SetLimits(0, 1);
 
                 CondensateFromSolutionGas.UnitText = $"({ViewModel.Zone.Prospect.Config.ProspectUnits.YieldUnitString_Cond})";
-                CondensateFromSolutionGas.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                         "Yield.CondensateFromSolutionGas",
                         ViewModel,
                         vm => vm.Zone.Yield.OilYield.CondensateSample,
@@ -196,7 +196,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
                         x => x.Initialize().IsGreaterThanOrEqualTo(0).Validate())
                     .DisposeWith(disposables);
 
-                CondensateSolutionGasShrinkage.BindProbabilisticInput(
+                this.BindProbabilisticInput(
                         "Yield.CondensateSolutionGasShrinkage",
                         ViewModel,
                         vm => vm.Zone.Yield.OilYield.SolutionGasShrinkageSample,
@@ -227,10 +227,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
                             }
                             // correlatedPairsAZ is computed here but not read; the loop below
                             // queries the pairs again.
-                            var correlatedPairsAZ = CorrelationService.Current.GetPairsFor(zone.To(z => z.Yield.OilYield.SolutionGasGORSample), CorrelatedPairDataPathCardinality.BothPrimary, null).ToList();
+                            var correlatedPairsAZ = CorrelationService.Current.GetPairsFor(zone.To(z => z.Yield.OilYield.SolutionGasGORSample), CorrelatedPairDataPathCardinality.Either, null).ToList();
                             // A pair is disabled whether FVF sits on its primary or its secondary
                             // side.
-                            CorrelationService.Current.GetPairsFor(zone.To(z => z.Yield.OilYield.SolutionGasGORSample), CorrelatedPairDataPathCardinality.BothPrimary, null)
+                            CorrelationService.Current.GetPairsFor(zone.To(z => z.Yield.OilYield.SolutionGasGORSample), CorrelatedPairDataPathCardinality.Either, null)
                           .Where(x => x.SecondaryDataPath == zone.To(z => z.Yield.OilYield.FormationVolumeFactorSample) || x.PrimaryDataPath == zone.To(z => z.Yield.OilYield.FormationVolumeFactorSample))
                           .ForEach(x => x.IsEnabled = false);
                         }).Subscribe().DisposeWith(disposables);
@@ -288,9 +288,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
             {
                 OilNotModeled.Visibility = Visibility.Collapsed;
             }
-            // CO2 porosity replacement collapses the recovery-efficiency panel. Nothing here makes
+            // CO2 enhanced oil recovery collapses the recovery-efficiency panel. Nothing here makes
             // it visible again, so it stays hidden for the lifetime of this view.
-            if (ViewModel.Zone.ProductIdentification.Products.HasCO2() && ViewModel.Zone.Yield.CO2Yield.CO2_Method == Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.CO2PorosityReplacement)
+            if (ViewModel.Zone.ProductIdentification.Products.HasCO2() && ViewModel.Zone.Yield.CO2Yield.CO2_Method == Volumetrics.Models.Options.ProductTypes.CO2InjectionStorageMethod.CO2EnhancedOilRecovery)
             {
                 RecoveryEfficiencyPanel.Visibility = Visibility.Collapsed;
             }
@@ -302,10 +302,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
                 return;
             }
 
-            // Unrecoverable pins the recovery efficiency to 1 and forces the input to a
+            // PressureSupport pins the recovery efficiency to 1 and forces the input to a
             // deterministic value with its distribution mapping disabled, so no sampled value can
             // replace the fixed one.
-            if ((SolutionGasRecoveryType)SolutionGasRecoveryList.SelectedItem == SolutionGasRecoveryType.Unrecoverable)
+            if ((SolutionGasRecoveryType)SolutionGasRecoveryList.SelectedItem == SolutionGasRecoveryType.PressureSupport)
             {
                 SolutionGasRecoveryEfficiency.IsEnabled = false;
                 SolutionGasRecoveryEfficiency.IsDeterministicCheckBox.IsChecked = true;
@@ -318,19 +318,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
 
 
                 ViewModel.Zone.Yield.OilYield.SolutionGasRecoveryEfficiencySample = 1d;
-                ViewModel.Zone.Yield.OilYield.SolutionGasRecoveryType = SolutionGasRecoveryType.Unrecoverable;
+                ViewModel.Zone.Yield.OilYield.SolutionGasRecoveryType = SolutionGasRecoveryType.PressureSupport;
 
             }
-            // Recoverable re-enables the input but does not reset the value of 1 left by an
-            // earlier Unrecoverable choice; the analyst has to enter a new value.
-            if ((SolutionGasRecoveryType)SolutionGasRecoveryList.SelectedItem == SolutionGasRecoveryType.Recoverable)
+            // PressureDepletion re-enables the input but does not reset the value of 1 left by an
+            // earlier PressureSupport choice; the analyst has to enter a new value.
+            if ((SolutionGasRecoveryType)SolutionGasRecoveryList.SelectedItem == SolutionGasRecoveryType.PressureDepletion)
             {
                 // This shows the panel regardless of products, overriding the SolutionGas check in
                 // SetHCYieldOptions. Whichever of the two methods runs last decides the panel's
                 // visibility.
                 SolutionGasRecoveryEfficiencyPanel.Visibility = Visibility.Visible;
                 SolutionGasRecoveryEfficiency.IsEnabled = true;
-                ViewModel.Zone.Yield.OilYield.SolutionGasRecoveryType = SolutionGasRecoveryType.Recoverable;
+                ViewModel.Zone.Yield.OilYield.SolutionGasRecoveryType = SolutionGasRecoveryType.PressureDepletion;
             }
         }
     }

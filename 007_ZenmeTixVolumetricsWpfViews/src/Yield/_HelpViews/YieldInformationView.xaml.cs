@@ -16,19 +16,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield._HelpViews
             InitializeComponent();
             // All three panels start collapsed in the XAML, so at most one is shown; any other
             // yield unit leaves the right column empty.
-            if (units.YieldUnits == ProspectUnitsTypes.YieldUnits.ImperialOilAndGas)
+            if (units.YieldUnits == ProspectUnitsTypes.YieldUnits.BblMCF_AcreFeet)
             {
                 Imperial.Visibility = Visibility.Visible;
             }
             else
             {
-                if (units.YieldUnits == ProspectUnitsTypes.YieldUnits.MetricOilAndGas_ha)
+                if (units.YieldUnits == ProspectUnitsTypes.YieldUnits.MetresCubed_Hectare)
                 {
                     Metric_ha.Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    if (units.YieldUnits == ProspectUnitsTypes.YieldUnits.MetricOilAndGas_km)
+                    if (units.YieldUnits == ProspectUnitsTypes.YieldUnits.MetresCubed_KilometreSquared)
                     {
                         Metric_km.Visibility = Visibility.Visible;
                     }

@@ -12,7 +12,6 @@ using ReactiveUI;
 using ReactiveUI.Legacy;
 
 using OxyPlot;
-using SciChart.Charting.Numerics.TickProviders;
 using ZenmeTix.Extensions;
 using ZenmeTix.Volumetrics.Modernizer;
 using System.Windows.Media;

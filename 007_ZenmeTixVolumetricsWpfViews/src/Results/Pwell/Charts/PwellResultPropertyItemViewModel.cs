@@ -25,9 +25,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell.Charts
         /// Any of the four items may be null for header rows, but the view reads
         /// UpdipCommercial.IsResource and DowndipCommercial.IsResource when it binds.
         /// </summary>
-        public PwellResultPropertyItemViewModel(string name, ResultPropertyItem up, ResultPropertyItem down, 
-            ResultPropertyItem upComm,
-            ResultPropertyItem downComm)
+        public PwellResultPropertyItemViewModel(string name, ResultPropertyItem up = null, ResultPropertyItem down = null, 
+            ResultPropertyItem upComm = null,
+            ResultPropertyItem downComm = null)
         {
             Name = name;
             UpdipGeologic = up;

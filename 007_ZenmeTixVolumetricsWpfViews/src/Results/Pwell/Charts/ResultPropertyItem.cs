@@ -14,7 +14,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell.Charts
         public bool IsResource { get; set; } = true;
         public string NumberFormatString { get; set; } = "N1";
         public ResultPropertyItem() { }
-        public ResultPropertyItem(string name, string unit, Func<object, double> propertyExpression, string numberFormat = "N1")
+        public ResultPropertyItem(string name, string unit = null, Func<object, double> propertyExpression = null, string numberFormat = "N1")
         {
             Name = name;
             Unit = unit;
@@ -47,7 +47,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell.Charts
         {
             get
             {
-                string dd = DipDirection == DipDirection.Updip ? "Updip" : "Downdip";
+                string dd = DipDirection == DipDirection.Up ? "Updip" : "Downdip";
                 string gc = GeologicOrCommercial == GeologicOrCommercial.Geologic ? "Geologic" : GeologicOrCommercial == GeologicOrCommercial.Commercial ? "Commercial" : "";
                 string full = $"{Name} ({ Unit}) | {dd} | {gc}";
                 return full;

@@ -53,7 +53,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell.Probit
             ViewModel.ProbitChartViewModel.Title = ViewModel.ChartTitle;
             ViewModel.ProbitChartViewModel.ShouldRedraw = true;
             // Size comes from ActualHeight and ActualWidth, cast down to whole pixels.
-            TheChart.SaveUIElementAsPng(height:(int)TheChart.ActualHeight, width:(int)TheChart.ActualWidth);
+            TheChart.SaveUIElementAsPng(overrideHeight:(int)TheChart.ActualHeight, overrideWidth:(int)TheChart.ActualWidth);
             ViewModel.ProbitChartViewModel.Title = null;
             ViewModel.ProbitChartViewModel.ShouldRedraw = true;
         }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using ParameterInfo = ZenmeTix.Wpf.ParameterInfo;
 using System.Windows;
 using System.Windows.Markup;
 using ZenmeTix.Licensing;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using ZenmeTix.MonteCarlo;
 
 namespace ZenmeTix.Volumetrics.Wpf
 {
@@ -35,6 +36,19 @@ namespace ZenmeTix.Volumetrics.Wpf
             if (mapping != null)
             {
                 mapping.IsActive = false;
+            }
+        }
+
+        /// <summary>
+        /// Adds each mapping of <paramref name="source"/> to <paramref name="target"/>, replacing
+        /// a mapping there for the same property.
+        /// </summary>
+        public static void MergeInto(this IDistributionMap source, IDistributionMap target)
+        {
+            foreach (var mapping in source)
+            {
+                target.Remove(mapping.Property);
+                target.Add(mapping);
             }
         }
     }

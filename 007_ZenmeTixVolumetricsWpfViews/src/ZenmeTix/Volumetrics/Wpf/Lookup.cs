@@ -36,17 +36,17 @@ namespace ZenmeTix.Volumetrics.Wpf
         {
             Zone playSegment = ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Active.Data.Zones[zoneGuid] as Zone;
 
-            if (playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AreaXNetPayOilDensity)
+            if (playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AreaXNet)
             {
                 return (playSegment.Volume.AreaXNetPayRockVolume, playSegment.Volume.AreaXNetPayRockVolume.GetType());
             }
-            else if (playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.ByRock)
+            else if (playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.NetRockVolume)
             {
                 return (playSegment.Volume.NetRockVolume, playSegment.Volume.NetRockVolume.GetType());
             }
-            else if (playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AreaVsDepthTopOnly
-                || playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AreaVsDepthTopAndBase
-                || playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AreaVsDepthTopAndThickness)
+            else if (playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopDepth
+                || playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDTopAndBaseDepth
+                || playSegment.Volume.RockVolumeEvaluationMethod == VolumeEvaluationMethod.AvDGRV)
             {
                 return (playSegment.Volume.AvDRockVolume, playSegment.Volume.AvDRockVolume.GetType());
             }

@@ -68,9 +68,9 @@ namespace ZenmeTix.Volumetrics.Wpf
 			ZenmeTixApp.UiConfig.DistributionPopout_StDevVisibility = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.DistributionSettings
 				.ShowStandardDeviation ? Visibility.Visible : Visibility.Collapsed;
 			ZenmeTixApp.UiConfig.WindowedPercentileFilter_MeanCalculationMethod = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config
-				.DistributionSettings.DistributionMean == DistributionMeanType.Sample
-				? MeanCalculationMethod.Actual
-				: MeanCalculationMethod.Raw;
+				.DistributionSettings.DistributionMean == DistributionMeanType.AverageOfAll
+				? MeanCalculationMethod.Arithmetic
+				: MeanCalculationMethod.Truncated;
 
 			// Switch re-subscribes to the newly active prospect's name changes and drops the old
 			// one, so the title follows renames of the current prospect only.
@@ -176,44 +176,44 @@ namespace ZenmeTix.Volumetrics.Wpf
                     // Each unit family is walked as a cycle: a disallowed unit moves to the next
                     // one in order, and the last wraps to the first. The chain runs once, top to
                     // bottom, so a unit that wraps back to the start is not re-checked.
-                    if (prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.Barrels && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MBO == false)
+                    if (prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MBO && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MBO == false)
                     {
-                        prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MillionsOfBarrels;
+                        prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MMBO;
                     }
-                    if (prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MillionsOfBarrels && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MMBO == false)
+                    if (prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MMBO && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MMBO == false)
                     {
-                        prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.CubicMetres;
+                        prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MCubicMetres;
                     }
-                    if (prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.CubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MCubicMetres == false)
+                    if (prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MCubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MCubicMetres == false)
                     {
-                        prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MillionCubicMetres;
+                        prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MMCubicMetres;
                     }
-                    if (prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MillionCubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MMCubicMetres == false)
+                    if (prospect.Config.ProspectUnits.LiquidUnit == ProspectUnitsTypes.ResourceUnits.MMCubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MMCubicMetres == false)
                     {
-                        prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.Barrels;
+                        prospect.Config.ProspectUnits.LiquidUnit = ProspectUnitsTypes.ResourceUnits.MBO;
                     }
 
                     // Same single-pass cycle for gas units; if every gas unit is disallowed the
                     // result is MillionCubicFeet.
-                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MillionCubicFeet && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MMCubicF == false)
+                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MMCubicF && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MMCubicF == false)
                     {
-                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BillionCubicFeet;
+                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BCubicF;
                     }
-                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BillionCubicFeet && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_BCubicF == false)
+                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BCubicF && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_BCubicF == false)
                     {
-                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.Gas_MCubicMetres;
+                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MCubicMetres;
                     }
-                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.Gas_MCubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_Gas_MCubicMetres == false)
+                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MCubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_Gas_MCubicMetres == false)
                     {
-                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.Gas_MMCubicMetres;
+                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MMCubicMetres;
                     }
-                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.Gas_MMCubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_Gas_MMCubicMetres == false)
+                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.MMCubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_Gas_MMCubicMetres == false)
                     {
-                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BillionCubicMetres;
+                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.BCubicMetres;
                     }
-                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BillionCubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_BCubicMetres == false)
+                    if (prospect.Config.ProspectUnits.GasUnit == ProspectUnitsTypes.ResourceUnits.BCubicMetres && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_BCubicMetres == false)
                     {
-                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MillionCubicFeet;
+                        prospect.Config.ProspectUnits.GasUnit = ProspectUnitsTypes.ResourceUnits.MMCubicF;
                     }
 
                     // Two-way swap: if both depth units are disallowed, Feet becomes Metres and
@@ -234,9 +234,9 @@ namespace ZenmeTix.Volumetrics.Wpf
                     }
                     if (prospect.Config.ProspectUnits.AreaUnits == ProspectUnitsTypes.AreaUnits.Hectares && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_Hectares == false)
                     {
-                        prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.SquareKM;
+                        prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.SquareKm;
                     }
-                    if (prospect.Config.ProspectUnits.AreaUnits == ProspectUnitsTypes.AreaUnits.SquareKM && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_SquareKM == false)
+                    if (prospect.Config.ProspectUnits.AreaUnits == ProspectUnitsTypes.AreaUnits.SquareKm && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_SquareKM == false)
                     {
                         prospect.Config.ProspectUnits.AreaUnits = ProspectUnitsTypes.AreaUnits.Acres;
                     }
@@ -269,19 +269,19 @@ namespace ZenmeTix.Volumetrics.Wpf
                     }
 
                     // Same single-pass cycle for yield units, wrapping back to Bbl_MCF_AcreFeet.
-                    if (prospect.Config.ProspectUnits.YieldUnits == ProspectUnitsTypes.YieldUnits.Bbl_MCF_AcreFeet && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_BblMCF_AcreFeet == false)
+                    if (prospect.Config.ProspectUnits.YieldUnits == ProspectUnitsTypes.YieldUnits.BblMCF_AcreFeet && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_BblMCF_AcreFeet == false)
                     {
                         prospect.Config.ProspectUnits.YieldUnits = ProspectUnitsTypes.YieldUnits.MetresCubed_Hectare;
                     }
 
                     if (prospect.Config.ProspectUnits.YieldUnits == ProspectUnitsTypes.YieldUnits.MetresCubed_Hectare && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MetresCubed_Hectare == false)
                     {
-                        prospect.Config.ProspectUnits.YieldUnits = ProspectUnitsTypes.YieldUnits.MetresCubed_Kilometre_Squared;
+                        prospect.Config.ProspectUnits.YieldUnits = ProspectUnitsTypes.YieldUnits.MetresCubed_KilometreSquared;
                     }
 
-                    if (prospect.Config.ProspectUnits.YieldUnits == ProspectUnitsTypes.YieldUnits.MetresCubed_Kilometre_Squared && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MetresCubed_KilometreSquared == false)
+                    if (prospect.Config.ProspectUnits.YieldUnits == ProspectUnitsTypes.YieldUnits.MetresCubed_KilometreSquared && prospect.Config.ProspectUnits.AllowedUnits.IsAllowed_MetresCubed_KilometreSquared == false)
                     {
-                        prospect.Config.ProspectUnits.YieldUnits = ProspectUnitsTypes.YieldUnits.Bbl_MCF_AcreFeet;
+                        prospect.Config.ProspectUnits.YieldUnits = ProspectUnitsTypes.YieldUnits.BblMCF_AcreFeet;
                     }
                 }
                 // Create default parameters
@@ -510,7 +510,7 @@ namespace ZenmeTix.Volumetrics.Wpf
 		{
 			IProspect prospect;
 			// Updates the prospect file if needed.
-			if (Modernizer.Helpers.ShouldUpdate(filepath, Modernizer.Models.FileType.Prospect))
+			if (Modernizer.Helpers.ShouldUpdate(filepath, Modernizer.Models.FileType.ProspectFile))
 			{
 
 				// This is a relative path, so File.Exists and Process.Start resolve it against the

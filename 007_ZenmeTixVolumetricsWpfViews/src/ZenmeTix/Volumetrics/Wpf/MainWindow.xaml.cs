@@ -125,7 +125,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                                       // getWorkflowMenuItems, or First throws.
                                       this.ViewModel.MenuItems.First(x => x.Title == "Model Zone Dependence")
                                           .IsEnabled = false;
-                                      Prospect.Data.ProspectChanceDependence = Volumetrics.Models.Options.ProductTypes.ChanceDependence.Independent;
+                                      Prospect.Data.ProspectChanceDependence = Volumetrics.Models.Options.ProductTypes.ChanceDependence.FullyIndependent;
                                   }
                                   else
                                   {
@@ -362,7 +362,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                                 var result = await this.DisplayAlert(
                                     $"Closing {context.Input.Data.Metadata.Name}",
                                     $"Would you like to save {context.Input.Data.Metadata.Name}?",
-                                    DialogHelpers.DialogIdentifierSearchStrategy.Children,
+                                    DialogHelpers.DialogIdentifierSearchStrategy.HighestLevel,
                                     "Save, then close",
                                     "Save as copy, then close",
                                     "Do not save, then close",
@@ -626,7 +626,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                 // Cached results from before a restart or cancel are thrown away and rebuilt from
                 // current storage. Otherwise the existing window is reactivated, and storage is
                 // neither replaced nor reset.
-                if (simulationEvent == SimulationEvents.Restart || simulationEvent == SimulationEvents.Cancel)
+                if (simulationEvent == SimulationEvents.Initialized || simulationEvent == SimulationEvents.EndSimulation)
                 {
                     this.ViewModel.ResultsViewModels.Remove(activeProspect);
                     this.activeProspectHasResultsWindow.OnNext(false);
@@ -676,7 +676,7 @@ namespace ZenmeTix.Volumetrics.Wpf
             return this.ViewModel.LoadDump.Execute(Unit.Default).Subscribe();
         }
 
-        private void getFilePath(InteractionContext<Unit, string> context)
+        private void getFilePath(IInteractionContext<Unit, string> context)
         {
             var dialog = new OpenFileDialog();
 
@@ -693,7 +693,7 @@ namespace ZenmeTix.Volumetrics.Wpf
 
                 // Results files made by an older version are refused with a null output. Every
                 // other status accepts the chosen path.
-                if (data.Status == Modernizer.Models.UpdateStatus.CreatedOnOlderVersion)
+                if (data.Status == Modernizer.Models.UpdateStatus.Outdated)
                 {
                     MessageBox.Show("This results file was created under a previous version of CyleDex. You must open Results Files in the CyleDex version they were created in.",
                                     "Unable", MessageBoxButton.OK);

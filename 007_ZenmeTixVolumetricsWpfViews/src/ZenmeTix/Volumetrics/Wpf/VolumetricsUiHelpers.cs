@@ -179,14 +179,14 @@ namespace ZenmeTix.Volumetrics.Wpf
             if (zone is null) return;
 
             // check to see if inline or distribution is enabled
-            bool isAreaThickness = zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaXNetPayThickness;
+            bool isAreaThickness = zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AreaXNet;
             // The name is taken as it stands: this flag is true for the NetRock method and selects
             // NetRockVolume below.
-            bool isAreaXNetPay = zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.NetRock;
+            bool isAreaXNetPay = zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.NetRockVolume;
             // Inline, outline and probabilistic rock methods all write to AvDRockVolume.
-            bool isVolumetric = zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.InlineRock ||
-                                  zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.OutlineRock ||
-                                  zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.ProbRock;
+            bool isVolumetric = zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopDepth ||
+                                  zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDTopAndBaseDepth ||
+                                  zone.Volume.RockVolumeEvaluationMethod == Volume.VolumeEvaluationMethod.AvDGRV;
 
             // handle oil and gas only to start at 0% or 100% likelihood
             double dP99, dP90, dP50, dP10, dP01, dAv, dP10P90;
@@ -323,7 +323,7 @@ namespace ZenmeTix.Volumetrics.Wpf
             // Reads the engine state once, when this is called; later state changes do not alter
             // which observable was returned.
             var engine = ZenmeTixApp.CurrentMonteCarlo.Simulator.Engine;
-            var mcIsIdle = engine.CurrentState.Event == ZenmeTix.MonteCarlo.SimulationEvents.Simulating
+            var mcIsIdle = engine.CurrentState.Event == ZenmeTix.MonteCarlo.SimulationEvents.BeginSimulation
                 && engine.CurrentState.Event == ZenmeTix.MonteCarlo.SimulationEvents.Paused;
 
             if (mcIsIdle)
@@ -339,7 +339,7 @@ namespace ZenmeTix.Volumetrics.Wpf
             get
             {
                 var sim = ZenmeTixApp.CurrentMonteCarlo.Simulator.Engine;
-                var notSimulating = sim.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.Simulating;
+                var notSimulating = sim.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.BeginSimulation;
                 var notPaused = sim.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.Paused;
 
                 // The condition is an exclusive or of the two flags; one state cannot be both

@@ -1,0 +1,343 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using Xunit;
+using ZenmeTix.Json;
+using ZenmeTix.MonteCarlo;
+using ZenmeTix.MonteCarlo.Distributions;
+using ZenmeTix.TinyIoC;
+using ZenmeTix.Volumetrics;
+using ZenmeTix.Volumetrics.Models;
+using ZenmeTix.Volumetrics.Models.Options;
+using ZenmeTix.Volumetrics.Models.Volume;
+
+namespace ZenmeTix.Tests
+{
+    /// <summary>
+    /// Part 003 (volumetrics model). The volumetrics App itself cannot be built here (its
+    /// constructor and DataLoader.FromFile hold MessageBox calls, a WPF type), so the tests join the
+    /// classes as the App does: its container registrations, its Serializer, the shipped
+    /// config.json read by AppConfig.LoadFromFile, the DataLoader, the Calculator and the Simulator.
+    /// </summary>
+    public class Part003Tests
+    {
+        private static Serializer NewSerializer()
+        {
+            var container = new TinyIoCContainer();
+            ZenmeTix.Registrations.RegisterTypes(container);
+            ZenmeTix.MonteCarlo.Registrations.RegisterTypes(container);
+            ZenmeTix.Volumetrics.Registrations.RegisterAllTypes(container);
+            return new Serializer(container);
+        }
+
+        private static IAppConfig LoadConfig(Serializer serializer)
+            => AppConfig.LoadFromFile("config.json", serializer.Settings());
+
+        /// <summary>A prospect with one net-rock-volume zone per name, set up as the setup view does.</summary>
+        private static Prospect NewProspect(IAppConfig config, params string[] zoneNames)
+        {
+            var prospect = Prospect.CreateDefault("Test Prospect", null, config);
+            foreach (var name in zoneNames)
+            {
+                var zone = new Zone(name, prospect);
+                zone.Random = new ZoneRandom();
+                zone.Chances.GeologicChance = config.LocalGeologicChanceTemplates["Universal"].Copy();
+                zone.Volume.RockVolumeEvaluationMethod = VolumeEvaluationMethod.NetRockVolume;
+                zone.Volume.NetRockVolume.Method = NetRockVolumeMethod.GRVNet2GrossPctFill;
+                zone.Volume.NetRockVolume.GrossRockVolumeSample = 1000;
+                zone.Volume.NetRockVolume.NetToGrossRatioSample = 0.6;
+                zone.Volume.NetRockVolume.PercentFillSample = 0.5;
+                zone.Volume.NetRockVolume.OilProportionPercentSample = 1.0;
+                zone.Yield.PorositySample = 0.2;
+                zone.Yield.SaturationSample = 0.8;
+                zone.Yield.OilYield.FormationVolumeFactorSample = 1.25;
+                zone.Yield.OilYield.RecoveryEfficiencySample = 0.3;
+                prospect.Data.Zones.Add(zone);
+            }
+            return prospect;
+        }
+
+        /// <summary>Sets the sub-chances of a zone's geologic chance, component by component.</summary>
+        private static void SetChances(IZone zone, params double[] componentChances)
+        {
+            for (var i = 0; i < componentChances.Length; i++)
+            {
+                foreach (var simple in zone.Chances.GeologicChance.Components[i].Components)
+                {
+                    simple.Chance = componentChances[i];
+                }
+            }
+        }
+
+        // Job 2: a prospect saved to a file and opened again holds the same inputs.
+        [Fact]
+        public void Job02_SavedProspectOpensWithTheSameInputs()
+        {
+            var serializer = NewSerializer();
+            var prospect = NewProspect(LoadConfig(serializer), "Zone A", "Zone B");
+            // The running App stamps its version on the metadata.
+            prospect.Data.Metadata.SetAppVersion("1.3.20221003");
+            prospect.Data.Zones[1].Volume.NetRockVolume.GrossRockVolumeSample = 2500;
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cyledex");
+            try
+            {
+                Assert.True(prospect.TrySaveToDisk(path, serializer));
+
+                var opened = new DataLoader(serializer).FromJson(File.ReadAllText(path));
+
+                Assert.Equal("Test Prospect", opened.Data.Metadata.Name);
+                Assert.Equal(new[] { "Zone A", "Zone B" }, opened.Data.Zones.Select(z => z.Name));
+                Assert.Equal(prospect.Data.Zones.Select(z => z.Uid), opened.Data.Zones.Select(z => z.Uid));
+                Assert.Equal(new[] { 1000.0, 2500.0 }, opened.Data.Zones.Select(z => z.Volume.NetRockVolume.GrossRockVolumeSample));
+                Assert.All(opened.Data.Zones, z => Assert.Equal(0.2, z.Yield.PorositySample));
+                Assert.All(opened.Data.Zones, z => Assert.Same(opened, z.Prospect));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        // Job 4: zones are added to and removed from the prospect.
+        [Fact]
+        public void Job04_ZonesAreAddedAndRemoved()
+        {
+            var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone 1", "Zone 2", "Zone 3");
+            var second = prospect.Data.Zones[1];
+            var third = prospect.Data.Zones[2];
+
+            prospect.Data.Zones.Remove(second);
+
+            Assert.Equal(new[] { "Zone 1", "Zone 3" }, prospect.Data.Zones.Select(z => z.Name));
+            Assert.Same(third, prospect.Data.Zones[third.Uid]);
+        }
+
+        // Job 5: the rock volume of a zone from known net rock volume inputs.
+        [Fact]
+        public void Job05_RockVolumeFromKnownInputs()
+        {
+            var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A");
+            var zone = prospect.Data.Zones[0];
+            zone.Volume.NetRockVolume.OilProportionPercentSample = 0.25;
+
+            var result = new ZoneResult(zone).CalculateZoneSummaryResults(prospect.Config);
+
+            // 1000 x 0.6 net-to-gross x 0.5 fill = 300, a quarter of it oil.
+            Assert.Equal(1000, result.Resources.GrossRockVolume, 9);
+            Assert.Equal(300, result.Resources.NetRockVolume, 9);
+            Assert.Equal(75, result.Resources.NetOilRockVolume, 9);
+            Assert.Equal(225, result.Resources.NetGasRockVolume, 9);
+        }
+
+        // Job 6: the oil yield from known reservoir properties.
+        [Fact]
+        public void Job06_YieldFromKnownReservoirProperties()
+        {
+            var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A");
+            var zone = prospect.Data.Zones[0];
+
+            var result = new ZoneResult(zone).CalculateZoneSummaryResults(prospect.Config);
+
+            // 0.2 porosity x 0.8 saturation / 1.25 FVF x 7758 bbl per acre-foot = 993.024 in place,
+            // 30 % of it recoverable, over 300 acre-feet of net oil rock, reported in millions of
+            // barrels.
+            Assert.Equal(993.024, result.OilInPlace, 9);
+            Assert.Equal(297.9072, result.OilRecoverable, 9);
+            Assert.Equal(297.9072 * 300 / 1e6, result.Resources.OilEUR, 12);
+            Assert.Equal(993.024 * 300 / 1e6, result.Resources.InPlaceOilEUR, 12);
+        }
+
+        // Job 7: the chance of each zone and of the prospect as a whole.
+        [Fact]
+        public void Job07_ZoneAndAggregateChance()
+        {
+            var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A", "Zone B");
+            SetChances(prospect.Data.Zones[0], 0.8, 1.0, 0.5, 1.0);
+            SetChances(prospect.Data.Zones[1], 1.0, 0.5, 1.0, 1.0);
+            var calculator = new ChanceCalculator { Prospect = prospect };
+
+            calculator.CreateZoneCombinations();
+
+            Assert.Equal(0.4, prospect.Data.Zones[0].Chances.GeologicChance.Chance, 12);
+            Assert.Equal(0.5, prospect.Data.Zones[1].Chances.GeologicChance.Chance, 12);
+            // At least one of two independent zones: 1 - 0.6 x 0.5.
+            Assert.Equal(0.7, prospect.Data.ProspectAggregateChance, 12);
+            var rows = calculator.ZoneCombinationProbabilities.Where(x => !x.IsGamblersRuin).ToList();
+            Assert.Equal(1.0, rows.Sum(x => x.NormalizedCombinationProbability), 12);
+        }
+
+        // Jobs 10-11: a simulation run with correlated inputs gives results whose statistics match
+        // the inputs.
+        [Fact]
+        public void Job10_11_CorrelatedSimulationMatchesItsInputs()
+        {
+            const int trials = 4000;
+            var serializer = NewSerializer();
+            var config = LoadConfig(serializer);
+            var prospect = NewProspect(config, "Zone A");
+            var zone = prospect.Data.Zones[0];
+            zone.Random.RandomNumberSequenceOption = RandomNumberSequenceGenerationOptions.UseFixedSequence;
+            var grvPath = zone.To(nameof(Zone.Volume), nameof(VolumeModel.NetRockVolume), nameof(NetRockVolumeModel.GrossRockVolumeSample));
+            var ntgPath = zone.To(nameof(Zone.Volume), nameof(VolumeModel.NetRockVolume), nameof(NetRockVolumeModel.NetToGrossRatioSample));
+            prospect.Distributions.Add(new DistributionMapping { Property = grvPath, Parameters = new NormalParameters.WithMeanStdDev(1000, 100), IsEnabled = true, IsActive = true });
+            prospect.Distributions.Add(new DistributionMapping { Property = ntgPath, Parameters = new NormalParameters.WithMeanStdDev(0.6, 0.05), IsEnabled = true, IsActive = true });
+            prospect.Correlations.Add(new Correlation(grvPath, ntgPath, 0.8));
+
+            // As App.GetSimulator and App.LoadDistributionsFromMap join them.
+            var simulator = new Simulator(config, new BsonEncodedTrialDataStorage { SerializerSettings = serializer.Settings() }, _ => zone.Random.VolumeRNG);
+            simulator.LoadDistributionsFromMap(prospect.Distributions, (IProspect)prospect, DistributionFactory.Default, zone.Random.MonteCarloRNG,
+                mapping => ZenmeTix.Helpers.Reflection.ExpressionFromString<IProspect>(prospect, mapping.Property),
+                mapping => mapping.IsEnabled && mapping.Property.Contains(zone.Uid.ToString()));
+            simulator.AddCorrelations(prospect.Correlations);
+            var calculator = new Calculator { Prospect = prospect, TrialNumberRnd = new System.Random(1981), NumberOfTrials = trials };
+            calculator.ChanceCalculator.Prospect = prospect;
+            calculator.ChanceCalculator.CreateZoneCombinations();
+            calculator.ChanceCalculator.UpdateTrialList(trials);
+            var grv = new List<double>();
+            var ntg = new List<double>();
+            var nrv = new List<double>();
+            var pseudoTrials = new List<int>();
+            simulator.Engine.Trials = trials;
+            simulator.Engine.Calculations.Add(_ =>
+            {
+                calculator.Calculate();
+                grv.Add(zone.Volume.NetRockVolume.GrossRockVolumeSample);
+                ntg.Add(zone.Volume.NetRockVolume.NetToGrossRatioSample);
+                nrv.Add(prospect.Results.ZoneResults[zone.Uid].Resources.NetRockVolume);
+                pseudoTrials.Add(prospect.Results.PseudoTrialNumber);
+            });
+
+            simulator.Engine.Run();
+
+            Assert.Equal(trials, nrv.Count);
+            Assert.InRange(grv.Average(), 990, 1010);
+            Assert.InRange(StdDev(grv), 95, 105);
+            Assert.InRange(ntg.Average(), 0.595, 0.605);
+            Assert.InRange(Correlation(grv, ntg), 0.75, 0.85);
+            // E[GRV x NTG] = 1000 x 0.6 + 0.8 x 100 x 0.05 = 604, times the 0.5 fill.
+            Assert.InRange(nrv.Average(), 302 - 3, 302 + 3);
+            Assert.Equal(grv.Zip(ntg, (g, n) => g * n * 0.5), nrv);
+            // Each trial gets its own pseudo trial number, drawn without replacement.
+            Assert.Equal(Enumerable.Range(1, trials), pseudoTrials.OrderBy(x => x));
+        }
+
+        // The rules opening a prospect rests on: text that is not a whole prospect file fails, and
+        // the post-load actions (the App sets each zone's random sequence there) see linked zones.
+        [Fact]
+        public void DataLoader_OpeningRules()
+        {
+            var serializer = NewSerializer();
+            var loader = new DataLoader(serializer);
+            var prospect = NewProspect(LoadConfig(serializer), "Zone A", "Zone B");
+            prospect.Data.Metadata.SetAppVersion("1.3.20221003");
+            var json = JsonConvert.SerializeObject(prospect, serializer.Settings());
+
+            Assert.ThrowsAny<JsonException>(() => loader.FromJson("this is not a prospect"));
+            Assert.ThrowsAny<JsonException>(() => loader.FromJson(json.Substring(0, json.Length / 2)));
+
+            var linked = new List<bool>();
+            loader.PostLoadActions.Add(p => linked.AddRange(p.Data.Zones.Select(z => z.Prospect == p)));
+            loader.FromJson(json);
+            Assert.Equal(new[] { true, true }, linked);
+        }
+
+        // What the App reads from a config file: nothing for a blank path, a missing file throws
+        // unless told not to, and the shipped default config holds what the App and views look up.
+        [Fact]
+        public void AppConfig_LoadRules()
+        {
+            var settings = NewSerializer().Settings();
+            var missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+
+            Assert.Null(AppConfig.LoadFromFile(" ", settings));
+            Assert.Throws<FileNotFoundException>(() => AppConfig.LoadFromFile(missing, settings));
+            Assert.Null(AppConfig.LoadFromFile(missing, settings, shouldThrow: false));
+
+            var config = AppConfig.LoadFromFile("config.json", settings);
+            Assert.Equal("v1.3.20221003", config.Version);
+            Assert.NotNull(config.CustomProspectConfig);
+            Assert.NotNull(config.TextInputLibrary);
+            Assert.Equal(config.LocalGeologicChanceTemplates["Universal"].Components.Count, config.SharedChanceTemplates["Universal"].Components.Count);
+            Assert.Contains("lognormal (P90 & P10)", config.AllowedDistributions["RockVolume.NRV.GrossRockVolume"].Distributions);
+            // Keys the file leaves out keep the class defaults.
+            Assert.Equal(10, config.MaxPayZones);
+            Assert.True(config.ExcludeSharedChance);
+        }
+
+        // A zone's generators repeat their sequence from the saved seeds.
+        [Fact]
+        public void ZoneRandom_FixedSequenceRules()
+        {
+            var random = new ZoneRandom { RandomNumberSequenceOption = RandomNumberSequenceGenerationOptions.UseFixedSequence };
+            var first = Enumerable.Range(0, 5).Select(_ => random.VolumeRNG.NextDouble()).ToArray();
+
+            random.ResetAllRNGs();
+            Assert.Equal(first, Enumerable.Range(0, 5).Select(_ => random.VolumeRNG.NextDouble()));
+
+            var reopened = new ZoneRandom { VolumeSeed = random.VolumeSeed };
+            Assert.Equal(first, Enumerable.Range(0, 5).Select(_ => reopened.VolumeRNG.NextDouble()));
+        }
+
+        // How chances combine: weakest link or product, a missing component counts as certain and
+        // an empty aggregate is certain.
+        [Fact]
+        public void AggregateChance_StrategyRules()
+        {
+            var components = new List<SimpleChance> { new SimpleChance(0.9), new SimpleChance(0.6), null };
+
+            Assert.Equal(0.6, new AggregateChance<SimpleChance> { Strategy = ChanceAggregationStrategy.WeakestLink, Components = components }.Chance, 12);
+            Assert.Equal(0.54, new AggregateChance<SimpleChance> { Strategy = ChanceAggregationStrategy.Product, Components = components }.Chance, 12);
+            Assert.Equal(1.0, new AggregateChance<SimpleChance> { Components = new List<SimpleChance>() }.Chance, 12);
+        }
+
+        // The trial list repeats each zone-success row in proportion to its weight.
+        [Fact]
+        public void ChanceCalculator_TrialListFollowsRowWeights()
+        {
+            var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A", "Zone B");
+            SetChances(prospect.Data.Zones[0], 0.4, 1.0, 1.0, 1.0);
+            SetChances(prospect.Data.Zones[1], 0.5, 1.0, 1.0, 1.0);
+            var calculator = new ChanceCalculator { Prospect = prospect };
+            calculator.CreateZoneCombinations();
+
+            calculator.UpdateTrialList(1000);
+
+            var trials = Enumerable.Range(0, 1000).Select(calculator.GetNext).ToList();
+            var zoneA = prospect.Data.Zones[0].Uid;
+            // P(A | at least one success) = 0.4 / 0.7.
+            Assert.InRange(trials.Count(t => t.ZoneChances.Single(z => z.Uid == zoneA).isSuccesful), 570, 573);
+            Assert.DoesNotContain(trials, t => t.ZoneChances.All(z => !z.isSuccesful));
+        }
+
+        // Net rock volume: the direct method takes the sample as it is; a zero net-to-gross or fill
+        // is raised to 0.01.
+        [Fact]
+        public void NetRockVolume_MethodRules()
+        {
+            var direct = new NetRockVolumeModel { Method = NetRockVolumeMethod.NRVDirect, NetRockVolumeSample = 420, OilProportionPercentSample = 0.5 };
+            direct.Calculate();
+            Assert.Equal(420, direct.NetRockVolume, 9);
+            Assert.Equal(210, direct.NetOilRockVolume, 9);
+
+            var gross = new NetRockVolumeModel { Method = NetRockVolumeMethod.GRVNet2GrossPctFill, GrossRockVolumeSample = 1000, NetToGrossRatioSample = 0, PercentFillSample = 0, OilProportionPercentSample = 1 };
+            gross.Calculate();
+            Assert.Equal(0.1, gross.NetRockVolume, 9);
+        }
+
+        private static double StdDev(IReadOnlyCollection<double> values)
+        {
+            var mean = values.Average();
+            return Math.Sqrt(values.Sum(v => (v - mean) * (v - mean)) / (values.Count - 1));
+        }
+
+        private static double Correlation(IReadOnlyList<double> x, IReadOnlyList<double> y)
+        {
+            var mx = x.Average();
+            var my = y.Average();
+            var cov = x.Zip(y, (a, b) => (a - mx) * (b - my)).Sum();
+            return cov / Math.Sqrt(x.Sum(a => (a - mx) * (a - mx)) * y.Sum(b => (b - my) * (b - my)));
+        }
+    }
+}

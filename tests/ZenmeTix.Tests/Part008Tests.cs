@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+using ZenmeTix.Utility;
+using ZenmeTix.Wpf;
+using ZenmeTix.Wpf.Controls;
+
+namespace ZenmeTix.Tests
+{
+    /// <summary>
+    /// Part 008's non-visual rules: the parameter register the programs fill at start, and the
+    /// property resolvers the dynamic charts and trial filters read values through.
+    /// </summary>
+    public class Part008Tests
+    {
+        public class Zone : Book<Zone>
+        {
+            public Zone(string name) : base(name, null) { }
+
+            public override Zone Copy()
+            {
+                var copy = new Zone(Name);
+                copy.SyncBaseProperties(this);
+                return copy;
+            }
+
+            public override ValidationResult Validate() => ValidationHelper.IsNotNullOrWhiteSpace(Name);
+        }
+
+        public class Results
+        {
+            public double Total { get; set; }
+            public float Ratio { get; set; }
+            public Dictionary<Guid, double> ByZone { get; } = new Dictionary<Guid, double>();
+            public Dictionary<Product, double> ByProduct { get; } = new Dictionary<Product, double>();
+        }
+
+        public class Prospect
+        {
+            public Results Results { get; } = new Results();
+        }
+
+        // As the volumetrics program registers its parameters at start, then reads a zone's data path.
+        [Fact]
+        public void RegisteredParameterResolvesToItsDataPathForAZoneIndex()
+        {
+            ParameterService.CurrentMutable.AddOrReplace(new ParameterInfo("Part008.NetPay", "Net Pay", "Net Pay", "*** DESCRIPTION ***",
+                "x.Data.Zones[{{{0}}}].Volume.AreaXNetPayRockVolume.NetPaySampleArray"));
+
+            var dataPath = ParameterService.Current.GetDataPath("Part008.NetPay", 2);
+            var (found, info) = ParameterService.Current.TryGetInfo(dataPath);
+
+            Assert.Equal("x.Data.Zones[{2}].Volume.AreaXNetPayRockVolume.NetPaySampleArray", dataPath);
+            Assert.True(found);
+            Assert.Equal("Part008.NetPay", info.CodeName);
+        }
+
+        [Fact]
+        public void ParameterLookupRules()
+        {
+            var service = new ParameterService();
+            service.AddOrReplace(new ParameterInfo("Zone.Porosity", "Porosity", "Phi", "", "x.Data.Zones[{{{0}}}].Porosity.SampleArray"));
+
+            // An unknown code name gives no path, and an unknown path the NotFound placeholder.
+            Assert.Equal(string.Empty, service.GetDataPath("Zone.Unknown", 1));
+            var (found, info) = service.TryGetInfo("x.Data.Zones[{0}].Porosity.Minimum");
+            Assert.False(found);
+            Assert.Equal(ParameterInfo.NotFound.CodeName, info.CodeName);
+
+            // A data path of any zone finds the parameter it was made from: paths are matched on
+            // their final property name.
+            var (foundOther, other) = service.TryGetInfo(service.GetDataPath("Zone.Porosity", 7));
+            Assert.True(foundOther);
+            Assert.Equal("Zone.Porosity", other.CodeName);
+            Assert.Equal("Zone.Porosity", service.TryGetInfo("x.Other[{1}].SampleArray").Item2.CodeName);
+
+            // Registering the same code name again replaces the pattern.
+            service.AddOrReplace(new ParameterInfo("Zone.Porosity", "Porosity", "Phi", "", "x.Data.Zones[{{{0}}}].Rock.Porosity"));
+            Assert.Equal("x.Data.Zones[{1}].Rock.Porosity", service.GetDataPath("Zone.Porosity", 1));
+        }
+
+        [Fact]
+        public void PropertyResolversReadTheValueOfTheirBookAndProduct()
+        {
+            var oil = new Product("Oil", ProductFluidType.HydrocarbonLiquid, ProductAccountingCategory.Revenue);
+            var gas = new Product("Gas", ProductFluidType.Gas, ProductAccountingCategory.Revenue);
+            var upper = new Zone("Upper");
+            var lower = new Zone("Lower");
+            var results = new Results { Total = 12.5, Ratio = 0.25f };
+            results.ByZone[upper.Uid] = 100;
+            results.ByZone[lower.Uid] = 40;
+            results.ByProduct[oil] = 7;
+            results.ByProduct[gas] = 9;
+
+            // Portfolio-level figure (the trial filter compiles it without a book).
+            var total = new DynamicPropertyResolver<Prospect, Results, Zone>(p => p.Results, r => r.Total);
+            total.CompileValueFetcher();
+            Assert.Equal(12.5, total.ValueFetcher(results));
+            Assert.False(total.IsBookBased);
+
+            // A float figure is read as a double.
+            var ratio = new DynamicPropertyResolver<Prospect, Results, Zone>(p => p.Results, r => r.Ratio);
+            ratio.CompileValueFetcher();
+            Assert.Equal(0.25, ratio.ValueFetcher(results));
+
+            // A per-zone figure compiled for one zone reads that zone's entry.
+            var byZone = new DynamicPropertyResolver<Prospect, Results, Zone>(p => p.Results, (r, z) => r.ByZone[z.Uid]);
+            Assert.True(byZone.IsBookBased);
+            byZone.CompileValueFetcher(lower);
+            Assert.Equal(40, byZone.ValueFetcher(results));
+            byZone.CompileValueFetcher(upper);
+            Assert.Equal(100, byZone.ValueFetcher(results));
+
+            // A per-product figure compiled for one product reads that product's entry.
+            var byProduct = new DynamicPropertyResolver<Prospect, Results, Zone>(p => p.Results, (r, p) => r.ByProduct[p]);
+            Assert.True(byProduct.IsProductBased);
+            byProduct.CompileValueFetcher(null, gas);
+            Assert.Equal(9, byProduct.ValueFetcher(results));
+        }
+    }
+}
