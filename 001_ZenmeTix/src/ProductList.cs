@@ -23,13 +23,13 @@ namespace ZenmeTix
         /// <summary>
         /// The inner list of product objects.
         /// </summary>
-        [JsonProperty]
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         private readonly List<Product> _inner;
 
         /// <summary>
         /// Unit of measure mapping.
         /// </summary>
-        [JsonProperty]
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         private readonly Dictionary<Product, string> _unitMap;
 
         /// <summary>

@@ -96,7 +96,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
                     // Filtered
                     new WorkflowMenuItem { Title = "FILTERED RESULTS",                     Type = WorkflowMenuItemType.SectionHeader },
-                    new WorkflowMenuItem { Title = "Filtered Trial Data Table",            ContentFactory = () => new FilteredTrialTableChooser(ViewModel) }
+                    new WorkflowMenuItem { Title = "Filtered Trial Data Table",            ContentFactory = () => new FilteredTrialTableChooser(ViewModel) },
+                    new WorkflowMenuItem { Title = "Filtered Charts",                      ContentFactory = () => new FilteredChartBoardView(ViewModel) }
                 };
 
                 // Add Pwells if there are available ones
@@ -161,6 +162,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                     .DisposeWith(disposables);
 
                 this.BindCommand(ViewModel, vm => vm.ExportEntityData, view => view.ExportEntityDataButton)
+                    .DisposeWith(disposables);
+                this.BindCommand(ViewModel, vm => vm.SaveAppraData, view => view.SaveAppraDataButton)
                     .DisposeWith(disposables);
 
                 // Zoom is a scale factor where 1.0 means 100%. The slider works in percent, so its

@@ -1,0 +1,231 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using NuGet.Versioning;
+using Serilog;
+using Xunit;
+using ZenmeTix.MonteCarlo;
+using ZenmeTix.MonteCarlo.Distributions;
+using ZenmeTix.TinyIoC;
+using ZenmeTix.Volumetrics.Models;
+using ZenmeTix.Volumetrics.Modernizer;
+using ZenmeTix.Volumetrics.Modernizer.Models;
+using ModernizerHelpers = ZenmeTix.Volumetrics.Modernizer.Helpers;
+
+namespace ZenmeTix.Tests
+{
+    public class Part005Tests : IDisposable
+    {
+        private readonly string dir = Directory.CreateTempSubdirectory("part005").FullName;
+
+        public void Dispose() => Directory.Delete(dir, true);
+
+        // ModernizerApp's constructor builds the volumetrics App and reports failures in WPF message
+        // boxes, which can't run here: the test gives the instance the same settings the constructor
+        // would (config paths from appsettings, the app's serializer, the log) and makes it Current.
+        private ModernizerApp useModernizerApp(string customConfigPath, string defaultConfigPath, JsonSerializer serializer = null)
+        {
+            var app = (ModernizerApp)RuntimeHelpers.GetUninitializedObject(typeof(ModernizerApp));
+            void set(string name, object value) => typeof(ModernizerApp).GetProperty(name).SetValue(app, value);
+            set(nameof(ModernizerApp.Files), new System.Collections.Generic.List<FileData>());
+            set(nameof(ModernizerApp.CustomConfigFilePath), customConfigPath);
+            set(nameof(ModernizerApp.DefaultConfigFilePath), defaultConfigPath);
+            set(nameof(ModernizerApp.Serializer), serializer);
+            set(nameof(ModernizerApp.Log), new LoggerConfiguration().CreateLogger());
+            typeof(ModernizerApp).GetProperty(nameof(ModernizerApp.Current)).SetValue(null, app);
+            return app;
+        }
+
+        // The config upgrade as MainWindow runs it: every registered config modernizer, oldest first.
+        private static bool runConfigModernizers() =>
+            Registrations_ConfigModernizer.ConfigModernizers.All(m => (bool)m.Item2.Invoke(null, null));
+
+        private string write(string name, JToken json)
+        {
+            var path = Path.Combine(dir, name);
+            File.WriteAllText(path, json.ToString());
+            return path;
+        }
+
+        private static JObject distribution(string name, params string[] distributions) =>
+            new JObject { ["Name"] = name, ["Description"] = "", ["Distributions"] = new JArray(distributions) };
+
+        private static JObject correlation(string primary, string secondary, double minimumRho) => new JObject
+        {
+            ["Primary"] = primary, ["Secondary"] = secondary, ["IsReadOnly"] = false,
+            ["DefaultRho"] = 0.5, ["MinimumRho"] = minimumRho, ["MaximumRho"] = 1.0, ["IsEnabled"] = true,
+        };
+
+        private static JObject chance(string name, params JObject[] components) =>
+            new JObject { ["Name"] = name, ["Components"] = new JArray(components) };
+
+        private static JObject simpleChance(string name) => new JObject { ["Name"] = name, ["Chance"] = 1.0 };
+
+        // A custom config as old as the config modernizer takes it: a bare date as version,
+        // "Volumetrics" and "Sample" names, the old distribution names.
+        private static JObject oldCustomConfig() => new JObject
+        {
+            ["Version"] = "20200701",
+            ["AllowedDistributions"] = new JObject
+            {
+                ["Volumetrics.GasExpansionFactor"] = distribution("Gas Expansion Factor", "lognormal (P90 & P10) ", "beta - pert(min, mode, max)"),
+                ["RockVolume.NetRockVolumeSample"] = distribution("Net Rock Volume", "uniform (P90 & P10)"),
+                ["RockVolume.OilProportionPercentSample"] = distribution("Oil Proportion", "uniform (min & max)"),
+            },
+            ["CorrelationDefinitions"] = new JArray(correlation("Volumetrics.OilRecoveryEfficiency", "Volumetrics.GasRecoveryEfficiency", 0)),
+            ["TextInputLibrary"] = new JObject(),
+            ["LocalGeologicChanceTemplates"] = new JObject
+            {
+                ["Universal"] = chance("Universal",
+                    chance("Reservoir", simpleChance("Presence")),
+                    chance("Timing/Migration", simpleChance("Timing"), simpleChance("Migration"), simpleChance("Seal"))),
+            },
+        };
+
+        private static JObject defaultConfig() => new JObject
+        {
+            ["Version"] = "v1.3.20221003",
+            ["AllowedDistributions"] = new JObject
+            {
+                ["RockVolume.AvD.OilProportion"] = distribution("Oil Proportion", "normal (P90 & P10)"),
+            },
+            ["CorrelationDefinitions"] = new JArray(correlation("RockVolume.NRV.GrossRockVolume", "RockVolume.NRV.NetToGross", -1)),
+        };
+
+        // Jobs 17-18 (config): an old custom config is found too old by its own version, upgraded
+        // step by step by the registered modernizers and saved at the current version.
+        [Fact]
+        public void Old_custom_config_is_upgraded_step_by_step_to_the_current_version()
+        {
+            var customPath = write("corp.config.json", oldCustomConfig());
+            var defaultPath = write("config.json", defaultConfig());
+            useModernizerApp(customPath, defaultPath);
+
+            Assert.True(ModernizerHelpers.ShouldUpdate(customPath, FileType.CustomConfig));
+
+            Assert.True(runConfigModernizers());
+
+            Assert.Equal(new SemanticVersion(1, 3, 20221003), Files.GetVersionFromFile_Config(customPath));
+            Assert.False(ModernizerHelpers.ShouldUpdate(customPath, FileType.CustomConfig));
+
+            var config = JObject.Parse(File.ReadAllText(customPath));
+            var distributions = (JObject)config["AllowedDistributions"];
+            Assert.Null(distributions["Volumetrics.GasExpansionFactor"]);
+            Assert.Equal(new[] { "lognormal (P90 & P10)", "beta-pert (percentiles)" },
+                distributions["Yield.GasExpansionFactor"]["Distributions"].Values<string>());
+            Assert.Null(distributions["RockVolume.NetRockVolumeSample"]);
+            Assert.NotNull(distributions["RockVolume.NRV.NetRockVolume"]);
+            Assert.NotNull(distributions["RockVolume.AxNP.GeometricCorrection_Legacy"]);
+            Assert.Null(distributions["RockVolume.OilProportionPercentSample"]);
+            Assert.Equal(new[] { "uniform (min & max)" }, distributions["RockVolume.AvD.OilProportion"]["Distributions"].Values<string>());
+
+            var correlations = config["CorrelationDefinitions"].ToDictionary(c => (string)c["Primary"] + "|" + (string)c["Secondary"]);
+            Assert.Equal(-1.0, (double)correlations["Yield.OilRecoveryEfficiency|Yield.GasRecoveryEfficiency"]["MinimumRho"]);
+            Assert.Contains("RockVolume.NRV.GrossRockVolume|RockVolume.NRV.NetToGross", correlations.Keys);
+
+            Assert.Equal(new[] { "Exploration", "Exploitation", "Appraisal", "Development" },
+                config["TextInputLibrary"]["Prospect_ProspectType"]["Items"].Select(i => (string)i["Value"]));
+            var timing = config["LocalGeologicChanceTemplates"]["Universal"]["Components"][1]["Components"];
+            Assert.Equal("Preservation from Degradation", (string)timing.Last["Name"]);
+            Assert.Equal(4, timing.Count());
+        }
+
+        // A custom config file that is not a config (not JSON) is refused: the upgrade reports
+        // failure and leaves the file as it was.
+        [Fact]
+        public void File_that_is_not_a_config_is_refused_and_left_unchanged()
+        {
+            var customPath = Path.Combine(dir, "corp.config.json");
+            File.WriteAllText(customPath, "Zone,Area\nA,12\n");
+            useModernizerApp(customPath, write("config.json", defaultConfig()));
+
+            Assert.False(runConfigModernizers());
+            Assert.Equal("Zone,Area\nA,12\n", File.ReadAllText(customPath));
+        }
+
+        // The serializer the volumetrics App gives ModernizerApp: its container holds the types of
+        // the core, Monte Carlo and volumetrics parts (App.Initialize registers the same).
+        private static JsonSerializer appSerializer()
+        {
+            var container = new TinyIoCContainer();
+            ZenmeTix.Registrations.RegisterTypes(container);
+            ZenmeTix.MonteCarlo.Registrations.RegisterTypes(container);
+            ZenmeTix.Volumetrics.Registrations.RegisterAllTypes(container);
+            return new ZenmeTix.Volumetrics.Serializer(container);
+        }
+
+        private static DistributionMapping mapping(string property, IDistributionParameters parameters) =>
+            new DistributionMapping { Property = property, Parameters = parameters, IsEnabled = true, IsActive = true };
+
+        // A prospect file in the oldest form these tests can take (v1.1.20211231: the step before it
+        // asks in a WPF message box): legacy product codes, a PERT distribution, a porosity
+        // distribution without its "Sample" name, a repeated distribution and the old NRV area sample.
+        private (string path, Guid zone) writeOldProspect(JsonSerializer serializer)
+        {
+            var prospect = new Prospect();
+            var zone = new Zone("Zone A", prospect);
+            prospect.Data.Zones.Add(zone);
+            prospect.Data.Metadata.Name = "Old Prospect";
+            prospect.Data.Metadata.SetAppVersion("v1.1.20211231");
+            var zonePath = $"Data.Zones[{zone.Guid}]";
+            prospect.Distributions.Add(mapping(zonePath + ".Yield.Porosity", new NormalParameters.WithMeanStdDev(0.2, 0.02)));
+            prospect.Distributions.Add(mapping(zonePath + ".Yield.OilYield.RecoveryEfficiencySample", new BetaPertParameters(0.1, 0.3, 0.5)));
+            prospect.Distributions.Add(mapping(zonePath + ".Volume.AreaXNetPayRockVolume.NetPaySample", new UniformParameters.WithMinMax(10, 20)));
+            prospect.Distributions.Add(mapping(zonePath + ".Volume.AreaXNetPayRockVolume.NetPaySample", new UniformParameters.WithMinMax(30, 40)));
+            prospect.Distributions.Add(mapping(zonePath + ".Volume.NetRockVolume.ProductiveAreaSample", new UniformParameters.WithMinMax(100, 200)));
+
+            var json = JObject.FromObject(prospect, serializer);
+            var zoneJson = json["Data"]["Zones"][0];
+            zoneJson["ProductIdentification"]["PrimaryProducts"] = 2;
+            zoneJson["ProductIdentification"]["SecondaryProducts"] = new JObject
+            {
+                ["SolutionGas"] = true, ["CondensateFromFreeGas"] = false, ["CondensateFromSolutionGas"] = false,
+            };
+            zoneJson["Volume"]["NetRockVolume"]["ProductiveAreaSample"] = 123.5;
+            return (write("Old Prospect.rosera", json), zone.Guid);
+        }
+
+        // Jobs 17-18 (prospect): a prospect named on the command line is queued as outdated, upgraded
+        // as MainWindow does it (first run, every registered modernizer, the app version stamped) and
+        // comes out current, with what each step moves.
+        [Fact]
+        public void Old_prospect_is_queued_and_upgraded_step_by_step_to_the_current_version()
+        {
+            var serializer = appSerializer();
+            useModernizerApp(null, null, serializer);
+            var (path, zoneId) = writeOldProspect(serializer);
+            var current = Registrations_ProspectModernizer.ProspectModernizers.Last().Item1;
+
+            var file = Files.GetFileData(path);
+            Assert.Equal((FileType.ProspectFile, UpdateStatus.Outdated, "Old Prospect", "1.1.20211231", current.ToString()),
+                (file.Type, file.Status, file.Name, file.OldVersion, file.NewVersion));
+
+            Assert.True(ZenmeTix.Volumetrics.Modernizer.Modernizers_RoseRA.FirstRun.Update(file));
+            foreach (var (_, modernizer) in Registrations_ProspectModernizer.ProspectModernizers)
+                Assert.True((bool)modernizer.Invoke(null, new object[] { file }));
+            Assert.True(Files.InsertVersionIntoFile(file.Path, current.ToString()));
+
+            Assert.Equal(current, Files.GetVersionFromFile_Prospect(path));
+            Assert.False(ModernizerHelpers.ShouldUpdate(path, FileType.ProspectFile));
+            Assert.Equal(UpdateStatus.Current, Files.GetFileData(path).Status);
+
+            var prospect = JObject.Parse(File.ReadAllText(path)).ToObject<Prospect>(serializer);
+            var zone = prospect.Data.Zones[zoneId];
+            Assert.Equal(new[] { ZenmeTix.Volumetrics.Products.PrimaryOil, ZenmeTix.Volumetrics.Products.PrimaryGas, ZenmeTix.Volumetrics.Products.SolutionGas },
+                zone.ProductIdentification.Products);
+            Assert.Equal(123.5, zone.Volume.NetRockVolume.CrossCheckProductiveAreaSample);
+
+            var zonePath = $"Data.Zones[{zoneId}]";
+            var byProperty = prospect.Distributions.ToLookup(d => d.Property);
+            Assert.Single(byProperty[zonePath + ".Yield.PorositySample"]);
+            Assert.IsType<SpikingDistributionParameters<BetaPertParameters.WithPercentiles>>(
+                byProperty[zonePath + ".Yield.OilYield.RecoveryEfficiencySample"].Single().Parameters);
+            Assert.Equal(10, ((UniformParameters.WithMinMax)byProperty[zonePath + ".Volume.AreaXNetPayRockVolume.NetPaySample"].Single().Parameters).Minimum);
+            Assert.Empty(byProperty[zonePath + ".Volume.NetRockVolume.ProductiveAreaSample"]);
+            Assert.Single(byProperty[zonePath + ".Volume.NetRockVolume.CrossCheckProductiveAreaSample"]);
+        }
+    }
+}
