@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace ZenmeTix
 {
@@ -22,7 +23,10 @@ namespace ZenmeTix
             }
             catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
             {
-                return fallback;
+                // A version such as "v1.3.20220803" converts to the number it ends with (20220803),
+                // which the config modernizers compare against their dates.
+                var trailing = value is string text ? Regex.Match(text, @"\d+$") : Match.Empty;
+                return trailing.Success && int.TryParse(trailing.Value, NumberStyles.None, CultureInfo.InvariantCulture, out var number) ? number : fallback;
             }
         }
 

@@ -89,7 +89,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                 {
                     // The custom settings file is listed only when it exists and
                     // Helpers.ShouldUpdate reports it as outdated; it is then added with status
-                    // NeedsUpdate.
+                    // Outdated.
                     if (File.Exists(App.CurrentApp.ModernizerApp.CustomConfigFilePath))
                     {
                         if (Helpers.ShouldUpdate(App.CurrentApp.ModernizerApp.CustomConfigFilePath, FileType.CustomConfig))

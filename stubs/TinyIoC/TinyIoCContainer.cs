@@ -135,7 +135,26 @@ namespace ZenmeTix.TinyIoC
             return resolvedType != null;
         }
 
+        // Types being resolved on this thread: a constructor parameter of such a type is not
+        // resolved again (it takes its default, or a shorter constructor is used), so types whose
+        // constructors take each other (ProspectResult and Prospect) end instead of recursing.
+        [ThreadStatic] private static HashSet<Type> _resolving;
+
         public object Resolve(Type resolveType, string name = null)
+        {
+            var resolving = _resolving ??= new HashSet<Type>();
+            var added = resolving.Add(resolveType);
+            try
+            {
+                return resolve(resolveType, name);
+            }
+            finally
+            {
+                if (added) resolving.Remove(resolveType);
+            }
+        }
+
+        private object resolve(Type resolveType, string name)
         {
             if (resolveType == null) throw new ArgumentNullException(nameof(resolveType));
 
@@ -169,6 +188,9 @@ namespace ZenmeTix.TinyIoC
             }
         }
 
+        private bool canResolveParameter(Type type)
+            => !type.IsValueType && type != typeof(string) && !(_resolving?.Contains(type) ?? false) && CanResolve(type);
+
         private static bool isConstructible(Type type)
             => type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && type != typeof(string);
 
@@ -184,11 +206,11 @@ namespace ZenmeTix.TinyIoC
             foreach (var constructor in constructors)
             {
                 var parameters = constructor.GetParameters();
-                if (!parameters.All(p => p.HasDefaultValue || (!p.ParameterType.IsValueType && p.ParameterType != typeof(string) && CanResolve(p.ParameterType))))
+                if (!parameters.All(p => p.HasDefaultValue || canResolveParameter(p.ParameterType)))
                     continue;
 
                 var args = parameters
-                    .Select(p => !p.ParameterType.IsValueType && p.ParameterType != typeof(string) && CanResolve(p.ParameterType)
+                    .Select(p => canResolveParameter(p.ParameterType)
                         ? Resolve(p.ParameterType)
                         : p.DefaultValue)
                     .ToArray();

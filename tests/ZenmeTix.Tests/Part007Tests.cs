@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ClosedXML.Excel;
+using Xunit;
+using ZenmeTix.Json;
+using ZenmeTix.MonteCarlo;
+using ZenmeTix.MonteCarlo.DataExport.ExcelExporter;
+using ZenmeTix.MonteCarlo.Distributions;
+using ZenmeTix.TinyIoC;
+using ZenmeTix.Volumetrics;
+using ZenmeTix.Volumetrics.Models;
+using ZenmeTix.Volumetrics.Models.Options;
+using ZenmeTix.Volumetrics.Models.Volume;
+using ZenmeTix.Volumetrics.Wpf.Views.MMRAInput;
+using ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics;
+
+namespace ZenmeTix.Tests
+{
+    /// <summary>
+    /// Part 007 (the main volumetrics program). Its view models read the running volumetrics App
+    /// through ZenmeTixApp.GetCurrent, and that App cannot be built here (its constructor holds
+    /// MessageBox calls, a WPF type); MainViewModel also reads Application.Current. So the tests
+    /// reach the logic beneath the screens: the modernizer check before a saved prospect opens,
+    /// the statistics the results tables show from the trial data a run stores, the Excel export
+    /// as the result-table exporter calls it, and the one MMRA import rule that needs no App.
+    /// </summary>
+    public class Part007Tests
+    {
+        // Job 2: a new prospect, set up as MainViewModel creates it and stamped with the program's
+        // version as the running App stamps it, is saved and opens again without the modernizer
+        // (the check MainViewModel runs before it opens a file); an older file would go to it.
+        [Fact]
+        public void Job02_NewProspectSavedWithTheProgramVersionOpensWithoutModernizing()
+        {
+            var serializer = NewSerializer();
+            var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
+            var prospect = Prospect.CreateDefault("New Prospect", DateTime.Now, config);
+            var zone = new Zone("Zone 1", prospect) { Random = new ZoneRandom() };
+            zone.Chances.SharedChance = config.SharedChanceTemplates["Universal"].Copy();
+            zone.Chances.GeologicChance = config.LocalGeologicChanceTemplates["Universal"].Copy();
+            prospect.Data.Zones.Add(zone);
+            var version = typeof(MMRAImporter).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
+            prospect.Data.Metadata.SetAppVersion(version);
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rosera");
+            try
+            {
+                Assert.True(prospect.TrySaveToDisk(path, serializer));
+
+                Assert.False(ZenmeTix.Volumetrics.Modernizer.Helpers.ShouldUpdate(path, ZenmeTix.Volumetrics.Modernizer.Models.FileType.ProspectFile));
+                var opened = new DataLoader(serializer).FromJson(File.ReadAllText(path));
+                Assert.Equal("New Prospect", opened.Data.Metadata.Name);
+                Assert.Equal(zone.Uid, opened.Data.Zones.Single().Uid);
+
+                prospect.Data.Metadata.SetAppVersion("1.2.20220101");
+                Assert.True(prospect.TrySaveToDisk(path, serializer));
+                Assert.True(ZenmeTix.Volumetrics.Modernizer.Helpers.ShouldUpdate(path, ZenmeTix.Volumetrics.Modernizer.Models.FileType.ProspectFile));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        // Job 12: after a small run, the statistics a results table shows for a zone's net rock
+        // volume, read from the stored trial data as the results view models read it.
+        [Fact]
+        public void Job12_ResultStatisticsAfterASmallRun()
+        {
+            const int trials = 2000;
+            var serializer = NewSerializer();
+            var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
+            var prospect = Prospect.CreateDefault("Small Run", null, config);
+            var zone = new Zone("Zone A", prospect) { Random = new ZoneRandom { RandomNumberSequenceOption = RandomNumberSequenceGenerationOptions.UseFixedSequence } };
+            zone.Chances.GeologicChance = config.LocalGeologicChanceTemplates["Universal"].Copy();
+            zone.Volume.RockVolumeEvaluationMethod = VolumeEvaluationMethod.NetRockVolume;
+            zone.Volume.NetRockVolume.Method = NetRockVolumeMethod.GRVNet2GrossPctFill;
+            zone.Volume.NetRockVolume.NetToGrossRatioSample = 0.6;
+            zone.Volume.NetRockVolume.PercentFillSample = 0.5;
+            zone.Volume.NetRockVolume.OilProportionPercentSample = 1.0;
+            prospect.Data.Zones.Add(zone);
+            var grvPath = zone.To(nameof(Zone.Volume), nameof(VolumeModel.NetRockVolume), nameof(NetRockVolumeModel.GrossRockVolumeSample));
+            prospect.Distributions.Add(new DistributionMapping { Property = grvPath, Parameters = new NormalParameters.WithMeanStdDev(1000, 100), IsEnabled = true, IsActive = true });
+
+            // As App.GetSimulator joins them: the App's trial data storage, the prospect results
+            // registered for storage, the distributions loaded from the map, the calculator per trial.
+            var storage = new BsonEncodedTrialDataStorage { SerializerSettings = serializer.Settings() };
+            var simulator = new Simulator(config, storage, _ => zone.Random.VolumeRNG);
+            simulator.LoadDistributionsFromMap(prospect.Distributions, (IProspect)prospect, DistributionFactory.Default, zone.Random.MonteCarloRNG,
+                mapping => ZenmeTix.Helpers.Reflection.ExpressionFromString<IProspect>(prospect, mapping.Property), mapping => mapping.IsEnabled);
+            var calculator = new Calculator { Prospect = prospect, TrialNumberRnd = new System.Random(1981), NumberOfTrials = trials };
+            calculator.ChanceCalculator.Prospect = prospect;
+            calculator.ChanceCalculator.CreateZoneCombinations();
+            calculator.ChanceCalculator.UpdateTrialList(trials);
+            simulator.Engine.Trials = trials;
+            simulator.Storage.Register<IProspect, IProspectResult>(prospect, x => x.Results, trials);
+            simulator.Engine.Calculations.Add(_ => calculator.Calculate());
+
+            simulator.Engine.Run();
+
+            // As InputOutputViewModel and ResourceStatisticsViewModel read them.
+            var results = storage.GetTrialData(prospect, (IProspect x) => x.Results).Skip(1).ToList();
+            Assert.Equal(trials, results.Count);
+            var nrv = results.Select(x => x.ZoneResults[zone.Uid]).Select(y => y.Resources.NetRockVolume).Where(x => x > 0).ToArray();
+            var stats = nrv.GetStatisticsExtended();
+
+            // NRV = 0.3 x GRV ~ normal(300, 30): P90 (exceeded by 90 %) 300 - 1.2816 x 30.
+            Assert.InRange(stats.Mean, 297, 303);
+            Assert.InRange(stats.P50, 296, 304);
+            Assert.InRange(stats.P90, 261.6 - 4, 261.6 + 4);
+            Assert.InRange(stats.P10, 338.4 - 4, 338.4 + 4);
+            Assert.True(stats.P99 < stats.P90 && stats.P10 < stats.P01);
+            Assert.Equal(stats.P10 / stats.P90, stats.P10P90Ratio, 12);
+            Assert.InRange(stats.ClippedMean, stats.Mean - 1, stats.Mean + 1);
+            Assert.InRange(stats.PMean, 0.47, 0.53);
+        }
+
+        // Job 13: result tables exported to Excel as the input/output exporter lays them out (a
+        // header table on row 1, then each statistics table with its sub-heading rows, the
+        // descriptor column hidden), read back from the file.
+        [Fact]
+        public void Job13_ResultTablesExportToExcel()
+        {
+            var header = new DataTable();
+            header.Columns.Add("Long Descriptor", typeof(string));
+            header.Columns.Add("Zone A", typeof(string));
+            header.Columns.Add("P90", typeof(string));
+            var resources = StatisticsTable("Gross Geologic Resources [A]", ("", "In-Place", null), ("Zone A | In-Place | Oil", "Oil In-Place", 12.5), ("", "Recoverable", null), ("Zone A | Recoverable | Oil", "Oil", 3.75));
+            var metadata = new DataTable("Zone Metadata");
+            metadata.ExtendedProperties[ExcelExporter.EPKey_ShowTitle] = true;
+            metadata.Columns.Add("Long Descriptor", typeof(string));
+            metadata.Columns.Add("Description", typeof(string));
+            metadata.Rows.Add("Zone Metadata | Zone Name", "Zone A");
+            var groups = new List<MultiTableGroup>
+            {
+                new MultiTableGroup { Title = "Zone A", Tables = { (header, 1, 1), (resources, 2, 1), (metadata, 2 + resources.Rows.Count + 2, 1) } },
+                new MultiTableGroup { Title = "Prospect", Tables = { (header.Copy(), 1, 1) } },
+            };
+            var file = Path.Combine(Path.GetTempPath(), $"part007-{Guid.NewGuid()}.xlsx");
+            try
+            {
+                ExcelExporter.CreateExcelDocument(file, groups, new List<int> { 1 });
+
+                using var workbook = new XLWorkbook(file);
+                Assert.Equal(new[] { "Zone A", "Prospect" }, workbook.Worksheets.Select(x => x.Name));
+                var sheet = workbook.Worksheet("Zone A");
+                Assert.True(sheet.Column(1).IsHidden);
+                Assert.Equal("P90", sheet.Cell(1, 3).GetString());
+                Assert.Equal("Gross Geologic Resources [A]", sheet.Cell(2, 2).GetString());
+                Assert.Equal("In-Place", sheet.Cell(3, 2).GetString());
+                Assert.True(sheet.Row(3).Style.Font.Bold);
+                Assert.Equal(12.5, sheet.Cell(4, 3).GetDouble());
+                Assert.Equal("Zone A | Recoverable | Oil", sheet.Cell(6, 1).GetString());
+                Assert.Equal(3.75, sheet.Cell(6, 3).GetDouble());
+                Assert.True(sheet.Row(5).Style.Font.Bold);
+                Assert.Equal("Zone Metadata", sheet.Cell(8, 1).GetString());
+                Assert.Equal("Zone A", sheet.Cell(10, 2).GetString());
+                Assert.Equal("P90", workbook.Worksheet("Prospect").Cell(1, 3).GetString());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // A results table can hold no rows (no trial had the products): it exports as its header.
+        [Fact]
+        public void ExcelExport_EmptyResultTable()
+        {
+            var empty = StatisticsTable("Gross Commercial Resources");
+            var file = Path.Combine(Path.GetTempPath(), $"part007-{Guid.NewGuid()}.xlsx");
+            try
+            {
+                ExcelExporter.CreateExcelDocument(file, new List<MultiTableGroup> { new MultiTableGroup { Title = "Zone A", Tables = { (empty, 1, 1) } } }, new List<int> { 1 });
+
+                using var workbook = new XLWorkbook(file);
+                var sheet = workbook.Worksheet("Zone A");
+                Assert.Equal("Gross Commercial Resources", sheet.Cell(1, 2).GetString());
+                Assert.True(sheet.Cell(2, 2).IsEmpty());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // The statistics rules the results tables rest on: percentiles by exceedance (P90 low,
+        // P10 high), a mean clipped of 1 % at each end, and NaN statistics for no data.
+        [Fact]
+        public void ResultStatistics_Rules()
+        {
+            var stats = Enumerable.Range(1, 100).Select(x => (double)x).ToArray().GetStatisticsExtended();
+            Assert.Equal(10.9, stats.P90, 9);
+            Assert.Equal(50.5, stats.P50, 9);
+            Assert.Equal(90.1, stats.P10, 9);
+            Assert.Equal(50.5, stats.Mean, 9);
+            Assert.Equal(50.5, stats.ClippedMean, 9);
+            Assert.Equal(0.5, stats.PMean, 9);
+
+            var skewed = Enumerable.Repeat(1.0, 99).Append(1001.0).ToArray().GetStatisticsExtended();
+            Assert.Equal(11, skewed.Mean, 9);
+            Assert.Equal(1, skewed.ClippedMean, 9);
+
+            Assert.Equal(7, new[] { 7.0 }.GetStatisticsExtended().ClippedMean, 9);
+            Assert.True(double.IsNaN(new double[0].GetStatisticsExtended().Mean));
+            Assert.True(double.IsNaN(((double[])null).GetStatisticsExtended().P50));
+        }
+
+        // The rule the MMRA import of a legacy geometric correction factor rests on: a uniform
+        // with its P90 at the low clip and its P10 at the high clip, spiked at both clips; it
+        // stays so when the imported prospect is saved and opened again.
+        [Fact]
+        public void MMRAImport_LegacyGcfMappingRules()
+        {
+            var serializer = NewSerializer();
+            var prospect = Prospect.CreateDefault("Imported", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
+            prospect.Data.Metadata.SetAppVersion("1.3.20221003");
+            prospect.Distributions.Add(MMRAImporter.BuildLegacyGcfDistributionMapping(new MMRA_Distribution { LClip = 0.6, HClip = 0.9 }, "x.GCF"));
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cyledex");
+            try
+            {
+                Assert.True(prospect.TrySaveToDisk(path, serializer));
+                var mapping = new DataLoader(serializer).FromJson(File.ReadAllText(path)).Distributions.Single();
+
+                Assert.Equal("x.GCF", mapping.Property);
+                Assert.True(mapping.IsEnabled && mapping.IsActive);
+                var distribution = (MathNet.Numerics.Distributions.IContinuousDistribution)DistributionFactory.Default.CreateDistribution(mapping.Parameters);
+                distribution.RandomSource = new System.Random(7);
+                var samples = Enumerable.Range(0, 20000).Select(_ => distribution.Sample()).ToList();
+                Assert.Equal(0.6, samples.Min(), 12);
+                Assert.Equal(0.9, samples.Max(), 12);
+                // Uniform over 0.5625..0.9375: a tenth of it below each clip, spiked onto it.
+                Assert.InRange(samples.Count(x => x == 0.6) / 20000.0, 0.09, 0.11);
+                Assert.InRange(samples.Count(x => x == 0.9) / 20000.0, 0.09, 0.11);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        private static Serializer NewSerializer()
+        {
+            var container = new TinyIoCContainer();
+            ZenmeTix.Registrations.RegisterTypes(container);
+            ZenmeTix.MonteCarlo.Registrations.RegisterTypes(container);
+            ZenmeTix.Volumetrics.Registrations.RegisterAllTypes(container);
+            return new Serializer(container);
+        }
+
+        /// <summary>A statistics table laid out as ResourceStatisticsViewModel.GetDataTable builds it.</summary>
+        private static DataTable StatisticsTable(string title, params (string Descriptor, string Name, double? P90)[] rows)
+        {
+            var table = new DataTable(title);
+            foreach (var name in new[] { "Long Descriptor", title, "P90" })
+            {
+                table.Columns.Add(name, name == "P90" ? typeof(double) : typeof(string)).ExtendedProperties["HeaderColorHex"] = "#a6a6a6";
+            }
+            var subHeads = new List<int>();
+            foreach (var row in rows)
+            {
+                if (row.P90 == null)
+                {
+                    table.Rows.Add(row.Descriptor, row.Name);
+                    subHeads.Add(table.Rows.Count - 1);
+                }
+                else
+                {
+                    table.Rows.Add(row.Descriptor, row.Name, row.P90);
+                }
+            }
+            table.ExtendedProperties["SubHeadRows"] = subHeads;
+            return table;
+        }
+    }
+}
