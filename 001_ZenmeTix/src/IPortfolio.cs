@@ -84,8 +84,6 @@ namespace ZenmeTix
         new IPortfolioLoader<T> Load { get; }
         new IObservable<T> ActiveChanged { get; }
         void Activate(T item = default);
-        IDisposable SuspendNotifications();
-        IDisposable SuspendCount();
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ namespace ZenmeTix.MonteCarlo
          }
       }
 
-      public static bool TryRestoreState(this ITrialDataStorage storage, ITrackedProperty trackedProperty, int index)
+      public static bool TryRestoreState(this ITrialDataStorage storage, ITrackedProperty trackedProperty, int index = 0)
       {
          if (index > storage.TrialCount) return false;
 

@@ -15,18 +15,6 @@ namespace MaterialDesignThemes.Wpf
 
     public class DialogClosingEventArgs : EventArgs
     {
-        public DialogClosingEventArgs(object parameter)
-        {
-            Parameter = parameter;
-        }
-
-        /// <summary>The value the dialog is being closed with.</summary>
-        public object Parameter { get; }
-
-        public bool IsCancelled { get; private set; }
-
-        /// <summary>Keeps the dialog open.</summary>
-        public void Cancel() => IsCancelled = true;
     }
 
     public class DialogHost : ContentControl
@@ -118,9 +106,7 @@ namespace MaterialDesignThemes.Wpf
         private void close(object parameter)
         {
             if (!IsOpen) return;
-            var args = new DialogClosingEventArgs(parameter);
-            DialogClosing?.Invoke(this, args);
-            if (args.IsCancelled) return;
+            DialogClosing?.Invoke(this, new DialogClosingEventArgs());
             closeParameter = parameter;
             IsOpen = false;
         }

@@ -7,18 +7,12 @@ namespace Microsoft.AppCenter
 {
     public enum LogLevel
     {
-        Verbose,
-        Debug,
-        Info,
-        Warn,
-        Error,
-        Assert,
-        None
+        Error
     }
 
     public static class AppCenter
     {
-        public static LogLevel LogLevel { get; set; } = LogLevel.Assert;
+        public static LogLevel LogLevel { get; set; }
 
         /// <summary>Nothing is started: this stand-in has no service to send to.</summary>
         public static void Start(string appSecret, params Type[] services)

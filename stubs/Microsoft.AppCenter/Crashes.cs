@@ -9,8 +9,7 @@ namespace Microsoft.AppCenter.Crashes
     public enum UserConfirmation
     {
         DontSend,
-        Send,
-        AlwaysSend
+        Send
     }
 
     public class ErrorReport

@@ -8,7 +8,7 @@ namespace RLM
         public const int Ok = 0;
 
         /// <summary>Status of a refused request: the server holds no licence for the product.</summary>
-        public const int NoLicense = -18;
+        private const int NoLicense = -18;
 
         /// <summary>
         /// Asks the server at <paramref name="serverUrl"/> for <paramref name="count"/> seats of the

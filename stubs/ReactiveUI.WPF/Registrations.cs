@@ -1,7 +1,8 @@
 // Stand-in for ReactiveUI.WPF's platform registrations (not served by the registry). ReactiveUI
 // 20.1.1 loads the assembly ReactiveUI.Wpf and calls ReactiveUI.Wpf.Registrations when it starts;
-// this hands it what WPF views need: activation (WhenActivated), change notices of dependency
-// properties (bindings on views) and a main-thread scheduler on the WPF dispatcher.
+// this hands it what WPF views need: change notices of dependency properties (bindings on views)
+// and a main-thread scheduler on the WPF dispatcher. View activation (WhenActivated) comes from
+// ZenmeTix.Wpf's ActivationForViewFetcher, which ZenmeTixApp registers.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -31,32 +32,10 @@ namespace ReactiveUI.Wpf
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void RegisterWpf(Action<Func<object>, Type> registerFunction)
         {
-            registerFunction(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
             registerFunction(() => new DependencyObjectObservableForProperty(), typeof(ICreatesObservableForProperty));
             if (!ModeDetector.InUnitTestRunner()) {
                 RxApp.MainThreadScheduler = new DispatcherMainThreadScheduler(Dispatcher.CurrentDispatcher);
             }
-        }
-    }
-
-    /// <summary>A FrameworkElement is active from Loaded until Unloaded.</summary>
-    sealed class ActivationForViewFetcher : IActivationForViewFetcher
-    {
-        public int GetAffinityForView(Type view) => typeof(FrameworkElement).IsAssignableFrom(view) ? 10 : 0;
-
-        public IObservable<bool> GetActivationForView(IActivatableView view)
-        {
-            if (!(view is FrameworkElement fe)) {
-                return Observable.Empty<bool>();
-            }
-
-            var loaded = Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(h => fe.Loaded += h, h => fe.Loaded -= h)
-                                   .Select(_ => true);
-            var unloaded = Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(h => fe.Unloaded += h, h => fe.Unloaded -= h)
-                                     .Select(_ => false);
-            return Observable.Defer(() => Observable.Return(fe.IsLoaded))
-                             .Concat(loaded.Merge(unloaded))
-                             .DistinctUntilChanged();
         }
     }
 

@@ -11,10 +11,6 @@ namespace SciChart.Charting.Model.DataSeries
 
         public string SeriesName { get; set; }
 
-        public IReadOnlyList<TX> XValues => _xValues;
-
-        public IReadOnlyList<TY> YValues => _yValues;
-
         /// <summary>Adds one point at the end of the series.</summary>
         public void Append(TX x, TY y)
         {

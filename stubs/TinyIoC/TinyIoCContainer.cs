@@ -9,13 +9,7 @@ using System.Reflection;
 
 namespace ZenmeTix.TinyIoC
 {
-    public class TinyIoCResolutionException : Exception
-    {
-        public TinyIoCResolutionException(Type type, string name, Exception inner = null)
-            : base($"Unable to resolve type: {type.FullName}" + (name == null ? "" : $" (name '{name}')"), inner) { }
-    }
-
-    public sealed class TinyIoCContainer : IDisposable
+    public sealed class TinyIoCContainer
     {
         public static TinyIoCContainer Current { get; } = new TinyIoCContainer();
 
@@ -26,14 +20,6 @@ namespace ZenmeTix.TinyIoC
             internal RegisterOptions(Registration registration)
             {
                 _registration = registration;
-            }
-
-            public RegisterOptions AsSingleton()
-            {
-                if (_registration.Instance != null)
-                    throw new InvalidOperationException("An instance registration is already a singleton.");
-                _registration.IsMultiInstance = false;
-                return this;
             }
 
             public RegisterOptions AsMultiInstance()
@@ -92,7 +78,7 @@ namespace ZenmeTix.TinyIoC
         public RegisterOptions Register(Type registerType, string name = null)
             => Register(registerType, registerType, name);
 
-        public RegisterOptions Register(Type registerType, Type registerImplementation, string name = null)
+        private RegisterOptions Register(Type registerType, Type registerImplementation, string name)
         {
             if (registerType == null) throw new ArgumentNullException(nameof(registerType));
             if (registerImplementation == null) throw new ArgumentNullException(nameof(registerImplementation));
@@ -120,20 +106,11 @@ namespace ZenmeTix.TinyIoC
             return name == null && isConstructible(type);
         }
 
-        public bool CanResolve<ResolveType>(string name = null) where ResolveType : class
-            => CanResolve(typeof(ResolveType), name);
-
         public ResolveType Resolve<ResolveType>() where ResolveType : class
             => (ResolveType)Resolve(typeof(ResolveType), null);
 
         public ResolveType Resolve<ResolveType>(string name) where ResolveType : class
             => (ResolveType)Resolve(typeof(ResolveType), name);
-
-        public bool TryResolve<ResolveType>(out ResolveType resolvedType) where ResolveType : class
-        {
-            resolvedType = CanResolve(typeof(ResolveType)) ? Resolve<ResolveType>() : null;
-            return resolvedType != null;
-        }
 
         // Types being resolved on this thread: a constructor parameter of such a type is not
         // resolved again (it takes its default, or a shorter constructor is used), so types whose
@@ -170,7 +147,7 @@ namespace ZenmeTix.TinyIoC
                 // unregistered interfaces cannot be resolved.
                 if (name == null && isConstructible(resolveType))
                     return construct(resolveType);
-                throw new TinyIoCResolutionException(resolveType, name);
+                throw new InvalidOperationException($"Unable to resolve type: {resolveType.FullName}" + (name == null ? "" : $" (name '{name}')"));
             }
 
             if (registration.Instance != null)
@@ -220,21 +197,11 @@ namespace ZenmeTix.TinyIoC
                 }
                 catch (TargetInvocationException ex)
                 {
-                    throw new TinyIoCResolutionException(type, null, ex.InnerException);
+                    throw new InvalidOperationException($"Unable to resolve type: {type.FullName}", ex.InnerException);
                 }
             }
 
-            throw new TinyIoCResolutionException(type, null);
-        }
-
-        public void Dispose()
-        {
-            lock (_lock)
-            {
-                foreach (var disposable in _registrations.Values.Select(r => r.Singleton).OfType<IDisposable>())
-                    disposable.Dispose();
-                _registrations.Clear();
-            }
+            throw new InvalidOperationException($"Unable to resolve type: {type.FullName}");
         }
     }
 }

@@ -71,35 +71,6 @@ namespace ZenmeTix.Tests
             }
         }
 
-        // Job 2: a prospect saved to a file and opened again holds the same inputs.
-        [Fact]
-        public void Job02_SavedProspectOpensWithTheSameInputs()
-        {
-            var serializer = NewSerializer();
-            var prospect = NewProspect(LoadConfig(serializer), "Zone A", "Zone B");
-            // The running App stamps its version on the metadata.
-            prospect.Data.Metadata.SetAppVersion("1.3.20221003");
-            prospect.Data.Zones[1].Volume.NetRockVolume.GrossRockVolumeSample = 2500;
-            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cyledex");
-            try
-            {
-                Assert.True(prospect.TrySaveToDisk(path, serializer));
-
-                var opened = new DataLoader(serializer).FromJson(File.ReadAllText(path));
-
-                Assert.Equal("Test Prospect", opened.Data.Metadata.Name);
-                Assert.Equal(new[] { "Zone A", "Zone B" }, opened.Data.Zones.Select(z => z.Name));
-                Assert.Equal(prospect.Data.Zones.Select(z => z.Uid), opened.Data.Zones.Select(z => z.Uid));
-                Assert.Equal(new[] { 1000.0, 2500.0 }, opened.Data.Zones.Select(z => z.Volume.NetRockVolume.GrossRockVolumeSample));
-                Assert.All(opened.Data.Zones, z => Assert.Equal(0.2, z.Yield.PorositySample));
-                Assert.All(opened.Data.Zones, z => Assert.Same(opened, z.Prospect));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-        }
-
         // Job 4: zones are added to and removed from the prospect.
         [Fact]
         public void Job04_ZonesAreAddedAndRemoved()

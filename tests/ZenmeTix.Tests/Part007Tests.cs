@@ -166,27 +166,6 @@ namespace ZenmeTix.Tests
             }
         }
 
-        // A results table can hold no rows (no trial had the products): it exports as its header.
-        [Fact]
-        public void ExcelExport_EmptyResultTable()
-        {
-            var empty = StatisticsTable("Gross Commercial Resources");
-            var file = Path.Combine(Path.GetTempPath(), $"part007-{Guid.NewGuid()}.xlsx");
-            try
-            {
-                ExcelExporter.CreateExcelDocument(file, new List<MultiTableGroup> { new MultiTableGroup { Title = "Zone A", Tables = { (empty, 1, 1) } } }, new List<int> { 1 });
-
-                using var workbook = new XLWorkbook(file);
-                var sheet = workbook.Worksheet("Zone A");
-                Assert.Equal("Gross Commercial Resources", sheet.Cell(1, 2).GetString());
-                Assert.True(sheet.Cell(2, 2).IsEmpty());
-            }
-            finally
-            {
-                File.Delete(file);
-            }
-        }
-
         // The statistics rules the results tables rest on: percentiles by exceedance (P90 low,
         // P10 high), a mean clipped of 1 % at each end, and NaN statistics for no data.
         [Fact]

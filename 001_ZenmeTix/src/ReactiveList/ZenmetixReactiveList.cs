@@ -101,11 +101,6 @@ namespace ZenmeTix.ReactiveList {
             Insert(_inner.Count, item);
         }
 
-        public void AddRange(IEnumerable<T> items) {
-            foreach (var item in items)
-                Add(item);
-        }
-
         public bool Remove(T item) {
             int index = _inner.IndexOf(item);
             if (index < 0)
@@ -119,14 +114,6 @@ namespace ZenmeTix.ReactiveList {
             _inner.Clear();
             this.NotifyCollectionReset(RaiseCollectionChanged);
             raiseItemsChanged(countChanged: true);
-        }
-
-        public void Move(int oldIndex, int newIndex) {
-            var item = _inner[oldIndex];
-            _inner.RemoveAt(oldIndex);
-            _inner.Insert(newIndex, item);
-            this.NotifyItemMoved(item, newIndex, oldIndex, RaiseCollectionChanged);
-            raiseItemsChanged(countChanged: false);
         }
 
         public int IndexOf(T item) => _inner.IndexOf(item);

@@ -28,16 +28,6 @@ namespace ZenmeTix.Bootstrapper
    /// </summary>
    public class TypeRegistration
    {
-      public TypeRegistration(Type registrationType, Type implementationType, Lifetime lifetime)
-      {
-         RegistrationType = registrationType;
-         ImplementationType = implementationType;
-         Lifetime = lifetime;
-      }
-
-      public Type RegistrationType { get; }
-      public Type ImplementationType { get; }
-      public Lifetime Lifetime { get; }
    }
 
    /// <summary>

@@ -19,7 +19,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
     /// A base distribution whose samples are multiplied by <see cref="Scale"/> and kept within the
     /// limits.
     /// </summary>
-    public class SampleScalerParameters<T> : LimitingContinuousDistributionParameters<T>, ICopiesByValue<SampleScalerParameters<T>>
+    public class SampleScalerParameters<T> : LimitingContinuousDistributionParameters<T>
         where T : IDistributionParameters
     {
         private double _Scale = 1d;
@@ -33,7 +33,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
             set => this.MutateAndNotify(ref _Scale, value, RaisePropertyChanged, nameof(Scale));
         }
 
-        new public SampleScalerParameters<T> Copy()
+        protected override IDistributionParameters copy()
         {
             return new SampleScalerParameters<T>
             {
@@ -43,8 +43,6 @@ namespace ZenmeTix.MonteCarlo.Distributions
                 Scale = Scale,
             };
         }
-
-        protected override IDistributionParameters copy() => Copy();
     }
 
     public class SampleScaler : LimitingContinuousDistribution

@@ -31,7 +31,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
         /// has the smaller percentile the percentiles are read as exceedance probabilities (P90 is
         /// the low value), otherwise as cumulative ones.
         /// </summary>
-        public static ContinuousUniform WithPercentiles(double percentile1, double value1, double percentile2, double value2, Random randomSource = null)
+        private static ContinuousUniform WithPercentiles(double percentile1, double value1, double percentile2, double value2, Random randomSource = null)
         {
             double low = Math.Min(value1, value2), high = Math.Max(value1, value2);
             double pLow = value1 <= value2 ? percentile1 : percentile2;

@@ -23,14 +23,9 @@ namespace RandomColorGenerator
             double saturation;
             switch (scheme)
             {
-                case ColorScheme.Monochrome: hue = 0; saturation = 0; break;
                 case ColorScheme.Red: hue = Between(-26, 18); saturation = Between(0.5, 1); break;
-                case ColorScheme.Orange: hue = Between(19, 46); saturation = Between(0.5, 1); break;
-                case ColorScheme.Yellow: hue = Between(47, 62); saturation = Between(0.5, 1); break;
                 case ColorScheme.Green: hue = Between(63, 178); saturation = Between(0.5, 1); break;
                 case ColorScheme.Blue: hue = Between(179, 257); saturation = Between(0.5, 1); break;
-                case ColorScheme.Purple: hue = Between(258, 282); saturation = Between(0.5, 1); break;
-                case ColorScheme.Pink: hue = Between(283, 334); saturation = Between(0.5, 1); break;
                 default: hue = Between(0, 360); saturation = Between(0.5, 1); break;
             }
 

@@ -9,12 +9,13 @@ using ReactiveUI;
 namespace ZenmeTix.Wpf.Charting
 {
     /// <summary>
-    /// A histogram of one set of values: the values are sorted into NumBars equal bins between
+    /// A histogram of one set of values: the values are sorted into numBars equal bins between
     /// bounds rounded outward by RoundingMethod, one <see cref="HistogramColumnItem"/> per bin.
     /// </summary>
     public class HistogramSeries : ChartSeriesBase
     {
         private readonly bool _yAxisIsPercent;
+        private readonly int _numBars;
         private readonly string _conversionHint;
 
         /// <summary>
@@ -32,7 +33,7 @@ namespace ZenmeTix.Wpf.Charting
             : base(name)
         {
             Results = (variableChange == null ? data : data.Select(variableChange)).ToList();
-            NumBars = numBars;
+            _numBars = numBars;
             _yAxisIsPercent = yAxisIsPercent ?? true;
             _conversionHint = conversionHint ?? "N2";
             UnitOfMeasurement = unitOfMeasurement ?? UnitOfMeasurement.Empty;
@@ -50,8 +51,6 @@ namespace ZenmeTix.Wpf.Charting
         }
 
         public IReadOnlyList<double> Results { get; }
-
-        public int NumBars { get; }
 
         public object Key { get; set; }
 
@@ -81,17 +80,17 @@ namespace ZenmeTix.Wpf.Charting
 
             (ActualLowerBound, ActualUpperBound) = roundBounds(Results.Min(), Results.Max(), RoundingMethod);
 
-            var width = (ActualUpperBound - ActualLowerBound) / NumBars;
-            var counts = new int[NumBars];
+            var width = (ActualUpperBound - ActualLowerBound) / _numBars;
+            var counts = new int[_numBars];
             foreach (var value in Results)
             {
                 var index = width > 0 ? (int)((value - ActualLowerBound) / width) : 0;
-                counts[Math.Max(0, Math.Min(index, NumBars - 1))]++;
+                counts[Math.Max(0, Math.Min(index, _numBars - 1))]++;
             }
 
             var color = OxyColor.FromArgb(MarkerColor.A, MarkerColor.R, MarkerColor.G, MarkerColor.B);
-            var items = new List<HistogramColumnItem>(NumBars);
-            for (var i = 0; i < NumBars; i++)
+            var items = new List<HistogramColumnItem>(_numBars);
+            for (var i = 0; i < _numBars; i++)
             {
                 var lower = ActualLowerBound + i * width;
                 var upper = lower + width;

@@ -7,15 +7,13 @@ namespace ZenmeTix.Wpf.Charting
     /// </summary>
     public class LegendItemViewModel : ReactiveObject
     {
+        private readonly OxyPlot.Wpf.Series _series;
+
         public LegendItemViewModel(OxyPlot.Wpf.Series series)
         {
-            Series = series;
+            _series = series;
         }
 
-        public OxyPlot.Wpf.Series Series { get; }
-
-        public string Title => Series.Title;
-
-        public override string ToString() => Title;
+        public override string ToString() => _series.Title;
     }
 }

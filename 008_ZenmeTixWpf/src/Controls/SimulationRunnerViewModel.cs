@@ -208,7 +208,7 @@ namespace ZenmeTix.Wpf.Controls
                                                 .DistinctUntilChanged()
                                                 .ToProperty(this, x => x.CurrentTrialNumber, initialValue: 0).DisposeWith(disposables);
 
-            // CompletedTrials only moves on a completed trial or an accepted termination, so other
+            // CompletedTrials only moves on a completed trial or a reset (Initialized), so other
             // events cannot reset the count shown.
             _CompletedTrials                = stateChanged.Where(x => x.Event == SimulationEvents.EndTrial || x.Event == SimulationEvents.Initialized)
                                                 .Select(x => x.CompletedTrials)
@@ -227,9 +227,9 @@ namespace ZenmeTix.Wpf.Controls
             //======================================================================================================
             Validate                        = ReactiveCommand.CreateFromObservable(() => validateAsync());
 
-            // Run and single step need at least one trial and an engine that last reported an
-            // accepted termination or a confirmed churning stop; both stay disabled until the
-            // engine emits such a state.
+            // Run and single step need at least one trial and an engine that last reported a
+            // reset (Initialized) or a completed run; both stay disabled until the engine emits
+            // such a state.
             var enabled                     = this.WhenAnyValue(x => x.Trials, enoughTrials => enoughTrials > 0)
                                                 .CombineLatest(stateChanged.Select(x => x.Event == SimulationEvents.Initialized || x.Event == SimulationEvents.Completed), (enoughTrials, isInitialized) => enoughTrials && isInitialized)
                                                 .StartWith(false);

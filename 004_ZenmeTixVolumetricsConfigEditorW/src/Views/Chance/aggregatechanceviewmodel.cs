@@ -1,11 +1,10 @@
-using ZenmeTix.Volumetrics.Wpf;
-
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Chance
 {
 	using ZenmeTix;
 	using ZenmeTix.Extensions;
 	using ZenmeTix.Volumetrics.ConfigEditor.Wpf;
 	using ZenmeTix.Volumetrics.Models;
+	using ZenmeTix.Volumetrics.Wpf;
 	using ZenmeTix.Volumetrics.Wpf.Views;
 	using ZenmeTix.Volumetrics.Wpf.Views.Chance;
 	using ZenmeTix.Wpf;

@@ -7,11 +7,9 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
     
     public partial class DynamicValueColumnProbabilityLineEditView : DynamicValueColumnProbabilityLineEditViewBase
     {
-        public DynamicValueColumnProbabilityLineEditView() : this(null) { }
-
         /// <summary>
-        /// The view model's axis titles are read before activation and copied once rather than
-        /// bound.
+        /// The view model must be non-null here, since its axis titles are read before activation
+        /// and copied once rather than bound.
         /// </summary>
         public DynamicValueColumnProbabilityLineEditView(DynamicValueColumnProbabilityLineViewModel viewModel)
         {
@@ -19,12 +17,9 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             (this as IViewFor<DynamicValueColumnProbabilityLineViewModel>).ViewModel = viewModel;
 
             // Titles are set directly on the chart and will not follow later changes to the view
-            // model. Created from XAML (no view model yet) the chart keeps its default titles.
-            if (viewModel != null)
-            {
-                this.TheChart.CategoryAxisTitle = viewModel.CategoryAxisTitle;
-                this.TheChart.PercentAxisTitle = viewModel.PercentAxisTitle;
-            }
+            // model.
+            this.TheChart.CategoryAxisTitle = viewModel.CategoryAxisTitle;
+            this.TheChart.PercentAxisTitle = viewModel.PercentAxisTitle;
 
             // Bindings live only while the view is activated; each one is added to the disposables
             // so it is torn down on deactivation.
