@@ -56,6 +56,8 @@ namespace ZenmeTix.Tests
 
         private static IProspect SaveAndReopen(Prospect prospect, Serializer serializer)
         {
+            // As the running App stamps a prospect before it saves it.
+            prospect.Data.Metadata.SetAppVersion("1.3.20221003");
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cyledex");
             try
             {
