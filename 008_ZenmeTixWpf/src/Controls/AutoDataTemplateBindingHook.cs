@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
@@ -11,10 +10,10 @@ using Splat;
 namespace ZenmeTix.Wpf.Controls
 {
     /// <summary>
-    /// When a view model collection is bound to an ItemsControl's ItemsSource, the control has no
-    /// item template of its own and a view is registered for the item type, each item is shown
-    /// through a <see cref="ViewModelViewHost"/>, so that view draws it. Other items keep the
-    /// control's own presentation.
+    /// When a view model collection is bound to an ItemsControl's ItemsSource and the control has no
+    /// item template of its own, each item whose runtime type has a registered view is shown, when
+    /// it is shown, through a <see cref="ViewModelViewHost"/>, so that view draws it. Other items
+    /// keep the control's own presentation.
     /// </summary>
     public class AutoDataTemplateBindingHook : IPropertyBindingHook
     {
@@ -29,12 +28,9 @@ namespace ZenmeTix.Wpf.Controls
                 && member.Member.Name == nameof(ItemsControl.ItemsSource)
                 && itemsControl.ItemTemplate == null
                 && itemsControl.ItemTemplateSelector == null
-                && string.IsNullOrEmpty(itemsControl.DisplayMemberPath)
-                && hasRegisteredItemView(getCurrentViewModelProperties?.Invoke()?.LastOrDefault()))
+                && string.IsNullOrEmpty(itemsControl.DisplayMemberPath))
             {
-                var host = new FrameworkElementFactory(typeof(ViewModelViewHost));
-                host.SetBinding(ViewModelViewHost.ViewModelProperty, new Binding());
-                itemsControl.ItemTemplate = new DataTemplate { VisualTree = host };
+                itemsControl.ItemTemplateSelector = new RegisteredViewSelector();
             }
 
             // The hook only prepares the control; it never stops the binding.
@@ -42,19 +38,26 @@ namespace ZenmeTix.Wpf.Controls
         }
 
         /// <summary>
-        /// The item type comes from the bound collection, or from the view model property's declared
-        /// type while the collection is not there yet.
+        /// Picks per item: a view host for an item whose runtime type has a registered view, else
+        /// null, so the control's default presentation shows it.
         /// </summary>
-        private static bool hasRegisteredItemView(IObservedChange<object, object> viewModelProperty)
+        private class RegisteredViewSelector : DataTemplateSelector
         {
-            var itemsType = viewModelProperty?.Value?.GetType() ?? viewModelProperty?.Expression?.Type;
-            var itemType = itemsType?.GetInterfaces()
-                                 .Append(itemsType)
-                                 .Where(x => x.IsGenericType && x.GetGenericTypeDefinition() == typeof(IEnumerable<>))
-                                 .Select(x => x.GetGenericArguments()[0])
-                                 .FirstOrDefault();
-            return itemType != null
-                   && Locator.Current.GetService(typeof(IViewFor<>).MakeGenericType(itemType)) != null;
+            private readonly DataTemplate _viewHostTemplate;
+
+            public RegisteredViewSelector()
+            {
+                var host = new FrameworkElementFactory(typeof(ViewModelViewHost));
+                host.SetBinding(ViewModelViewHost.ViewModelProperty, new Binding());
+                _viewHostTemplate = new DataTemplate { VisualTree = host };
+            }
+
+            // IViewFor<T> takes classes only, so a value-type item has no view.
+            public override DataTemplate SelectTemplate(object item, DependencyObject container)
+                => item != null && !item.GetType().IsValueType
+                   && Locator.CurrentMutable.HasRegistration(typeof(IViewFor<>).MakeGenericType(item.GetType()))
+                       ? _viewHostTemplate
+                       : null;
         }
     }
 }
