@@ -46,6 +46,10 @@ namespace ZenmeTix.Wpf
             Splat.Locator.CurrentMutable.Register(() => new RangeOfValuesFilterView(), typeof(ReactiveUI.IViewFor<RangeOfValuesFilterViewModel>));
             Splat.Locator.CurrentMutable.Register(() => new RangeOfPercentilesFilterView(), typeof(ReactiveUI.IViewFor<RangeOfPercentilesFilterViewModel>));
             Splat.Locator.CurrentMutable.Register(() => new NewProductDialog(), typeof(ReactiveUI.IViewFor<NewProductDialogViewModel>));
+            Splat.Locator.CurrentMutable.Register(() => new Controls.BookList.ImportDialogListItemView(), typeof(ReactiveUI.IViewFor<Controls.BookList.ImportDialogListItemViewModel>));
+            // Pairs listed under a probabilistic input; the editor (CorrelatedPairEditView) is
+            // built with its view model by the add and edit dialogs, not resolved.
+            Splat.Locator.CurrentMutable.Register(() => new CorrelatedPairDisplayView(), typeof(ReactiveUI.IViewFor<CorrelatedPairViewModel>));
 
             // The item host's view model is resolved per collection item, so the factory runs once
             // for each item shown.
