@@ -365,7 +365,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
         {
             // Relative name, resolved against the current working directory and not against the
             // tool's own folder.
-            string fileName = "ConfigEditor.exe";
+            string fileName = "ZenmeTix.Volumetrics.ConfigEditor.Wpf.exe";
 
             if (System.IO.File.Exists(fileName))
             {
@@ -386,7 +386,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
 
         private void CloseAndOpenRoseRA_Click(object sender, RoutedEventArgs e)
         {
-            string fileName = "RoseRA.exe";
+            string fileName = "ZenmeTix.Volumetrics.Wpf.exe";
 
             if (System.IO.File.Exists(fileName))
             {
