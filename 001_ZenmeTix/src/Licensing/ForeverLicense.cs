@@ -4,7 +4,8 @@ namespace ZenmeTix.Licensing
 {
     /// <summary>
     /// The licence an application is created with before its real licence is applied. No key or
-    /// licence server stands behind it, so it grants nothing: checking out a seat is refused.
+    /// licence server stands behind it, so it grants nothing: checking out a seat is refused as no
+    /// licence found (status 0: no server was asked), which the programs' licence message reports.
     /// </summary>
     public sealed class ForeverLicense : ILicense
     {
@@ -12,7 +13,7 @@ namespace ZenmeTix.Licensing
 
         public void CheckOut(int count)
         {
-            throw new UnauthorizedAccessException("No licence is available: this copy holds no licence key.");
+            throw new LicenseNotFoundException("No licence is available: this copy holds no licence key.", 0);
         }
 
         public void CheckIn()
