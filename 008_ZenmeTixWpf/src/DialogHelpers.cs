@@ -85,8 +85,8 @@ namespace ZenmeTix.Wpf
         private static object searchForDialogIdentifier(FrameworkElement element, DialogIdentifierSearchStrategy strategy)
         {
             /* Using recursive dialogs leads to multiple nested DialogHosts. Unless the lowest level is asked for,
-             * the first one found (the highest level) is used. */
-            var hosts = Window.GetWindow(element).GetVisualChildren<DialogHost>();
+             * the first one found (the highest level) is used. A host in a collapsed view cannot show a dialog. */
+            var hosts = Window.GetWindow(element).GetVisualChildren<DialogHost>().Where(x => x.IsVisible);
             // Any unknown strategy value is treated like HighestLevel.
             switch (strategy)
             {
@@ -278,7 +278,7 @@ namespace ZenmeTix.Wpf
             var owner = Window.GetWindow(element);
             var window = new WindowedDialog(null, title, null)
             {
-                Content = content,
+                ViewHost = { DefaultContent = content },
                 ViewModel =
                 {
                     Settings = settings,
@@ -293,7 +293,7 @@ namespace ZenmeTix.Wpf
             var owner = Window.GetWindow(element);
             var window = new WindowedDialog(null, titleObservable, null)
             {
-                Content = content,
+                ViewHost = { DefaultContent = content },
                 ViewModel =
                 {
                     Settings = settings,
