@@ -33,6 +33,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 this.OneWayBind(ViewModel, vm => vm.AreaMethodsList, v => v.AreaMethodsList.ItemsSource).DisposeWith(disposables);
                 this.OneWayBind(ViewModel, vm => vm.AreaOptions, v => v.AreaOptionsList.ItemsSource).DisposeWith(disposables);
                 this.OneWayBind(ViewModel, vm => vm.NetPayMethodsList, v => v.NetPayMethodsList.ItemsSource).DisposeWith(disposables);
+                this.OneWayBind(ViewModel, vm => vm.NetPayOptions, v => v.NetPayOptionsList.ItemsSource).DisposeWith(disposables);
                 this.Bind(ViewModel, vm => vm.SelectedAreaMethod, v => v.AreaMethodsList.SelectedItem).DisposeWith(disposables);
                 this.Bind(ViewModel, vm => vm.SelectedNetPayMethod, v => v.NetPayMethodsList.SelectedItem).DisposeWith(disposables);
                 this.Bind(ViewModel, vm => vm.SelectedAreaOption, v => v.AreaOptionsList.SelectedItem).DisposeWith(disposables);
