@@ -101,10 +101,14 @@ namespace ZenmeTix.Tests
 
             simulator.Engine.Run();
 
-            // As InputOutputViewModel and ResourceStatisticsViewModel read them.
-            var results = storage.GetTrialData(prospect, (IProspect x) => x.Results).Skip(1).ToList();
-            Assert.Equal(trials, results.Count);
-            var nrv = results.Select(x => x.ZoneResults[zone.Uid]).Select(y => y.Resources.NetRockVolume).Where(x => x > 0).ToArray();
+            // As ResultsViewModel builds the results: a viewer over the stored trials, limited to
+            // the trials whose prospect outcome succeeded; the results tables read through it.
+            var viewer = new TrialDataViewer(storage);
+            viewer.PreFilterSource((IProspect)prospect, p => p.Results, r => r.ProspectOutcome.IsSuccessful);
+            Assert.Equal(trials, viewer.OriginalTrialCount);
+            var results = viewer.GetTrialData((IProspect)prospect, x => x.Results).ToList();
+            Assert.Equal(storage.GetTrialData(prospect, (IProspect x) => x.Results).Skip(1).Count(x => x.ProspectOutcome.IsSuccessful), results.Count);
+            var nrv = results.Select(x => x.ZoneResults[zone.Uid]).Select(y => y.Resources.NetRockVolume).ToArray();
             var stats = nrv.GetStatisticsExtended();
 
             // NRV = 0.3 x GRV ~ normal(300, 30): P90 (exceeded by 90 %) 300 - 1.2816 x 30.

@@ -11,7 +11,7 @@ namespace ZenmeTix.Extensions
         /// </summary>
         public static void LazyOnNext<T>(this Lazy<ISubject<T>> subject, T value)
         {
-            if (subject.IsValueCreated)
+            if (subject?.IsValueCreated == true)
                 subject.Value.OnNext(value);
         }
     }
