@@ -43,6 +43,9 @@ namespace ZenmeTix.Tests
             zone.Chances.SharedChance = config.SharedChanceTemplates["Universal"].Copy();
             zone.Chances.GeologicChance = config.LocalGeologicChanceTemplates["Universal"].Copy();
             prospect.Data.Zones.Add(zone);
+            var grvPath = zone.To(nameof(Zone.Volume), nameof(VolumeModel.NetRockVolume), nameof(NetRockVolumeModel.GrossRockVolumeSample));
+            var ntgPath = zone.To(nameof(Zone.Volume), nameof(VolumeModel.NetRockVolume), nameof(NetRockVolumeModel.NetToGrossRatioSample));
+            prospect.Correlations.Add(new Correlation(grvPath, ntgPath, 0.8));
             var version = typeof(MMRAImporter).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
             prospect.Data.Metadata.SetAppVersion(version);
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rosera");
@@ -54,6 +57,7 @@ namespace ZenmeTix.Tests
                 var opened = new DataLoader(serializer).FromJson(File.ReadAllText(path));
                 Assert.Equal("New Prospect", opened.Data.Metadata.Name);
                 Assert.Equal(zone.Uid, opened.Data.Zones.Single().Uid);
+                Assert.Equal(0.8, opened.Correlations.Single().CorrelationMatrix[0, 1], 12);
 
                 prospect.Data.Metadata.SetAppVersion("1.2.20220101");
                 Assert.True(prospect.TrySaveToDisk(path, serializer));

@@ -26,6 +26,9 @@ namespace ZenmeTix.Json
                 // The contract of the type the container builds, so its own members (also the
                 // non-public ones marked [JsonProperty]) are read and written.
                 var contract = base.CreateContract(_container.Resolve(objectType).GetType());
+                // A list is filled from the JSON, so it starts empty as its own parameterless
+                // constructor builds it (the container builds CorrelationList(ICorrelation), seeded).
+                if (contract is JsonArrayContract) return contract;
                 contract.DefaultCreator = () => _container.Resolve(objectType);
                 contract.DefaultCreatorNonPublic = false;
                 return contract;
