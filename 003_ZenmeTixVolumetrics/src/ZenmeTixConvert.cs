@@ -41,6 +41,12 @@ namespace ZenmeTix
             {
                 return Convert.ToDouble(value, CultureInfo.InvariantCulture);
             }
+            // A workbook cell's value (ClosedXML's XLCellValue) converts to nothing; it writes its
+            // number in the current culture.
+            catch (InvalidCastException) when (double.TryParse(value.ToString(), NumberStyles.Float, CultureInfo.CurrentCulture, out var number))
+            {
+                return number;
+            }
             catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
             {
                 return fallback;

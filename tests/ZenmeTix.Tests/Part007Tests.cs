@@ -198,17 +198,34 @@ namespace ZenmeTix.Tests
 
         // The rule the MMRA import of a legacy geometric correction factor rests on: a uniform
         // with its P90 at the low clip and its P10 at the high clip, spiked at both clips; it
-        // stays so when the imported prospect is saved and opened again.
+        // stays so when the imported prospect is saved and opened again. The two factors are
+        // read from the workbook's named cells as the importer reads them.
         [Fact]
         public void MMRAImport_LegacyGcfMappingRules()
         {
             var serializer = NewSerializer();
             var prospect = Prospect.CreateDefault("Imported", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
             prospect.Data.Metadata.SetAppVersion("1.3.20221003");
-            prospect.Distributions.Add(MMRAImporter.BuildLegacyGcfDistributionMapping(new MMRA_Distribution { LClip = 0.6, HClip = 0.9 }, "x.GCF"));
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cyledex");
+            var workbookPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
+                using (var written = new XLWorkbook())
+                {
+                    var sheet = written.AddWorksheet("LWizard");
+                    sheet.Cell("B2").Value = 0.9;
+                    sheet.Cell("B3").Value = 0.6;
+                    written.DefinedNames.Add("LWizard_GC_Large", sheet.Range("B2"));
+                    written.DefinedNames.Add("LWizard_GC_Small", sheet.Range("B3"));
+                    written.SaveAs(workbookPath);
+                }
+                using (var workbook = new XLWorkbook(workbookPath))
+                {
+                    var large = ZenmeTixConvert.ToDouble(workbook.Cell("LWizard_GC_Large").Value, double.NaN);
+                    var small = ZenmeTixConvert.ToDouble(workbook.Cell("LWizard_GC_Small").Value, double.NaN);
+                    Assert.Equal((0.9, 0.6), (large, small));
+                    prospect.Distributions.Add(MMRAImporter.BuildLegacyGcfDistributionMapping(new MMRA_Distribution { LClip = small, HClip = large }, "x.GCF"));
+                }
                 Assert.True(prospect.TrySaveToDisk(path, serializer));
                 var mapping = new DataLoader(serializer).FromJson(File.ReadAllText(path)).Distributions.Single();
 
@@ -226,6 +243,7 @@ namespace ZenmeTix.Tests
             finally
             {
                 File.Delete(path);
+                File.Delete(workbookPath);
             }
         }
 
