@@ -63,7 +63,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                         // The percentile-method mean is drawn using the shared RNG, so the result
                         // can vary between runs unless RNG is seeded.
                         tmpZone.Yield.PorositySample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.Parameterized, default, RNG) / 100; // 0-1
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, default, RNG); // 0-1
                     }
                 }
                 else
@@ -94,7 +94,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     else
                     {
                         tmpZone.Yield.SaturationSample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100;
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG);
                     }
                 }
                 else
@@ -149,7 +149,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     // Oil recovery efficiency always uses the percentile mean and never the mode.
                     // Only porosity, saturation and gas recovery use the mode.
                     tmpZone.Yield.OilYield.RecoveryEfficiencySample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG); // 0-1
                 }
                 else
                 {
@@ -200,7 +200,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                             Prospect.Distributions.Add(distMap);
 
                             tmpZone.Yield.OilYield.SolutionGasRecoveryEfficiencySample = distMap
-                                .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
+                                .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG); // 0-1
                         }
                         else
                         {
@@ -297,7 +297,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     else
                     {
                         tmpZone.Yield.GasYield.RecoveryEfficiencySample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG); // 0-1
                     }
                 }
                 else
@@ -347,7 +347,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
                         // The recovery efficiency is a percentage and is scaled to 0-1.
                         tmpZone.Yield.GasYield.CondensateRecoveryEfficiencySample = distMap
-                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
+                            .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG); // 0-1
                     }
                     else
                     {
@@ -380,7 +380,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     Prospect.Distributions.Add(distMap);
 
                     tmpZone.Yield.GasYield.FreeGasShrinkageSample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG); // 0-1
                 }
                 else
                 {
@@ -405,7 +405,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 
                     Prospect.Distributions.Add(distMap);
 
-                    tmpZone.Yield.OilYield.SolutionGasShrinkageSample = distMap.GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
+                    tmpZone.Yield.OilYield.SolutionGasShrinkageSample = distMap.GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG); // 0-1
                 }
                 else
                 {
@@ -431,7 +431,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     Prospect.Distributions.Add(distMap);
 
                     tmpZone.Yield.GasYield.SurfaceLossNonHCSample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG); // 0-1
                 }
                 else
                 {
@@ -456,7 +456,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     Prospect.Distributions.Add(distMap);
 
                     tmpZone.Yield.GasYield.SurfaceLossFlaredSample = distMap
-                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG) / 100; // 0-1
+                        .GetMean(DistributionMeanCalculationMethod.Parameterized, null, RNG); // 0-1
                 }
                 else
                 {

@@ -284,7 +284,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 {
                     tmpDistMap = BuildDistribution(tmpDistribution, Key, true, true);
                     Prospect.Distributions.Add(tmpDistMap);
-                    tmpZone.Volume.AvDRockVolume.NetToGrossSample = tmpDistMap.GetMean(default(DistributionMeanCalculationMethod), null, RNG, 10000) / 100.0d;
+                    tmpZone.Volume.AvDRockVolume.NetToGrossSample = tmpDistMap.GetMean(default(DistributionMeanCalculationMethod), null, RNG, 10000);
                 }
                 else
                     tmpZone.Volume.AvDRockVolume.NetToGrossSample = tmpDistribution.P90 / 100.0d;
@@ -775,7 +775,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                     {
                         tmpDistMap = BuildDistribution(tmpDistribution, Key, true, true);
                         Prospect.Distributions.Add(tmpDistMap);
-                        tmpZone.Volume.AreaXNetPayRockVolume.OilProportionPercentSample = tmpDistMap.GetMean(default(DistributionMeanCalculationMethod), null, RNG, 10000) / 100.0d;
+                        tmpZone.Volume.AreaXNetPayRockVolume.OilProportionPercentSample = tmpDistMap.GetMean(default(DistributionMeanCalculationMethod), null, RNG, 10000);
                     }
                     else
                         tmpZone.Volume.AreaXNetPayRockVolume.OilProportionPercentSample = tmpDistribution.P90 / 100.0d;
