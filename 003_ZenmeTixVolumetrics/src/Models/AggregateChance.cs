@@ -233,10 +233,9 @@ namespace ZenmeTix.Volumetrics.Models
         public ChanceAggregationStrategy Strategy { get; set; }
 
         /// <summary>
-        /// Components must be set before Chance or Copy is used, because both read it without a
-        /// null check.
+        /// A new aggregate starts with an empty list, as Copy gives its copy a list.
         /// </summary>
-        public IList<T> Components { get; set; }
+        public IList<T> Components { get; set; } = new ZenmetixReactiveList<T>();
 
         #region Required for ICopiesByValue
 
