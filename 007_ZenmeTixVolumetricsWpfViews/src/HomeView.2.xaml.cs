@@ -151,14 +151,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 OpenWebsiteButton
                     .Events()
                     .Click
-                    .Subscribe(x => System.Diagnostics.Process.Start(@"http://www.vendor.example"))
+                    .Subscribe(x => System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(@"http://www.vendor.example") { UseShellExecute = true }))
                     .DisposeWith(disposables);
 
                 // The app version is appended to the subject, with the space encoded as %20.
                 SendEmailButton
                     .Events()
                     .Click
-                    .Subscribe(x => System.Diagnostics.Process.Start(@"mailto://techsupport@vendor.example?subject=ZenmeTix.CyleDex%20" + ZenmeTix.Wpf.ZenmeTixApp.Current.AppVersion))
+                    .Subscribe(x => System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(@"mailto://techsupport@vendor.example?subject=ZenmeTix.CyleDex%20" + ZenmeTix.Wpf.ZenmeTixApp.Current.AppVersion) { UseShellExecute = true }))
                     .DisposeWith(disposables);
 
                 // Zoom Pane

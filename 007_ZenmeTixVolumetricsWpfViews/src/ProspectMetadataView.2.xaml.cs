@@ -82,7 +82,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 				this.WhenAnyObservable(x => x.ViewModel.OpenFileLocation)
 					.Subscribe(_ =>
 					{
-						Process.Start(Path.GetDirectoryName(ViewModel.Prospect.Path));
+						Process.Start(new ProcessStartInfo(Path.GetDirectoryName(ViewModel.Prospect.Path)) { UseShellExecute = true });
 					})
 					.DisposeWith(disposables);
 

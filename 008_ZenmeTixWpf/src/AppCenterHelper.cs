@@ -203,7 +203,7 @@ namespace ZenmeTix.Wpf
                 })
                 .Do((string notice) =>
                 {
-                    Process.Start("mailto://" + ZenmeTixApp.Current.SupportEmail + "?subject=" + ZenmeTixApp.Current.Name + "%20CRASH&body=" + notice);
+                    Process.Start(new ProcessStartInfo("mailto://" + ZenmeTixApp.Current.SupportEmail + "?subject=" + ZenmeTixApp.Current.Name + "%20CRASH&body=" + notice) { UseShellExecute = true });
                 })
                 .ToUnit();
         }

@@ -85,7 +85,7 @@ namespace ZenmeTix.Wpf
             // once the file is written.
             try
             {
-                Process.Start(filePath);
+                Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
             }
             catch
             {

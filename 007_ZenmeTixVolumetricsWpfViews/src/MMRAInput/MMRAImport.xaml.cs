@@ -87,7 +87,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             {
                 // Opens the log file with its associated program; any failure is swallowed so the
                 // dialog stays open.
-                System.Diagnostics.Process.Start(this.ViewModel.Importer.Logger.FileName);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this.ViewModel.Importer.Logger.FileName) { UseShellExecute = true });
             }
             catch { }
         }

@@ -147,7 +147,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                     workbook.SaveAs(dlg.FileName);
                     // After a save the file is opened with its associated program; an error from
                     // the save or the open is shown to the user instead of being thrown.
-                    Process.Start(dlg.FileName);
+                    Process.Start(new ProcessStartInfo(dlg.FileName) { UseShellExecute = true });
                 }
                 catch (Exception ex)
                 {

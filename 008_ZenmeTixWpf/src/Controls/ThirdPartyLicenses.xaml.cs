@@ -163,9 +163,9 @@ namespace ZenmeTix.Wpf.Controls
                         .SelectMany(x => x.Select(y => y.GoToProjectUrl
                                     .Subscribe(_ =>
                                     {
-                                        // Process.Start with a URL string opens it with the
+                                        // Through the shell, a URL opens with the
                                         // system's default handler for that scheme.
-                                        if (y.Url != null) Process.Start(y.Url.ToString());
+                                        if (y.Url != null) Process.Start(new ProcessStartInfo(y.Url.ToString()) { UseShellExecute = true });
                                     })))
                         .Subscribe());
 

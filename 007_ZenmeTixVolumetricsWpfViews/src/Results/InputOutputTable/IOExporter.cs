@@ -121,7 +121,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.InputOutputTable
                 MutateStateAndNotify(o, new UpdateInfo { Message1 = "Saving... This could take awhile." });
                 ExcelExporter.CreateExcelDocument(saveFile.FileName, ExportTables, new List<int>() { 1 } );
                 // go ahead and look at results, if we have to
-                Process.Start(saveFile.FileName);                
+                Process.Start(new ProcessStartInfo(saveFile.FileName) { UseShellExecute = true });                
                 MutateStateAndNotify(o, new UpdateInfo { Message1 = "Finished." });
             } 
             catch(Exception e)

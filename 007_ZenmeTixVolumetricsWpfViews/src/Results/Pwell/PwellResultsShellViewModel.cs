@@ -228,7 +228,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell
                 // Any failure to write or open the file is shown to the user and returns false,
                 // not thrown.
                 CreateExcelDocument(saveFileDialog.FileName, groups, new List<int>() { 1 });
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
 
             }
             catch (Exception ex)

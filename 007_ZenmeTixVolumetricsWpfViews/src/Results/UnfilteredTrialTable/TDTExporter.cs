@@ -154,7 +154,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                     MonteCarlo.DataExport.ExcelExporter.ExcelExporter.CreateExcelDocument(dlg.FileName, ds);
                     // The file is opened only after it has been written, so a failed write skips
                     // the open and the "Finished." message.
-                    System.Diagnostics.Process.Start(dlg.FileName);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(dlg.FileName) { UseShellExecute = true });
                     MutateStateAndNotify(o, new Helpers.UpdateInfo { Message1 = "Finished." });
                 }
                 catch (Exception ex)

@@ -299,7 +299,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
                                             // handler for .xlsx. If none is registered or the file
                                             // is locked, the error is shown instead of crashing
                                             // the command.
-                                            System.Diagnostics.Process.Start(save.FileName);
+                                            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(save.FileName) { UseShellExecute = true });
                                         }
                                         catch (Exception exception)
                                         {

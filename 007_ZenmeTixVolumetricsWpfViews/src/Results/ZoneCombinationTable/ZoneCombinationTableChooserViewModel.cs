@@ -239,7 +239,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
                         ExcelExporter.CreateExcelDocument(dlg.FileName, export_data_set);
                         // Opens the saved workbook with the program the shell associates with
                         // .xlsx.
-                        Process.Start(dlg.FileName);
+                        Process.Start(new ProcessStartInfo(dlg.FileName) { UseShellExecute = true });
                     }
                     catch (Exception exc)
                     {

@@ -156,7 +156,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 workbook.Dispose();
 
                 // Start the process
-                Process.Start(filename, "f");
+                Process.Start(new ProcessStartInfo(filename, "f") { UseShellExecute = true });
             }
         }
 

@@ -158,7 +158,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                     this.ShowFeedbackForm.Events().Click.Subscribe(
                         x =>
                         {
-                            Process.Start($"mailto://support@vendor.example?subject=CyleDex%20{ZenmeTixApp.Current.AppVersion}%20Feedback");
+                            Process.Start(new ProcessStartInfo($"mailto://support@vendor.example?subject=CyleDex%20{ZenmeTixApp.Current.AppVersion}%20Feedback") { UseShellExecute = true });
                         })
                         .DisposeWith(disposables);
 

@@ -501,7 +501,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                 {
                     // Opens the saved file with the shell's default handler; a failure to open it
                     // is ignored.
-                    System.Diagnostics.Process.Start(fullOutputPath);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fullOutputPath) { UseShellExecute = true });
                 }
                 catch
                 {
