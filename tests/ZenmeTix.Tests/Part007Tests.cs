@@ -43,6 +43,9 @@ namespace ZenmeTix.Tests
             zone.Chances.SharedChance = config.SharedChanceTemplates["Universal"].Copy();
             zone.Chances.GeologicChance = config.LocalGeologicChanceTemplates["Universal"].Copy();
             prospect.Data.Zones.Add(zone);
+            var grvPath = zone.To(nameof(Zone.Volume), nameof(VolumeModel.NetRockVolume), nameof(NetRockVolumeModel.GrossRockVolumeSample));
+            var ntgPath = zone.To(nameof(Zone.Volume), nameof(VolumeModel.NetRockVolume), nameof(NetRockVolumeModel.NetToGrossRatioSample));
+            prospect.Correlations.Add(new Correlation(grvPath, ntgPath, 0.8));
             var version = typeof(MMRAImporter).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
             prospect.Data.Metadata.SetAppVersion(version);
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rosera");
@@ -54,6 +57,7 @@ namespace ZenmeTix.Tests
                 var opened = new DataLoader(serializer).FromJson(File.ReadAllText(path));
                 Assert.Equal("New Prospect", opened.Data.Metadata.Name);
                 Assert.Equal(zone.Uid, opened.Data.Zones.Single().Uid);
+                Assert.Equal(0.8, opened.Correlations.Single().CorrelationMatrix[0, 1], 12);
 
                 prospect.Data.Metadata.SetAppVersion("1.2.20220101");
                 Assert.True(prospect.TrySaveToDisk(path, serializer));
@@ -101,10 +105,14 @@ namespace ZenmeTix.Tests
 
             simulator.Engine.Run();
 
-            // As InputOutputViewModel and ResourceStatisticsViewModel read them.
-            var results = storage.GetTrialData(prospect, (IProspect x) => x.Results).Skip(1).ToList();
-            Assert.Equal(trials, results.Count);
-            var nrv = results.Select(x => x.ZoneResults[zone.Uid]).Select(y => y.Resources.NetRockVolume).Where(x => x > 0).ToArray();
+            // As ResultsViewModel builds the results: a viewer over the stored trials, limited to
+            // the trials whose prospect outcome succeeded; the results tables read through it.
+            var viewer = new TrialDataViewer(storage);
+            viewer.PreFilterSource((IProspect)prospect, p => p.Results, r => r.ProspectOutcome.IsSuccessful);
+            Assert.Equal(trials, viewer.OriginalTrialCount);
+            var results = viewer.GetTrialData((IProspect)prospect, x => x.Results).ToList();
+            Assert.Equal(storage.GetTrialData(prospect, (IProspect x) => x.Results).Skip(1).Count(x => x.ProspectOutcome.IsSuccessful), results.Count);
+            var nrv = results.Select(x => x.ZoneResults[zone.Uid]).Select(y => y.Resources.NetRockVolume).ToArray();
             var stats = nrv.GetStatisticsExtended();
 
             // NRV = 0.3 x GRV ~ normal(300, 30): P90 (exceeded by 90 %) 300 - 1.2816 x 30.
@@ -190,17 +198,34 @@ namespace ZenmeTix.Tests
 
         // The rule the MMRA import of a legacy geometric correction factor rests on: a uniform
         // with its P90 at the low clip and its P10 at the high clip, spiked at both clips; it
-        // stays so when the imported prospect is saved and opened again.
+        // stays so when the imported prospect is saved and opened again. The two factors are
+        // read from the workbook's named cells as the importer reads them.
         [Fact]
         public void MMRAImport_LegacyGcfMappingRules()
         {
             var serializer = NewSerializer();
             var prospect = Prospect.CreateDefault("Imported", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
             prospect.Data.Metadata.SetAppVersion("1.3.20221003");
-            prospect.Distributions.Add(MMRAImporter.BuildLegacyGcfDistributionMapping(new MMRA_Distribution { LClip = 0.6, HClip = 0.9 }, "x.GCF"));
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cyledex");
+            var workbookPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
+                using (var written = new XLWorkbook())
+                {
+                    var sheet = written.AddWorksheet("LWizard");
+                    sheet.Cell("B2").Value = 0.9;
+                    sheet.Cell("B3").Value = 0.6;
+                    written.DefinedNames.Add("LWizard_GC_Large", sheet.Range("B2"));
+                    written.DefinedNames.Add("LWizard_GC_Small", sheet.Range("B3"));
+                    written.SaveAs(workbookPath);
+                }
+                using (var workbook = new XLWorkbook(workbookPath))
+                {
+                    var large = ZenmeTixConvert.ToDouble(workbook.Cell("LWizard_GC_Large").Value, double.NaN);
+                    var small = ZenmeTixConvert.ToDouble(workbook.Cell("LWizard_GC_Small").Value, double.NaN);
+                    Assert.Equal((0.9, 0.6), (large, small));
+                    prospect.Distributions.Add(MMRAImporter.BuildLegacyGcfDistributionMapping(new MMRA_Distribution { LClip = small, HClip = large }, "x.GCF"));
+                }
                 Assert.True(prospect.TrySaveToDisk(path, serializer));
                 var mapping = new DataLoader(serializer).FromJson(File.ReadAllText(path)).Distributions.Single();
 
@@ -218,6 +243,7 @@ namespace ZenmeTix.Tests
             finally
             {
                 File.Delete(path);
+                File.Delete(workbookPath);
             }
         }
 
