@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Xunit;
 using ZenmeTix.Json;
-using ZenmeTix.TinyIoC;
 using ZenmeTix.Volumetrics;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
@@ -20,15 +19,6 @@ namespace ZenmeTix.Tests
     /// </summary>
     public class Part003SetupTests
     {
-        private static Serializer NewSerializer()
-        {
-            var container = new TinyIoCContainer();
-            ZenmeTix.Registrations.RegisterTypes(container);
-            ZenmeTix.MonteCarlo.Registrations.RegisterTypes(container);
-            ZenmeTix.Volumetrics.Registrations.RegisterAllTypes(container);
-            return new Serializer(container);
-        }
-
         private static Prospect NewProspect(Serializer serializer, params double[] grossRockVolumes)
         {
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
@@ -75,7 +65,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Job03_ProspectSetupIsSavedAndSetsTheResultUnits()
         {
-            var serializer = NewSerializer();
+            var serializer = Part003Tests.NewSerializer();
             var prospect = NewProspect(serializer, 1000);
             var zone = prospect.Data.Zones[0];
             prospect.Data.ProspectTextInputs.Country = "Norway";
@@ -103,7 +93,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Job08_ThresholdsClassifyATrialCommercially()
         {
-            var prospect = NewProspect(NewSerializer(), 1000, 2000);
+            var prospect = NewProspect(Part003Tests.NewSerializer(), 1000, 2000);
             foreach (var zone in prospect.Data.Zones)
                 zone.ZoneThreshold = new Threshold { IsActive = true, MMBOE_Limit = 0.1 };
             prospect.Config.ProspectThreshold.IsActive = true;
@@ -133,7 +123,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Job09_PwellInputsAreSavedWithTheProspect()
         {
-            var serializer = NewSerializer();
+            var serializer = Part003Tests.NewSerializer();
             var prospect = NewProspect(serializer, 1000, 2000);
             var zone = prospect.Data.Zones[1];
             var well = new WellModel { Name = "Well 1", IsActive = true };

@@ -23,7 +23,8 @@ namespace ZenmeTix.Tests
     /// </summary>
     public class Part003Tests
     {
-        private static Serializer NewSerializer()
+        // The App's container registrations and Serializer, as every part's tests use them.
+        internal static Serializer NewSerializer()
         {
             var container = new TinyIoCContainer();
             ZenmeTix.Registrations.RegisterTypes(container);

@@ -10,7 +10,6 @@ using ZenmeTix.Json;
 using ZenmeTix.MonteCarlo;
 using ZenmeTix.MonteCarlo.DataExport.ExcelExporter;
 using ZenmeTix.MonteCarlo.Distributions;
-using ZenmeTix.TinyIoC;
 using ZenmeTix.Volumetrics;
 using ZenmeTix.Volumetrics.Models;
 using ZenmeTix.Volumetrics.Models.Options;
@@ -36,7 +35,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Job02_NewProspectSavedWithTheProgramVersionOpensWithoutModernizing()
         {
-            var serializer = NewSerializer();
+            var serializer = Part003Tests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
             var prospect = Prospect.CreateDefault("New Prospect", DateTime.Now, config);
             var zone = new Zone("Zone 1", prospect) { Random = new ZoneRandom() };
@@ -75,7 +74,7 @@ namespace ZenmeTix.Tests
         public void Job12_ResultStatisticsAfterASmallRun()
         {
             const int trials = 2000;
-            var serializer = NewSerializer();
+            var serializer = Part003Tests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
             var prospect = Prospect.CreateDefault("Small Run", null, config);
             var zone = new Zone("Zone A", prospect) { Random = new ZoneRandom { RandomNumberSequenceOption = RandomNumberSequenceGenerationOptions.UseFixedSequence } };
@@ -203,7 +202,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void MMRAImport_LegacyGcfMappingRules()
         {
-            var serializer = NewSerializer();
+            var serializer = Part003Tests.NewSerializer();
             var prospect = Prospect.CreateDefault("Imported", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
             prospect.Data.Metadata.SetAppVersion("1.3.20221003");
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cyledex");
@@ -247,14 +246,6 @@ namespace ZenmeTix.Tests
             }
         }
 
-        private static Serializer NewSerializer()
-        {
-            var container = new TinyIoCContainer();
-            ZenmeTix.Registrations.RegisterTypes(container);
-            ZenmeTix.MonteCarlo.Registrations.RegisterTypes(container);
-            ZenmeTix.Volumetrics.Registrations.RegisterAllTypes(container);
-            return new Serializer(container);
-        }
 
         /// <summary>A statistics table laid out as ResourceStatisticsViewModel.GetDataTable builds it.</summary>
         private static DataTable StatisticsTable(string title, params (string Descriptor, string Name, double? P90)[] rows)
