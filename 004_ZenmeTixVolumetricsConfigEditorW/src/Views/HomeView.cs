@@ -9,6 +9,7 @@ using Splat;
 using ZenmeTix.Extensions;
 using ZenmeTix.Helpers;
 using ZenmeTix.Wpf;
+using ZenmeTix.Wpf.Controls;
 
 
 namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views {
@@ -31,6 +32,12 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views {
         var app = (App)Application.Current;
 
         VersionLabel.Text = app.Version.ToString();
+
+        ShowThirdPartyLicensesButton
+          .Events()
+          .Click
+          .Subscribe(x => DialogHelpers.ShowWindowedDialog(this, new ThirdPartyLicensesViewModel(), "Open Source Software"))
+          .DisposeWith(disposables);
       });
     }
   }

@@ -4,7 +4,9 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Chance
 	using ZenmeTix.Volumetrics.ConfigEditor.Wpf;
 	using ZenmeTix.Volumetrics.Models;
 	using ZenmeTix.Volumetrics.Wpf.Views.Chance;
+	using ZenmeTix.Wpf;
 	using ReactiveUI;
+	using System;
 	using System.Windows;
 	using System.Windows.Controls;
 
@@ -37,6 +39,10 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Chance
 
 				d(this.BindCommand(this.ViewModel, vm => vm.AddSubComponent, v => v.AddSubComponent));
 				d(this.BindCommand(this.ViewModel, vm => vm.ShowHelp, v => v.ShowHelp));
+				d(this.BindCommand(this.ViewModel, vm => vm.ShowHelp, v => v.ShowHelp2));
+				d(this.BindCommand(this.ViewModel, vm => vm.Remove, v => v.Remove));
+				// Either help button opens a fresh help window on every click.
+				d(this.WhenAnyObservable(v => v.ViewModel.ShowHelp).Subscribe(_ => this.ShowViewInNewWindow(new ChanceHelp(), "Chance Adequacy Matrix")));
 			});
 		}
 
