@@ -14,8 +14,8 @@ namespace ZenmeTix.MonteCarlo
             => lt_0_1_555(ref jo);
 
         /// <summary>
-        /// Rebuilds each correlation from its parallel Lookups (code names) and DataPaths arrays
-        /// into Parameters.
+        /// Rebuilds each old correlation from its parallel Lookups (code names) and DataPaths arrays
+        /// into Parameters; correlations already in the Parameters shape (no Lookups) are kept.
         /// </summary>
         public static void lt_0_1_555(ref JObject jo)
         {
@@ -28,8 +28,10 @@ namespace ZenmeTix.MonteCarlo
                 var lookups = ct.SelectTokens("Lookups").OfType<JArray>().FirstOrDefault();
                 var paths = ct.SelectTokens("DataPaths").OfType<JArray>().FirstOrDefault();
 
-                // Entries without both arrays are left out of the rebuilt list.
-                if (!lookups.IsNullOrEmpty() && !paths.IsNullOrEmpty())
+                // Entries without Lookups are kept as read; old entries without both arrays are left
+                // out of the rebuilt list.
+                if (lookups == null) corrListNew.Add(corrNew);
+                else if (!lookups.IsNullOrEmpty() && !paths.IsNullOrEmpty())
                 {
                     // A count mismatch drops the whole Correlations property, so every saved
                     // correlation is discarded.

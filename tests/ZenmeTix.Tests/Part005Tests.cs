@@ -162,7 +162,8 @@ namespace ZenmeTix.Tests
 
         // A prospect file in the oldest form these tests can take (v1.1.20211231: the step before it
         // asks in a WPF message box): legacy product codes, a PERT distribution, a porosity
-        // distribution without its "Sample" name, a repeated distribution and the old NRV area sample.
+        // distribution without its "Sample" name, a repeated distribution, the old NRV area sample and
+        // a porosity-saturation correlation as the program writes it (Parameters).
         private (string path, Guid zone) writeOldProspect(JsonSerializer serializer)
         {
             var prospect = new Prospect();
@@ -176,6 +177,7 @@ namespace ZenmeTix.Tests
             prospect.Distributions.Add(mapping(zonePath + ".Volume.AreaXNetPayRockVolume.NetPaySample", new UniformParameters.WithMinMax(10, 20)));
             prospect.Distributions.Add(mapping(zonePath + ".Volume.AreaXNetPayRockVolume.NetPaySample", new UniformParameters.WithMinMax(30, 40)));
             prospect.Distributions.Add(mapping(zonePath + ".Volume.NetRockVolume.ProductiveAreaSample", new UniformParameters.WithMinMax(100, 200)));
+            prospect.Correlations.Add(new Correlation(zonePath + ".Yield.PorositySample", zonePath + ".Yield.SaturationSample", 0.6));
 
             var json = JObject.FromObject(prospect, serializer);
             var zoneJson = json["Data"]["Zones"][0];
@@ -226,6 +228,8 @@ namespace ZenmeTix.Tests
             Assert.Equal(10, ((UniformParameters.WithMinMax)byProperty[zonePath + ".Volume.AreaXNetPayRockVolume.NetPaySample"].Single().Parameters).Minimum);
             Assert.Empty(byProperty[zonePath + ".Volume.NetRockVolume.ProductiveAreaSample"]);
             Assert.Single(byProperty[zonePath + ".Volume.NetRockVolume.CrossCheckProductiveAreaSample"]);
+            Assert.Equal(new[] { zonePath + ".Yield.PorositySample", zonePath + ".Yield.SaturationSample" },
+                prospect.Correlations.Single().Parameters.Select(p => (string)p.DataPath));
         }
     }
 }
