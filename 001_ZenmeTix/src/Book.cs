@@ -123,6 +123,13 @@ namespace ZenmeTix
             IsActive = source.IsActive;
             ColorHex = source.ColorHex;
             ScenarioWeighting = source.ScenarioWeighting;
+            var sourceBook = (object)source as Book<T>;
+            if (sourceBook != null)
+            {
+                Description = sourceBook.Description;
+                Abbreviation = sourceBook.Abbreviation;
+                Index = sourceBook.Index;
+            }
             
             Portfolio = source.Portfolio;
             Notes = source.Notes;
