@@ -124,7 +124,13 @@ namespace ZenmeTix
             set
             {
                 T oldItem = _inner[index];
+                if (_inner.Where((x, i) => i != index).Any(x => x.Uid == value.Uid))
+                {
+                    throw new ArgumentException("ID Must be unique.");
+                }
+                stopTrackingActiveState(oldItem);
                 _inner[index] = value;
+                startTrackingActiveState(value);
                 this.NotifyItemReplaced(oldItem: oldItem, newItem: _inner[index], RaiseCollectionChanged);
             }
         }
@@ -158,6 +164,7 @@ namespace ZenmeTix
                 throw new ArgumentException("ID Must be unique.");
             }
             _inner.Insert(index, item);
+            SyncBookIndices();
             startTrackingActiveState(item);
             this.NotifyItemInserted(item, index, RaiseCollectionChanged);
         }
