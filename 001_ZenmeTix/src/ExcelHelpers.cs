@@ -28,7 +28,7 @@ namespace ZenmeTix
 
         // If the previous name is shared by another sheet, something needs to change.
         // Arbitrarily limit this to 1000 just to avoid the chance of insane long loops.
-        for (var i = 1; outDictionary.Values.Contains(name) && i < 1000; i++)
+        for (var i = 1; outDictionary.Values.Contains(SanitizeWorksheetName(name)) && i < 1000; i++)
         {
           name = $"{shorterNameFunc(item).FirstN(27).Trim()} {i:000}";
         }
