@@ -91,7 +91,7 @@ namespace ZenmeTix.Extensions
 		/// </summary>
 		public static void NotifyItemReplaced<T>(this INotifyCollectionChanged collection, T oldItem, T newItem, Action<NotifyCollectionChangedEventArgs> notify)
 		{
-			notify?.Invoke(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, oldItem, newItem));
+			notify?.Invoke(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, newItem, oldItem));
 		}
 
 		/// <summary>
