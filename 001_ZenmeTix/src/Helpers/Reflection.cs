@@ -167,8 +167,9 @@ namespace ZenmeTix.Helpers
         }
 
         /// <summary>
-        /// Intermediate links are only read; only the last link is assigned. Returns false when the
-        /// final owner is null, the chain is empty, or, with shouldThrow false, no setter is found.
+        /// Intermediate links are only read; only the last link is assigned. Returns false when an
+        /// owner on the way or the final owner is null, the chain is empty, or, with shouldThrow
+        /// false, no fetcher or setter is found.
         /// </summary>
         public static bool TrySetValueToPropertyChain<TValue>(
             this object target,
@@ -178,9 +179,19 @@ namespace ZenmeTix.Helpers
         {
             foreach (var node in expressionChain.SkipLast(1))
             {
+                if (target == null)
+                {
+                    return false;
+                }
+
                 var fetcher = shouldThrow
                     ? Reflection.GetValueFetcherOrThrow(node)
                     : Reflection.GetValueFetcherForProperty(node);
+
+                if (fetcher == null)
+                {
+                    return false;
+                }
 
                 target = fetcher(target, node.GetArgumentsArray());
             }
