@@ -16,7 +16,7 @@ namespace ZenmeTix
 
     public INote this[string context]
     {
-      get => this.FirstOrDefault(x => x.Context.Equals(context));
+      get => this.FirstOrDefault(x => string.Equals(x.Context, context));
       set
       {
         var existing = this[context];
