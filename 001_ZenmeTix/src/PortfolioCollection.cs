@@ -176,10 +176,10 @@ namespace ZenmeTix
                     Active = null;
             }
 
-            if (!_suspendNotifications)
+            if (result && !_suspendNotifications)
                 this.NotifyItemRemoved(item, index, RaiseCollectionChanged);
 
-            if (!_suspendCount)
+            if (result && !_suspendCount)
                 this.NotifyPropertyChanged(RaisePropertyChanged, nameof(Count));
 
             return result;
