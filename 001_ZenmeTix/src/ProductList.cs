@@ -207,8 +207,19 @@ namespace ZenmeTix
         public Product this[int index]
         {
             get => _inner[index];
-            // Assignment bypasses the name checks and unit bookkeeping done in Insert.
-            set => _inner[index] = value;
+            // Assignment applies the name checks and unit bookkeeping of RemoveAt and Insert.
+            set
+            {
+                var current = _inner[index];
+                Ensure.ArgumentNotNull(value, nameof(value));
+                if (string.IsNullOrWhiteSpace(value.Name))
+                    throw new ArgumentOutOfRangeException("Cannot be null or whitespace");
+                if (_inner.Where((x, i) => i != index).Any(x => x.Name == value.Name))
+                    throw new ArgumentException("Must be unique.");
+
+                RemoveAt(index);
+                Insert(index, value);
+            }
         }
 
         /// <inheritdoc />
