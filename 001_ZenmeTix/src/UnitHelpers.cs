@@ -15,7 +15,8 @@ namespace ZenmeTix
       var name   = source.Name;
       var abbrev = abbreviationMutator?.Invoke(source.Abbreviation) ?? source.Abbreviation;
       return new UnitOfMeasurement(name, abbrev, source.Scale * scalar, source.Type,
-                                   source.NumberFormat, source.LabelFormatString);
+                                   source.NumberFormat, source.LabelFormatString,
+                                   source.AllowedFluidTypes.ToArray());
     }
 
     public static IEnumerable<UnitOfMeasurement>
