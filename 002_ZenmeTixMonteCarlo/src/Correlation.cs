@@ -152,8 +152,8 @@ namespace ZenmeTix.MonteCarlo
             }
             else
             {
-                Parameters.Add(dataPath2, definition?.Secondary);
-                Parameters.Add(dataPath1, definition?.Primary);
+                Parameters.Add(dataPath2, definition?.Primary);
+                Parameters.Add(dataPath1, definition?.Secondary);
             }
 
             if (definition != null)
@@ -220,10 +220,10 @@ namespace ZenmeTix.MonteCarlo
 
                 _adjustedElements.ForEach(ele =>
                 {
-                    // These checks use '>' against the dimensions, so an index equal to the row
-                    // count still reaches the indexer.
-                    if (ele.Key.Item1 > CorrelationMatrix.RowCount || ele.Key.Item1 > CorrelationMatrix.ColumnCount
-                        || ele.Key.Item2 > CorrelationMatrix.RowCount || ele.Key.Item2 > CorrelationMatrix.ColumnCount)
+                    // These checks use '>=' against the dimensions, so an index outside the current
+                    // matrix never reaches the indexer.
+                    if (ele.Key.Item1 >= CorrelationMatrix.RowCount || ele.Key.Item1 >= CorrelationMatrix.ColumnCount
+                        || ele.Key.Item2 >= CorrelationMatrix.RowCount || ele.Key.Item2 >= CorrelationMatrix.ColumnCount)
                     {
                         // do nothing. idk is this kosher
                     }
@@ -493,9 +493,8 @@ namespace ZenmeTix.MonteCarlo
                 }
             }
 
-            // This dereferences this CorrelationMatrix directly, so the source must have a matrix
-            // at this point.
-            CorrelationMatrix.CopyTo(target.CorrelationMatrix);
+            // When the source has no matrix, the target keeps the matrix prepared above.
+            CorrelationMatrix?.CopyTo(target.CorrelationMatrix);
 
             if (target is Correlation targetAsConcrete)
             {
@@ -529,7 +528,7 @@ namespace ZenmeTix.MonteCarlo
                 }
             }
 
-            this.CorrelationMatrix.CopyTo(corr.CorrelationMatrix);
+            this.CorrelationMatrix?.CopyTo(corr.CorrelationMatrix);
             corr.CorrelationType = CorrelationType;
             corr.IsEnabled = IsEnabled;
 
