@@ -61,14 +61,15 @@ namespace ZenmeTix.MonteCarlo
 
         public CorrelationDefinition Copy()
         {
-            // IsEnabled is not passed, so the copy gets the constructor default of true.
+            // IsEnabled is passed so the copy keeps the same enabled state.
             return new CorrelationDefinition(
                 Primary,
                 Secondary,
                 IsReadOnly,
                 DefaultRho,
                 MinimumRho,
-                MaximumRho);
+                MaximumRho,
+                IsEnabled);
         }
 
         public bool MostlyEquals(CorrelationDefinition other)
@@ -98,10 +99,9 @@ namespace ZenmeTix.MonteCarlo
         public override int GetHashCode()
         {
             var hash = HashCodeHelper.Initialize();
-            // Hashes the names with case intact while Equals ignores case, so two values that are
-            // equal here may hash differently.
-            hash = hash.Hash(Primary);
-            hash = hash.Hash(Secondary);
+            // Hashes the names with the same case-insensitive comparison that Equals uses.
+            hash = hash.Hash(StringComparer.InvariantCultureIgnoreCase.GetHashCode(Primary));
+            hash = hash.Hash(StringComparer.InvariantCultureIgnoreCase.GetHashCode(Secondary));
             return hash.Value;
         }
 
@@ -246,6 +246,21 @@ namespace ZenmeTix.MonteCarlo
             {
                 secondaryCorrelations.Definitions.Add(definition);
                 secondaryCorrelations.Parameters.Add(DataPath.Default, definition.Primary);
+            }
+            else if (primeCorrelations != null && secondaryCorrelations != null)
+            {
+                foreach (var merged in secondaryCorrelations.Definitions)
+                {
+                    primeCorrelations.Definitions.Add(merged);
+                }
+
+                foreach (var parameter in secondaryCorrelations.Parameters)
+                {
+                    primeCorrelations.Parameters.Add(DataPath.Default, parameter.CodeName);
+                }
+
+                correlations.RemoveAll(c => c == secondaryCorrelations);
+                primeCorrelations.Definitions.Add(definition);
             }
         }
 
