@@ -57,7 +57,7 @@ namespace ZenmeTix.MonteCarlo
             }
 
             JArray jarr = JArray.FromObject(corrListNew);
-            jo["Correlations"].Replace(jarr);
+            jo["Correlations"]?.Replace(jarr);
         }
     }
 }
