@@ -143,9 +143,9 @@ public class ExcelExporter
             }
             catch (Exception e)
             {
-                // Save errors are written to the console and are not rethrown, so callers cannot
-                // tell whether the file was written.
+                // Save errors are written to the console and then rethrown to the caller.
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
         GC.Collect();
@@ -235,6 +235,7 @@ public class ExcelExporter
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
             GC.Collect();
         }
@@ -657,9 +658,9 @@ public class ExcelExporter
         // default, and "C2" gives "$#,##0.00".
         if (format.Contains("P"))
         {
-            // The result is only the decimals plus "%", with no leading digit placeholder. For
-            // "P2" that is ".00%".
-            returnString = afterDecimalPointString + "%";
+            // The result is a single "0" digit placeholder, the decimals and "%". For
+            // "P2" that is "0.00%".
+            returnString = "0" + afterDecimalPointString + "%";
         }
         else if (format.Contains("N"))
         {
