@@ -90,7 +90,7 @@ namespace ZenmeTix.MonteCarlo
 
             Path = _pathWithoutProtocolOrQuery.Substring(
                 0,
-                _pathWithoutProtocolOrQuery.LastIndexOf(PathSeparator));
+                Math.Max(0, _pathWithoutProtocolOrQuery.LastIndexOf(PathSeparator)));
         }
 
         public static implicit operator DataPath(Expression propertyExpression)
@@ -131,7 +131,7 @@ namespace ZenmeTix.MonteCarlo
         public override int GetHashCode()
         {
             HashCodeHelper hash = HashCodeHelper.Initialize()
-                .Hash(_fullPath);
+                .Hash(StringComparer.InvariantCultureIgnoreCase.GetHashCode(_fullPath));
 
             return hash.Value;
         }
@@ -228,7 +228,7 @@ namespace ZenmeTix.MonteCarlo
                     value = qsRaw.Substring(start, (i - start));
                 }
 
-                QueryDetails[name] = value;
+                QueryDetails[name ?? string.Empty] = value;
             }
 
             return QueryDetails;
