@@ -102,9 +102,8 @@ namespace ZenmeTix.MonteCarlo
       #endregion Public Properties
       #region Private Properties
       /// <summary>
-      /// This is static and shared across every factory instance. Each constructor overwrites it,
-      /// so the source that applies when no random is passed is the one from the most recently
-      /// constructed factory.
+      /// This is static and shared across every factory instance. It applies when a factory was
+      /// constructed without a random source and no random is passed per call.
       /// </summary>
       private static Random _randomSource;
       #endregion Private Properties
@@ -121,13 +120,14 @@ namespace ZenmeTix.MonteCarlo
       private static DistributionFactory InitializeDefault()
       {
          _randomSource = new SystemRandomSource();
-         // This constructor passes a null random source, which clears the shared field that was
-         // just set. Default then falls back to null unless a random is passed per call.
+         // This constructor passes a null random source, so Default uses the shared field that was
+         // just set unless a random is passed per call.
          return new DistributionFactory(DefaultFactoryMethod);
       }
       #endregion
       #region Private Fields
       private readonly Func<IDistributionParameters, Random, IDistribution> _factoryMethod;
+      private readonly Random _instanceRandomSource;
       #endregion Private Fields
       #region Constructors
       public DistributionFactory(Func<IDistributionParameters, Random, IDistribution> factoryMethod) :
@@ -138,18 +138,17 @@ namespace ZenmeTix.MonteCarlo
       public DistributionFactory(Func<IDistributionParameters, Random, IDistribution> factoryMethod, Random randomSource)
       {
          _factoryMethod = factoryMethod;
-         // This assignment overwrites the static source for all instances, including Default, and
-         // it does so even when randomSource is null.
-         _randomSource = randomSource;
+         // The source belongs to this instance only; null means the shared static source is used.
+         _instanceRandomSource = randomSource;
       }
       #endregion Constructors
       #region Public Methods
       public IDistribution CreateDistribution(IDistributionParameters parameters, Random randomSource = null)
       {
          Ensure.ArgumentNotNull(parameters, nameof(parameters));
-         // A per-call source takes precedence. Otherwise the shared static source is used, and it
-         // may be null.
-         return _factoryMethod(parameters, randomSource ?? _randomSource);
+         // A per-call source takes precedence, then this instance's source, then the shared static
+         // source.
+         return _factoryMethod(parameters, randomSource ?? _instanceRandomSource ?? _randomSource);
       }
 
       public T CreateDistribution<T>(IDistributionParameters parameters, Random randomSource = null) where T : class, IDistribution
