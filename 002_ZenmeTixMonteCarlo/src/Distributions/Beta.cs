@@ -127,7 +127,7 @@ namespace ZenmeTix.MonteCarlo.Distributions {
 		}
 
 		public double Density(double x) {
-			return _baseDistribution.Density(normalizeValue(x, Minimum, Maximum));
+			return _baseDistribution.Density(normalizeValue(x, Minimum, Maximum)) / (Maximum - Minimum);
 		}
 
 		public double DensityLn(double x) {
@@ -138,9 +138,9 @@ namespace ZenmeTix.MonteCarlo.Distributions {
 
 		public double Skewness => _baseDistribution.Skewness;
 
-		public double StdDev => _baseDistribution.StdDev;
+		public double StdDev => _baseDistribution.StdDev * (Maximum - Minimum);
 
-		public double Variance => _baseDistribution.Variance;
+		public double Variance => _baseDistribution.Variance * (Maximum - Minimum) * (Maximum - Minimum);
 
 		#endregion
 
@@ -226,7 +226,7 @@ namespace ZenmeTix.MonteCarlo.Distributions {
 			}
 
 			double mean = normalizeValue(baseCopy.Mean, minimum, maximum);
-			double variance = normalizeValue(baseCopy.StdDev, minimum, maximum) * normalizeValue(baseCopy.StdDev, minimum, maximum);
+			double variance = (baseCopy.StdDev / (maximum - minimum)) * (baseCopy.StdDev / (maximum - minimum));
 
 			if (MoreMath.AlmostEquals(mean, 0) || MoreMath.AlmostEquals(variance, 0)) {
 				return (double.NaN, double.NaN, 0, 1);
