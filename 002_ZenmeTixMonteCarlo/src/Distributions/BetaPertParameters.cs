@@ -119,8 +119,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
             public static string Key = "beta-pert (percentiles)";
 
             /// <summary>
-            /// The copy is built from values only, so the range and validator settings fall back to
-            /// their defaults.
+            /// The copy carries the values as well as the range and validator settings.
             /// </summary>
             public WithPercentiles Copy()
             {
@@ -128,7 +127,12 @@ namespace ZenmeTix.MonteCarlo.Distributions
                                            Value1,
                                            Likeliest,
                                            Percentile2,
-                                           Value2);
+                                           Value2)
+                {
+                    AbsoluteMaximum = AbsoluteMaximum,
+                    AbsoluteMinimum = AbsoluteMinimum,
+                    Validator       = Validator
+                };
             }
 
             protected override IDistributionParameters copy()
@@ -163,10 +167,9 @@ namespace ZenmeTix.MonteCarlo.Distributions
                     return false;
                 }
 
-                // Likeliest is left out of equality and the hash, so two sets that differ only in
-                // likeliest compare equal.
                 return object.Equals(other.Percentile1, this.Percentile1) &&
                        object.Equals(other.Value1     , this.Value1) &&
+                       object.Equals(other.Likeliest  , this.Likeliest) &&
                        object.Equals(other.Percentile2, this.Percentile2) &&
                        object.Equals(other.Value2     , this.Value2);
             }
@@ -181,6 +184,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
                 var hashCode = HashCodeHelper.Initialize()
                                 .Hash(Percentile1)
                                 .Hash(Value1)
+                                .Hash(Likeliest)
                                 .Hash(Percentile2)
                                 .Hash(Value2);
 
