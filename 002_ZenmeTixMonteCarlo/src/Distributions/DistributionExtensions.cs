@@ -39,7 +39,7 @@ namespace ZenmeTix.MonteCarlo.Distributions {
 			double allowedMaximum = double.PositiveInfinity) {
 			Ensure.ArgumentNotNull(limitedDistributionParameters, nameof(limitedDistributionParameters));
 
-			return (limitedDistributionParameters.Minimum > allowedMinimum) || (allowedMaximum < limitedDistributionParameters.Maximum);
+			return (limitedDistributionParameters.Minimum > allowedMinimum) || (limitedDistributionParameters.Maximum < allowedMaximum);
 		}
 
 		/// <summary>
