@@ -121,9 +121,8 @@ namespace ZenmeTix.MonteCarlo.Distributions
 			if( musigVarParams != null
 			    && MathNet.Numerics.Distributions.Normal.IsValidParameterSet( musigVarParams.Mean, Math.Abs( musigVarParams.Var ) ) )
 			{
-				// The variance goes to MathNet unchanged, even though the check above used its
-				// absolute value.
-				return MathNet.Numerics.Distributions.Normal.WithMeanVariance( musigVarParams.Mean, musigVarParams.Var, randomSource );
+				// The variance goes to MathNet as its absolute value, as in the check above.
+				return MathNet.Numerics.Distributions.Normal.WithMeanVariance( musigVarParams.Mean, Math.Abs( musigVarParams.Var ), randomSource );
 			}
 			
 			var pm = parameters as NormalParameters.WithPercentileMean;
