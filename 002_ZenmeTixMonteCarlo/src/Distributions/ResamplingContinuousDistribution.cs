@@ -43,8 +43,10 @@ namespace ZenmeTix.MonteCarlo.Distributions {
 			factory = factory ?? DistributionFactory.DefaultFactoryMethod;
 			randomSource = randomSource ?? new SystemRandomSource();
 
-			if (parameters is ResamplingDistributionParameters<T> resample) {
-				var baseDistribution = factory(resample.BaseDistribution, randomSource);
+			var parametersType = parameters.GetType();
+			if (parametersType.IsGenericType && parametersType.GetGenericTypeDefinition() == typeof(ResamplingDistributionParameters<>)) {
+				dynamic resample = parameters;
+				var baseDistribution = factory((IDistributionParameters)resample.BaseDistribution, randomSource);
 				if (baseDistribution == null) {
 					return null;
 				}
