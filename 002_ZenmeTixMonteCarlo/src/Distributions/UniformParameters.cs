@@ -201,6 +201,8 @@ namespace ZenmeTix.MonteCarlo.Distributions
                 public P99P01() : base(0.99d, 0d, 0.01d, 0d) => AbsoluteMinimum = DefaultMinimumValue;
                 public P99P01(double percentile1, double value1, double percentile2, double value2) : base(percentile1, value1, percentile2, value2) => AbsoluteMinimum = DefaultMinimumValue;
 
+                protected override IDistributionParameters copy() => Copy();
+
                 public new P99P01 Copy() => new P99P01()
                 {
                     AbsoluteMaximum = AbsoluteMaximum,
