@@ -161,6 +161,10 @@ namespace ZenmeTix.MonteCarlo
                             new Func<double, double>(
                                 x => InverseCumulativeDistribution.ForDistribution(inner)(x)));
                     }
+                    else
+                    {
+                        copula.MarginalInvCDFs.Add(x => x);
+                    }
                 }
                 else
                 {
