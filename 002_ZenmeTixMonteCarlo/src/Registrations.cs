@@ -54,10 +54,10 @@ namespace ZenmeTix.MonteCarlo
          container.Register<Distributions.LognormalParameters.WithMuSigma>(Distributions.LognormalParameters.WithMuSigma.Key).AsMultiInstance();
          container.Register<Distributions.LognormalParameters.WithPercentileMean>(Distributions.LognormalParameters.WithPercentileMean.Key).AsMultiInstance();
          container.Register<Distributions.LognormalParameters.WithPercentiles>(Distributions.LognormalParameters.WithPercentiles.Key).AsMultiInstance();
-         // WithPercentiles is registered as its own concrete type under the P99P01 key, while the
-         // interface registration for that key uses the P99P01 subtype. Resolving the concrete
-         // type by that key returns the base percentile type.
-         container.Register<Distributions.LognormalParameters.WithPercentiles>(Distributions.LognormalParameters.WithPercentiles.P99P01.Key).AsMultiInstance();
+         // WithPercentiles is registered under the P99P01 key with the P99P01 subtype as its
+         // implementation, matching the interface registration for that key. Resolving the concrete
+         // type by that key returns the P99P01 subtype.
+         container.Register<Distributions.LognormalParameters.WithPercentiles, Distributions.LognormalParameters.WithPercentiles.P99P01>(Distributions.LognormalParameters.WithPercentiles.P99P01.Key).AsMultiInstance();
          container.Register<IDistributionParameters, Distributions.LognormalParameters.WithMeanPercentileRatio>(Distributions.LognormalParameters.WithMeanPercentileRatio.Key).AsMultiInstance();
          container.Register<IDistributionParameters, Distributions.LognormalParameters.WithMuSigma>(Distributions.LognormalParameters.WithMuSigma.Key).AsMultiInstance();
          container.Register<IDistributionParameters, Distributions.LognormalParameters.WithPercentileMean>(Distributions.LognormalParameters.WithPercentileMean.Key).AsMultiInstance();
