@@ -129,10 +129,7 @@ namespace ZenmeTix.MonteCarlo
                     {
                         foreach (var zippedFile in archive.Entries)
                         {
-                            var unzippedFilePath = Path.GetFullPath(
-                                Path.Combine(
-                                    Path.GetDirectoryName(filePath),
-                                    zippedFile.FullName));
+                            var unzippedFilePath = Path.GetTempFileName();
                             zippedFile.ExtractToFile(unzippedFilePath, overwrite: true);
                             json = File.ReadAllText(unzippedFilePath);
                             File.Delete(unzippedFilePath);
