@@ -227,6 +227,8 @@ namespace ZenmeTix.Volumetrics
         /// </summary>
         public void GenerateCombinations(IObserver<long> observer)
         {
+            this.ZoneCombinationProbabilities.Clear();
+            this.ZonesCombosCompleted = 0;
             var ZoneList = Prospect.Data.Zones.Where(z => z.IsActive).ToList();
 
             // Zones which have only 100% chance, these Zones are in every combination.
@@ -414,7 +416,7 @@ namespace ZenmeTix.Volumetrics
         #region Private methods
         protected virtual void MutateStateAndNotify(IObserver<long> observer, long l)
         {
-            observer.OnNext(l);
+            observer?.OnNext(l);
             this._StateChanged.LazyOnNext(l);
         }
 
@@ -499,6 +501,7 @@ namespace ZenmeTix.Volumetrics
                                                     .Where(x => x.IsActive)
                                                     .Select(m => m.Chances.GeologicChance.Chance)
                                                     .Max();
+                            SharedSuccess = App.Current.Config.ExcludeSharedChance ? 1 : App.Current.Config.SharedChanceTemplates["Universal"].Chance;
                             SharedFailure = 1 - Prospect.Data.DependenceValue * (1 - denominator);
                             z.Chances.ZoneVariableChanceDependence = (z.Chances.GeologicChance.Chance*SharedSuccess) / SharedFailure;
                             z.Chances.DependenceValue = SharedFailure;
@@ -600,6 +603,16 @@ namespace ZenmeTix.Volumetrics
                     // The implied shared chance is the product of the per-component denominators;
                     // for example, 0.9 and 0.8 give 0.72.
                     prospect.Data.ComponentImpliedSharedChance *= denominator2;
+                }
+
+                foreach (IZone z in prospect.Data.Zones.Where(x => x.IsActive))
+                {
+                    double zoneMultiple = 1.0;
+                    foreach (AggregateChance<SimpleChance> zoneChanceComponent in z.Chances.GeologicChance.Components)
+                    {
+                        zoneMultiple = zoneMultiple * zoneChanceComponent.VariableChanceDependence;
+                    }
+                    z.Chances.ZoneVariableChanceDependence = zoneMultiple;
                 }
             }
             if (prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.VariableConditionalProspect)
