@@ -70,6 +70,7 @@ namespace ZenmeTix.Volumetrics
             catch (Exception)
             {
                 MessageBox.Show("There was an error opening up the Prospect. Verify the CyleDex file is valid with the FileModernizer.exe tool first.", "Error", MessageBoxButton.OK);
+                throw;
             }
             ((IPortfolio)prospect).Path = filePath;
             // The custom configuration owns the gas conversion factor and the allowed units. A
