@@ -455,8 +455,8 @@ namespace ZenmeTix.Volumetrics.Models.Options
         }
         /// <summary>
         /// Multiplies storage capacity by a unit multiplier and by the mass-to-gas factor of
-        /// CO2MassVolumeConversion. Only CO2Units.ton changes the multiplier, to 1000. Every other
-        /// CO2 unit uses 1. For example, 2 with ton gives 2 × 1000 × factor.
+        /// CO2MassVolumeConversion. The multiplier scales the CO2 unit to Megaton, which uses 1.
+        /// For example, 2 with kiloton gives 2 × 0.001 × factor.
         /// </summary>
         public double ConvertCO2toGas(double CO2StorageCapacity)
         {
@@ -464,6 +464,14 @@ namespace ZenmeTix.Volumetrics.Models.Options
             double CO2MassMultiplier = 1;
 
             if (CO2Units == ProspectUnitsTypes.CO2Units.ton)
+            {
+                CO2MassMultiplier = 0.000001;
+            }
+            else if (CO2Units == ProspectUnitsTypes.CO2Units.kiloton)
+            {
+                CO2MassMultiplier = 0.001;
+            }
+            else if (CO2Units == ProspectUnitsTypes.CO2Units.Gigaton)
             {
                 CO2MassMultiplier = 1000;
             }
@@ -474,8 +482,8 @@ namespace ZenmeTix.Volumetrics.Models.Options
             return gasQuantity;
         }
         /// <summary>
-        /// Megaton returns 1,000,000 and ton returns 1,000,000,000. Every other CO2 unit, kiloton
-        /// and Gigaton included, returns 0, so anything multiplied by this becomes 0 for them.
+        /// Number of tons in one of the selected CO2 units: ton returns 1, kiloton 1,000, Megaton
+        /// 1,000,000 and Gigaton 1,000,000,000. Any other CO2 unit returns 0.
         /// </summary>
         public double CO2_Mass_Conversion_Factor
         {
@@ -484,6 +492,10 @@ namespace ZenmeTix.Volumetrics.Models.Options
                 if (CO2Units == ProspectUnitsTypes.CO2Units.Megaton)
                     return 1000000.0;
                 else if (CO2Units == ProspectUnitsTypes.CO2Units.ton)
+                    return 1.0;
+                else if (CO2Units == ProspectUnitsTypes.CO2Units.kiloton)
+                    return 1000.0;
+                else if (CO2Units == ProspectUnitsTypes.CO2Units.Gigaton)
                     return 1000000000.0;
                 else
                     return 0;
