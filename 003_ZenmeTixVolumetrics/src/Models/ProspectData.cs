@@ -25,7 +25,7 @@ namespace ZenmeTix.Volumetrics.Models
             // Initialize prospect
             var prospecData = new ProspectData();
             prospecData.Metadata.Name = name;
-            prospecData.Date = DateTime.Now;
+            prospecData.Date = referenceDate ?? DateTime.Now;
 
             // Add default products
             prospecData.Products.AddRange(ZenmeTix.Products.DefaultProductList);
@@ -226,7 +226,8 @@ namespace ZenmeTix.Volumetrics.Models
                 ProspectVariableChanceDependence = this.ProspectVariableChanceDependence,
                 NumberOfGamblersRuinTrials = this.NumberOfGamblersRuinTrials,
                 PortfolioRAData = this.PortfolioRAData,
-                AppraData = this.AppraData
+                AppraData = this.AppraData,
+                Date = this.Date
             };
 
             // Return the collection
