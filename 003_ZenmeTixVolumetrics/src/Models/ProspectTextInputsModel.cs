@@ -306,6 +306,7 @@ namespace ZenmeTix.Volumetrics.Models
             list.Add((Name: "Country", Desc: "Country", Units: "", Value: Country));
             list.Add((Name: "BasinName", Desc: "Basin Name", Units: "", Value: BasinName));
             list.Add((Name: "BasinType", Desc: "Basin Type", Units: "", Value: BasinType));
+            list.Add((Name: "MainHydrocarbon", Desc: "Main Hydrocarbon", Units: "", Value: MainHydrocarbon));
             list.Add((Name: "SeismicCoverType", Desc: "Seismic Coverage Type", Units: "", Value: SeismicCoverType));
             list.Add((Name: "LeadOrProspect", Desc: "Lead or Prospect (Stage)", Units: "", Value: LeadOrProspect));
             list.Add((Name: "ReadyToDrill", Desc: "Ready To Drill", Units: "", Value: ReadyToDrill));
