@@ -1841,9 +1841,9 @@ namespace ZenmeTix.Volumetrics.Models.Volume
             }
             else if (ZenmeTix.Volumetrics.Products.IsPrimaryOilAndGas(Products))
             {
-                // This branch divides the contact by the depth factor, unlike the oil-only and
+                // This branch reports the contact in the same units as the oil-only and
                 // gas-only branches.
-                OilWaterContact = depthSample / depthConversionFactor;
+                OilWaterContact = depthSample;
                 GasOilContact = GetContact(depthSample, GrossGasRockVolume);
                 GasWaterContact = 0;                
             }
@@ -1998,7 +1998,7 @@ namespace ZenmeTix.Volumetrics.Models.Volume
             // Limit volume integration to column heights greater than a numerical integration step
             if((OilWaterContactSample - ExtrapolatedTopDepth) < stepThickness)
             {
-                OilWaterContactSample = ExtrapolatedTopDepth - stepThickness;
+                OilWaterContactSample = ExtrapolatedTopDepth + stepThickness;
             }
 
             HCColumnHeight = OilWaterContactSample - ExtrapolatedTopDepth;
