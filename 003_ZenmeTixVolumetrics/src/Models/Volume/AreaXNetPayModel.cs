@@ -1228,9 +1228,9 @@ namespace ZenmeTix.Volumetrics.Models.Volume
                     PercentFill = PercentFillSample;
                 }
             }
-            // The average runs over the whole array, including any elements past the active zone
-            // count.
-            ProductiveAreaAverage = ProductiveAreaArray.Average();
+            // The average runs over the active zones only, not over any elements past the active
+            // zone count.
+            ProductiveAreaAverage = ProductiveAreaArray.Take(ZenmeTixConvert.ToInt(NumberOfPayZonesSample, int.MinValue)).Average();
         }
         /// <summary>
         /// Calculates the hydrocarbon column height for the given trap style.
@@ -1279,9 +1279,9 @@ namespace ZenmeTix.Volumetrics.Models.Volume
         /// <returns>GeomtricCorrectionFactor for single sample</returns>
         private double GetAvDGFCSample(double calculatedPayThickness,double calculatedHcColumnHeight, TrapStyle trapType)
         {
-            // This ratio is pay thickness over column height. A zero column height makes the
-            // division non-finite, and that value flows into net pay and rock volume.
-            double netToGrossBasedOnThickness = calculatedPayThickness / calculatedHcColumnHeight;
+            // This ratio is pay thickness over column height. A zero column height means there is
+            // no pay, so the ratio is taken as zero.
+            double netToGrossBasedOnThickness = calculatedHcColumnHeight == 0 ? 0 : calculatedPayThickness / calculatedHcColumnHeight;
             double geomtricCorrectionFactorSample = 0;
             switch (trapType)
             {
@@ -1354,6 +1354,8 @@ namespace ZenmeTix.Volumetrics.Models.Volume
             NetOilRockVolume = NetOilRockVolume * (depthConversionFactor * areaConversionFactor / volumeConversionFactor);
             NetGasRockVolume = NetGasRockVolume * (depthConversionFactor * areaConversionFactor / volumeConversionFactor);
             GrossRockVolume = GrossRockVolume * (depthConversionFactor * areaConversionFactor / volumeConversionFactor);
+            GrossOilRockVolume = GrossOilRockVolume * (depthConversionFactor * areaConversionFactor / volumeConversionFactor);
+            GrossGasRockVolume = GrossGasRockVolume * (depthConversionFactor * areaConversionFactor / volumeConversionFactor);
         }
         #endregion
 
