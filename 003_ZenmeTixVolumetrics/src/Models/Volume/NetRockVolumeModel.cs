@@ -304,8 +304,8 @@ namespace ZenmeTix.Volumetrics.Models.Volume
                     GrossRockVolume = ComplexTrap.GetComplexTrap(GrossRockVolumeSample);
                 }
 
-                GrossOilRockVolume = GrossRockVolumeSample * OilProportionPercentSample;
-                GrossGasRockVolume = GrossRockVolumeSample - GrossOilRockVolume;
+                GrossOilRockVolume = GrossRockVolume * OilProportionPercentSample;
+                GrossGasRockVolume = GrossRockVolume - GrossOilRockVolume;
 
 
 
