@@ -85,25 +85,25 @@ namespace ZenmeTix.Volumetrics.Models.Yield
             // no count matches, _StorageEfficiency keeps its previous value.
             if ((this.CO2_Method == ProductTypes.CO2InjectionStorageMethod.BrineFilledTrap) || (this.CO2_Method == ProductTypes.CO2InjectionStorageMethod.SalineAquiferOpenSystem))
             {
-                if (this.StorageEfficiencyMethod == StorageEfficiencyType.oneParameter) { _StorageEfficiency = this.StorageEfficiencySample; }
+                if (this.StorageEfficiencyMethod == StorageEfficiencyType.oneParameter) { this.StorageEfficiency = this.StorageEfficiencySample; }
                 // With two parameters, storage efficiency is volumetric-and-displacement
                 // efficiency times microscopic displacement. For example 0.4 × 0.5 = 0.2.
                 if (this.StorageEfficiencyMethod == StorageEfficiencyType.twoParameters) 
-                { _VolumetricAndDisplacementEfficiency = this.VolumetricAndDisplacementEfficiencySample;
-                    _StorageEfficiency = _VolumetricAndDisplacementEfficiency * this.MicroscopicDisplacementEfficiencySample; }
+                { this.VolumetricAndDisplacementEfficiency = this.VolumetricAndDisplacementEfficiencySample;
+                    this.StorageEfficiency = _VolumetricAndDisplacementEfficiency * this.MicroscopicDisplacementEfficiencySample; }
                 // With four parameters, the factors are multiplied together. For example 0.8 × 0.7
                 // × 0.9 × 0.5 = 0.252.
                 if (this.StorageEfficiencyMethod == StorageEfficiencyType.fourParameters) 
-                {_StorageEfficiency = this.VerticalDisplacementEfficiencySample * this.HorizontalDisplacementEfficiencySample * this.AccessibilitySample * this.MicroscopicDisplacementEfficiencySample; }
+                {this.StorageEfficiency = this.VerticalDisplacementEfficiencySample * this.HorizontalDisplacementEfficiencySample * this.AccessibilitySample * this.MicroscopicDisplacementEfficiencySample; }
             }
             // This step must come before the method branches below. The gas, oil and EOR formulas
             // read VolumetricAndDisplacementEfficiency and expect it to be set here first. If no
             // method matches, the value left from an earlier run is used.
             if ((this.CO2_Method == ProductTypes.CO2InjectionStorageMethod.DepletedOilReservoirResidualOilZone) || this.CO2_Method == ProductTypes.CO2InjectionStorageMethod.CO2EnhancedOilRecovery || this.CO2_Method == ProductTypes.CO2InjectionStorageMethod.DepletedGasReservoirResidualGasZone)
             {
-                if (this.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.oneParameter) { _VolumetricAndDisplacementEfficiency = this.VolumetricAndDisplacementEfficiencySample; }
+                if (this.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.oneParameter) { this.VolumetricAndDisplacementEfficiency = this.VolumetricAndDisplacementEfficiencySample; }
                 if (this.VolumetricAndDisplacementEfficiencyMethod == VolumetricAndDisplacementEfficiencyType.threeParameters)
-                { _VolumetricAndDisplacementEfficiency = this.VerticalDisplacementEfficiencySample * this.HorizontalDisplacementEfficiencySample * this.AccessibilitySample; }
+                { this.VolumetricAndDisplacementEfficiency = this.VerticalDisplacementEfficiencySample * this.HorizontalDisplacementEfficiencySample * this.AccessibilitySample; }
             }
 
             // The sample is taken to be in kg/m³. The oil and gas branches use it as it is and
