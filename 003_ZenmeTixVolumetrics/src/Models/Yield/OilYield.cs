@@ -51,10 +51,10 @@ namespace ZenmeTix.Volumetrics.Models.Yield
       get => this._RecoveryEfficiencySample;
       set
       {
-        // Dereferences YieldParent and its CO2Yield with no null check, so YieldParent must be set
-        // first. Under CO2 enhanced oil recovery the value is also written to CO2Yield's
+        // Reads YieldParent and its CO2Yield only when they are set; without them no sync occurs.
+        // Under CO2 enhanced oil recovery the value is also written to CO2Yield's
         // incremental oil recovery efficiency, even when it has not changed.
-        if (this.YieldParent.CO2Yield.CO2_Method == ProductTypes.CO2InjectionStorageMethod.CO2EnhancedOilRecovery)
+        if (this.YieldParent?.CO2Yield?.CO2_Method == ProductTypes.CO2InjectionStorageMethod.CO2EnhancedOilRecovery)
           this.YieldParent.CO2Yield.IncrementalOilRecoveryEfficiencySample = value;
         this.RaiseAndSetIfChanged<OilYield, double>(ref this._RecoveryEfficiencySample, value, "RecoveryEfficiencySample");
       }
