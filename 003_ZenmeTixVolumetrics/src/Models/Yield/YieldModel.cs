@@ -98,7 +98,7 @@ namespace ZenmeTix.Volumetrics.Models.Yield
     {
       // The parts are assigned before the shared inputs, so the inputs are pushed into the new
       // copies and not into the source's parts.
-      return new YieldModel()
+      YieldModel copy = new YieldModel()
       {
         OilYield = this.OilYield.Copy(),
         GasYield = this.GasYield.Copy(),
@@ -108,6 +108,10 @@ namespace ZenmeTix.Volumetrics.Models.Yield
         PorositySample = this.PorositySample,
         YieldUnit = this.YieldUnit
       };
+      copy.OilYield.YieldParent = copy;
+      copy.CO2Yield.YieldParent = copy;
+      copy.GasYield.YieldParent = copy;
+      return copy;
     }
 
     public event PropertyChangedEventHandler PropertyChanged;
