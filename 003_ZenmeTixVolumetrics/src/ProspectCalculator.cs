@@ -310,6 +310,14 @@ namespace ZenmeTix.Volumetrics
             result.CommercialResources.CO2StorageCapacityGas *= result.CommercialOutcome.OutcomeBinary;
             result.CommercialResources.CO2StorageCapacityByArea *= result.CommercialOutcome.OutcomeBinary;
             result.CommercialResources.CO2StorageCapacityGasByArea *= result.CommercialOutcome.OutcomeBinary;
+            result.CommercialResources.InPlaceOilEquivalent *= result.CommercialOutcome.OutcomeBinary;
+            result.CommercialResources.InPlaceGasEquivalent *= result.CommercialOutcome.OutcomeBinary;
+            result.CommercialResources.OilEquivalentByArea *= result.CommercialOutcome.OutcomeBinary;
+            result.CommercialResources.GasEquivalentByArea *= result.CommercialOutcome.OutcomeBinary;
+            result.CommercialResources.TotalLiquidsByArea *= result.CommercialOutcome.OutcomeBinary;
+            result.CommercialResources.TotalGasByArea *= result.CommercialOutcome.OutcomeBinary;
+            result.CommercialResources.InPlaceGasEURByArea *= result.CommercialOutcome.OutcomeBinary;
+            result.CommercialResources.InPlaceOilEURByArea *= result.CommercialOutcome.OutcomeBinary;
         }
 
         /// <summary>
