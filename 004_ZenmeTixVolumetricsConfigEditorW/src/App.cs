@@ -85,6 +85,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf
                     MessageBox.Show($"Could not find {fileModernizerExeFileName}. Close and open Modernizer.exe manually.",
                                     "Error",
                                     MessageBoxButton.OK);
+                    Current.Shutdown();
                     return;
                 }
             }
