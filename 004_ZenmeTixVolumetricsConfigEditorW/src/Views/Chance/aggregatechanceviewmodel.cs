@@ -13,6 +13,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Chance
 	using System;
 	using System.Collections.Generic;
 	using System.Reactive;
+	using System.Reactive.Disposables;
 	using System.Reactive.Linq;
 
 	public class AggregateChanceViewModel : ReactiveObject,
@@ -22,6 +23,8 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Chance
 		private AggregateChance<AggregateChance<SimpleChance>> _ChanceModel;
 
 		private readonly ObservableAsPropertyHelper<double> _Chance;
+
+		private readonly SerialDisposable _AddComponentSubscription = new SerialDisposable();
 
 		public AggregateChanceViewModel()
 		{
@@ -43,10 +46,9 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Chance
 					// depends on ItemChanged.
 					this.ViewModels!.ChangeTrackingEnabled = true;
 
-					// A new subscription is added each time the model changes and is never
-					// disposed, so after swapping models one click adds a component to every model
-					// seen so far.
-					this.AddComponent.Subscribe(_ =>
+					// A new subscription is added each time the model changes and the previous one
+					// is disposed, so one click adds a component only to the current model.
+					_AddComponentSubscription.Disposable = this.AddComponent.Subscribe(_ =>
 					{
 						var model2 = new AggregateChance<SimpleChance>
 						{
