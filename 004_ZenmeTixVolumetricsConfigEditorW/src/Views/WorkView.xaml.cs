@@ -43,19 +43,19 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views
                         view => view.zoomSlider.Value,
                         x => x * 100,
                         x => x / 100
-                    );
+                    ).DisposeWith(disposables);
                     // Zoom feeds both ScaleX and ScaleY, so the content always scales evenly
                     // inside the scroll viewer.
                     this.OneWayBind(
                         this.ViewModel,
                         vm => vm.Zoom,
                         view => view.zoomTransform.ScaleX
-                    );
+                    ).DisposeWith(disposables);
                     this.OneWayBind(
                         this.ViewModel,
                         vm => vm.Zoom,
                         view => view.zoomTransform.ScaleY
-                    );
+                    ).DisposeWith(disposables);
                 }
             );
         }
