@@ -202,7 +202,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views {
 
     /// <summary>
     /// Clicks on an already selected button item do not change selection, so the mouse-down hook
-    /// also runs the action; a click that also changes selection can run it twice.
+    /// runs the action only for an item that is already selected.
     /// </summary>
     private IDisposable bindListItems() {
       var disposables = new System.Reactive.Disposables.CompositeDisposable();
@@ -217,6 +217,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views {
             .listBoxItem
             .Events()
             .PreviewMouseLeftButtonDown
+            .Where(x => tuple.listBoxItem.IsSelected)
             .Do(x => tuple.menuItem.ButtonAction())
             .Subscribe()
             .DisposeWith(disposables);
