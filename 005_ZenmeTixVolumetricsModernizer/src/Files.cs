@@ -66,8 +66,7 @@ namespace ZenmeTix.Volumetrics.Modernizer
         public static SemanticVersion GetVersionFromFile_Results(string filePath)
         {
             var json = "";
-            // Entries are extracted beside the archive only to read them and are deleted right
-            // after.
+            // Entries are read straight from the archive; nothing is written to disk.
             var baseDirectory = Path.GetDirectoryName(filePath);
             var basePath = Path.GetFullPath(string.IsNullOrEmpty(baseDirectory) ? "." : baseDirectory);
             if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
@@ -78,15 +77,14 @@ namespace ZenmeTix.Volumetrics.Modernizer
                 foreach (var e in archive.Entries)
                 {
                     // Entries whose resolved path falls outside the archive folder, such as ones
-                    // using "..", are skipped rather than written.
+                    // using "..", are skipped rather than read.
                     string entryPath = Path.GetFullPath(Path.Combine(baseDirectory, e.FullName));
                     if (!entryPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
                         continue;
-                    e.ExtractToFile(entryPath, true);
                     // When the archive holds several entries, only the last one read supplies the
                     // JSON.
-                    json = File.ReadAllText(entryPath);
-                    File.Delete(entryPath);
+                    using (var reader = new StreamReader(e.Open()))
+                        json = reader.ReadToEnd();
                 }
             }
 
@@ -170,9 +168,16 @@ namespace ZenmeTix.Volumetrics.Modernizer
 
             data.Status = Helpers.ShouldUpdate(filePath, data.Type) ? UpdateStatus.Outdated : UpdateStatus.Current;
 
-            // Parses the file as JSON text, so a zipped results file fails here; the copy is only
-            // for visual comparison.
-            data.OriginalJSON = JObject.Parse(File.ReadAllText(filePath)); // Copy of the File, purely for Visual Comparisons
+            // A results file holds its prospect, as stored, under "Instance" in the archive's last
+            // entry; the copy is only for visual comparison.
+            if (data.Type == FileType.ResultsFile)
+            {
+                using (var archive = ZipFile.OpenRead(filePath))
+                using (var reader = new StreamReader(archive.Entries.Last().Open()))
+                    data.OriginalJSON = (JObject)JObject.Parse(reader.ReadToEnd())["Instance"];
+            }
+            else
+                data.OriginalJSON = JObject.Parse(File.ReadAllText(filePath)); // Copy of the File, purely for Visual Comparisons
 
             return data;
         }
