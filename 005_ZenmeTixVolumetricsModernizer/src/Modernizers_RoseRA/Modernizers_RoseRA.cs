@@ -57,11 +57,12 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_RoseRA
                         }
                     }
                 }
-                // Unlike the later steps, success is reported even when SaveProspect returns
-                // false; only an exception yields false.
+                // Success is reported only when SaveProspect returns true.
                 if (Files.SaveProspect(file.Path, ThisVersion, prospect))
+                {
                     ModernizerApp.Current.Log.Information("Finished Prospect Update 1_3_20220913");
-                output = true;
+                    output = true;
+                }
             }
             catch (Exception e)
             {
@@ -162,13 +163,13 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_RoseRA
                 JObject json = JObject.Parse(File.ReadAllText(file.Path));
                 Prospect prospect = json.ToObject<Prospect>(ModernizerApp.Current.Serializer);
 
-                // The zone and distribution tokens come from the file's original JSON held in
-                // memory, not from the text just read from disk, so the sampled area value is
-                // taken from the pre-upgrade content even if earlier steps have already rewritten
-                // the file.
+                // The distribution tokens come from the text just read from disk, while the zone
+                // tokens come from the file's original JSON held in memory, so the sampled area
+                // value is taken from the pre-upgrade content even if earlier steps have already
+                // rewritten the file.
+                JArray dists = (JArray)json["Distributions"];
                 json = file.OriginalJSON;
                 JArray zones = (JArray)json["Data"]["Zones"];
-                JArray dists = (JArray)json["Distributions"];
                 foreach (var zoneToken in zones)
                 {
                     // A missing or unconvertible ProductiveAreaSample becomes NaN rather than
