@@ -236,6 +236,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                                     if (messageBoxResult == SystemWindows.MessageBoxResult.No)
                                     {
                                         NukeItFromOrbit();
+                                        return;
                                     }
                                 }
                             }
@@ -256,7 +257,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                         foreach ((var targetVersion, var modernizeConfigMethod) in Registrations_ConfigModernizer.ConfigModernizers)
                         {
                             var successful = (bool)modernizeConfigMethod.Invoke(null, null);
-                            if (!successful) NukeItFromOrbit();
+                            if (!successful) { NukeItFromOrbit(); return; }
                         }
 
                         // Re-reads the version from the settings file after the upgrade so the
@@ -273,6 +274,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                         if (!userChoseUpdate)
                         {
                             NukeItFromOrbit();
+                            return;
                         }
 
                         // Each registered project upgrade receives the FileData and may work on
@@ -292,9 +294,9 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                         // A versioned file name is renamed to match the new version, e.g.
                         // "Site•v1_2.rosera" becomes "Site•v1_3.rosera"; everything after the
                         // bullet, including any other extension, is replaced.
-                        if (file.Path.Contains("•"))
+                        if (Path.GetFileName(file.Path).Contains("•"))
                         {
-                            int lengthToKeep = file.Path.IndexOf('•') + 1;
+                            int lengthToKeep = file.Path.Length - Path.GetFileName(file.Path).Length + Path.GetFileName(file.Path).IndexOf('•') + 1;
                             string newFilePath = $"{file.Path.Substring(0, lengthToKeep)}v{file.NewVersion.Replace(".", "_")}.rosera";
 
                             if (file.Path != newFilePath)
