@@ -239,8 +239,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 				});
 
 				// Recalculates the total on item changes, removals and a new ViewModels list; this
-				// and the statement below both assign _Chance, and the later assignment is the one
-				// stored.
+				// is the statement that assigns _Chance.
 				Observable.Merge(
 						this.ViewModels.ItemChanged
 							.ToUnit(),
@@ -255,7 +254,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 
 			this.WhenAnyObservable(x => x.ViewModels.ItemChanged)
 				.Select(_ => ChanceModel.CalculateChance())
-				.ToProperty(this, x => x.Chance, out _Chance);
+				.Subscribe();
 		}
 
 		private Models.AggregateChance<Models.AggregateChance<Models.SimpleChance>> _ChanceModel;
