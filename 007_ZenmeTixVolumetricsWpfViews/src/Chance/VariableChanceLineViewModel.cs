@@ -152,8 +152,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
             double _geochance = 0;
 
             if (Zones == null) return;
+            if (!Zones.Any(x => x.IsActive == true)) return;
 
-            // Max throws if no zone is active. For Totals, _geochance stays 0, so the shared
+            // Nothing is updated if no zone is active. For Totals, _geochance stays 0, so the shared
             // chance becomes 1 - d.
             if (Type == LineType.Components)
                 _geochance = Zones
@@ -167,7 +168,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
 
             // If d = 1 and the highest chance is 0, the shared chance is 0 and the divisions below
             // give infinity or NaN.
-            SharedChance = 1 - DependenceValue * (1 - _geochance);
+            double sharedChance = 1 - DependenceValue * (1 - _geochance);
 
             foreach (IZone zone in Zones.Where(x => x.IsActive == true))
             {
@@ -176,19 +177,21 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
                 if (Type == LineType.Components)
                 {
                     geoElementChance = zone.Chances.GeologicChance.Components[ComponentIndex].Chance;
-                    zone.Chances.GeologicChance.Components[ComponentIndex].VariableChanceDependence = geoElementChance * ProspectSharedChance / SharedChance;
+                    zone.Chances.GeologicChance.Components[ComponentIndex].VariableChanceDependence = geoElementChance * ProspectSharedChance / sharedChance;
                     // For component lines, zone DependenceValue takes the conditional chance,
                     // while prospect lines store the shared chance instead.
-                    zone.Chances.DependenceValue = geoElementChance * ProspectSharedChance / SharedChance;
+                    zone.Chances.DependenceValue = geoElementChance * ProspectSharedChance / sharedChance;
                 }
 
                 if (Type == LineType.Prospect)
                 {
                     geoElementChance = zone.Chances.GeologicChance.Chance;
-                    zone.Chances.ZoneVariableChanceDependence = geoElementChance * ProspectSharedChance / SharedChance;
-                    zone.Chances.DependenceValue = SharedChance;
+                    zone.Chances.ZoneVariableChanceDependence = geoElementChance * ProspectSharedChance / sharedChance;
+                    zone.Chances.DependenceValue = sharedChance;
                 }
             }
+
+            SharedChance = sharedChance;
 
             if (Type == LineType.Prospect)
                 Prospect.Data.DependenceValue = DependenceValue;
