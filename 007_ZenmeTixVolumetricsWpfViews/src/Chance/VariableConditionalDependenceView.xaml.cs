@@ -185,6 +185,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
                         Prospect.Data.ComponentDependenceResults.Add(0);
                     }
                 }
+                // Stored values and results shorter than the component list are padded with zeros.
+                while (Prospect.Data.ComponentDependenceValues.Count < components.Count)
+                {
+                    Prospect.Data.ComponentDependenceValues.Add(0);
+                }
+                while (Prospect.Data.ComponentDependenceResults.Count < components.Count)
+                {
+                    Prospect.Data.ComponentDependenceResults.Add(0);
+                }
                 // Get Chance distributions from Defaults
                 var chanceDefs = ZenmeTix.Wpf.ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>().Config.SharedChanceTemplates;
                 var universalChanceFormat = chanceDefs["Universal"];
