@@ -104,6 +104,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Charts
                         {
                             this.CategoryAxis.Labels.Clear();
                             this.ThePlot.Series.Clear();
+                            LegendItems = new List<LegendItemViewModel>();
                             foreach (var series in CreateBarSeries())
                             {
                                 this.ThePlot.Series.Add(series);
