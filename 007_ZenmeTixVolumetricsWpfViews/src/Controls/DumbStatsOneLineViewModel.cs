@@ -136,17 +136,18 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Controls
             // unchanged.
             this.WhenAnyValue(x => x.Statistics).Subscribe(stats =>
             {
-                this.Min = model.Statistics.Minimum;
-                this.Max = model.Statistics.Maximum;
-                this.Mean = model.Statistics.Mean;
-                this.ClippedMean = model.Statistics.ClippedMean;
-                this.P01 = model.Statistics.P01;
-                this.P10 = model.Statistics.P10;
-                this.P50 = model.Statistics.P50;
-                this.P90 = model.Statistics.P90;
-                this.P99 = model.Statistics.P99;
-                this.P10P90Ratio = model.Statistics.P10P90Ratio;
-                this.PMean = model.Statistics.PMean;
+                var current = stats ?? model.Statistics;
+                this.Min = current.Minimum;
+                this.Max = current.Maximum;
+                this.Mean = current.Mean;
+                this.ClippedMean = current.ClippedMean;
+                this.P01 = current.P01;
+                this.P10 = current.P10;
+                this.P50 = current.P50;
+                this.P90 = current.P90;
+                this.P99 = current.P99;
+                this.P10P90Ratio = current.P10P90Ratio;
+                this.PMean = current.PMean;
                 this.IsInput = model.IsInput;
                 this.Correlations = model.CorrelString;
             });
