@@ -53,7 +53,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.FiscalThresholds
             {
                 this.RaiseAndSetIfChanged(ref _ZonesThresholdMMBOE, value);
                 // Every set pushes the value onto all zones, even when it is unchanged. Zones
-                // stays null until a prospect with zones arrives.
+                // is null while the prospect has no zone collection.
                 if (Zones == null) { return; }
                 foreach (Zone z in Zones)
                 {
@@ -102,17 +102,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.FiscalThresholds
             this.WhenAnyValue(x => x.Prospect)
                 .Subscribe(_ =>
                 {
-                    if (Prospect == null || Prospect.Data.Zones == null) { return; }
+                    if (Prospect == null) { return; }
 
-                    // Zones is only ever replaced by a non-empty collection.
-                    if (Prospect.Data.Zones.Count == 0) { return; }
+                    // Zones always follows the active prospect, even when it has none.
                     Zones = Prospect.Data.Zones;
                 });
 
             this.WhenAnyValue(x => x.Zones)
                 .Subscribe(_ =>
                 {
-                    if (Zones == null || Zones?.Count == 0) { return; }
+                    if (Zones == null || Zones?.Count == 0) { BuildVMs(); return; }
 
                     // One inactive zone turns the switch off for all. Otherwise equal limits
                     // collapse to one shared value, e.g. 5, 5, 5 gives 5, while 5 and 8 give
