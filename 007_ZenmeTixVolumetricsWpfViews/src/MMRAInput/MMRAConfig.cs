@@ -35,10 +35,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 TextInputLibraryModel zoneTextInputLibrary = GetCurrent<Volumetrics.App>().Config.TextInputLibrary;
                 tmpZone.Description = FileName;
                 DateTime tmpRunDate = new DateTime();
-                // A missing cell falls back to 0, which FromOADate maps to 30 Dec 1899. A
-                // non-numeric cell gives NaN, which FromOADate rejects, and that lands in the
-                // catch below.
-                tmpRunDate = DateTime.FromOADate(MMRAWorkbook.Cell("Date_Run")?.Value.ToDouble(double.NaN) ?? 0);
+                // A missing cell falls back to 0, which FromOADate maps to 30 Dec 1899. Date text
+                // is parsed directly, and text that does not parse yields DateTime.MaxValue.
+                tmpRunDate = superParseDateTime("Date_Run");
                 // Passing a DateTime as the item means SetTextItem re-parses its ToString() text,
                 // so the round trip depends on the current culture.
                 SetTextItem(tmpZone.TextInputs, "AnalysisRunDate", tmpRunDate, typeof(DateTime));
