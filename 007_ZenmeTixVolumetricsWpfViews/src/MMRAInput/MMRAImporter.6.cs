@@ -36,7 +36,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             double Gas_poro_corr = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_GasRecPor_Correl").Value);
 
             // LWizard PVT volumetrics start values  
-            double PVT_fvf_corr = 0.9;
+            double PVT_fvf_corr = 90.0;
             double PVT_sgor_gry_oy_corr = 0.0;
             
             // Both PVT cells are read in one try block. If a named cell is missing, the values not
