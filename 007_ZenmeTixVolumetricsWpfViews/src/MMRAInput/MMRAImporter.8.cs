@@ -98,11 +98,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             // exact. For example, 99.5 gives 0.995 and adds both oil and gas.
             if (OilProportion == 1)
             {
-                tmpZone.ProductIdentification.Products.IsPrimaryOilOnly();
+                tmpZone.ProductIdentification.Products.AddSafely(Products.PrimaryOil);
             }
             else if (OilProportion == 0)
             {
-                tmpZone.ProductIdentification.Products.IsPrimaryGasOnly();
+                tmpZone.ProductIdentification.Products.Remove(Products.PrimaryOil);
+                tmpZone.ProductIdentification.Products.AddSafely(Products.PrimaryGas);
             }
             else
             {
