@@ -71,6 +71,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                                   // written to the model before the panel is disabled, so the
                                   // stored equivalent resource matches the option the user can no
                                   // longer change.
+                                  this.EquivalentUnitsPanel.IsEnabled = true;
                                   if (this.ViewModel.Prospect.Config.ProspectUnits.AllowedUnits.IsLocked_EquivalentResource ==true)
                                   {
                                       this.ViewModel.Prospect.Config.ProspectUnits.EquivalentResource = this.ViewModel.Prospect.Config.ProspectUnits.AllowedUnits.LockedEquivalentResource;
