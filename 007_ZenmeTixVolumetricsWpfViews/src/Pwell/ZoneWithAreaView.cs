@@ -45,7 +45,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Pwell
                 this.OneWayBind(ViewModel, x => x.Zone.ColorHex, v => v.ColorIndicator.Background, ColorToBrushConverter.Instance)
                     .DisposeWith(disposables);
 
-                this.OneWayBind(ViewModel, vm => vm.Zone.Volume.SimulatedMaxValues.AreaStatistics.P99, v => v.AreaStats.ViewModel.P01)
+                this.OneWayBind(ViewModel, vm => vm.Zone.Volume.SimulatedMaxValues.AreaStatistics.P01, v => v.AreaStats.ViewModel.P01)
                     .DisposeWith(disposables);
                 this.OneWayBind(ViewModel, vm => vm.Zone.Volume.SimulatedMaxValues.AreaStatistics.P10, v => v.AreaStats.ViewModel.P10)
                     .DisposeWith(disposables);
