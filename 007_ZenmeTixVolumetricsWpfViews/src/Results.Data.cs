@@ -226,7 +226,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                         {
                             // Removes the partly written dump so no truncated JSON file is left
                             // behind before the error is shown.
-                            File.Delete(tuple.path);
+                            try
+                            {
+                                File.Delete(tuple.path);
+                            }
+                            catch (Exception)
+                            {
+                                // The partial file could not be removed; the error is still shown.
+                            }
                             MessageBox.Show(e.Message, @"Error", MessageBoxButton.OK);
 
                             // Falls through to return below
