@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using ZenmeTix.Extensions;
@@ -35,6 +36,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
         public ReactiveList<IDecisionTreeViewModel> Children { get; } = new ReactiveList<IDecisionTreeViewModel>();
 
         /**<summary>
+         * Holds each child's probability as it was before normalising.
+         *</summary>
+         */
+        private readonly Dictionary<IDecisionTreeViewModel, double> _RawProbabilities = new Dictionary<IDecisionTreeViewModel, double>();
+
+        /**<summary>
          * Initializes an instance of the <see cref="DecisionTreeViewModel"/> class.
          *</summary>
          */
@@ -69,7 +76,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
                             // A zero sum sets every child to 0 instead of dividing by zero. With
                             // probabilities 0.3 and 0.1 and a sum of 0.4 they become 0.75 and
                             // 0.25.
-                            child.Probability = OutcomeProbabilitySum == 0 ? 0 : child.Probability / OutcomeProbabilitySum;
+                            if (!_RawProbabilities.ContainsKey(child))
+                            {
+                                _RawProbabilities[child] = child.Probability;
+                            }
+
+                            child.Probability = OutcomeProbabilitySum == 0 ? 0 : _RawProbabilities[child] / OutcomeProbabilitySum;
                         });
 
                         // Values 100 and 40 at 0.75 and 0.25 give 85.
