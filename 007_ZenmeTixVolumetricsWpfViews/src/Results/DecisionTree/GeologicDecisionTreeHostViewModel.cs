@@ -125,7 +125,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
             this.WhenAnyValue(x => x.SelectedResult).WhereNotNull()
                 .Subscribe(x =>
                 {
-                    LoadData.Execute(Unit.Default).Subscribe();
+                    LoadData.Execute(Unit.Default).Subscribe(_ => { }, _ => { });
                 });
 
 
