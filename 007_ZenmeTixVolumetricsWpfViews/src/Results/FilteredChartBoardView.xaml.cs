@@ -20,19 +20,16 @@ public partial class FilteredChartBoardView : FilteredChartBoardViewBase
         // stops tracking the model.
         this.WhenActivated(disposables =>
         {
-            this.OneWayBind(resultsViewModel,
-                vm => vm.FilterViewModel,
-                v => v.ResultsFilter.DataContext)
+            resultsViewModel.WhenAnyValue(vm => vm.FilterViewModel)
+                .BindTo(this, v => v.ResultsFilter.DataContext)
                 .DisposeWith(disposables);
 
-            this.OneWayBind(resultsViewModel,
-                vm => vm.Graph1ViewModel,
-                v => v.Probit0.DataContext)
+            resultsViewModel.WhenAnyValue(vm => vm.Graph1ViewModel)
+                .BindTo(this, v => v.Probit0.DataContext)
                 .DisposeWith(disposables);
 
-            this.OneWayBind(resultsViewModel,
-                vm => vm.Graph2ViewModel,
-                v => v.Scatter0.DataContext)
+            resultsViewModel.WhenAnyValue(vm => vm.Graph2ViewModel)
+                .BindTo(this, v => v.Scatter0.DataContext)
                 .DisposeWith(disposables);
         });
     }
