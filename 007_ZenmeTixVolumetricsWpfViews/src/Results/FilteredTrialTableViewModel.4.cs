@@ -106,7 +106,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
 
             TableColumns.Add(GetBindedColumn("Solution Gas In-Place" + this.GasProductTotalString, BuildStratLevelBindingString(c => c.Resources.InPlaceSolutionGasEUR), x => x.Data.StratigraphicLevelResults[SelectedResult.Guid].Resources.InPlaceSolutionGasEUR, "N0", mergedColumnZoneProducts, colorHex5));
 
-            TableColumns.Add(GetBindedColumn("Condensate from Solution Gas In-Place" + this.GasProductTotalString, BuildStratLevelBindingString(c => c.Resources.InPlaceCondensateFromSolutionGasEUR), x => x.Data.StratigraphicLevelResults[SelectedResult.Guid].Resources.InPlaceCondensateFromSolutionGasEUR, "N0", mergedColumnZoneProducts, colorHex5));
+            TableColumns.Add(GetBindedColumn("Condensate from Solution Gas In-Place" + this.OilProductTotalString, BuildStratLevelBindingString(c => c.Resources.InPlaceCondensateFromSolutionGasEUR), x => x.Data.StratigraphicLevelResults[SelectedResult.Guid].Resources.InPlaceCondensateFromSolutionGasEUR, "N0", mergedColumnZoneProducts, colorHex5));
 
             TableColumns.Add(GetBindedColumn("Gas In-Place" + this.GasProductTotalString, BuildStratLevelBindingString(c => c.Resources.InPlaceGasRawEUR), x => x.Data.StratigraphicLevelResults[SelectedResult.Guid].Resources.InPlaceGasRawEUR, "N0", mergedColumnZoneProducts, colorHex5));
             TableColumns.Add(GetBindedColumn("Condensate from Raw Gas In-Place" + this.OilProductTotalString, BuildStratLevelBindingString(c => c.Resources.InPlaceCondensateFromRawGasEUR), x => x.Data.StratigraphicLevelResults[SelectedResult.Guid].Resources.InPlaceCondensateFromRawGasEUR, "N0", mergedColumnZoneProducts, colorHex5));
