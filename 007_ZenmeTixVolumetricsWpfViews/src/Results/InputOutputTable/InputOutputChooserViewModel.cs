@@ -239,13 +239,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.InputOutputTable
         public IObservable<bool> CanExport { get; }
         public ReactiveCommand<Unit, bool> ExportDataToExcel { get; }
         /// <summary>
-        /// Export runs on the task pool through Defer, so it starts on each execution rather than
+        /// Export runs on the UI thread through Defer, so it starts on each execution rather than
         /// when the command is built; its bool result is the command's output.
         /// </summary>
         private IObservable<bool> exportDataToExcelAsync()
         {
             return Observable.Defer(() => Observable.Return(E2E_Exporter.Export()))
-                .SubscribeOn(RxApp.TaskpoolScheduler);
+                .SubscribeOn(RxApp.MainThreadScheduler);
         }
         #endregion
 
