@@ -72,9 +72,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell
                 .Subscribe(_ =>
                 {
                     this.BuildZoneItems();
-                    // A well with no active zone leaves SelectedZone as it was, so the previous
-                    // zone's results stay on screen.
-                    if (this.ZoneItems.Count == 0) return;
+                    // A well with no active zone clears SelectedZone, so nothing new is pushed and the
+                    // previous zone's results stay on screen.
+                    if (this.ZoneItems.Count == 0) { this.SelectedZone = null; return; }
                     this.SelectedZone = this.ZoneItems.FirstOrDefault();
                 });
 
@@ -163,12 +163,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell
         public ReactiveCommand<Unit, bool> ExportToExcelCommand { get; }
 
         /// <summary>
-        /// The export runs on the task pool scheduler, so the save dialog and the message box are
+        /// The export runs on the main thread scheduler, so the save dialog and the message box are
         /// also shown from that thread.
         /// </summary>
         private IObservable<bool> exportToExcelCommandAsync()
         {
-            return Observable.Defer(() => Observable.Return(exportToExcel())).SubscribeOn(RxApp.TaskpoolScheduler);
+            return Observable.Defer(() => Observable.Return(exportToExcel())).SubscribeOn(RxApp.MainThreadScheduler);
         }
 
         private bool exportToExcel()
