@@ -260,7 +260,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                                       "fraction",
                                       ZonePg, SharedChance, ZoneConditionalPg });
 
-            // Unlike ZonePg, this loop has no null guard; it reads GeologicChance directly.
+            // Like ZonePg, component rows are only written when GeologicChance is present.
+            if (faultBlock.Chances.GeologicChance != null)
             foreach (var x in faultBlock.Chances.GeologicChance.Components)
             {
                 var rowDesc = "Zone P(" + x.Name + ")";
