@@ -74,14 +74,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 // With one or two samples the remaining count is zero or negative, so Take yields
                 // nothing and the fallback supplies the mean instead of letting Average throw on
                 // an empty sequence.
-                stats.ClippedMean = samples
+                stats.ClippedMean = converter(samples
                     .Skip(clipCount)
                     .Take(samples.Length - 2 * clipCount)
-                    .FallbackIfEmpty(new[] { stats.Mean })
-                    .Average();
+                    .FallbackIfEmpty(new[] { samples.Average() })
+                    .Average());
 
                 // PMean
-                stats.PMean = 1 - samples.QuantileRank(stats.Mean, RankDefinition.Average);
+                stats.PMean = 1 - samples.QuantileRank(samples.Average(), RankDefinition.Average);
 
                 // The sort above does not change the standard deviation, so doing this after the
                 // clipping step is harmless.
