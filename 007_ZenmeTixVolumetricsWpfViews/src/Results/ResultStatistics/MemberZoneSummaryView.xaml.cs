@@ -120,10 +120,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
         public void BuildZoneList()
         {
-            // ZoneData is the same list instance that the view binds as ItemsSource, and it is
-            // refilled in place. The list is a plain List and raises no change notifications, so
-            // the bound control is not told to refresh when a rebuild happens.
-            ZoneData.Clear();
+            // ZoneData is replaced with a new list on each rebuild, and a change notification is
+            // raised for it once the list is filled, so the bound control picks up the new rows.
+            ZoneData = new List<BasicZoneData>();
 
             // The choice is read once for each rebuild. Under AverageOfAll the plain mean is used, and
             // under any other setting the clipped mean is used instead, which matches the
@@ -171,6 +170,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             {
                 ZoneData.Add(GetZoneDataItem(SelectedResult.Guid, averageOfAll, data));
             }
+
+            this.RaisePropertyChanged(nameof(ZoneData));
         }
 
         private BasicZoneData GetZoneDataItem(Guid zGuid, bool averageOfAll, List<IProspectResult> data)
