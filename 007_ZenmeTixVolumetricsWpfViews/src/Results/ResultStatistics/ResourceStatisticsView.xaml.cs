@@ -96,6 +96,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                         {
                             ResourcePerAreaUnitPanel.Visibility = Visibility.Collapsed;
                         }
+                        else
+                        {
+                            ResourcePerAreaUnitPanel.Visibility = Visibility.Visible;
+                        }
 
                         // The CO2 rows are filled whatever the products are; only ProductsThruple
                         // decides whether their panel is shown.
