@@ -41,7 +41,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 this.WhenAnyValue(x => x.ViewModel.E2EStatus).ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(x =>
                 {
-                    E2EStatusMsg.Text = ViewModel.E2EStatus.Message1;
+                    E2EStatusMsg.Text = ViewModel.E2EStatus?.Message1;
                 }).DisposeWith(disposables);
 
                 // The progress panel stays visible while Message1 is non-null, and the "Finished."
