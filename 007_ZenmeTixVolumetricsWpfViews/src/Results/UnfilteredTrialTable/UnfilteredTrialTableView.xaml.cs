@@ -95,10 +95,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                     }
                 }
 
+                if (col != null)
+                {
+                    col.ChildColumnNames = string.Empty;
+                    col.ChildColumns.Clear();
+                }
+
                 foreach (var col3 in childCols)
                 {
-                    // Appends to the existing names with a trailing comma, e.g. children A and B
-                    // give "A,B,"; repeated calls with the same parent keep appending.
+                    // Appends to the names with a trailing comma, e.g. children A and B
+                    // give "A,B,"; the names are rebuilt on each call.
                     col.ChildColumnNames = col.ChildColumnNames + col3.FieldName + ",";
                     col.ChildColumns.Add(col3);
                 }
