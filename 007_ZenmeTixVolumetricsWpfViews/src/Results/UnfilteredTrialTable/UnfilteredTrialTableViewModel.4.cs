@@ -137,10 +137,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
             string TempColorHEX = "#a6a6a6";
 
 
-            // The value getter casts the row to IResourceResults directly. The binding string,
-            // however, goes through ProspectSegmentResults, so the two read different paths for
-            // the same column.
-            outcomeColumns.Add(GetBindedColumn("Prospect Segment 1/0", BuildProspectSegmentBindingString(x => x.GeologicOutcome.OutcomeBinary), c => ((IResourceResults)c).GeologicOutcome.OutcomeBinary, "N0", mergedGeologicOutcomesColumn, TempColorHEX));
+            // The value getter and the binding string both go through ProspectSegmentResults,
+            // so the two read the same path for this column.
+            outcomeColumns.Add(GetBindedColumn("Prospect Segment 1/0", BuildProspectSegmentBindingString(x => x.GeologicOutcome.OutcomeBinary), c => c.ProspectSegmentResults[SelectedResult.Guid].GeologicOutcome.OutcomeBinary, "N0", mergedGeologicOutcomesColumn, TempColorHEX));
 
 
 
