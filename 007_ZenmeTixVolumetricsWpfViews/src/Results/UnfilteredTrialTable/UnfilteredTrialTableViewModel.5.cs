@@ -160,9 +160,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                     levelProducts,
                     parentColorHex));
 
-            // The header adds the gas unit suffix, but the matching recovered column "Condensate
-            // from Solution Gas" uses the oil suffix.
-            TableColumns.Add(GetBindedColumn($"Condensate from Solution Gas In-Place" + GasProductTotalString,
+            TableColumns.Add(GetBindedColumn($"Condensate from Solution Gas In-Place" + OilProductTotalString,
                     BuildStratLevelBindingString(c => c.Resources.InPlaceCondensateFromSolutionGasEUR),
                     x => x.StratigraphicLevelResults[SelectedResult.Guid].Resources.InPlaceCondensateFromSolutionGasEUR,
                     "N0",
@@ -303,12 +301,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
             var parentGroupPortioColorHex = "#a6a6a6";
             var parentColorHex = "#a6a6a6";
 
-            // This accessor reads GeologicOutcome from the AggregateResult itself, while its
-            // binding path goes through StratigraphicLevelResults[SelectedResult.Guid], so the two
-            // can give different values.
+            // This accessor and its binding path both read GeologicOutcome through
+            // StratigraphicLevelResults[SelectedResult.Guid], so the two give the same value.
             results.Add(GetBindedColumn("Strat Level 1/0",
                 BuildStratLevelBindingString(x => x.GeologicOutcome.OutcomeBinary),
-                c => c.GeologicOutcome.OutcomeBinary,
+                c => c.StratigraphicLevelResults[SelectedResult.Guid].GeologicOutcome.OutcomeBinary,
                 "N0",
                 levelOutcomes,
                 parentColorHex));
