@@ -138,7 +138,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
             string colorHex = "#a6a6a6";
             // This is the only column in the group that uses the default color before the zone
             // colors take over.
-            cols.Add(GetBindedColumn("Well 1/0", BuildWellBindingString(x => x.GeologicOutcome.OutcomeBinary), c => c.GeologicOutcome.OutcomeBinary, "N0", col, colorHex));
+            cols.Add(GetBindedColumn("Well 1/0", BuildWellBindingString(x => x.GeologicOutcome.OutcomeBinary), c => c.WellResults[SelectedResult.Guid].GeologicOutcome.OutcomeBinary, "N0", col, colorHex));
 
             // The well is matched on the selected result's Guid. Its ZoneMembers order sets the
             // left-to-right order of the per-zone columns below.
