@@ -177,7 +177,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
                                         // |Every|10". "Geo " is padded to four characters like
                                         // "Comm".
                                         var title =
-                                                $"{SelectedResult.AbbreviatedName}|{(SelectedCommerciality.Selection == GeologicOrCommercial.Geologic ? "Geo " : "Comm")}|{(SelectedCumulativeOrEveryCombination == CumulativeOrEveryCombination.Every ? "Every" : "Cumm")}|{SelectedPercentileWindow}";
+                                                $"{SelectedResult?.AbbreviatedName}|{(SelectedCommerciality.Selection == GeologicOrCommercial.Geologic ? "Geo " : "Comm")}|{(SelectedCumulativeOrEveryCombination == CumulativeOrEveryCombination.Every ? "Every" : "Cumm")}|{SelectedPercentileWindow}";
 
 
                                         // Tables are stacked down one sheet starting at row 1 with
@@ -290,11 +290,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
                                                    });
 
                                         // The workbook is written before it is opened; a failure
-                                        // here is not caught by the handler below.
-                                        ExcelExporter.ExcelExporter.CreateExcelDocument(save.FileName, output, null);
-
+                                        // here is shown by the handler below.
                                         try
                                         {
+                                            ExcelExporter.ExcelExporter.CreateExcelDocument(save.FileName, output, null);
+
                                             // Opens the saved file with the shell's default
                                             // handler for .xlsx. If none is registered or the file
                                             // is locked, the error is shown instead of crashing
