@@ -121,13 +121,16 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
                     }
                 }
 
+                mc.ChildColumnNames = string.Empty;
+                mc.ChildColumns.Clear();
+
                 foreach (var c in children)
                 {
                     // Names are appended with a trailing comma, so a three-column group reads
                     // "a,b,c,".
                     mc.ChildColumnNames += c.FieldName + ",";
-                    // ChildColumnNames and ChildColumns are appended to, not replaced, so passing
-                    // the same column objects in again lists each child twice.
+                    // ChildColumnNames and ChildColumns are reset above, so passing the same column
+                    // objects in again lists each child once.
                     mc.ChildColumns.Add(c);
                 }
 
