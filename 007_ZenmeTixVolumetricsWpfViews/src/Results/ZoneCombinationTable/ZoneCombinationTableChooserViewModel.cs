@@ -100,6 +100,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
             ExportToExcel
                 .Subscribe(_ =>
                 {
+                    if (!ResultsViewModel.IsZoneComboDataLoaded)
+                    {
+                        return;
+                    }
+
                     //Build save file dialog
                     SaveFileDialog dlg = new SaveFileDialog();
 
