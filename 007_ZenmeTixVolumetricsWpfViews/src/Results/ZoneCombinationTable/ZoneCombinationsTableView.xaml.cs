@@ -159,10 +159,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
                     }
                 }
 
-                // This appends to the parent's existing ChildColumnNames and ChildColumns, so
-                // building again with the same parent objects adds the children a second time.
+                // This appends to the parent's existing ChildColumnNames and ChildColumns, skipping
+                // children the parent already holds from an earlier build.
                 foreach (var _childcolumn in _childcolumns)
                 {
+                    if (_mergedcolumn.ChildColumns.Contains(_childcolumn))
+                    {
+                        continue;
+                    }
                     _mergedcolumn.ChildColumnNames += _childcolumn.FieldName + ",";
                     _mergedcolumn.ChildColumns.Add(_childcolumn);
                 }
@@ -189,7 +193,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
                     {
                         var _pgcase = _cell.ParentColumn.Description.Split('|').Last();
                         // Needs a cell named "Successful Zones" in the row.
-                        var _results = _row.Cells["Successful Zones"].Content.ToString();
+                        var _results = _row.Cells["Successful Zones"].Content?.ToString();
 
                         // This is a substring test, so a zone name that sits inside a longer zone
                         // name counts as a match.
