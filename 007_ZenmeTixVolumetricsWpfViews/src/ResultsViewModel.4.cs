@@ -252,28 +252,17 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
         public Results.ResultStatistics.DistributionStatisticsExtended SanitizeStats(IDistributionStatistics stats)
         {
             var clean = new Results.ResultStatistics.DistributionStatisticsExtended();
-            if (double.IsNaN(stats.Maximum))
-                clean.Maximum = 0;
-            if (double.IsNaN(stats.P01))
-                clean.P01 = 0;
-            if (double.IsNaN(stats.P10))
-                clean.P10 = 0;
-            if (double.IsNaN(stats.P50))
-                clean.P50 = 0;
-            if (double.IsNaN(stats.Mean))
-                clean.Mean = 0;
-            if (double.IsNaN(stats.ClippedMean))
-                clean.ClippedMean = 0;
-            if (double.IsNaN(stats.P90))
-                clean.P90 = 0;
-            if (double.IsNaN(stats.P99))
-                clean.P99 = 0;
-            if (double.IsNaN(stats.P10P90Ratio))
-                clean.P10P90Ratio = 0;
-            if (double.IsNaN(stats.Minimum))
-                clean.Minimum = 0;
-            if (double.IsNaN(stats.PMean))
-                clean.PMean = 0;
+            clean.Maximum = double.IsNaN(stats.Maximum) ? 0 : stats.Maximum;
+            clean.P01 = double.IsNaN(stats.P01) ? 0 : stats.P01;
+            clean.P10 = double.IsNaN(stats.P10) ? 0 : stats.P10;
+            clean.P50 = double.IsNaN(stats.P50) ? 0 : stats.P50;
+            clean.Mean = double.IsNaN(stats.Mean) ? 0 : stats.Mean;
+            clean.ClippedMean = double.IsNaN(stats.ClippedMean) ? 0 : stats.ClippedMean;
+            clean.P90 = double.IsNaN(stats.P90) ? 0 : stats.P90;
+            clean.P99 = double.IsNaN(stats.P99) ? 0 : stats.P99;
+            clean.P10P90Ratio = double.IsNaN(stats.P10P90Ratio) ? 0 : stats.P10P90Ratio;
+            clean.Minimum = double.IsNaN(stats.Minimum) ? 0 : stats.Minimum;
+            clean.PMean = double.IsNaN(stats.PMean) ? 0 : stats.PMean;
             return clean;
         }
 
