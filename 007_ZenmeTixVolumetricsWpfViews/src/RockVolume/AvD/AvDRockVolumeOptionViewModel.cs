@@ -21,6 +21,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
             DisplayName = displayName;
             Option = option;
             Active = active;
+            ViewModel = vm;
         }
 
         #endregion
