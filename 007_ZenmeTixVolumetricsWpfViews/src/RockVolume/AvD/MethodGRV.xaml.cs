@@ -47,10 +47,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     Chartload();
                 }).DisposeWith(disposables);
 
-                this.BindCommand(ViewModel, x => x.PasteFromClipboard, x => x.PasteFromClipboard);
-                this.WhenAnyObservable(x => x.ViewModel.PasteFromClipboard).Subscribe(_ => PasteFromClipboardAction());
-                this.BindCommand(ViewModel, x => x.RemoveAll, x => x.RemoveAll);
-                this.WhenAnyObservable(x => x.ViewModel.RemoveAll).Subscribe(_ => RemoveEntries());
+                this.BindCommand(ViewModel, x => x.PasteFromClipboard, x => x.PasteFromClipboard).DisposeWith(disposables);
+                this.WhenAnyObservable(x => x.ViewModel.PasteFromClipboard).Subscribe(_ => PasteFromClipboardAction()).DisposeWith(disposables);
+                this.BindCommand(ViewModel, x => x.RemoveAll, x => x.RemoveAll).DisposeWith(disposables);
+                this.WhenAnyObservable(x => x.ViewModel.RemoveAll).Subscribe(_ => RemoveEntries()).DisposeWith(disposables);
 
                 // Paste starts disabled when the grid already holds rows. RemoveEntries enables it
                 // again.
