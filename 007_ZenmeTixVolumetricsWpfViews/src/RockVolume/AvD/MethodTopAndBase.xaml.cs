@@ -40,7 +40,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 this.BindCommand(ViewModel, vm => vm.PasteFromClipboard, v => v.PasteFromClipboard);
                 
                 this.WhenAnyObservable(x => x.ViewModel.PasteFromClipboard)
-                        .Subscribe(_ => PasteFromClipboardAction());
+                        .Subscribe(_ => PasteFromClipboardAction())
+                        .DisposeWith(disposables);
 
                 this.WhenAnyValue(x => x.ViewModel.Zone.Volume.AvDRockVolume.GlobalOptions.AreaUnits, 
                                   x => x.ViewModel.Zone.Volume.AvDRockVolume.GlobalOptions.DepthAndThicknessUnits)
@@ -70,7 +71,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 this.BindCommand(ViewModel, vm => vm.RemoveAll, v => v.RemoveAll);
                 
                 this.WhenAnyObservable(x => x.ViewModel.RemoveAll)
-                        .Subscribe(_ => RemoveEntries());
+                        .Subscribe(_ => RemoveEntries())
+                        .DisposeWith(disposables);
 
 
                 // If rows are already present when the view is activated, pasting starts disabled,
