@@ -245,14 +245,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 #endregion
 
 
-                // Only the three AvD samples named here trigger a recalculation. The combined flag
-                // is true only when all three are non-zero, but the subscriber ignores it, so any
+                // Only the four AvD samples named here trigger a recalculation. The combined flag
+                // is true only when all four are non-zero, but the subscriber ignores it, so any
                 // change recalculates. Skip(1) drops the value emitted on subscription so
                 // activating the view does not recalculate.
                 this.WhenAnyValue(x => x.ViewModel.Zone.Volume.AvDRockVolume.OilWaterContactSample,
                                   x => x.ViewModel.Zone.Volume.AvDRockVolume.NetToGrossSample,
                                   x => x.ViewModel.Zone.Volume.AvDRockVolume.ColumnHeightPercentSample,
-                                  (a, b, c) => { return (a != 0 && b != 0 && c != 0); })
+                                  x => x.ViewModel.Zone.Volume.AvDRockVolume.GrossIntervalSample,
+                                  (a, b, c, d) => { return (a != 0 && b != 0 && c != 0 && d != 0); })
                     .Skip(1)
                     .Subscribe(_ =>
                     {
