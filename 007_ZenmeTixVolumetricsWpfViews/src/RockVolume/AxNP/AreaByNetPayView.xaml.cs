@@ -111,7 +111,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                     .ToUnit()
                     .Do(_ => RebuildMiniSimButton.Visibility = Visibility.Collapsed)
                     .Do(_ => AreaXNetPayMiniSimView.Visibility = Visibility.Visible)
-                    .InvokeCommand(this, x => x.ViewModel.BuildMiniSim);
+                    .InvokeCommand(this, x => x.ViewModel.BuildMiniSim)
+                    .DisposeWith(disposables);
 
                 // This re-runs on every change of either method, so correlation pairs follow the
                 // current method choice rather than the choice made when the view opened.
