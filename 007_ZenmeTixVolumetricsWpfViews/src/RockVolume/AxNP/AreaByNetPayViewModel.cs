@@ -1226,14 +1226,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
             switch (param)
             {
                 case "Net Pay":
-                    // Net pay is marked as calculated whenever area is not entered directly.
-                    if (Zone.Volume.AreaXNetPayRockVolume.AreaMethod != AreaMethods.Direct)
+                    // Net pay is marked as calculated whenever net pay is not entered directly.
+                    if (Zone.Volume.AreaXNetPayRockVolume.NetPayMethod != NetPayMethods.Direct)
                         return isCalc;
                     break;
 
                 case "Productive Area":
-                    // Productive area is marked as calculated when the area method is Direct.
-                    if (Zone.Volume.AreaXNetPayRockVolume.AreaMethod == AreaMethods.Direct)
+                    // Productive area is marked as calculated when the area method is not Direct.
+                    if (Zone.Volume.AreaXNetPayRockVolume.AreaMethod != AreaMethods.Direct)
                         return isCalc;
                     break;
 
