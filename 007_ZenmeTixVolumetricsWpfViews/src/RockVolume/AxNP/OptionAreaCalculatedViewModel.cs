@@ -115,9 +115,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                 }
             }
             
-            // The generator is reseeded so the fill samples come from the same stream start as the
-            // area samples; with the same distribution type the two arrays line up draw for draw.
-            random = new SystemRandomSource(24601);
+            // The generator is reseeded from the current stream so the fill samples are drawn
+            // independently of the area samples while staying repeatable between calls.
+            random = new SystemRandomSource(random.Next());
             if (PercentFillMap != null)
             {
                 var percentFillArrayDistn = ZenmeTix.MonteCarlo.DistributionFactory.Default.CreateDistribution(
