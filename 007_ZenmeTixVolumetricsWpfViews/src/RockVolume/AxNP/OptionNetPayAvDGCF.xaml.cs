@@ -97,7 +97,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         // Unit text is lower-cased, so a units string such as "Metres" is shown as
                         // "(metres)".
                         GrossIntervalInput.UnitText = "(" + ViewModel.Zone.Volume.AreaXNetPayRockVolume.GlobalOptions.DepthAndThicknessUnitsString.ToLower() + ")";
-                    });
+                    })
+                    .DisposeWith(disposables);
 
                 // The first argument is the key of this input. The data path observable identifies
                 // the sample for correlation lookups. Validation rejects gross interval below 0.1,
