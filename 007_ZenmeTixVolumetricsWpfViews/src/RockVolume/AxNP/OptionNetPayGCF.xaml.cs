@@ -96,7 +96,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                                 .Skip(4)
                                 .Select(x => ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption),
                             this.WhenAnyValue(x => x.GFCInput.ViewModel.SelectedDistributionInfo)
-                                .Where(x => x.Mapping.Parameters is ILimitingContinuousDistributionParameters<UniformParameters.WithPercentiles.P90P10>)
+                                .Where(x => x?.Mapping?.Parameters is ILimitingContinuousDistributionParameters<UniformParameters.WithPercentiles.P90P10>)
                                 .Select(x => DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
                     };
 
