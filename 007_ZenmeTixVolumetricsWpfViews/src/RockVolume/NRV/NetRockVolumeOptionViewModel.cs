@@ -12,6 +12,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
       this.DisplayName = displayName;
       this.Option = option;
       Active = active;
+      ViewModel = vm;
     }
 
     public string Key { get; }
