@@ -62,7 +62,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                {
                  RockVolumeViewHost.ViewModel = ViewModel.AvDVM;
                }
-             });
+             })
+             .DisposeWith(disposables);
 
         this.Bind(ViewModel, vm => vm.IsComparable, v => v.ComparableCheckBox.IsChecked)
           .DisposeWith(disposables);
