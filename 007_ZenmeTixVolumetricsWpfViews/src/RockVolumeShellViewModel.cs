@@ -177,8 +177,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views {
         }
 
         /// <summary>
-        /// Copies the shell's flag into the selected method's model, reached through whichever
-        /// child view model is current.
+        /// Copies the shell's flag into the selected method's model of the current zone.
         /// </summary>
         private void SetMethodIsComparable() {
             if (Zone == null) return;
@@ -188,17 +187,17 @@ namespace ZenmeTix.Volumetrics.Wpf.Views {
             if (SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopDepth ||
                 SelectedMethod.MainOption == VolumeEvaluationMethod.AvDTopAndBaseDepth ||
                 SelectedMethod.MainOption == VolumeEvaluationMethod.AvDGRV) {
-                // Needs the matching child view model to exist; it is null until the
-                // SelectedMethod subscription has built it.
-                AvDVM.Zone.Volume.AvDRockVolume.IsComparable = IsComparable;
+                // Writes through the shell's own zone, so a child view model still holding the
+                // previous zone is not touched.
+                Zone.Volume.AvDRockVolume.IsComparable = IsComparable;
             }
 
             if (SelectedMethod.MainOption == VolumeEvaluationMethod.NetRockVolume) {
-                NRVVM.Zone.Volume.NetRockVolume.IsComparable = IsComparable;
+                Zone.Volume.NetRockVolume.IsComparable = IsComparable;
             }
 
             if (SelectedMethod.MainOption == VolumeEvaluationMethod.AreaXNet) {
-                AxNPVM.Zone.Volume.AreaXNetPayRockVolume.IsComparable = IsComparable;
+                Zone.Volume.AreaXNetPayRockVolume.IsComparable = IsComparable;
             }
         }
 
