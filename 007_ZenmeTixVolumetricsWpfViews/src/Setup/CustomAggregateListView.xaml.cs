@@ -101,10 +101,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
                 #endregion
 
                 #region Update the Active Aggregate Labels
-                // Only changes raised by an active group refresh this count, so a group turning
-                // inactive does not update it until another change arrives.
+                // A change of IsActive on any group, in either direction, refreshes this count.
                 ViewModel.LevelLineViewModels.ItemChanged
-                    .Where(x => x.Sender.IsActive)
+                    .Where(x => x.PropertyName == "IsActive")
                     .Select(x => x.Sender)
                     .Subscribe(x => SetActiveAggregatesLabel())
                     .DisposeWith(disposables);
