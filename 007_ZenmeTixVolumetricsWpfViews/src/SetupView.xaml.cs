@@ -97,7 +97,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                         }
 
                         this.ViewModel.ImportZoneFromMMRA(filename);
-                    });
+                    })
+                    .DisposeWith(disposables);
 
 
                 this
@@ -341,7 +342,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                     if (((Zone) book).Chances.GeologicChance.Components.Count != numChances && numChances != 9999)
                     {
                         ((Zone) book).Chances.GeologicChance = ZenmeTixApp.GetCurrent<Volumetrics.App>()
-                            .Config.SharedChanceTemplates["Universal"];
+                            .Config.SharedChanceTemplates["Universal"].Copy();
                         MessageBox.Show(
                             "Imported Chance Checklist is not the same as existing Zones. Replacing with Checklist defined in Config.",
                             "Warning", MessageBoxButton.OK);
