@@ -116,6 +116,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 .ForEach(tuple =>
                 {
                     tuple.listBoxItem.Events().PreviewMouseLeftButtonDown
+                        .Where(_ => tuple.listBoxItem.IsSelected)
                         .Do(x => { tuple.menuItem.ButtonAction(); } )
                         .Subscribe()
                         .DisposeWith(disposables);
