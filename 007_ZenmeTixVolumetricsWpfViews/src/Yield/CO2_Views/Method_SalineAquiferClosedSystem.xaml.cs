@@ -132,16 +132,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
                     (value) => value.Initialize().IsGreaterThanOrEqualTo(0, null, "N0").Validate()).DisposeWith(disposables);
                 FinalReservoirPressureInput.SetLimits(0, double.PositiveInfinity);
 
-                // This watch list differs from the inputs bound above: only CO2 density is shared,
-                // so edits to compressibilities or pressures do not trigger this recalculation.
+                // This watch list matches the inputs bound above, so edits to any of them
+                // trigger this recalculation.
                 this.WhenAnyValue(
                 x => x.ViewModel.Zone.Yield.CO2Yield.CO2DensitySample,
-                x => x.ViewModel.Zone.Yield.CO2Yield.FinalCO2SaturationSample,
-                x => x.ViewModel.Zone.Yield.CO2Yield.InitialOilSaturationSample,
-                x => x.ViewModel.Zone.Yield.CO2Yield.OilSwellingFactorSample,
-                x => x.ViewModel.Zone.Yield.CO2Yield.FinalBrineCO2ConcentrationSample,
-                x => x.ViewModel.Zone.Yield.CO2Yield.FinalOilCO2ConcentrationSample,
-                x => x.ViewModel.Zone.Yield.CO2Yield.IncrementalOilRecoveryEfficiencySample)
+                x => x.ViewModel.Zone.Yield.CO2Yield.WaterCompressibilitySample,
+                x => x.ViewModel.Zone.Yield.CO2Yield.BulkRockCompressibilitySample,
+                x => x.ViewModel.Zone.Yield.CO2Yield.InitialReservoirPressureSample,
+                x => x.ViewModel.Zone.Yield.CO2Yield.FinalReservoirPressureSample)
                 .ObserveOnDispatcher()
                 .Subscribe(_ =>
                 {
