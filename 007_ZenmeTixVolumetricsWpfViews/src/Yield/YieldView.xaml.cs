@@ -450,7 +450,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield {
                         HCYieldMiniSimView.Visibility = Visibility.Visible;
                     })
                     .InvokeCommand(this,
-                        x => x.ViewModel.BuildHCYieldMiniSim);
+                        x => x.ViewModel.BuildHCYieldMiniSim)
+                    .DisposeWith(disposables);
             });
         }
 
@@ -504,12 +505,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield {
                     products.Products.Contains(
                         Products.CondensateFromFreeGas)),
                 (zone.To(z => z.Yield.OilYield.CondensateSample),
-                    products.Products.HasPrimaryGas() &&
+                    products.Products.HasPrimaryOil() &&
                     products.Products.Contains(Products.SolutionGas) &&
                     products.Products.Contains(
                         Products.CondensateFromSolutionGas)),
                 (zone.To(z => z.Yield.OilYield.SolutionGasShrinkageSample),
-                    products.Products.HasPrimaryGas() &&
+                    products.Products.HasPrimaryOil() &&
                     products.Products.Contains(Products.SolutionGas) &&
                     products.Products.Contains(
                         Products.CondensateFromSolutionGas)),
