@@ -100,6 +100,7 @@ namespace ZenmeTix.Volumetrics.Wpf
                         {
                             MessageBox.Show("Could not find " + modernizerPath + ". Close and open Modernizer.exe manually.", "Error", MessageBoxButton.OK);
                             Log.Error("Could not find" + modernizerPath + ". Close and open Modernizer.exe manually.");
+                            Current.Shutdown();
                         }
                         return;
                     }
@@ -205,9 +206,11 @@ namespace ZenmeTix.Volumetrics.Wpf
             }
             catch (Exception ex)
             {
-                // Startup errors are only logged here. No message is shown and startup does not
-                // stop, so the main window may still open with some setup missing.
+                // Startup errors are logged and shown here, and the application then shuts down
+                // rather than opening with some setup missing.
                 Log.Error(ex, "There was a Startup error!");
+                MessageBox.Show("There was a Startup error. The Application will now shutdown." + Environment.NewLine + Environment.NewLine + ex.Message, "Error", MessageBoxButton.OK);
+                Current.Shutdown();
             }
         }
 
