@@ -30,7 +30,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Converters
             object value, Type targetType, object parameter, CultureInfo culture)
         {
             var numberStyle = System.Globalization.NumberStyles.Any;
-            var input = value.ToString().TrimEnd(new char[] { '%' });
+            var input = (value?.ToString() ?? string.Empty).TrimEnd(new char[] { '%' });
             bool Is_fNumber = Double.TryParse(input, numberStyle, culture, out double number);
 
             if (!Is_fNumber)
