@@ -169,9 +169,8 @@ namespace ZenmeTix.Volumetrics.Wpf
                     // model, so the unit checks below always have an object to read.
                     prospect.Config.ProspectUnits.AllowedUnits = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.CustomProspectConfig.ProspectUnits.AllowedUnits ?? new AllowedUnitsModel();
                     prospect.Config.ProspectUnits.CO2MassVolumeConversion = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.CustomProspectConfig.ProspectUnits.CO2MassVolumeConversion.Copy();
-                    // This reads AllowedUnits from the custom config directly, not the
-                    // null-coalesced copy assigned above.
-                    prospect.Config.ProspectUnits.EquivalentResource = ZenmeTixApp.GetCurrent<Volumetrics.App>().Config.CustomProspectConfig.ProspectUnits.AllowedUnits.LockedEquivalentResource;
+                    // This reads the null-coalesced AllowedUnits assigned above.
+                    prospect.Config.ProspectUnits.EquivalentResource = prospect.Config.ProspectUnits.AllowedUnits.LockedEquivalentResource;
 
                     // Each unit family is walked as a cycle: a disallowed unit moves to the next
                     // one in order, and the last wraps to the first. The chain runs once, top to
@@ -351,9 +350,9 @@ namespace ZenmeTix.Volumetrics.Wpf
 					if (result.result == 0)
 					{
 						// The save runs before removal so the prospect is still intact when
-						// written. Its return value is ignored, so a cancelled Save As dialog
-						// still closes the prospect.
-						saveProspect(result.prospect);
+						// written. If the save does not complete, the prospect stays open.
+						if (!saveProspect(result.prospect))
+							return;
 						ResultsViewModels.Remove(result.prospect);
 						ZenmeTixApp.CurrentMonteCarlo.Simulator.Engine.ScheduleReset();
 						ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Remove(result.prospect);
@@ -372,7 +371,8 @@ namespace ZenmeTix.Volumetrics.Wpf
 					// Save As
 					else if (result.result == 1)
 					{
-						SaveAsProspect(result.prospect);
+						if (!SaveAsProspect(result.prospect))
+							return;
 						ResultsViewModels.Remove(result.prospect);
 						ZenmeTixApp.CurrentMonteCarlo.Simulator.Engine.ScheduleReset();
 						ZenmeTixApp.GetCurrent<Volumetrics.App>().Prospects.Remove(result.prospect);
@@ -588,8 +588,8 @@ namespace ZenmeTix.Volumetrics.Wpf
 
 		IObservable<bool> saveAsProspectAsync()
 		{
-			// Save As is scheduled on the task pool even though it shows a SaveFileDialog.
-			return Observable.Defer(() => Observable.Return(SaveAsProspect(null))).SubscribeOn(RxApp.TaskpoolScheduler);
+			// Save As is scheduled on the UI thread because it shows a SaveFileDialog.
+			return Observable.Defer(() => Observable.Return(SaveAsProspect(null))).SubscribeOn(RxApp.MainThreadScheduler);
 		}
 
 		public bool SaveAsProspect(IProspect prospect)
@@ -629,7 +629,7 @@ namespace ZenmeTix.Volumetrics.Wpf
 
 		IObservable<bool> saveProspectAsync()
 		{
-			return Observable.Defer(() => Observable.Return(saveProspect(null))).SubscribeOn(RxApp.TaskpoolScheduler);
+			return Observable.Defer(() => Observable.Return(saveProspect(null))).SubscribeOn(RxApp.MainThreadScheduler);
 		}
 
 		bool saveProspect(IProspect prospect)
