@@ -15,8 +15,8 @@ namespace ZenmeTix.Volumetrics.Wpf
             return cmd.CanExecute
                 .FirstAsync()
                 .Where(can => can)
-                .Do<bool>(async _ => await
-                    cmd.Execute());
+                .Do<bool>(_ =>
+                    cmd.Execute().Subscribe(r => { }, ex => { }));
         }
 
         public static bool GetCanExecute<TParam, TResult>(
