@@ -43,8 +43,12 @@ namespace ZenmeTix.Wpf
 				return null;
 
 			// Set parameter's datapath 
-			correlation.Parameters.FirstOrDefault(x => x.CodeName == codeName)
-				.DataPath = dataPath;
+			// A template found through the data path alone does not hold this parameter, so it
+			// is not this parameter's correlation.
+			var ownParam = correlation.Parameters.FirstOrDefault(x => x.CodeName == codeName);
+			if (ownParam == null)
+				return null;
+			ownParam.DataPath = dataPath;
 			var allowedPairs = this._correlationAllowerFactory()
 				.GetAllowedPairs(codeName, dataPath, portfolio);
 			foreach (var (Definition, primary, secondary) in allowedPairs)
