@@ -26,7 +26,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             // shorter than the fetched data or empty, and it is never null.
             foreach (var dataItem in _fetcher.Fetch(baseObject, trialDataStore))
             {
-                var series = buildChartSeries(dataItem);
+                var series = buildChartSeries(dataItem, filterFunc);
                 if (series != null)
                     allSeries.Add(series);
             }
@@ -36,10 +36,17 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
 
         private HistogramSeries buildChartSeries(IFetchedDynamicSimulatorDataItem dataItem)
         {
+            return buildChartSeries(dataItem, null);
+        }
+
+        private HistogramSeries buildChartSeries(
+            IFetchedDynamicSimulatorDataItem dataItem,
+            Func<double, bool> filterFunc)
+        {
             // Each series gets 50 bars and raw counts rather than percentages; the key is the
             // property item so a series can be matched back to its selection.
             var series = new HistogramSeries(
-                    data: dataItem.Data.ToList(),
+                    data: filterFunc == null ? dataItem.Data.ToList() : dataItem.Data.Where(filterFunc).ToList(),
                     yAxisIsPercent: false,
                     variableChange: null,
                     unitOfMeasurement: null,
