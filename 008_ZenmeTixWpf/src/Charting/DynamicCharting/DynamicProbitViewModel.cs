@@ -36,7 +36,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting {
             TrialDataStore = trialDataStore ?? ZenmeTixApp.CurrentMonteCarlo.Simulator?.Storage;
 
             _portfolioOrBookDataSource = portfolioOrBookDataSource;
-            _portfolioAndBookSelectorVm = portfolioAndBookSelectorViewModel ?? new PortfolioAndBookSelectorViewModel(portfolioOrBookDataSource, PortfolioOrBookDataSource.Portfolio, portfolio);
+            _portfolioAndBookSelectorVm = portfolioAndBookSelectorViewModel ?? new PortfolioAndBookSelectorViewModel(portfolioOrBookDataSource, PortfolioOrBookDataSource.Portfolio, Portfolio);
             // Without a supplied product selector, this reads Portfolio.Data, so Portfolio must
             // resolve to a non-null value here.
             _productSelectorVm = productSelectorVm ?? new ProductSelectorViewModel(Portfolio.Data);
