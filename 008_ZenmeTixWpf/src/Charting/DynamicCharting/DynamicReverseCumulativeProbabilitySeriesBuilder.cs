@@ -2,6 +2,7 @@ using ZenmeTix.Wpf.Controls;
 using ZenmeTix.MonteCarlo;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Media;
 
@@ -69,12 +70,12 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             Func<TBook, double, double> probabilityTransform = null;
             probabilityTransforms?.TryGetValue(dataItem.PropertyResolver,
                 out probabilityTransform);
-            // The filter is defaulted here but not passed to the series.
+            // The filter is defaulted here and applied to the data.
             filterFunc = filterFunc ?? (x => true);
 
             var series = new ReverseCumulativeProbabilitySeries
                 (
-                    dataItem.Data,
+                    dataItem.Data.Where(x => filterFunc(x)),
                     null,
                     CumulativeProbabilityMode.ReverseCumulative,
                     x => probabilityTransform?.Invoke(book, x) ?? x
