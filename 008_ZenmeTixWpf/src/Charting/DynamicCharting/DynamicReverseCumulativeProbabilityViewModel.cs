@@ -106,7 +106,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
 			Portfolio = portfolio ?? ZenmeTixApp.Current.Portfolios?.Active;
 			TrialDataStore = trialDataStore ?? ZenmeTixApp.CurrentMonteCarlo.Simulator?.Storage;
 			_portfolioOrBookDataSource = portfolioOrBookDataSource;
-			_portfolioAndBookSelectorVm = portfolioAndBookSelectorVm ?? new PortfolioAndBookSelectorViewModel(portfolioOrBookDataSource, PortfolioOrBookDataSource.Portfolio, portfolio);
+			_portfolioAndBookSelectorVm = portfolioAndBookSelectorVm ?? new PortfolioAndBookSelectorViewModel(portfolioOrBookDataSource, PortfolioOrBookDataSource.Portfolio, Portfolio);
 			// Portfolio must be non-null here, or dereferencing Data throws.
 			_productSelectorVm = productSelectorVm ?? new ProductSelectorViewModel(Portfolio.Data);
 			_propertySelectorVm = propertySelectorVm ?? new DynamicPropertySelectorViewModel();
