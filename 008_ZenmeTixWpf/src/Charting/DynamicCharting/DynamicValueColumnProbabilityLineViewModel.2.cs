@@ -57,14 +57,16 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             Func<UnitOfMeasurement, UnitOfMeasurement> unitMutator = null,
             bool isSelectedByDefault = false)
         {
-            // The wrapping lambda is built even when percentMutator is null, so the stored mutator
-            // is non-null and would throw when invoked in that case.
+            // The wrapping lambda is built only when percentMutator is given; otherwise null is
+            // passed on, as the overloads without a percent mutator do.
             this.addProperty<TTracked>(
                 displayString,
                 new DynamicPropertyResolver<TPortfolio, TTracked, TBook>(
                         trackedPropertyExpression,
                         propertyResolverFunc),
-                (book, x) => percentMutator(x),
+                percentMutator == null
+                    ? (Func<TBook, double, double>)null
+                    : (book, x) => percentMutator(x),
                 unitMutator,
                 isSelectedByDefault);
         }
