@@ -48,7 +48,8 @@ namespace ZenmeTix.Wpf.Charting
                     .DisposeWith(disposables);
 
                 // Edit button resolves VM to new values then exposes it
-                this.BindCommand(ViewModel, (vm) => vm.Edit, (view) => view.EditButton);
+                this.BindCommand(ViewModel, (vm) => vm.Edit, (view) => view.EditButton)
+                    .DisposeWith(disposables);
 
                 // WhenAnyObservable resubscribes when ViewModel changes, so the Edit command of
                 // each newly bound view model keeps opening the editor.
