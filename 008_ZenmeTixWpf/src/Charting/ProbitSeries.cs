@@ -54,6 +54,7 @@ namespace ZenmeTix.Wpf.Charting
          this(initialContents, title)
       {
          _transform = transform;
+         Invalidate.Execute().Subscribe();
       }
       public ProbitSeries(IEnumerable<double> initialContents, string title = null)
       {
@@ -100,7 +101,10 @@ namespace ZenmeTix.Wpf.Charting
          // Data edits and Invalidate both map to Unit, so either one queues a full recalculation.
          Data.Changed.ToUnit()
             .Merge(Invalidate.ToUnit())
-            .InvokeCommand(CalculatePoints);
+            .Select(_ => CalculatePoints.IsExecuting.Where(x => !x).Take(1)
+               .SelectMany(__ => CalculatePoints.Execute()))
+            .Concat()
+            .Subscribe();
       }
       #endregion
 
