@@ -93,7 +93,8 @@ namespace ZenmeTix.Wpf.Charting {
     /// <param name="valueTransform">The transformation to be applied to the values before the calculation.</param>
     /// <param name="probabilityTransform">The transformation to be applied to the probabilities.</param>
     public ReverseCumulativeProbabilitySeries(IEnumerable<double> data, string title, CumulativeProbabilityMode mode,
-                                              Func<double, double> valueTransform, Func<double, double> probabilityTransform) {
+                                              Func<double, double> valueTransform, Func<double, double> probabilityTransform)
+      : this(data, title, mode, probabilityTransform) {
       _valueTransform = valueTransform;
     }
 
