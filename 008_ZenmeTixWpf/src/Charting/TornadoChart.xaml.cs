@@ -119,7 +119,8 @@ namespace ZenmeTix.Wpf.Charting
                 // reacts to any/all viewmodel changes that can affect plot rendering
                 this.WhenAnyValue(x => x.ThePlot.Tag)
                     .WhereNotNull()
-                    .Subscribe(_ => { ViewModel.ShouldUpdateView++; });
+                    .Subscribe(_ => { if (ViewModel != null) ViewModel.ShouldUpdateView++; })
+                    .DisposeWith(disposables);
 
 
                 // Redraw runs whenever the counter changes, including the initial value on
