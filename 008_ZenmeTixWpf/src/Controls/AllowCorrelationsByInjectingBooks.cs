@@ -63,7 +63,7 @@ namespace ZenmeTix.Wpf.Controls
 					}
 
 					// Check if the primary/secondary parameters are relevant
-					if ((hasPrimary || hasSecondary) && dataPathIsAllowed)
+					if ((hasPrimary && hasSecondary) && dataPathIsAllowed)
 					{
 						var primaryDataPath = string.Format(infoPrimary.DataPathPattern, bookItem.Uid);
 						var secondaryDataPath = string.Format(infoSecondary.DataPathPattern, bookItem.Uid);
