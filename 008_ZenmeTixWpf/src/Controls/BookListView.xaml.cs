@@ -425,13 +425,12 @@ namespace ZenmeTix.Wpf.Controls
                 // when a 'new book' is needed, handle the custom creation process.
                 this.WhenAnyValue(x => x.ViewModel, x => x.ConfirmAddHandler,
                         (viewModel, handler) => new { viewModel, handler })
-                    .Where(x => x.viewModel != null && !(ViewModel.TotalBooksCount == ViewModel.MaxBooks))
+                    .Where(x => x.viewModel != null)
                     .Do(x =>
                     {
                         // A new handler registers each time the view model or ConfirmAddHandler
                         // changes, and older ones are not removed until deactivation. The filter
-                        // reads the ViewModel property instead of x.viewModel, so it checks the
-                        // limit only when this stream fires, not later as books are added.
+                        // only requires a view model; the book limit is not checked here.
                         x.viewModel.ConfirmNewBook
                             .RegisterHandler(context =>
                             {
@@ -491,16 +490,15 @@ namespace ZenmeTix.Wpf.Controls
                                               x => x.ViewModel.ActiveBooksCount,
                                               (a, b) => a && b > 1)
                     .Replay(1).RefCount();
-                // Runs each time a view model is assigned. Any non-Aggregate option in its Config
-                // is reset to Aggregate, whatever shouldAllowScenarios holds, because the combined
-                // value is never read.
+                // Runs each time a view model is assigned. When shouldAllowScenarios is false, any
+                // non-Aggregate option in its Config is reset to Aggregate.
                 this.WhenAnyValue(x => x.ViewModel)
                     .WhereNotNull()
                     .WithLatestFromFixed(shouldAllowScenarios, (vm, enabled) => new {vm, enabled})
                     .Do(x =>
                     {
                         // only reset it to 'Aggregate' if we're currently in another mode.
-                        if (x.vm.Config != null && x.vm.Config.AggregationOption != AggregationOptions.Aggregate)
+                        if (!x.enabled && x.vm.Config != null && x.vm.Config.AggregationOption != AggregationOptions.Aggregate)
                         {
                             x.vm.Config.AggregationOption = AggregationOptions.Aggregate;
                         }
