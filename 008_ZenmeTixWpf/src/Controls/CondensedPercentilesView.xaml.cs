@@ -40,6 +40,9 @@ namespace ZenmeTix.Wpf.Controls
             // ViewModel.DistributionParameters directly when activation happens.
             ViewModel = viewModel;
 
+            // With no option signal, the option falls back to ReadWriteMinMaxAndLimitToP100andP00.
+            limitAutoCalculationOptionSignal = limitAutoCalculationOptionSignal ?? Observable.Return(DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00);
+
             this.WhenActivated(disposables =>
             {
                 // Keeps DataContext in step with ViewModel, so the Tag-based hint bindings and
