@@ -38,10 +38,11 @@ namespace ZenmeTix.Wpf.Controls
 				DescriptionCallout.Visibility = string.IsNullOrWhiteSpace(ViewModel.Description) ? Visibility.Collapsed : Visibility.Visible;
 				DescriptionText.Text = ViewModel.Description;
 
-				// The statistics view is built from the constructor's viewModel argument, not the
-				// emitted value, so a later ViewModel swap still shows the first distribution.
+				// The statistics view is built from each emitted view model, so a later
+				// ViewModel swap shows the new distribution.
 				this.WhenAnyValue(x => x.ViewModel)
-				.Select(x => new DistributionStatisticsView(viewModel.DistributionVM, conversionHint, vmToViewConverterOverride) 
+				.WhereNotNull()
+				.Select(x => new DistributionStatisticsView(x.DistributionVM, conversionHint, vmToViewConverterOverride) 
 				{ StDevVisibility = ZenmeTixApp.UiConfig.DistributionPopout_StDevVisibility })
 				.Do((view) =>
 				{
