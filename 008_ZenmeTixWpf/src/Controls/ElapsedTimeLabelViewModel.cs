@@ -15,6 +15,7 @@ namespace ZenmeTix.Wpf.Controls {
 		public ReactiveCommand<Unit, TimeSpan> Reset { get; }
 		
 		private TimeSpan _elapsedTime = TimeSpan.Zero;
+		private bool _isRunning;
 
 		public ElapsedTimeLabelViewModel() {
 			Start = ReactiveCommand.CreateFromObservable( 
@@ -22,8 +23,10 @@ namespace ZenmeTix.Wpf.Controls {
 					// The start time is taken per execution, so each run counts from zero and is
 					// added to the stored total.
 					var startTime = DateTime.UtcNow;
+					_isRunning = true;
 					// Ticks every 20 ms on the UI thread until Stop fires.
 					return Observable.Interval( TimeSpan.FromMilliseconds( 20d ), RxApp.MainThreadScheduler )
+						.TakeWhile( _ => _isRunning )
 						.Select( _ => DateTime.UtcNow - startTime )
 						.TakeUntil( Stop );
 				}
@@ -32,6 +35,7 @@ namespace ZenmeTix.Wpf.Controls {
 				() => {
 					// Stores the displayed total, which already includes earlier runs, as the base
 					// for the next Start.
+					_isRunning = false;
 					_elapsedTime = ElapsedTime;
 					return Observable.Return( _elapsedTime );
 				}
@@ -43,8 +47,9 @@ namespace ZenmeTix.Wpf.Controls {
 				}
 			);
 			// Every tick or reset adds its value to the stored base, e.g. base 00:00:10 plus a 3 s
-			// run shows 00:00:13; Reset returns zero onto a zero base.
-			Observable.Merge( Start, Reset )
+			// run shows 00:00:13; Reset returns zero onto a zero base. A tick delivered after Stop
+			// is dropped, since the base already holds its run.
+			Observable.Merge( Start.Where( _ => _isRunning ), Reset )
 				.StartWith( TimeSpan.Zero )
 				.Select( x => _elapsedTime.Add( x ) )
 				.ToProperty( this, x => x.ElapsedTime, out _ElapsedTime );
