@@ -156,8 +156,8 @@ namespace ZenmeTix.Wpf.Controls
                     .InvokeCommand(this, x => x.ViewModel.ValidateParameters)
                     .DisposeWith(disposables);
                 
-                // Order matters: a commit leads to validation, and its result drives either the
-                // snackbar or a rebuild of the distribution.
+                // Order matters: a commit leads to validation, and its result drives the
+                // snackbar and a rebuild of the distribution.
                 _shouldCommitSignal
                     .InvokeCommand(this, x => x.ViewModel.Commit)
                     .DisposeWith(disposables);
@@ -181,12 +181,12 @@ namespace ZenmeTix.Wpf.Controls
                     .Subscribe()
                     .DisposeWith(disposables);
 
-                // A failed validation still rebuilds the Empirical with the current parameters and
+                // A successful validation rebuilds the Empirical with the current parameters and
                 // the existing RandomSource, then invalidates dependents. Nothing is rebuilt while
                 // no distribution exists yet.
                 this
                     .WhenAnyObservable(x => x.ViewModel.ValidateParameters)
-                    .Where(x => !x.Success && ViewModel.DistributionViewModel.Distribution != null)
+                    .Where(x => x.Success && ViewModel.DistributionViewModel.Distribution != null)
                     .ToUnit()
                     .Do(_ =>
                     {
@@ -400,6 +400,20 @@ namespace ZenmeTix.Wpf.Controls
                                     }
 
                                     shouldDivideInputValue = answer == MessageBoxResult.Yes;
+
+                                    if (shouldDivideInputValue)
+                                    {
+                                        foreach (System.Data.DataRow loadedRow in dataTable.Rows)
+                                        {
+                                            for (var i = 1; i < dataTable.Columns.Count; i++)
+                                            {
+                                                if (loadedRow[i] is double loadedValue)
+                                                {
+                                                    loadedRow[i] = loadedValue / 100.0;
+                                                }
+                                            }
+                                        }
+                                    }
 
                                     shouldConfirmEachConversion = false;
                                 }
