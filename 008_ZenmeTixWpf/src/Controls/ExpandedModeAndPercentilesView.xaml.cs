@@ -139,12 +139,12 @@ namespace ZenmeTix.Wpf.Controls
                 .InvokeCommand(this, view => view.ViewModel.SetMinToP90AndMaxToP10)
                 .DisposeWith(disposables);
 
-                // Shared by the six read-only pipelines below. Publish with RefCount keeps one
+                // Shared by the six read-only pipelines below. Replay(1) with RefCount keeps one
                 // subscription to the statistics while any of them is subscribed, and NaN
                 // statistics are dropped so no limit is set from an empty distribution.
                 IObservable<Unit> dataSignal = this.WhenAnyValue(x => x.ViewModel.BaseDistributionStatistics)
                     .Where(x => x != DistributionStatistics.NaN)
-                    .ToUnit().Publish()
+                    .ToUnit().Replay(1)
                     .RefCount();
 
                 // Each read-only option drives its minimum and its maximum through separate
@@ -202,24 +202,24 @@ namespace ZenmeTix.Wpf.Controls
                     .BindTo(this, x => x.MaximumInput.IsReadOnly)
                     .DisposeWith(disposables);
 
-                // Fires only for the read-write P100/P00 option, and only when limitInputs is also
-                // true and the view model reports it is newly probabilistic. For the read-write
-                // option that means statistics are still NaN, so this sets limits while the fields
-                // are locked. The & operators evaluate all three terms.
+                // Fires only for the read-write P100/P00 option, and only when limitInputs is
+                // false and the view model reports it is newly probabilistic. For the read-write
+                // option that means statistics are valid, so this sets limits once the fields
+                // are editable. The & operators evaluate all three terms.
                 var targetValuesChanged = limitAutoCalculationOptionSignal
                     .CombineLatest(limitInputs, dataSignal, this.WhenAnyValue(x => x.ViewModel.IsNewlyProbabilistic),
-                    (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00 & b & d)
+                    (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00 & !b & d)
                     .Where(x => x)
                     .ToUnit();
                 targetValuesChanged
                     .InvokeCommand(this, v => v.ViewModel.SetMinToP100AndMaxToP00)
                     .DisposeWith(disposables);
 
-                // Same gate as above for the read-write P99/P01 option: limitInputs must be true
+                // Same gate as above for the read-write P99/P01 option: limitInputs must be false
                 // and IsNewlyProbabilistic set before min and max move to P99 and P01.
                 var percentilesChanged = limitAutoCalculationOptionSignal
                     .CombineLatest(limitInputs, dataSignal, this.WhenAnyValue(x => x.ViewModel.IsNewlyProbabilistic),
-                    (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01 & b & d)
+                    (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01 & !b & d)
                     .Where(x => x)
                     .ToUnit();
                 percentilesChanged
