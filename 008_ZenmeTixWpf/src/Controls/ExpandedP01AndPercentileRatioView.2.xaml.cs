@@ -132,16 +132,18 @@ namespace ZenmeTix.Wpf.Controls
                 // the statistics have produced a value, so nothing runs before the first valid
                 // statistics.
                 limitAutoCalculationOptionSignal?
+                    .CombineLatest(incomingLimitmValuesUpdated, (x, __) => x)
                     .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(incomingLimitmValuesUpdated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
                     .DisposeWith(disposables);
 
                 // This is the maximum counterpart of the P100 rule above. It fires on the same
                 // triggers and sets the maximum to P00.
                 limitAutoCalculationOptionSignal?
+                    .CombineLatest(incomingLimitmValuesUpdated, (x, __) => x)
                     .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(incomingLimitmValuesUpdated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
                     .DisposeWith(disposables);
 
@@ -149,16 +151,18 @@ namespace ZenmeTix.Wpf.Controls
                 // statistics arrive. A switch back to any other option stops new firings only
                 // because of the Where filter.
                 limitAutoCalculationOptionSignal?
+                    .CombineLatest(incomingLimitmValuesUpdated, (x, __) => x)
                     .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(incomingLimitmValuesUpdated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
                     .DisposeWith(disposables);
 
                 // In the read-only P99/P01 mode, the maximum tracks P01 under the same conditions
                 // as the minimum above.
                 limitAutoCalculationOptionSignal?
+                    .CombineLatest(incomingLimitmValuesUpdated, (x, __) => x)
                     .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(incomingLimitmValuesUpdated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
                     .DisposeWith(disposables);
 
@@ -180,40 +184,40 @@ namespace ZenmeTix.Wpf.Controls
 
                 // Set to p100, p00, p99, p01
                 limitAutoCalculationOptionSignal?
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(isReadOnly, (_, x) => x)
+                    .CombineLatest(isReadOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00 && ro)
+                    .CombineLatest(incomingLimitmValuesUpdated, (x, __) => x)
                     .Where(x => x)
-                    .CombineLatest(incomingLimitmValuesUpdated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
                     .DisposeWith(disposables);
 
                 // This rule also requires the read-only flag to be true. The flag is false while
                 // the statistics are NaN, so the maximum is never set from NaN statistics.
                 limitAutoCalculationOptionSignal?
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(isReadOnly, (_, x) => x)
+                    .CombineLatest(isReadOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00 && ro)
+                    .CombineLatest(incomingLimitmValuesUpdated, (x, __) => x)
                     .Where(x => x)
-                    .CombineLatest(incomingLimitmValuesUpdated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
                     .DisposeWith(disposables);
 
                 // This rule sets the minimum to P99 only while the option is read-only P99/P01 and
                 // the inputs are read-only.
                 limitAutoCalculationOptionSignal?
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(isReadOnly, (_, x) => x)
+                    .CombineLatest(isReadOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01 && ro)
+                    .CombineLatest(incomingLimitmValuesUpdated, (x, __) => x)
                     .Where(x => x)
-                    .CombineLatest(incomingLimitmValuesUpdated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
                     .DisposeWith(disposables);
 
                 // This rule sets the maximum to P01 only while the option is read-only P99/P01 and
                 // the inputs are read-only.
                 limitAutoCalculationOptionSignal?
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(isReadOnly, (_, x) => x)
+                    .CombineLatest(isReadOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01 && ro)
+                    .CombineLatest(incomingLimitmValuesUpdated, (x, __) => x)
                     .Where(x => x)
-                    .CombineLatest(incomingLimitmValuesUpdated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
                     .DisposeWith(disposables);
             });
