@@ -175,38 +175,50 @@ namespace ZenmeTix.Wpf.Controls
                 // read-only limits follow the percentiles. The P99 and P90 pairs below use the
                 // same pattern.
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(distPercentilesChanged, (_, __) => Unit.Default)
+                    .Select(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                    .CombineLatest(distPercentilesChanged, (isOption, __) => isOption)
+                    .Where(x => x)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
                     .DisposeWith(disposables);
 
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(distPercentilesChanged, (_, __) => Unit.Default)
+                    .Select(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                    .CombineLatest(distPercentilesChanged, (isOption, __) => isOption)
+                    .Where(x => x)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
                     .DisposeWith(disposables);
 
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(distPercentilesChanged, (_, __) => Unit.Default)
+                    .Select(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                    .CombineLatest(distPercentilesChanged, (isOption, __) => isOption)
+                    .Where(x => x)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
                     .DisposeWith(disposables);
 
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(distPercentilesChanged, (_, __) => Unit.Default)
+                    .Select(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                    .CombineLatest(distPercentilesChanged, (isOption, __) => isOption)
+                    .Where(x => x)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
                     .DisposeWith(disposables);
 
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
-                    .CombineLatest(distPercentilesChanged, (_, __) => Unit.Default)
+                    .Select(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
+                    .CombineLatest(distPercentilesChanged, (isOption, __) => isOption)
+                    .Where(x => x)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP90)
                     .DisposeWith(disposables);
 
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
-                    .CombineLatest(distPercentilesChanged, (_, __) => Unit.Default)
+                    .Select(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
+                    .CombineLatest(distPercentilesChanged, (isOption, __) => isOption)
+                    .Where(x => x)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP10)
                     .DisposeWith(disposables);
 
@@ -233,12 +245,12 @@ namespace ZenmeTix.Wpf.Controls
                     .DisposeWith(disposables);
 
                 // The command runs only when all three hold: the option is read-write with
-                // P100/P00 limits, the flag above is true, and IsNewlyProbabilistic is true. The
+                // P100/P00 limits, the flag above is false, and IsNewlyProbabilistic is true. The
                 // value c is ignored. The percentile stream only causes the condition to be
                 // checked again. Where(x => x) drops the false results, so nothing runs when the
                 // condition fails.
                 var readWriteMinMaxAndLimitToP100andP00 = limitAutoCalculationOptionSignal
-                    .CombineLatest(isAnyReadOnlyOption, distPercentilesChanged, this.WhenAnyValue(x => x.ViewModel.IsNewlyProbabilistic), (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00 && b && d)
+                    .CombineLatest(isAnyReadOnlyOption, distPercentilesChanged, this.WhenAnyValue(x => x.ViewModel.IsNewlyProbabilistic), (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00 && !b && d)
                     .Where(x => x)
                     .ToUnit();
 
@@ -251,7 +263,7 @@ namespace ZenmeTix.Wpf.Controls
                 // own.
                 var readWriteMinMaxAndLimitToP99andP01 = limitAutoCalculationOptionSignal
                     .CombineLatest(isAnyReadOnlyOption, distPercentilesChanged, this.WhenAnyValue(x => x.ViewModel.IsNewlyProbabilistic),
-                        (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01 && b && d)
+                        (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01 && !b && d)
                     .Where(x => x)
                     .ToUnit();
 
