@@ -92,13 +92,19 @@ namespace ZenmeTix.Wpf.Controls
 				// Each button passes a new filter view model each time it is clicked, so switching
 				// back to a filter starts from fresh limits.
 				this.BindCommand(this.ViewModel, vm => vm.ChangeFilter, view => view.PercentileWindowSelection,
-					Observable.Return(new WindowAroundPercentilesFilterViewModel()))
+					this.WhenAnyObservable(x => x.ViewModel.ChangeFilter)
+						.Select(_ => new WindowAroundPercentilesFilterViewModel())
+						.StartWith(new WindowAroundPercentilesFilterViewModel()))
 					.DisposeWith(disposables);
 				this.BindCommand(this.ViewModel, vm => vm.ChangeFilter, view => view.PercentileRangeSelection,
-					Observable.Return(new RangeOfPercentilesFilterViewModel()))
+					this.WhenAnyObservable(x => x.ViewModel.ChangeFilter)
+						.Select(_ => new RangeOfPercentilesFilterViewModel())
+						.StartWith(new RangeOfPercentilesFilterViewModel()))
 					.DisposeWith(disposables);
 				this.BindCommand(this.ViewModel, vm => vm.ChangeFilter, view => view.ValueRangeSelection,
-					Observable.Return(new RangeOfValuesFilterViewModel()))
+					this.WhenAnyObservable(x => x.ViewModel.ChangeFilter)
+						.Select(_ => new RangeOfValuesFilterViewModel())
+						.StartWith(new RangeOfValuesFilterViewModel()))
 					.DisposeWith(disposables);
 
 				// A filter's radio button is shown only when it is enabled and at least one other
