@@ -18,23 +18,25 @@ namespace ZenmeTix.Wpf.Controls
             DependencyProperty.Register(name: nameof(HTML),
                                         propertyType: typeof(object),
                                         ownerType: typeof(HyperTextBlock),
-                                        typeMetadata: new PropertyMetadata(""));
+                                        typeMetadata: new PropertyMetadata("", OnHTMLChanged));
 
         /// <summary>
-        /// Inlines are rebuilt only through this setter. Values set by a binding or style go
-        /// through SetValue and do not reach this setter, so nothing is rendered for them.
+        /// Inlines are rebuilt whenever the property value changes, whether set through this
+        /// setter, a binding or a style.
         /// </summary>
         public object HTML
         {
             get => GetValue(HTMLProperty);
 
-            set
-            {
-                Inlines.Clear();
-                SetValue(HTMLProperty, value);
-                // A null value throws here.
-                Inlines.AddRange(HTML_2_Inlines_Converter.Convert(value.ToString()));
-            }
+            set => SetValue(HTMLProperty, value);
+        }
+
+        private static void OnHTMLChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var block = (HyperTextBlock)d;
+            block.Inlines.Clear();
+            // A null value throws here.
+            block.Inlines.AddRange(HTML_2_Inlines_Converter.Convert(e.NewValue.ToString()));
         }
     }
 
@@ -46,16 +48,15 @@ namespace ZenmeTix.Wpf.Controls
             var doc = new HtmlDocument();
 
             doc.LoadHtml(htmlStr);
-            // Top-level text becomes a plain Run. Elements are walked with one shared Run, so
-            // their styling carries over.
+            // Top-level text becomes a plain Run. Elements are walked with one shared Run, whose
+            // styling is restored when each element closes.
             foreach (var node in doc.DocumentNode.ChildNodes.ToList())
             {
                 var run = new Run();
-                // An element without children, such as a top-level <br>, adds its inner text,
-                // which is empty, and its newline is lost.
+                // An element without children adds its inner text; a top-level <br> adds a newline.
                 if (!node.HasChildNodes)
                 {
-                    run.Text = node.InnerText;
+                    run.Text = node.Name == "br" ? Environment.NewLine : node.InnerText;
                     list.Add(run);
                 }
                 else
@@ -68,11 +69,12 @@ namespace ZenmeTix.Wpf.Controls
 
         private static void HandleNode(HtmlNode node, Run run, List<Run> lines)
         {
+            var saved = CopyRun(run);
             // Each text node is emitted as a copy carrying the styling gathered so far. The text
             // is then cleared so it is not repeated.
             if (node.Name == "#text")
             {
-                run.Text = node.InnerText;
+                run.Text += node.InnerText;
                 lines.Add(CopyRun(run));
                 run.Text = "";
             }
@@ -81,12 +83,10 @@ namespace ZenmeTix.Wpf.Controls
                 if (node.Name == "br")
                 {
                     // A <br> is appended to the shared Run's text, so the newline shows up at the
-                    // start of the next text node's copy only if that node does not overwrite the
-                    // text. Text nodes assign rather than append, so the newline is discarded.
+                    // start of the next text node's copy, since text nodes append to it.
                     run.Text += Environment.NewLine;
                 }
-                // Styles are never reset when a tag closes, so formatting from <b> also applies to
-                // every later sibling inside the same top-level element.
+                // Styles set here are reset once the element's children have been handled.
                 if (node.Name == "i")
                 {
                     run.FontStyle = FontStyles.Italic;
@@ -161,6 +161,18 @@ namespace ZenmeTix.Wpf.Controls
                     HandleNode(subnode, run, lines);
                 }
             }
+            RestoreStyle(run, saved);
+        }
+
+        private static void RestoreStyle(Run target, Run source)
+        {
+            target.FontStyle = source.FontStyle;
+            target.FontFamily = source.FontFamily;
+            target.FontSize = source.FontSize;
+            target.FontWeight = source.FontWeight;
+            target.BaselineAlignment = source.BaselineAlignment;
+            target.Foreground = source.Foreground;
+            target.TextDecorations = source.TextDecorations;
         }
 
         private static Run CopyRun(Run toCopy)
