@@ -30,8 +30,8 @@ namespace ZenmeTix.Wpf.Controls
             canInvalidate = _miniSimIsRunning.Select(isRunning => !isRunning);
             Run = ReactiveCommand.CreateFromTask(runAsync);
             // Exceptions are swallowed so a failing run does not end the command pipeline; the
-            // running flag stays true in that case.
-            Run.ThrownExceptions.Subscribe(x => { });
+            // running flag is cleared in that case.
+            Run.ThrownExceptions.Subscribe(x => { _miniSimIsRunning.OnNext(false); });
             
             BuildSeriesViewModelsAsync = ReactiveCommand
                 .CreateFromObservable<IEnumerable<TOut>, ReactiveUI.Legacy.ReactiveList<MiniSimSeriesViewModel>>(
@@ -39,8 +39,13 @@ namespace ZenmeTix.Wpf.Controls
             BuildSeriesViewModelsAsync.ThrownExceptions.Subscribe(x => { });
 
             // Runs that return no results never reach the series build, so the running flag set in
-            // runAsync is only cleared after a run that produced at least one result.
+            // runAsync is cleared for them directly.
             Run.Where(x => x.Any()).InvokeCommand(BuildSeriesViewModelsAsync);
+            Run.Where(x => !x.Any()).Subscribe(_ =>
+            {
+                _miniSimIsRunning.OnNext(false);
+                AfterSimRuns?.Invoke();
+            });
 
             _SeriesViewModels = BuildSeriesViewModelsAsync
                 .ToProperty(this, x => x.SeriesViewModels);
@@ -100,7 +105,7 @@ namespace ZenmeTix.Wpf.Controls
         /// </summary>
         protected override IObservable<System.Reactive.Unit> _Invalidate()
         {
-            Run.Execute().Subscribe();
+            Run.Execute().Subscribe(_ => { }, _ => { });
             
             return Observable.Return(System.Reactive.Unit.Default);
         }
@@ -172,10 +177,10 @@ namespace ZenmeTix.Wpf.Controls
                     // The element type is decided from the first result only, and any other type
                     // leaves Data null, which drops the series below.
                     if (genericResult[0].GetType() == typeof(double) || genericResult[0].GetType() == typeof(float))
-                        series.Data = genericResult.Cast<double>().ToList();
+                        series.Data = genericResult.Select(x => Convert.ToDouble(x)).ToList();
 
                     if (genericResult[0].GetType() == typeof(double[]) || genericResult[0].GetType() == typeof(float[]))
-                        series.Data = genericResult.Cast<double[]>().SelectMany(i => i).ToList();
+                        series.Data = genericResult.Select(i => i is float[] f ? Array.ConvertAll(f, v => (double)v) : (double[])i).SelectMany(i => i).ToList();
                 }
 
 
@@ -332,7 +337,7 @@ namespace ZenmeTix.Wpf.Controls
             {
                 // The unit text is stripped from the label, so the tornado bar shows the bare
                 // name.
-                var tornadoItem = new TornadoBar(item.Data.ToArray().GetStatistics(), item.Label.Replace(item.UnitLabel ?? "", ""), false, null);
+                var tornadoItem = new TornadoBar(item.Data.ToArray().GetStatistics(), string.IsNullOrEmpty(item.UnitLabel) ? item.Label : item.Label.Replace(item.UnitLabel, ""), false, null);
 
                 if (item.Options?.TornadoOption == MiniSimSeriesOptions.PlotOnTornado.Parent)
                 {
