@@ -37,7 +37,7 @@ namespace ZenmeTix.Wpf.Controls
                 d(this.WhenAnyValue(x => x.ViewModel.SeriesViewModels)
                     .WhereNotNull()
                     .Select(x => x.Where(y => string.IsNullOrWhiteSpace(y.Options?.GroupName)))
-                    .Do(x => x.ForEach(y => y.Options.LabelWidth = ViewModel.LabelWidth))
+                    .Do(x => x.ForEach(y => { if (y.Options != null) y.Options.LabelWidth = ViewModel.LabelWidth; }))
                     .BindTo(this, x => x.MiniSimSeries.ItemsSource));
 
                 d(this.WhenAnyValue(x => x.ViewModel.SeriesViewModels)
