@@ -61,10 +61,11 @@ namespace ZenmeTix.Wpf.Controls
 				                              SelectionItems.Fill(x);
 			                              });
 			
-			// In single selection, selecting any item deselects every other one. A deselect also
-			// reaches here, so it clears the rest as well.
+			// In single selection, selecting any item deselects every other one. Changes that leave
+			// at most one item selected are ignored, so the deselects made here keep the new one.
 			SelectionItems.WhenAny(x => x.IsSelected, x => x)
 			              .Where(_ => SelectionMode == SelectorMode.SingleSelection)
+			              .Where(_ => SelectionItems.Count(x => x.IsSelected) > 1)
 			              .Subscribe(item => SelectionItems
 				              .Where(x => !x.Equals(item))
 				              .ForEach(x => x.IsSelected = false));
