@@ -216,7 +216,7 @@ namespace ZenmeTix.Wpf.Controls
                     .Do(x =>
                     {
                         if (_limitsOverride.HasValue)
-                            x.SetLimits(_limitsOverride.Value.Item1, _limitsOverride.Value.Item2);
+                            x?.SetLimits(_limitsOverride.Value.Item1, _limitsOverride.Value.Item2);
                     })
                     .Subscribe()
                     .DisposeWith(disposables);
@@ -391,7 +391,7 @@ namespace ZenmeTix.Wpf.Controls
 
                 // The button stays collapsed until the first value arrives, and is shown only when
                 // correlation detail is also enabled.
-                Observable.Merge(hasEditablePairs, hasPrimaryPairs)
+                Observable.CombineLatest(hasEditablePairs.StartWith(false), hasPrimaryPairs.StartWith(false), (e, p) => e | p)
                     .CombineLatest(this.WhenAnyValue(x => x.ShouldShowCorrelationDetail), (a, b) => b & a)
                     .Select(x => x ? Visibility.Visible : Visibility.Collapsed)
                     .StartWith(Visibility.Collapsed)
