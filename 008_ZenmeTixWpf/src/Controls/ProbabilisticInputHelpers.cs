@@ -32,6 +32,7 @@ namespace ZenmeTix.Wpf.Controls {
             // than being torn down.
             var dataPathSubscription = dataPathObservable
                 .Where(dataPath => !string.IsNullOrWhiteSpace(dataPath))
+                .Do(_ => probabilisticInputBinding.Disposable = null)
                 .Select(dataPath =>
                     view.BindProbabilisticInput<TView, TInstance, Unit>(
                         variableId,
@@ -72,6 +73,7 @@ namespace ZenmeTix.Wpf.Controls {
 
             var dataPathSubscription = dataPathObservable
                 .Where(dataPath => !string.IsNullOrWhiteSpace(dataPath))
+                .Do(_ => probabilisticInputBinding.Disposable = null)
                 .Select(dataPath =>
                     view.BindProbabilisticInput<TView, TInstance, TDontCare>(
                         variableId,
