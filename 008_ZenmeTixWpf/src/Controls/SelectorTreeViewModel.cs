@@ -169,9 +169,9 @@ namespace ZenmeTix.Wpf.Controls
 
         private (bool, ISelectorTreeNode) tryFindNode(IEnumerable<ISelectorTreeItem> nodes, string needle)
         {
-            // Prefix match: the first group whose path starts with the needle is reused.
+            // Exact match: the first group whose path equals the needle is reused.
             var node =
-                nodes.OfType<ISelectorTreeNode>().FirstOrDefault(group => group.Path.StartsWith(needle));
+                nodes.OfType<ISelectorTreeNode>().FirstOrDefault(group => group.Path == needle);
             return (node != null, node);
         }
 
@@ -199,7 +199,7 @@ namespace ZenmeTix.Wpf.Controls
 
             //ok, not an item, therefore must be a node. Find it:
             var pathToNextStep = SelectorTree.CombinePath(pathStrings.Take(depth + 1));
-            var nodeItem = nodes.FirstOrDefault(x => x.Path.StartsWith(pathToNextStep)) as ISelectorTreeNode;
+            var nodeItem = nodes.OfType<ISelectorTreeNode>().FirstOrDefault(x => x.Path == pathToNextStep);
             if (nodeItem != null)
             {
                 // No path segment remains below this group, so the search ends without a match.
