@@ -178,7 +178,7 @@ namespace ZenmeTix.Wpf.Controls
                     .DisposeWith(disposables);
 
 
-                // Each later subscription sees all three values together; Publish().RefCount()
+                // Each later subscription sees all three values together; Replay(1).RefCount()
                 // shares one upstream subscription between the error text, callout visibility and
                 // clipboard pipelines instead of opening one per subscriber.
                 var messages = this.WhenAnyValue(x => x.ViewModel.CalculationException,
@@ -188,7 +188,7 @@ namespace ZenmeTix.Wpf.Controls
                                                  {
                                                      calcEx, otherEx, invalidDistribs
                                                  })
-                                   .Publish().RefCount();
+                                   .Replay(1).RefCount();
 
                 // The text is only rewritten when there is something to report, so when every
                 // error clears the callout collapses but keeps its last text; the visibility
