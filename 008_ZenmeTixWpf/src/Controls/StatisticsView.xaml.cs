@@ -217,9 +217,10 @@ namespace ZenmeTix.Wpf.Controls
         {
             // Switch drops the mouse subscription made for the previous statistics whenever new
             // ones arrive, so a click always reports the latest values. A click before any
-            // statistics exist passes null to statSelector.
+            // statistics exist yields no value.
             return this
                 .WhenAnyValue(x => x.ViewModel.DistributionStatistics)
+                .Where(x => x != null)
                 .Select(x => textBlockSelector(this)
                         .Events().MouseLeftButtonUp
                         .Select(_ => statSelector(x)))
