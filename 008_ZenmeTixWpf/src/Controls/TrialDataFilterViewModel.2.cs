@@ -69,8 +69,12 @@ namespace ZenmeTix.Wpf.Controls
             // WithLatestFromFixed emits only on filter changes, so the command stays disabled
             // until the tree has raised at least one selection.
             var canExecuteApplyFilter = this
-                .WhenAnyValue(x => x.FilterSelectorVm.FilterVm.Filter)
-                .WithLatestFromFixed(PropertySelectorVm.SelectionChanged, (a, b) => a is not null && b is not null);
+                .WhenAnyValue(x => x.PropertySelectorVm)
+                .Select(vm => this
+                    .WhenAnyValue(x => x.FilterSelectorVm.FilterVm.Filter)
+                    .WithLatestFromFixed(vm.SelectionChanged, (a, b) => a is not null && b is not null)
+                    .StartWith(false))
+                .Switch();
 
             ApplyFilter = ReactiveUI.ReactiveCommand.CreateFromObservable(applyFilterAsync, canExecuteApplyFilter);
 
