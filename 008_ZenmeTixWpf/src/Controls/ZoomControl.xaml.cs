@@ -88,7 +88,7 @@ namespace ZenmeTix.Wpf.Controls {
                     // A new transform is made for each attached element. The Scale bindings below
                     // write to whichever transform is current, and they skip updates until an
                     // element has been attached.
-                    scaler = new ScaleTransform();
+                    scaler = new ScaleTransform(Scale, Scale);
                     element.LayoutTransform = scaler;
                 }));
                 d(this.WhenAnyValue(x => x.Scale).Where(_ => scaler != null).BindTo(this, x => x.scaler.ScaleX));
