@@ -188,6 +188,9 @@ namespace ZenmeTix.Volumetrics.Models
       zone.Yield.OilYield = Yield.OilYield.Copy();
       zone.Yield.GasYield = Yield.GasYield.Copy();
       zone.Yield.CO2Yield = Yield.CO2Yield.Copy();
+      zone.Yield.OilYield.YieldParent = zone.Yield;
+      zone.Yield.GasYield.YieldParent = zone.Yield;
+      zone.Yield.CO2Yield.YieldParent = zone.Yield;
       zone.IsSharedPlayChanceSuccess = IsSharedPlayChanceSuccess;
       zone.IsValid = IsValid;
       // A new dictionary is created so that calling SetUsedProperties on either zone does not
