@@ -118,6 +118,29 @@ namespace ZenmeTix.Tests
             Assert.True(results.CommercialOutcome.IsSuccessful);
         }
 
+        // Job 8: a prospect below its threshold reports no commercial resources, in-place
+        // equivalents included.
+        [Fact]
+        public void Job08_AFailedProspectReportsNoCommercialResources()
+        {
+            var prospect = NewProspect(Part003Tests.NewSerializer(), 1000, 2000);
+            prospect.Config.ProspectThreshold.IsActive = true;
+            prospect.Config.ProspectThreshold.MMBOE_Limit = 1.0;
+            var calculator = new Calculator { Prospect = prospect, TrialNumberRnd = new System.Random(1), NumberOfTrials = 1 };
+            calculator.ChanceCalculator.Prospect = prospect;
+            calculator.ChanceCalculator.CreateZoneCombinations();
+            calculator.ChanceCalculator.UpdateTrialList(1);
+
+            var results = calculator.Calculate().Results;
+
+            // 0.268 MMBO in all, below 1.0.
+            Assert.False(results.CommercialOutcome.IsSuccessful);
+            Assert.True(results.Resources.InPlaceOilEquivalent > 0);
+            Assert.Equal(0, results.CommercialResources.HCEquivalentEUR);
+            Assert.Equal(0, results.CommercialResources.InPlaceOilEquivalent);
+            Assert.Equal(0, results.CommercialResources.InPlaceGasEquivalent);
+        }
+
         // Job 9: the Pwell inputs the matrix holds for a well (one per member zone) are saved and
         // read back with the prospect.
         [Fact]

@@ -298,6 +298,106 @@ namespace ZenmeTix.Tests
             Assert.Equal(0.1, gross.NetRockVolume, 9);
         }
 
+        // Building the zone combinations again, as the build command does, replaces the rows
+        // instead of appending a second set; a build with no observer runs to its end.
+        [Fact]
+        public void ChanceCalculator_RebuildReplacesTheRows()
+        {
+            var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A", "Zone B");
+            SetChances(prospect.Data.Zones[0], 0.4, 1.0, 1.0, 1.0);
+            SetChances(prospect.Data.Zones[1], 0.5, 1.0, 1.0, 1.0);
+            var calculator = new ChanceCalculator { Prospect = prospect };
+
+            calculator.CreateZoneCombinations();
+            calculator.CreateZoneCombinations();
+            calculator.BuildTruthTable();
+
+            // Four zone rows and one shared-failure row.
+            Assert.Equal(5, calculator.ZoneCombinationProbabilities.Count);
+            Assert.Equal(1.0, calculator.ZoneCombinationProbabilities.Where(x => !x.IsGamblersRuin).Sum(x => x.NormalizedCombinationProbability), 12);
+        }
+
+        // Rock volume splits: gross oil and gas add up to the gross rock volume after a complex
+        // trap scales it, and after the area x net pay volumes are converted (metres to feet).
+        [Fact]
+        public void RockVolume_GrossOilAndGasAddUpToGross()
+        {
+            var net = new NetRockVolumeModel { Method = NetRockVolumeMethod.GRVNet2GrossPctFill, GrossRockVolumeSample = 1000, NetToGrossRatioSample = 0.6, PercentFillSample = 0.5, OilProportionPercentSample = 0.25 };
+            net.ComplexTrap = new ComplexTrapModel { Option = RockVolumeOption.ComplexTrap1, P99 = 10, P01 = 1000, ComplexTrapElement1 = 100, ComplexTrapChance1 = 0.5, ComplexTrapChanceRoll = 0.9 };
+            net.Calculate();
+            // 1000 is scaled to the element, 100.
+            Assert.Equal(100, net.GrossRockVolume, 9);
+            Assert.Equal(25, net.GrossOilRockVolume, 9);
+            Assert.Equal(75, net.GrossGasRockVolume, 9);
+
+            var area = new AreaXNetPayModel { AreaMethod = AreaMethods.Direct, NetPayMethod = NetPayMethods.LegacyGCF, ProductiveAreaSample = 100, GrossIntervalSample = 50, NetToGrossSample = 0.6, GeometricCorrectionFactorSample = 0.8, OilProportionPercentSample = 0.25 };
+            area.GlobalOptions.DepthAndThicknessUnits = ProspectUnitsTypes.DepthAndThicknessUnits.Metres;
+            area.Calculate();
+            // 100 acres x 50 m x 0.8 = 4000 acre-metres, 13123.36 acre-feet.
+            Assert.Equal(4000 * 3.2808399, area.GrossRockVolume, 6);
+            Assert.Equal(0.25 * area.GrossRockVolume, area.GrossOilRockVolume, 6);
+            Assert.Equal(area.GrossRockVolume, area.GrossOilRockVolume + area.GrossGasRockVolume, 6);
+            // One pay zone of 100 acres.
+            Assert.Equal(100, area.ProductiveAreaAverage, 9);
+        }
+
+        // Area vs depth based correction: a zero productive area gives a zero column and no rock
+        // volume, not NaN.
+        [Fact]
+        public void AreaXNetPay_ZeroColumnGivesNoRockVolume()
+        {
+            var area = new AreaXNetPayModel { AreaMethod = AreaMethods.Direct, NetPayMethod = NetPayMethods.AvDBasedGCF, TrapStyle = TrapStyle.Anticline, AreaP01 = 200, ProductiveAreaSample = 0, CrestalDepthSample = 2000, MaximumSpillPointSample = 2400, GrossIntervalSample = 50, NetToGrossSample = 0.6, OilProportionPercentSample = 1 };
+
+            area.Calculate();
+
+            Assert.Equal(0, area.GrossRockVolume);
+            Assert.Equal(0, area.NetRockVolume);
+        }
+
+        // CO2 mass units: each unit counts its tons, and the gas volume (BCF, at 17.83569 MCF per
+        // ton) of the same mass is the same whatever the unit.
+        [Fact]
+        public void ProspectUnits_CO2MassUnitsScaleToTonsAndGas()
+        {
+            var units = new ProspectUnitsModel();
+            var amounts = new[]
+            {
+                (Unit: ProspectUnitsTypes.CO2Units.ton, Amount: 1e6),
+                (Unit: ProspectUnitsTypes.CO2Units.kiloton, Amount: 1e3),
+                (Unit: ProspectUnitsTypes.CO2Units.Megaton, Amount: 1.0),
+                (Unit: ProspectUnitsTypes.CO2Units.Gigaton, Amount: 1e-3),
+            };
+            foreach (var (unit, amount) in amounts)
+            {
+                units.CO2Units = unit;
+                Assert.Equal(1e6, amount * units.CO2_Mass_Conversion_Factor, 6);
+                Assert.Equal(17.83569, units.ConvertCO2toGas(amount), 9);
+            }
+        }
+
+        // A copy of a zone's yield links its parts to the copy: a recovery efficiency set on the
+        // copy under CO2 EOR reaches the copy's CO2 yield, not the original's. A prospect copy
+        // keeps its reference date.
+        [Fact]
+        public void Copies_KeepTheirOwnLinksAndDate()
+        {
+            var config = LoadConfig(NewSerializer());
+            var yield = NewProspect(config, "Zone A").Data.Zones[0].Yield;
+            yield.CO2Yield.CO2_Method = ProductTypes.CO2InjectionStorageMethod.CO2EnhancedOilRecovery;
+            yield.OilYield.RecoveryEfficiencySample = 0.3;
+
+            var copy = yield.Copy();
+            copy.OilYield.RecoveryEfficiencySample = 0.6;
+
+            Assert.Equal(0.3, yield.CO2Yield.IncrementalOilRecoveryEfficiencySample, 12);
+            Assert.Equal(0.6, copy.CO2Yield.IncrementalOilRecoveryEfficiencySample, 12);
+
+            var date = new DateTime(2021, 6, 30);
+            var data = ProspectData.CreateDefault("Dated", date, config);
+            Assert.Equal(date, data.Date);
+            Assert.Equal(date, ((ProspectData)data).Copy().Date);
+        }
+
         private static double StdDev(IReadOnlyCollection<double> values)
         {
             var mean = values.Average();
