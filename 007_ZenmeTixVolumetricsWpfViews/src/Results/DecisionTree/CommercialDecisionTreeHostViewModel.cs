@@ -106,7 +106,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
                 .WhereNotNull()
                 .Subscribe(x =>
                 {
-                    LoadData.Execute().Subscribe();
+                    LoadData.Execute().Subscribe(_ => { }, _ => { });
                 });
         }
 
