@@ -115,7 +115,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
             ExportDataToExcel = ReactiveCommand.CreateFromObservable(exportDataToExcelAsync);
 
 
-            // Export state is marshalled to the UI thread because export runs on the task pool.
+            // Export state is delivered on the UI thread, where the export runs.
             var span_E2E = E2E_Exporter.E2E_Exporting_StateChanged
                 .DistinctUntilChanged()
                 .ObserveOn(RxApp.MainThreadScheduler)
@@ -242,14 +242,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 
 
         /// <summary>
-        /// Defer postpones Export until subscription, and SubscribeOn runs it on the task pool,
-        /// keeping the UI thread free during the spreadsheet write.
+        /// Defer postpones Export until subscription, and SubscribeOn runs it on the UI thread,
+        /// where the save dialog and the message box can be shown.
         /// </summary>
         private IObservable<bool> exportDataToExcelAsync()
         {
             return Observable
                 .Defer(() => Observable.Return(E2E_Exporter.Export()))
-                .SubscribeOn(RxApp.TaskpoolScheduler);
+                .SubscribeOn(RxApp.MainThreadScheduler);
         }
 
 
