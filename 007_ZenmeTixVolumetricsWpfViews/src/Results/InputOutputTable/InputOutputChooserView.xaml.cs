@@ -45,7 +45,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.InputOutputTable
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Subscribe(_ =>
                     {
-                        this.E2EStatusMsg.Text = ViewModel.E2EStatus.Message1;                        
+                        this.E2EStatusMsg.Text = ViewModel.E2EStatus?.Message1;                        
                     })
                     .DisposeWith(disposables);
 
