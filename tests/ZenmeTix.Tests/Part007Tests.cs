@@ -271,5 +271,49 @@ namespace ZenmeTix.Tests
             table.ExtendedProperties["SubHeadRows"] = subHeads;
             return table;
         }
+
+        #region Mends h4 (first half of part 007)
+
+        // A variable chance line, as the conditional dependence view builds one per geologic
+        // component: with every zone inactive an update changes nothing and does not throw; with
+        // an active zone, the zone's component factor is already written when the line's shared
+        // chance changes, the change on which the totals line multiplies those factors.
+        [Fact]
+        public void Mends_h4_VariableChanceLine_UpdatesWithoutActiveZonesAndWritesFactorsBeforeTheSharedChance()
+        {
+            var serializer = Part003Tests.NewSerializer();
+            var prospect = Prospect.CreateDefault("Chance Lines", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
+            var component = new AggregateChance<SimpleChance>();
+            component.Components.Add(new SimpleChance(0.5));
+            var zone = new Zone("Zone A", prospect) { IsActive = false };
+            zone.Chances.GeologicChance = new AggregateChance<AggregateChance<SimpleChance>>();
+            zone.Chances.GeologicChance.Components.Add(component);
+            prospect.Data.Zones.Add(zone);
+            prospect.Data.ComponentDependenceValues = new List<double> { 0 };
+            prospect.Data.ComponentDependenceResults = new List<double> { 0 };
+            var line = new ZenmeTix.Volumetrics.Wpf.Views.Chance.VariableChanceLineViewModel(
+                ZenmeTix.Volumetrics.Wpf.Views.Chance.VariableChanceLineViewModel.LineType.Components, prospect, 0, 0.5)
+            {
+                Zones = prospect.Data.Zones,
+            };
+
+            line.UpdateChances();
+            Assert.Equal(0, component.VariableChanceDependence);
+
+            zone.IsActive = true;
+            var factorAtSharedChanceChange = double.NaN;
+            line.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(line.SharedChance)) factorAtSharedChanceChange = component.VariableChanceDependence;
+            };
+            line.UpdateChances();
+
+            // Shared chance 1 - 0.5 x (1 - 0.5) = 0.75; the zone's factor 0.5 / 0.75.
+            Assert.Equal(0.75, line.SharedChance, 12);
+            Assert.Equal(0.5 / 0.75, factorAtSharedChanceChange, 12);
+            Assert.Equal(0.75, prospect.Data.ComponentDependenceResults[0], 12);
+        }
+
+        #endregion
     }
 }
