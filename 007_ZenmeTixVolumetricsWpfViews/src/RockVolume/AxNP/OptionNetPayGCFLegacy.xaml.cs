@@ -124,7 +124,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP
                         .Skip(4)
                         .Select(x => ZenmeTixApp.UiConfig.DistributionLimitsAutoCalculationOption),
                     this.WhenAnyValue(x => x.GFCInput.ViewModel.SelectedDistributionInfo)
-                        .Where(x => x.Mapping.Parameters is ILimitingContinuousDistributionParameters<P90P10>)
+                        .Where(x => x?.Mapping?.Parameters is ILimitingContinuousDistributionParameters<P90P10>)
                         .Select(x => DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10));
 
                 //GFC
