@@ -29,6 +29,29 @@ namespace ZenmeTix.Tests
     /// </summary>
     public class Part007Tests
     {
+        #region Mends in 007: rock volume, setup, yield, app and main view model
+
+        // Area calculated as closed area times percent fill: the low percentile of the product is
+        // taken from independent draws of the two inputs. Two U(0,1) inputs drawn independently
+        // give a P01 near 0.0013; the same draws for both would give 0.01 * 0.01 = 0.0001.
+        [Fact]
+        public void Mend_CalculatedAreaP01_DrawsClosedAreaAndFillIndependently()
+        {
+            var serializer = Part003Tests.NewSerializer();
+            var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
+            var prospect = Prospect.CreateDefault("New Prospect", DateTime.Now, config);
+            var zone = new Zone("Zone 1", prospect) { Random = new ZoneRandom() };
+            prospect.Data.Zones.Add(zone);
+
+            var vm = new ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP.OptionAreaCalculatedViewModel(zone);
+            vm.ClosedAreaMap = new DistributionMapping { Parameters = new UniformParameters.WithMinMax(0, 1) };
+            vm.PercentFillMap = new DistributionMapping { Parameters = new UniformParameters.WithMinMax(0, 1) };
+
+            Assert.InRange(zone.Volume.AreaXNetPayRockVolume.AreaP01, 0.0009, 0.0018);
+        }
+
+        #endregion
+
         // Job 2: a new prospect, set up as MainViewModel creates it and stamped with the program's
         // version as the running App stamps it, is saved and opens again without the modernizer
         // (the check MainViewModel runs before it opens a file); an older file would go to it.
