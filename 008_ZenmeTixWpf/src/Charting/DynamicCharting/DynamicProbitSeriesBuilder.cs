@@ -30,7 +30,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             var series = new List<ProbitSeries>();
             foreach (var dataItem in _fetcher.Fetch(baseObject, trialDataStore))
             {
-                var buildOutput = buildChartSeries(dataItem);
+                var buildOutput = buildChartSeries(dataItem, filterFunc);
                 if (buildOutput != null)
                 { series.Add(buildOutput); }
             }
@@ -38,11 +38,13 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
         }
 
 
-        private ProbitSeries buildChartSeries(IFetchedDynamicSimulatorDataItem dataItem)
+        private ProbitSeries buildChartSeries(IFetchedDynamicSimulatorDataItem dataItem, Func<double, bool> filterFunc)
         {
+            // A missing filter keeps every value.
+            filterFunc = filterFunc ?? (x => true);
             var series = new ProbitSeries
                 (
-                    dataItem.Data,
+                    dataItem.Data.Where(x => filterFunc(x)),
                     null
                 );
 
