@@ -32,10 +32,9 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             Portfolio = portfolio ?? ZenmeTixApp.Current.Portfolios?.Active;
             TrialDataStore = trialDataStore ?? ZenmeTixApp.CurrentMonteCarlo.Simulator?.Storage;
             _portfolioOrBookDataSource = portfolioOrBookDataSource;
-            // The explicit portfolio argument is passed here, not the resolved Portfolio. So when
-            // portfolio is null, the selector receives null even though the app's active portfolio
-            // is used elsewhere.
-            _portfolioAndBookSelectorVm = portfolioAndBookSelectorViewModel ?? new PortfolioAndBookSelectorViewModel(portfolioOrBookDataSource, PortfolioOrBookDataSource.Portfolio, portfolio);
+            // The resolved Portfolio is passed, so the selector shows the same portfolio that the
+            // product selector and the builds use.
+            _portfolioAndBookSelectorVm = portfolioAndBookSelectorViewModel ?? new PortfolioAndBookSelectorViewModel(portfolioOrBookDataSource, PortfolioOrBookDataSource.Portfolio, Portfolio);
             // This needs Portfolio to be non-null when no product selector is supplied.
             _productSelectorVm = productSelectorVm ?? new ProductSelectorViewModel(Portfolio.Data);
             _propertySelectorVm = propertySelectorVm ?? new DynamicPropertySelectorViewModel(null);
