@@ -75,6 +75,8 @@ namespace ZenmeTix.Wpf.Charting {
       : this(initialContents, title, mode, probabilityTransform: null) {
       _conversionHint = conversionHint;
       _converter = converter;
+      // The chained constructor has already started a calculation without the converter.
+      Invalidate.Execute().Subscribe();
 
       string format = conversionHint as string;
       if (format != null) {
@@ -96,6 +98,8 @@ namespace ZenmeTix.Wpf.Charting {
                                               Func<double, double> valueTransform, Func<double, double> probabilityTransform)
       : this(data, title, mode, probabilityTransform) {
       _valueTransform = valueTransform;
+      // The chained constructor has already started a calculation without the transform.
+      Invalidate.Execute().Subscribe();
     }
 
     /// <summary>
@@ -138,8 +142,13 @@ namespace ZenmeTix.Wpf.Charting {
       // Executes once at construction so Points is filled from the initial data. The Subscribe is
       // needed so the execution actually runs.
       CalculatePoints.Execute(Unit.Default).Subscribe();
-      // Every execution of Invalidate triggers a fresh calculation of the points.
-      Observable.Merge(Invalidate.ToUnit()).InvokeCommand(CalculatePoints);
+      // Every execution of Invalidate triggers a fresh calculation of the points, queued
+      // behind one that is still running.
+      Invalidate.ToUnit()
+                .Select(_ => CalculatePoints.IsExecuting.Where(x => !x).Take(1)
+                                            .SelectMany(__ => CalculatePoints.Execute()))
+                .Concat()
+                .Subscribe();
     }
 
     /// <summary>
