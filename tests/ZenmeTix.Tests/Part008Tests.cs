@@ -118,4 +118,44 @@ namespace ZenmeTix.Tests
             Assert.Equal(9, byProduct.ValueFetcher(results));
         }
     }
+
+    /// <summary>
+    /// Part 008's correlation templates: the builder that gives a probabilistic input the
+    /// correlation its code name is defined in.
+    /// </summary>
+    public class Part008CorrelationBuilderTests
+    {
+        private class TemplateSource : IReadOnlyCorrelationService
+        {
+            public IReadOnlyParameterService ParameterService { get; } = new ParameterService();
+            public IEnumerable<ZenmeTix.MonteCarlo.CorrelationDefinition> Definitions { get; set; }
+            public Func<ZenmeTix.MonteCarlo.ICorrelationOptions> OptionsProvider { get; } = () => null;
+            public CorrelationViewModel Add(ZenmeTix.MonteCarlo.ICorrelation correlation, ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public CorrelationViewModel GetCorrelationViewModelFor(string codeNameOrDataPath, ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public CorrelationViewModel GetOrCreateCorrelationViewModelFor(string codeName, string dataPath, ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public IEnumerable<CorrelatedPairViewModel> GetPairsFor(string codeNameOrDataPath, CorrelatedPairDataPathCardinality inputCardinality = CorrelatedPairDataPathCardinality.AsPrimary, ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public IObservable<IReadOnlyCorrelationService> Reset => throw new NotSupportedException();
+            public IDisposable SuspendNotifications(bool shouldNotifyOnDispose = false) => throw new NotSupportedException();
+            public void RebuildViewModels(ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public void Dispose() { }
+        }
+
+        // An input gets the template of its code name with its own data path filled in; an input
+        // whose code name no definition names gets none, also while its data path is still blank.
+        [Fact]
+        public void InputsGetOnlyTheCorrelationTheirCodeNameIsDefinedIn()
+        {
+            var source = new TemplateSource
+            {
+                Definitions = new[] { new ZenmeTix.MonteCarlo.CorrelationDefinition("Zone.Porosity", "Zone.Saturation", defaultRho: 0.5) }
+            };
+            var builder = new BasicCorrelationBuilder(source, () => NoAllowedCorrelationProvider.Instance);
+            var porosityPath = new ZenmeTix.MonteCarlo.DataPath("x.Data.Zones[{1}].Porosity.SampleArray");
+
+            var porosity = builder.Build(porosityPath, "Zone.Porosity");
+
+            Assert.Equal(porosityPath, Assert.Single(porosity.Parameters, x => x.CodeName == "Zone.Porosity").DataPath);
+            Assert.Null(builder.Build(new ZenmeTix.MonteCarlo.DataPath(""), "Zone.NetPay"));
+        }
+    }
 }
