@@ -151,35 +151,41 @@ namespace ZenmeTix.Wpf.Controls
                 // pipelines. Through CombineLatest, every later non-NaN statistics value sets the
                 // limits again for as long as that option is current.
                 limitAutoCalculationOptionSignal
+                .CombineLatest(dataSignal, (x, __) => x)
                 .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                .CombineLatest(dataSignal, (_, __) => Unit.Default)
+                .ToUnit()
                 .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
                 .DisposeWith(disposables);
                 limitAutoCalculationOptionSignal
+                .CombineLatest(dataSignal, (x, __) => x)
                 .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                .CombineLatest(dataSignal, (_, __) => Unit.Default)
+                .ToUnit()
                 .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
                 .DisposeWith(disposables);
 
                 limitAutoCalculationOptionSignal
+                .CombineLatest(dataSignal, (x, __) => x)
                 .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                .CombineLatest(dataSignal, (_, __) => Unit.Default)
+                .ToUnit()
                 .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
                 .DisposeWith(disposables);
                 limitAutoCalculationOptionSignal
+                .CombineLatest(dataSignal, (x, __) => x)
                 .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                .CombineLatest(dataSignal, (_, __) => Unit.Default)
+                .ToUnit()
                 .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
                 .DisposeWith(disposables);
 
                 limitAutoCalculationOptionSignal
+                .CombineLatest(dataSignal, (x, __) => x)
                 .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
-                .CombineLatest(dataSignal, (_, __) => Unit.Default)
+                .ToUnit()
                 .InvokeCommand(this, view => view.ViewModel.SetMinimumToP90)
                 .DisposeWith(disposables);
                 limitAutoCalculationOptionSignal
+                .CombineLatest(dataSignal, (x, __) => x)
                 .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
-                .CombineLatest(dataSignal, (_, __) => Unit.Default)
+                .ToUnit()
                 .InvokeCommand(this, view => view.ViewModel.SetMaximumToP10)
                 .DisposeWith(disposables);
 
