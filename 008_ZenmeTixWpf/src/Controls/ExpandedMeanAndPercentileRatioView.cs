@@ -96,17 +96,18 @@ namespace ZenmeTix.Wpf.Controls
                 	.InvokeCommand(this, view => view.ViewModel.SetMinToP99AndMaxToP01)
                 	.DisposeWith(disposables);
 
-                // Publish().RefCount() shares one statistics subscription across the limit
-                // pipelines below. It fires on every non-NaN statistics change, so limits are
-                // recalculated whenever the distribution changes.
-                var updateLimitSignal = this.WhenAnyValue(x => x.ViewModel.BaseDistributionStatistics).Where(x => x != DistributionStatistics.NaN).ToUnit().Publish().RefCount();
+                // Replay(1).RefCount() shares one statistics subscription across the limit
+                // pipelines below and hands the current value to each of them. It fires on every
+                // non-NaN statistics change, so limits are recalculated whenever the distribution
+                // changes.
+                var updateLimitSignal = this.WhenAnyValue(x => x.ViewModel.BaseDistributionStatistics).Where(x => x != DistributionStatistics.NaN).ToUnit().Replay(1).RefCount();
 	            // Each of these four pipelines is skipped entirely when no option signal is given.
 	            // CombineLatest needs both an option matching the filter and at least one non-NaN
 	            // statistics value before the first command runs.
-	            limitAutoCalculationOptionSignal?.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00).CombineLatest(updateLimitSignal, (_, __) => Unit.Default).InvokeCommand(this, view => view.ViewModel.SetMinimumToP100).DisposeWith(disposables);
-				limitAutoCalculationOptionSignal?.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00).CombineLatest(updateLimitSignal, (_, __) => Unit.Default).InvokeCommand(this, view => view.ViewModel.SetMaximumToP00).DisposeWith(disposables);
-            	limitAutoCalculationOptionSignal?.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01).CombineLatest(updateLimitSignal, (_, __) => Unit.Default).InvokeCommand(this, view => view.ViewModel.SetMinimumToP99).DisposeWith(disposables);
-				limitAutoCalculationOptionSignal?.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01).CombineLatest(updateLimitSignal, (_, __) => Unit.Default).InvokeCommand(this, view => view.ViewModel.SetMaximumToP01).DisposeWith(disposables);
+	            limitAutoCalculationOptionSignal?.CombineLatest(updateLimitSignal, (x, __) => x).Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00).ToUnit().InvokeCommand(this, view => view.ViewModel.SetMinimumToP100).DisposeWith(disposables);
+				limitAutoCalculationOptionSignal?.CombineLatest(updateLimitSignal, (x, __) => x).Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00).ToUnit().InvokeCommand(this, view => view.ViewModel.SetMaximumToP00).DisposeWith(disposables);
+            	limitAutoCalculationOptionSignal?.CombineLatest(updateLimitSignal, (x, __) => x).Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01).ToUnit().InvokeCommand(this, view => view.ViewModel.SetMinimumToP99).DisposeWith(disposables);
+				limitAutoCalculationOptionSignal?.CombineLatest(updateLimitSignal, (x, __) => x).Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01).ToUnit().InvokeCommand(this, view => view.ViewModel.SetMaximumToP01).DisposeWith(disposables);
 	            
                 // Minimum and maximum are read-only while statistics are NaN, whatever the option,
                 // and also under any of the three ReadOnly options. Without an option signal the
@@ -121,33 +122,37 @@ namespace ZenmeTix.Wpf.Controls
 
 
 	            // This repeats the recalculation above, gated on the inputs currently being
-	            // read-only. Where(x => x) drops false values but does not stop later statistics
-	            // updates from re-firing once a true has passed.
-	            limitAutoCalculationOptionSignal?.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-		            .CombineLatest(isReadOnlySignal, (_, x) => x)
+	            // read-only. Where(x => x) drops false values, so later statistics updates re-fire
+	            // only while the option and the read-only flag still hold.
+	            limitAutoCalculationOptionSignal?
+		            .CombineLatest(isReadOnlySignal, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00 && ro)
+		            .CombineLatest(updateLimitSignal, (x, __) => x)
 		            .Where(x => x)
-		            .CombineLatest(updateLimitSignal, (_, __) => Unit.Default)
+		            .ToUnit()
 		            .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
 		            .DisposeWith(disposables);
 	            
-	            limitAutoCalculationOptionSignal?.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-		            .CombineLatest(isReadOnlySignal, (_, x) => x)
+	            limitAutoCalculationOptionSignal?
+		            .CombineLatest(isReadOnlySignal, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00 && ro)
+		            .CombineLatest(updateLimitSignal, (x, __) => x)
 		            .Where(x => x)
-		            .CombineLatest(updateLimitSignal, (_, __) => Unit.Default)
+		            .ToUnit()
 		            .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
 		            .DisposeWith(disposables);
 	            
-	            limitAutoCalculationOptionSignal?.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-		            .CombineLatest(isReadOnlySignal, (_, x) => x)
+	            limitAutoCalculationOptionSignal?
+		            .CombineLatest(isReadOnlySignal, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01 && ro)
+		            .CombineLatest(updateLimitSignal, (x, __) => x)
 		            .Where(x => x)
-		            .CombineLatest(updateLimitSignal, (_, __) => Unit.Default)
+		            .ToUnit()
 		            .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
 		            .DisposeWith(disposables);
 	            
-	            limitAutoCalculationOptionSignal?.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-		            .CombineLatest(isReadOnlySignal, (_, x) => x)
+	            limitAutoCalculationOptionSignal?
+		            .CombineLatest(isReadOnlySignal, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01 && ro)
+		            .CombineLatest(updateLimitSignal, (x, __) => x)
 		            .Where(x => x)
-		            .CombineLatest(updateLimitSignal, (_, __) => Unit.Default)
+		            .ToUnit()
 		            .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
 		            .DisposeWith(disposables);
             });
