@@ -126,7 +126,7 @@ namespace ZenmeTix.Wpf.Controls
 
 
                 // Limits
-                var incomingLimitmValuesUpdated = this.WhenAnyValue(x => x.ViewModel.BaseDistributionStatistics).Where(x => x != DistributionStatistics.NaN).ToUnit().Publish().RefCount();
+                var incomingLimitmValuesUpdated = this.WhenAnyValue(x => x.ViewModel.BaseDistributionStatistics).Where(x => x != DistributionStatistics.NaN).ToUnit().Replay(1).RefCount();
                 // In the read-only P100/P00 mode, the minimum is recalculated each time new
                 // non-NaN base statistics arrive. CombineLatest waits until both the option and
                 // the statistics have produced a value, so nothing runs before the first valid
