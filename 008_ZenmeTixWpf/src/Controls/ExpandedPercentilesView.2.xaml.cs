@@ -162,12 +162,12 @@ namespace ZenmeTix.Wpf.Controls
                     .DisposeWith(disposables);
 
                 // NaN statistics are filtered out, so the limits are never set from an undefined
-                // distribution. Publish().RefCount() shares one subscription among the six limit
-                // pipelines below and the read-write pipelines.
+                // distribution. Replay(1).RefCount() shares one subscription among the six limit
+                // pipelines below and the read-write pipelines, and hands each the current value.
                 var distPercentilesChanged = this.WhenAnyValue(x => x.ViewModel.BaseDistributionStatistics)
                     .Where(x => x != DistributionStatistics.NaN)
                     .ToUnit()
-                    .Publish()
+                    .Replay(1)
                     .RefCount();
 
                 // CombineLatest waits until both a matching option and a valid statistics value
