@@ -40,6 +40,49 @@ namespace ZenmeTix.Tests
             public Results Results { get; } = new Results();
         }
 
+        // --- Mends in the controls (second half of part 008) ---
+
+        // Hands on to a virtual-time scheduler without offering its stopwatch, so intervals are
+        // scheduled tick by tick.
+        private class PlainScheduler : System.Reactive.Concurrency.IScheduler
+        {
+            private readonly System.Reactive.Concurrency.IScheduler _inner;
+            public PlainScheduler(System.Reactive.Concurrency.IScheduler inner) => _inner = inner;
+            public DateTimeOffset Now => _inner.Now;
+            public IDisposable Schedule<TState>(TState state, Func<System.Reactive.Concurrency.IScheduler, TState, IDisposable> action) => _inner.Schedule(state, (_, x) => action(this, x));
+            public IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<System.Reactive.Concurrency.IScheduler, TState, IDisposable> action) => _inner.Schedule(state, dueTime, (_, x) => action(this, x));
+            public IDisposable Schedule<TState>(TState state, DateTimeOffset dueTime, Func<System.Reactive.Concurrency.IScheduler, TState, IDisposable> action) => _inner.Schedule(state, dueTime, (_, x) => action(this, x));
+        }
+
+        // The stopwatch of the simulation runner: a tick that was already under way when Stop is
+        // pressed reaches the display after Stop has stored the shown total as the new base.
+        [Fact]
+        public void ElapsedTimeKeepsTheStoppedTotalWhenATickArrivesAfterStop()
+        {
+            var scheduler = new System.Reactive.Concurrency.HistoricalScheduler();
+            var mainThreadScheduler = ReactiveUI.RxApp.MainThreadScheduler;
+            ReactiveUI.RxApp.MainThreadScheduler = new PlainScheduler(scheduler);
+            try
+            {
+                var vm = new ElapsedTimeLabelViewModel();
+                vm.Start.Execute().Subscribe();
+                System.Threading.Thread.Sleep(60);
+                scheduler.AdvanceBy(TimeSpan.FromMilliseconds(20));
+                var shown = vm.ElapsedTime;
+
+                // The next tick and the Stop click fall due together; the tick comes first.
+                System.Reactive.Concurrency.Scheduler.Schedule(scheduler, TimeSpan.FromMilliseconds(20), () => vm.Stop.Execute().Subscribe());
+                scheduler.AdvanceBy(TimeSpan.FromMilliseconds(100));
+
+                Assert.True(shown > TimeSpan.FromMilliseconds(50));
+                Assert.Equal(shown, vm.ElapsedTime);
+            }
+            finally
+            {
+                ReactiveUI.RxApp.MainThreadScheduler = mainThreadScheduler;
+            }
+        }
+
         // As the volumetrics program registers its parameters at start, then reads a zone's data path.
         [Fact]
         public void RegisteredParameterResolvesToItsDataPathForAZoneIndex()
