@@ -282,7 +282,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                         foreach ((var targetVersion, var modernizeProspectMethod) in Registrations_ProspectModernizer.ProspectModernizers)
                         {
                             var successful = (bool)modernizeProspectMethod.Invoke(null, new object[] { file });
-                            if (!successful) NukeItFromOrbit();
+                            if (!successful) { NukeItFromOrbit(); return; }
                         }
 
                         Files.InsertVersionIntoFile(file.Path, App.CurrentApp.Version);
@@ -328,7 +328,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Wpf
                             foreach ((var targetVersion, var modernizeProspectMethod) in Registrations_ProspectModernizer.ProspectModernizers)
                             {
                                 var successful = (bool)modernizeProspectMethod.Invoke(null, new object[] { file });
-                                if (!successful) NukeItFromOrbit();
+                                if (!successful) { NukeItFromOrbit(); return; }
                             }
 
                             // Writes the upgraded project back into the original archive.
