@@ -218,5 +218,56 @@ namespace ZenmeTix.Tests
             Assert.NotEqual(books["C"].Uid, renamed.Uid);
             Assert.Equal("D", renamed.Name);
         }
+
+        // A book put in place through the indexer is followed for the active count instead of the
+        // one it replaces, and the event names it as the new item; inserted books take their
+        // position as Index, and a copy keeps description, abbreviation and index.
+        [Fact]
+        public void Book_collection_replace_and_insert_keep_counts_and_indices_and_copies_keep_all_values()
+        {
+            var counts = new List<int>();
+            var events = new List<System.Collections.Specialized.NotifyCollectionChangedEventArgs>();
+            var books = new BookCollection<TestBook> { new TestBook("A"), new TestBook("B") };
+            books.CollectionChanged += (sender, e) => events.Add(e);
+            var old = books[1];
+            var replacement = new TestBook("C") { IsActive = false };
+            using (books.ActiveItemCountChanged.Subscribe(counts.Add))
+            {
+                books[1] = replacement;
+                old.IsActive = false;
+                replacement.IsActive = true;
+            }
+            Assert.Equal(new[] { 2, 1, 2 }, counts);
+            Assert.Same(replacement, events.Single().NewItems[0]);
+            Assert.Same(old, events.Single().OldItems[0]);
+
+            books.Insert(0, new TestBook("D"));
+            Assert.Equal(new[] { 0, 1, 2 }, books.Select(b => b.Index));
+
+            var a = books["A"];
+            a.Description = "Upper sand";
+            a.Abbreviation = "U";
+            var copy = a.Copy();
+            Assert.Equal(("Upper sand", "U", 1), (copy.Description, copy.Abbreviation, copy.Index));
+        }
+
+        // Notes are found by context even beside a note that has none; sheet names that differ only
+        // in characters Excel refuses still come out distinct; a product list refuses a second
+        // product of the same name put in through the indexer.
+        [Fact]
+        public void Notes_sheet_names_and_products_keep_their_names_apart()
+        {
+            var notes = new NoteCollection { new Note() };
+            notes["Setup"] = new Note("Setup") { Text = "Two zones" };
+            Assert.Equal("Two zones", notes["Setup"].Text);
+
+            var names = ExcelHelpers.BuildSafeWorksheetNames(new[] { "Zone A/B", "Zone A?B" }, x => x, x => x);
+            Assert.Equal("Zone A_B", names["Zone A/B"]);
+            Assert.Equal("Zone A_B 001", names["Zone A?B"]);
+
+            var products = Products.DefaultProductList;
+            Assert.Throws<ArgumentException>(() => products[1] = products[0]);
+            Assert.Equal(products.Count, products.Names.Distinct().Count());
+        }
     }
 }
