@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
@@ -230,6 +231,43 @@ namespace ZenmeTix.Tests
             Assert.Single(byProperty[zonePath + ".Volume.NetRockVolume.CrossCheckProductiveAreaSample"]);
             Assert.Equal(new[] { zonePath + ".Yield.PorositySample", zonePath + ".Yield.SaturationSample" },
                 prospect.Correlations.Single().Parameters.Select(p => (string)p.DataPath));
+        }
+
+        // Jobs 17-18 (results): a results archive with an old prospect is listed without touching the
+        // files beside it and upgraded as MainWindow does it (prospect extracted, every registered
+        // modernizer run on the extract): the old NRV area sample comes from the prospect as stored
+        // and a repeated area-sample distribution, removed by the earlier step, is not brought back.
+        [Fact]
+        public void Old_results_file_is_listed_and_its_prospect_upgraded_from_the_stored_json()
+        {
+            var serializer = appSerializer();
+            useModernizerApp(null, null, serializer);
+            var (prospectPath, zoneId) = writeOldProspect(serializer);
+            var prospectJson = JObject.Parse(File.ReadAllText(prospectPath));
+            var areaDistribution = ((JArray)prospectJson["Distributions"]).Single(d => ((string)d["Property"]).EndsWith("ProductiveAreaSample"));
+            ((JArray)prospectJson["Distributions"]).Add(areaDistribution.DeepClone());
+
+            var path = Path.Combine(dir, "Results.zip");
+            using (var archive = ZipFile.Open(path, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("Results").Open()))
+                writer.Write(new JObject { ["Instance"] = prospectJson, ["StateStore"] = new JArray() }.ToString());
+            var besideArchive = write("Results", new JObject { ["Note"] = "mine" });
+
+            var file = Files.GetFileData(path);
+            Assert.Equal((FileType.ResultsFile, UpdateStatus.Outdated, "1.1.20211231"), (file.Type, file.Status, file.OldVersion));
+            Assert.Equal("mine", (string)JObject.Parse(File.ReadAllText(besideArchive))["Note"]);
+
+            var extract = Path.Combine(dir, "TempProspect.rosera");
+            // Written as ExtractProspectToFile writes it, through the model (which needs the running
+            // App for an unset version).
+            Assert.True(Files.SaveProspect(extract, "v1.1.20211231", prospectJson.ToObject<Prospect>(serializer)));
+            file.Path = extract;
+            foreach (var (_, modernizer) in Registrations_ProspectModernizer.ProspectModernizers)
+                Assert.True((bool)modernizer.Invoke(null, new object[] { file }));
+
+            var prospect = JObject.Parse(File.ReadAllText(extract)).ToObject<Prospect>(serializer);
+            Assert.Equal(123.5, prospect.Data.Zones[zoneId].Volume.NetRockVolume.CrossCheckProductiveAreaSample);
+            Assert.Single(prospect.Distributions, d => d.Property == $"Data.Zones[{zoneId}].Volume.NetRockVolume.CrossCheckProductiveAreaSample");
         }
     }
 }
