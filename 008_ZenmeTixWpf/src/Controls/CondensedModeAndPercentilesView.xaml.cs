@@ -194,23 +194,24 @@ namespace ZenmeTix.Wpf.Controls
                         .InvokeCommand(this, view => view.ViewModel.SetMinToP90AndMaxToP10)
                         .DisposeWith(disposables);
 
-                    // Publish().RefCount() shares a single statistics subscription among the six
-                    // auto-update pipelines below. There is deliberately no DistinctUntilChanged,
-                    // so every non-NaN statistics change re-applies the limits, even if it equals
-                    // the previous value.
+                    // Replay(1).RefCount() shares a single statistics subscription among the six
+                    // auto-update pipelines below and hands each the current value. There is
+                    // deliberately no DistinctUntilChanged, so every non-NaN statistics change
+                    // re-applies the limits, even if it equals the previous value.
                     var distStatsNumberObservable =
                         this.WhenAnyValue(x => x.ViewModel.BaseDistributionStatistics)
                             .Where(x => x != DistributionStatistics.NaN)
                             .ToUnit()
-                            .Publish()
+                            .Replay(1)
                             .RefCount();
 
                     /*---------- AUTO-UPDATING MIN & MAX BASED ON AVAILABLE PERCENTILES (BEGIN) ----------------------------------------------*/
                     limitAutoCalculationOptionSignal
-                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
                         .CombineLatest(
                             distStatsNumberObservable,
-                            (_, __) => Unit.Default)   // Apply on each distribution statistics change even if it doesn't have limits to percentiles instead of min-max, e.g. PERT
+                            (x, __) => x)   // Apply on each distribution statistics change even if it doesn't have limits to percentiles instead of min-max, e.g. PERT
+                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                        .ToUnit()
                         .InvokeCommand(
                             this,
                             view => view.ViewModel.SetMinimumToP100)
@@ -222,10 +223,11 @@ namespace ZenmeTix.Wpf.Controls
                     // statistics have arrived, switching to another option does not undo limits
                     // that were already set.
                     limitAutoCalculationOptionSignal
-                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
                         .CombineLatest(
                             distStatsNumberObservable,
-                            (_, __) => Unit.Default)
+                            (x, __) => x)
+                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                        .ToUnit()
                         .InvokeCommand(
                             this,
                             view => view.ViewModel.SetMaximumToP00)
@@ -234,20 +236,22 @@ namespace ZenmeTix.Wpf.Controls
                     // With the read-only P99/P01 option, the bounds follow the P99 and P01 values
                     // every time the statistics change.
                     limitAutoCalculationOptionSignal
-                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
                         .CombineLatest(
                             distStatsNumberObservable,
-                            (_, __) => Unit.Default)
+                            (x, __) => x)
+                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                        .ToUnit()
                         .InvokeCommand(
                             this,
                             view => view.ViewModel.SetMinimumToP99)
                         .DisposeWith(disposables);
 
                     limitAutoCalculationOptionSignal
-                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
                         .CombineLatest(
                             distStatsNumberObservable,
-                            (_, __) => Unit.Default)
+                            (x, __) => x)
+                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                        .ToUnit()
                         .InvokeCommand(
                             this,
                             view => view.ViewModel.SetMaximumToP01)
@@ -256,20 +260,22 @@ namespace ZenmeTix.Wpf.Controls
                     // With the read-only P90/P10 option, the bounds follow the P90 and P10 values
                     // every time the statistics change.
                     limitAutoCalculationOptionSignal
-                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
                         .CombineLatest(
                             distStatsNumberObservable,
-                            (_, __) => Unit.Default)
+                            (x, __) => x)
+                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
+                        .ToUnit()
                         .InvokeCommand(
                             this,
                             view => view.ViewModel.SetMinimumToP90)
                         .DisposeWith(disposables);
 
                     limitAutoCalculationOptionSignal
-                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
                         .CombineLatest(
                             distStatsNumberObservable,
-                            (_, __) => Unit.Default)
+                            (x, __) => x)
+                        .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
+                        .ToUnit()
                         .InvokeCommand(
                             this,
                             view => view.ViewModel.SetMaximumToP10)
@@ -311,7 +317,7 @@ namespace ZenmeTix.Wpf.Controls
                             limitToAvailablePercentilesAndReadOnlyModeOrdinaryDistSignal,
                             distStatsNumberObservable,
                             this.WhenAnyValue(x => x.ViewModel.IsNewlyProbabilistic),
-                            (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00 & b & d)
+                            (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00 & !b & d)
                         .Where(x => x)
                         .ToUnit()
                         .InvokeCommand(
@@ -320,8 +326,8 @@ namespace ZenmeTix.Wpf.Controls
                         .DisposeWith(disposables);
 
                     // The non-short-circuit & requires three things: the matching read-write
-                    // option, a true read-only signal (which for a read-write option means the
-                    // current statistics are NaN), and IsNewlyProbabilistic. The statistics
+                    // option, a false read-only signal (which for a read-write option means the
+                    // current statistics are valid), and IsNewlyProbabilistic. The statistics
                     // argument c is ignored. It still has to emit a non-NaN value once before
                     // CombineLatest produces anything, and every later emission re-evaluates the
                     // condition. This pipeline does the P99/P01 work; the pipeline just above
@@ -331,7 +337,7 @@ namespace ZenmeTix.Wpf.Controls
                             limitToAvailablePercentilesAndReadOnlyModeOrdinaryDistSignal,
                             distStatsNumberObservable,
                             this.WhenAnyValue(x => x.ViewModel.IsNewlyProbabilistic),
-                            (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01 & b & d)
+                            (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01 & !b & d)
                         .Where(x => x)
                         .ToUnit()
                         .InvokeCommand(
