@@ -65,29 +65,33 @@ namespace ZenmeTix.Wpf.Controls
                 var onceDistributionCalculated = this.WhenAnyValue(vm => vm.ViewModel.BaseDistributionStatistics)
                     .Where(x => x != DistributionStatistics.NaN)
                     .ToUnit()
-                    .Publish()
+                    .Replay(1)
                     .RefCount();
 
                 // Each limit gets its own subscription so minimum and maximum are set by separate
                 // commands; both wait until statistics are not NaN before firing.
                 if (limitAutoCalculationOptionSignal is IObservable<DistributionLimitOptions> opt1)
-                    opt1.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(onceDistributionCalculated, (_, __) => Unit.Default)
+                    opt1.CombineLatest(onceDistributionCalculated, (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
                     .DisposeWith(disposables);
                 if (limitAutoCalculationOptionSignal is IObservable<DistributionLimitOptions> opt2)
-                    opt2.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(onceDistributionCalculated, (_, __) => Unit.Default)
+                    opt2.CombineLatest(onceDistributionCalculated, (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
                     .DisposeWith(disposables);
                 if (limitAutoCalculationOptionSignal is IObservable<DistributionLimitOptions> opt3)
-                    opt3.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(onceDistributionCalculated, (_, __) => Unit.Default)
+                    opt3.CombineLatest(onceDistributionCalculated, (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
                     .DisposeWith(disposables);
                 if (limitAutoCalculationOptionSignal is IObservable<DistributionLimitOptions> opt4)
-                    opt4.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(onceDistributionCalculated, (_, __) => Unit.Default)
+                    opt4.CombineLatest(onceDistributionCalculated, (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
                     .DisposeWith(disposables);
 
@@ -105,31 +109,31 @@ namespace ZenmeTix.Wpf.Controls
                 // These repeat the snapping whenever read-only becomes true again, so limits are
                 // re-derived after statistics recover from NaN.
                 if (limitAutoCalculationOptionSignal is IObservable<DistributionLimitOptions> opt5)
-                    opt5.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(readOnly, (_, x) => x)
+                    opt5.CombineLatest(readOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00 && ro)
+                    .CombineLatest(onceDistributionCalculated, (x, __) => x)
                     .Where(x => x)
-                    .CombineLatest(onceDistributionCalculated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
                     .DisposeWith(disposables);
                 if (limitAutoCalculationOptionSignal is IObservable<DistributionLimitOptions> opt6)
-                    opt6.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                    .CombineLatest(readOnly, (_, x) => x)
+                    opt6.CombineLatest(readOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00 && ro)
+                    .CombineLatest(onceDistributionCalculated, (x, __) => x)
                     .Where(x => x)
-                    .CombineLatest(onceDistributionCalculated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
                     .DisposeWith(disposables);
                 if (limitAutoCalculationOptionSignal is IObservable<DistributionLimitOptions> opt7)
-                    opt7.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(readOnly, (_, x) => x)
+                    opt7.CombineLatest(readOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01 && ro)
+                    .CombineLatest(onceDistributionCalculated, (x, __) => x)
                     .Where(x => x)
-                    .CombineLatest(onceDistributionCalculated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
                     .DisposeWith(disposables);
                 if (limitAutoCalculationOptionSignal is IObservable<DistributionLimitOptions> opt8)
-                    opt8.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                    .CombineLatest(readOnly, (_, x) => x)
+                    opt8.CombineLatest(readOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01 && ro)
+                    .CombineLatest(onceDistributionCalculated, (x, __) => x)
                     .Where(x => x)
-                    .CombineLatest(onceDistributionCalculated, (_, __) => Unit.Default)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
                     .DisposeWith(disposables);
             });
