@@ -170,28 +170,30 @@ namespace ZenmeTix.Wpf.Controls
                     .DisposeWith(disposables);
 
 
-                // Emits once for each non-NaN statistics value. Publish/RefCount shares one
+                // Emits once for each non-NaN statistics value. Replay(1)/RefCount shares one
                 // underlying WhenAnyValue subscription among all the gated pipelines below,
-                // instead of creating one per pipeline.
+                // instead of creating one per pipeline, and hands each the current value.
                 var baseStatsGateSignal = this.WhenAnyValue(x => x.ViewModel.BaseDistributionStatistics)
                                               .Where(x => x != DistributionStatistics.NaN)
                                               .ToUnit()
-                                              .Publish()
+                                              .Replay(1)
                                               .RefCount(); // Prevent code from running multiple times
 
                 // "Min 100, Max 00"
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
                     .CombineLatest(baseStatsGateSignal,
-                                   (_, __) => Unit.Default)
+                                   (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
                     .DisposeWith(disposables);
 
                 // "Min 100, Max 00"
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
                     .CombineLatest(baseStatsGateSignal,
-                                   (_, __) => Unit.Default)
+                                   (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
                     .DisposeWith(disposables);
 
@@ -199,34 +201,38 @@ namespace ZenmeTix.Wpf.Controls
 
                 // Min 99 and Max 01
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
                     .CombineLatest(baseStatsGateSignal,
-                                   (_, __) => Unit.Default)
+                                   (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
                     .DisposeWith(disposables);
 
                 // Min 99 and Max 01
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
                     .CombineLatest(baseStatsGateSignal,
-                                   (_, __) => Unit.Default)
+                                   (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
                     .DisposeWith(disposables);
 
 
                 // Min 90 and Max 10
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
                     .CombineLatest(baseStatsGateSignal,
-                                   (_, __) => Unit.Default)
+                                   (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP90)
                     .DisposeWith(disposables);
 
                 // Min 90 and Max 10
                 limitAutoCalculationOptionSignal
-                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
                     .CombineLatest(baseStatsGateSignal,
-                                   (_, __) => Unit.Default)
+                                   (x, __) => x)
+                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP90andP10)
+                    .ToUnit()
                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP10)
                     .DisposeWith(disposables);
 
@@ -258,15 +264,15 @@ namespace ZenmeTix.Wpf.Controls
 
                 // Applies the P100/P00 defaults when the value has just become probabilistic, the
                 // option is ReadWriteMinMaxAndLimitToP100andP00, and the min/max inputs are
-                // read-only, which here happens only while the statistics are NaN. The gate stream
-                // must also have emitted at least once, so all four sources need a value before
-                // anything fires. The gate's value itself is ignored.
+                // not read-only, which here happens only while the statistics are valid. The gate
+                // stream must also have emitted at least once, so all four sources need a value
+                // before anything fires. The gate's value itself is ignored.
                 var onStoD100Percentile = limitAutoCalculationOptionSignal
                                               .CombineLatest(isMinAndMaxInputReadonlySignal,
                                                              baseStatsGateSignal,
                                                              this.WhenAnyValue(x => x.ViewModel.IsNewlyProbabilistic),
                                                              (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP100andP00 &&
-                                                                             b &&
+                                                                             !b &&
                                                                              d)
                                               .Where(x => x);
 
@@ -282,7 +288,7 @@ namespace ZenmeTix.Wpf.Controls
                                                              baseStatsGateSignal,
                                                              this.WhenAnyValue(x => x.ViewModel.IsNewlyProbabilistic),
                                                              (a, b, c, d) => a == DistributionLimitOptions.ReadWriteMinMaxAndLimitToP99andP01 &&
-                                                                             b &&
+                                                                             !b &&
                                                                              d)
                                               .Where(x => x);
 
