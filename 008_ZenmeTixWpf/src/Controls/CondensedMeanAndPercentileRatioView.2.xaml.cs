@@ -142,7 +142,7 @@ namespace ZenmeTix.Wpf.Controls
                 IObservable<Unit> baseParameterDistributionUpdated = this.WhenAnyValue(x => x.ViewModel.BaseDistributionStatistics)
                                                                          .Where(x => x != DistributionStatistics.NaN)
                                                                          .ToUnit()
-                                                                         .Publish()
+                                                                         .Replay(1)
                                                                          .RefCount();
 
                 // Without an option signal, none of the automatic limit commands are wired. With
@@ -150,26 +150,30 @@ namespace ZenmeTix.Wpf.Controls
                 // invokes its command, so limits change only through typing or the context menu.
                 if (limitAutoCalculationOptionSignal != null)
                 {
-                    // CombineLatest waits until the option has been P100/P00 at least once and the
-                    // statistics are known. After that, each statistics update invokes the
-                    // command, not only the change of option.
-                    limitAutoCalculationOptionSignal.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                                                    .CombineLatest(baseParameterDistributionUpdated, (_, __) => Unit.Default)
+                    // CombineLatest waits until the option and the statistics are known. After
+                    // that, each statistics update invokes the command while the option is
+                    // P100/P00, not only the change of option.
+                    limitAutoCalculationOptionSignal.CombineLatest(baseParameterDistributionUpdated, (x, __) => x)
+                                                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                                                    .ToUnit()
                                                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
                                                     .DisposeWith(disposables);
 
-                    limitAutoCalculationOptionSignal.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                                                    .CombineLatest(baseParameterDistributionUpdated, (_, __) => Unit.Default)
+                    limitAutoCalculationOptionSignal.CombineLatest(baseParameterDistributionUpdated, (x, __) => x)
+                                                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
+                                                    .ToUnit()
                                                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
                                                     .DisposeWith(disposables);
 
-                    limitAutoCalculationOptionSignal.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                                                    .CombineLatest(baseParameterDistributionUpdated, (_, __) => Unit.Default)
+                    limitAutoCalculationOptionSignal.CombineLatest(baseParameterDistributionUpdated, (x, __) => x)
+                                                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                                                    .ToUnit()
                                                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
                                                     .DisposeWith(disposables);
 
-                    limitAutoCalculationOptionSignal.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                                                    .CombineLatest(baseParameterDistributionUpdated, (_, __) => Unit.Default)
+                    limitAutoCalculationOptionSignal.CombineLatest(baseParameterDistributionUpdated, (x, __) => x)
+                                                    .Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
+                                                    .ToUnit()
                                                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
                                                     .DisposeWith(disposables);
                 }
@@ -200,37 +204,37 @@ namespace ZenmeTix.Wpf.Controls
                     // This repeats the chains above with the read-only flag added to the
                     // combination. The command runs only while the inputs are locked, and runs
                     // again whenever the flag is re-emitted as true.
-                    limitAutoCalculationOptionSignal.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                                                    .CombineLatest(minAndMaxIsReadOnly, (_, x) => x)
+                    limitAutoCalculationOptionSignal.CombineLatest(minAndMaxIsReadOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00 && ro)
+                                                    .CombineLatest(baseParameterDistributionUpdated, (x, __) => x)
                                                     .Where(x => x)
-                                                    .CombineLatest(baseParameterDistributionUpdated, (_, __) => Unit.Default)
+                                                    .ToUnit()
                                                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP100)
                                                     .DisposeWith(disposables);
 
                     // This is paired with the previous chain. Together they set both limits from
                     // the same statistics update under the P100/P00 option.
-                    limitAutoCalculationOptionSignal.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00)
-                                                    .CombineLatest(minAndMaxIsReadOnly, (_, x) => x)
+                    limitAutoCalculationOptionSignal.CombineLatest(minAndMaxIsReadOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP100andP00 && ro)
+                                                    .CombineLatest(baseParameterDistributionUpdated, (x, __) => x)
                                                     .Where(x => x)
-                                                    .CombineLatest(baseParameterDistributionUpdated, (_, __) => Unit.Default)
+                                                    .ToUnit()
                                                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP00)
                                                     .DisposeWith(disposables);
 
                     // Under the P99/P01 option, the minimum follows P99 on each statistics update
                     // while the inputs are locked.
-                    limitAutoCalculationOptionSignal.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                                                    .CombineLatest(minAndMaxIsReadOnly, (_, x) => x)
+                    limitAutoCalculationOptionSignal.CombineLatest(minAndMaxIsReadOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01 && ro)
+                                                    .CombineLatest(baseParameterDistributionUpdated, (x, __) => x)
                                                     .Where(x => x)
-                                                    .CombineLatest(baseParameterDistributionUpdated, (_, __) => Unit.Default)
+                                                    .ToUnit()
                                                     .InvokeCommand(this, view => view.ViewModel.SetMinimumToP99)
                                                     .DisposeWith(disposables);
 
                     // This is paired with the previous chain, so the maximum follows P01 for the
                     // same update.
-                    limitAutoCalculationOptionSignal.Where(x => x == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01)
-                                                    .CombineLatest(minAndMaxIsReadOnly, (_, x) => x)
+                    limitAutoCalculationOptionSignal.CombineLatest(minAndMaxIsReadOnly, (opt, ro) => opt == DistributionLimitOptions.ReadOnlyMinMaxAndLimitToP99andP01 && ro)
+                                                    .CombineLatest(baseParameterDistributionUpdated, (x, __) => x)
                                                     .Where(x => x)
-                                                    .CombineLatest(baseParameterDistributionUpdated, (_, __) => Unit.Default)
+                                                    .ToUnit()
                                                     .InvokeCommand(this, view => view.ViewModel.SetMaximumToP01)
                                                     .DisposeWith(disposables);
                 }
