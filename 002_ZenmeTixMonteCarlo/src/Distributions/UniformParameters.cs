@@ -227,6 +227,8 @@ namespace ZenmeTix.MonteCarlo.Distributions
                 public P90P10() : base(0.90d, 0d, 0.10d, 0d) => AbsoluteMinimum = DefaultMinimumValue;
                 public P90P10(double percentile1, double value1, double percentile2, double value2) : base(percentile1, value1, percentile2, value2) => AbsoluteMinimum = DefaultMinimumValue;
 
+                protected override IDistributionParameters copy() => Copy();
+
                 public new P90P10 Copy() => new P90P10()
                 {
                     AbsoluteMaximum = AbsoluteMaximum,
