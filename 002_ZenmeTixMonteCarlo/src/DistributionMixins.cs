@@ -59,8 +59,8 @@ namespace ZenmeTix.MonteCarlo
             Array.Sort(samples);
 
             var trim = Convert.ToInt32(Math.Ceiling((double)(Convert.ToSingle(samples.Length) / 100f)));
-            double trimmedMean = samples.Skip(trim).Take(samples.Length - 2 * trim).FallbackIfEmpty(new[] { mean }).Average();
-            var exceedMean = 1d - Statistics.QuantileRank(samples, mean, RankDefinition.Average);
+            double trimmedMean = samples.Skip(trim).Take(samples.Length - 2 * trim).Select(converter).FallbackIfEmpty(new[] { mean }).Average();
+            var exceedMean = 1d - Statistics.QuantileRank(samples.Select(converter), mean, RankDefinition.Average);
 
             return new DistributionStatistics(minimum, p01, p10, p50, mean, trimmedMean, exceedMean, p90, p99, maximum, p90 / p10);
          }
