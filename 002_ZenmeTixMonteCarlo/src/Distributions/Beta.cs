@@ -131,7 +131,7 @@ namespace ZenmeTix.MonteCarlo.Distributions {
 		}
 
 		public double DensityLn(double x) {
-			return _baseDistribution.DensityLn(normalizeValue(x, Minimum, Maximum));
+			return _baseDistribution.DensityLn(normalizeValue(x, Minimum, Maximum)) - Math.Log(Maximum - Minimum);
 		}
 
 		public double Entropy => _baseDistribution.Entropy;
