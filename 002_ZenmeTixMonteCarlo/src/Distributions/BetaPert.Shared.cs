@@ -247,14 +247,14 @@ namespace ZenmeTix.MonteCarlo.Distributions
         /// <inheritdoc />
         public double Density(double x)
         {
-            // The density is on the unit scale and is not divided by (Maximum − Minimum).
-            return _baseDistrib.Density(unscaleValue(x));
+            // The unit-scale density is divided by (Maximum − Minimum) for the scaled range.
+            return _baseDistrib.Density(unscaleValue(x)) / (Maximum - Minimum);
         }
 
         /// <inheritdoc />
         public double DensityLn(double x)
         {
-            return _baseDistrib.DensityLn(unscaleValue(x));
+            return _baseDistrib.DensityLn(unscaleValue(x)) - Math.Log(Maximum - Minimum);
         }
 
         /// <inheritdoc />
@@ -274,10 +274,10 @@ namespace ZenmeTix.MonteCarlo.Distributions
         public double Skewness => _baseDistrib.Skewness;
 
         /// <inheritdoc />
-        public double StdDev => _baseDistrib.StdDev;
+        public double StdDev => _baseDistrib.StdDev * (Maximum - Minimum);
 
         /// <inheritdoc />
-        public double Variance => _baseDistrib.Variance;
+        public double Variance => _baseDistrib.Variance * (Maximum - Minimum) * (Maximum - Minimum);
 
         /// <inheritdoc />
         public Random RandomSource { get => _baseDistrib.RandomSource;
