@@ -287,5 +287,140 @@ namespace ZenmeTix.Tests
                 File.Delete(file);
             }
         }
+
+        // Job 13: a workbook that cannot be written is reported to the caller, and a percent
+        // format keeps its digit.
+        [Fact]
+        public void Excel_export_reports_a_workbook_it_could_not_write()
+        {
+            var file = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}", "missing", "out.xlsx");
+            var table = new DataTable("Results");
+            table.Columns.Add("Zone", typeof(string));
+            table.Rows.Add("A");
+            var sheet = new DataTable("Sheet");
+            sheet.Columns.Add("Zone", typeof(string));
+            sheet.Rows.Add("B");
+
+            Assert.ThrowsAny<Exception>(() => ExcelExporter.CreateExcelDocument(file, table));
+            Assert.ThrowsAny<Exception>(() => ExcelExporter.CreateExcelDocument(file, new MultiTableGroup { Title = "Sheet", Tables = { (sheet, 1, 1) } }));
+            Assert.False(File.Exists(file));
+
+            Assert.Equal("0%", ExcelExporter.ConvertNumberFormat("P0"));
+            Assert.Equal("0.00%", ExcelExporter.ConvertNumberFormat("P2"));
+        }
+
+        // Job 2: a zipped dump loads back without touching a file of the same name beside it.
+        [Fact]
+        public void Zipped_trial_data_dump_loads_back_and_leaves_the_folder_alone()
+        {
+            var model = new Model { A = 1, B = 2 };
+            var storage = new BsonEncodedTrialDataStorage();
+            storage.Register(model, x => x.A);
+            storage.Reset();
+            model.A = 5;
+            storage.StoreCurrent();
+            var folder = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}");
+            Directory.CreateDirectory(folder);
+            var file = Path.Combine(folder, "trials.json");
+
+            try
+            {
+                storage.DumpToDisk(model, file, format: ITrialDataStorageExt.JsonDumpFormat.AsZip);
+                File.WriteAllText(file, "kept");
+                var (loaded, instance, dataStorage, exception) = ITrialDataStorageExt.TryLoadFromDisk<Model>(file + ".zip");
+
+                Assert.True(loaded, exception?.ToString());
+                Assert.Equal(5, instance.A);
+                Assert.Equal(new[] { 1d, 5d }, dataStorage.GetTrialData(instance, x => x.A));
+                Assert.Equal("kept", File.ReadAllText(file));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // Correlations: a pair given against the definition's order keeps each code name on its
+        // own path, and a definition that links two groups joins them.
+        [Fact]
+        public void Correlations_keep_code_names_on_their_paths_and_join_linked_groups()
+        {
+            var reversed = new Correlation("x.B", "x.A", 0.5, new CorrelationDefinition("A", "B"));
+            Assert.Equal(new[] { ("x.A", "A"), ("x.B", "B") }, reversed.Parameters.Select(p => ((string)p.DataPath, p.CodeName)));
+
+            var correlations = CorrelationList.FromDefinitions(new[]
+            {
+                new CorrelationDefinition("A", "B", defaultRho: 0.5),
+                new CorrelationDefinition("C", "D", defaultRho: 0.4),
+                new CorrelationDefinition("E", "C", defaultRho: 0.3),
+                new CorrelationDefinition("B", "E", defaultRho: 0.2),
+            });
+
+            var joined = Assert.Single(correlations);
+            var codes = joined.Parameters.Select(p => p.CodeName).ToList();
+            Assert.Equal(new[] { "A", "B", "C", "D", "E" }, codes.OrderBy(x => x));
+            Assert.Equal(4, joined.Definitions.Count);
+            Assert.Equal(0.3, joined.CorrelationMatrix[codes.IndexOf("E"), codes.IndexOf("C")], 9);
+            Assert.Equal(0.4, joined.CorrelationMatrix[codes.IndexOf("C"), codes.IndexOf("D")], 9);
+        }
+
+        // Distributions on a range other than 0..1 report density and spread on that range, and
+        // statistics with a unit converter give every value in converted units.
+        [Fact]
+        public void Scaled_distributions_and_converted_statistics_stay_in_the_same_units()
+        {
+            static (double stdDev, double area) spreadAndArea(MathNet.Numerics.Distributions.IContinuousDistribution d, double min, double max)
+            {
+                const int n = 20000;
+                var inverse = InverseCumulativeDistribution.ForDistribution(d);
+                var quantiles = Enumerable.Range(0, n).Select(i => inverse((i + 0.5) / n)).ToArray();
+                var step = (max - min) / n;
+                var area = Enumerable.Range(0, n).Sum(i => d.Density(min + (i + 0.5) * step)) * step;
+                return (Statistics.PopulationStandardDeviation(quantiles), area);
+            }
+
+            var pert = new BetaPert(0, 10, 2);
+            Assert.Equal(10d / 6d, pert.StdDev, 6);
+            Assert.Equal(100d / 36d, pert.Variance, 6);
+            var (pertStdDev, pertArea) = spreadAndArea(pert, 0, 10);
+            Assert.Equal(pertStdDev, pert.StdDev, 2);
+            Assert.Equal(1, pertArea, 2);
+            Assert.Equal(Math.Log(pert.Density(3)), pert.DensityLn(3), 9);
+
+            var beta = Beta.WithPercentiles(0.1, -10, 0.9, 30);
+            Assert.Equal(-10, beta.InverseCumulativeDistribution(0.1), 0);
+            Assert.Equal(30, beta.InverseCumulativeDistribution(0.9), 0);
+            var (betaStdDev, betaArea) = spreadAndArea(beta, beta.Minimum, beta.Maximum);
+            Assert.Equal(betaStdDev, beta.StdDev, 1);
+            Assert.Equal(1, betaArea, 2);
+            Assert.Equal(Math.Log(beta.Density(10)), beta.DensityLn(10), 9);
+
+            var samples = Enumerable.Range(1, 100).Select(x => (double)x).ToArray();
+            var stats = samples.GetStatistics(x => x * 10);
+            Assert.Equal(505, stats.Mean, 9);
+            Assert.Equal(505, stats.ClippedMean, 9);
+            Assert.InRange(stats.PMean, 0.45, 0.55);
+            var floatStats = samples.Select(x => (float)x).ToArray().GetStatistics(x => x * 10);
+            Assert.Equal(505, floatStats.ClippedMean, 3);
+            Assert.InRange(floatStats.PMean, 0.45, 0.55);
+        }
+
+        // Distribution inputs: a normal truncated by resampling is built by the factory, and a
+        // copied preset keeps its type and key.
+        [Fact]
+        public void Factory_builds_truncated_inputs_and_presets_copy_as_themselves()
+        {
+            var truncated = DistributionFactory.Default.CreateDistribution<MathNet.Numerics.Distributions.IContinuousDistribution>(
+                new ResamplingDistributionParameters<NormalParameters.WithMeanStdDev>(8, 12, new NormalParameters.WithMeanStdDev(10, 2)),
+                new MersenneTwister(3));
+
+            Assert.NotNull(truncated);
+            Assert.All(Enumerable.Range(0, 500).Select(_ => truncated.Sample()), x => Assert.InRange(x, 8d, 12d));
+
+            IDistributionParameters p99p01 = new UniformParameters.WithPercentiles.P99P01(0.99, 2, 0.01, 10);
+            IDistributionParameters p90p10 = new UniformParameters.WithPercentiles.P90P10(0.9, 2, 0.1, 10);
+            Assert.Equal(UniformParameters.WithPercentiles.P99P01.Key, Assert.IsType<UniformParameters.WithPercentiles.P99P01>(p99p01.Copy()).VirtualType);
+            Assert.Equal(UniformParameters.WithPercentiles.P90P10.Key, Assert.IsType<UniformParameters.WithPercentiles.P90P10>(p90p10.Copy()).VirtualType);
+        }
     }
 }
