@@ -29,13 +29,11 @@ namespace ZenmeTix.Tests
     /// </summary>
     public class Part007Tests
     {
-        #region Mends in 007: rock volume, setup, yield, app and main view model
-
         // Area calculated as closed area times percent fill: the low percentile of the product is
         // taken from independent draws of the two inputs. Two U(0,1) inputs drawn independently
         // give a P01 near 0.0013; the same draws for both would give 0.01 * 0.01 = 0.0001.
         [Fact]
-        public void Mend_CalculatedAreaP01_DrawsClosedAreaAndFillIndependently()
+        public void CalculatedAreaP01_DrawsClosedAreaAndFillIndependently()
         {
             var serializer = Part003Tests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
@@ -49,8 +47,6 @@ namespace ZenmeTix.Tests
 
             Assert.InRange(zone.Volume.AreaXNetPayRockVolume.AreaP01, 0.0009, 0.0018);
         }
-
-        #endregion
 
         // Job 2: a new prospect, set up as MainViewModel creates it and stamped with the program's
         // version as the running App stamps it, is saved and opens again without the modernizer
@@ -295,14 +291,12 @@ namespace ZenmeTix.Tests
             return table;
         }
 
-        #region Mends h4 (first half of part 007)
-
         // A variable chance line, as the conditional dependence view builds one per geologic
         // component: with every zone inactive an update changes nothing and does not throw; with
         // an active zone, the zone's component factor is already written when the line's shared
         // chance changes, the change on which the totals line multiplies those factors.
         [Fact]
-        public void Mends_h4_VariableChanceLine_UpdatesWithoutActiveZonesAndWritesFactorsBeforeTheSharedChance()
+        public void VariableChanceLine_UpdatesWithoutActiveZonesAndWritesFactorsBeforeTheSharedChance()
         {
             var serializer = Part003Tests.NewSerializer();
             var prospect = Prospect.CreateDefault("Chance Lines", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
@@ -336,7 +330,5 @@ namespace ZenmeTix.Tests
             Assert.Equal(0.5 / 0.75, factorAtSharedChanceChange, 12);
             Assert.Equal(0.75, prospect.Data.ComponentDependenceResults[0], 12);
         }
-
-        #endregion
     }
 }

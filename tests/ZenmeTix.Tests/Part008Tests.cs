@@ -40,8 +40,6 @@ namespace ZenmeTix.Tests
             public Results Results { get; } = new Results();
         }
 
-        // --- Mends in the controls (second half of part 008) ---
-
         // Hands on to a virtual-time scheduler without offering its stopwatch, so intervals are
         // scheduled tick by tick.
         private class PlainScheduler : System.Reactive.Concurrency.IScheduler
