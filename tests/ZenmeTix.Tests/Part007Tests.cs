@@ -29,6 +29,25 @@ namespace ZenmeTix.Tests
     /// </summary>
     public class Part007Tests
     {
+        // Area calculated as closed area times percent fill: the low percentile of the product is
+        // taken from independent draws of the two inputs. Two U(0,1) inputs drawn independently
+        // give a P01 near 0.0013; the same draws for both would give 0.01 * 0.01 = 0.0001.
+        [Fact]
+        public void CalculatedAreaP01_DrawsClosedAreaAndFillIndependently()
+        {
+            var serializer = Part003Tests.NewSerializer();
+            var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
+            var prospect = Prospect.CreateDefault("New Prospect", DateTime.Now, config);
+            var zone = new Zone("Zone 1", prospect) { Random = new ZoneRandom() };
+            prospect.Data.Zones.Add(zone);
+
+            var vm = new ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AxNP.OptionAreaCalculatedViewModel(zone);
+            vm.ClosedAreaMap = new DistributionMapping { Parameters = new UniformParameters.WithMinMax(0, 1) };
+            vm.PercentFillMap = new DistributionMapping { Parameters = new UniformParameters.WithMinMax(0, 1) };
+
+            Assert.InRange(zone.Volume.AreaXNetPayRockVolume.AreaP01, 0.0009, 0.0018);
+        }
+
         // Job 2: a new prospect, set up as MainViewModel creates it and stamped with the program's
         // version as the running App stamps it, is saved and opens again without the modernizer
         // (the check MainViewModel runs before it opens a file); an older file would go to it.
@@ -270,6 +289,46 @@ namespace ZenmeTix.Tests
             }
             table.ExtendedProperties["SubHeadRows"] = subHeads;
             return table;
+        }
+
+        // A variable chance line, as the conditional dependence view builds one per geologic
+        // component: with every zone inactive an update changes nothing and does not throw; with
+        // an active zone, the zone's component factor is already written when the line's shared
+        // chance changes, the change on which the totals line multiplies those factors.
+        [Fact]
+        public void VariableChanceLine_UpdatesWithoutActiveZonesAndWritesFactorsBeforeTheSharedChance()
+        {
+            var serializer = Part003Tests.NewSerializer();
+            var prospect = Prospect.CreateDefault("Chance Lines", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
+            var component = new AggregateChance<SimpleChance>();
+            component.Components.Add(new SimpleChance(0.5));
+            var zone = new Zone("Zone A", prospect) { IsActive = false };
+            zone.Chances.GeologicChance = new AggregateChance<AggregateChance<SimpleChance>>();
+            zone.Chances.GeologicChance.Components.Add(component);
+            prospect.Data.Zones.Add(zone);
+            prospect.Data.ComponentDependenceValues = new List<double> { 0 };
+            prospect.Data.ComponentDependenceResults = new List<double> { 0 };
+            var line = new ZenmeTix.Volumetrics.Wpf.Views.Chance.VariableChanceLineViewModel(
+                ZenmeTix.Volumetrics.Wpf.Views.Chance.VariableChanceLineViewModel.LineType.Components, prospect, 0, 0.5)
+            {
+                Zones = prospect.Data.Zones,
+            };
+
+            line.UpdateChances();
+            Assert.Equal(0, component.VariableChanceDependence);
+
+            zone.IsActive = true;
+            var factorAtSharedChanceChange = double.NaN;
+            line.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(line.SharedChance)) factorAtSharedChanceChange = component.VariableChanceDependence;
+            };
+            line.UpdateChances();
+
+            // Shared chance 1 - 0.5 x (1 - 0.5) = 0.75; the zone's factor 0.5 / 0.75.
+            Assert.Equal(0.75, line.SharedChance, 12);
+            Assert.Equal(0.5 / 0.75, factorAtSharedChanceChange, 12);
+            Assert.Equal(0.75, prospect.Data.ComponentDependenceResults[0], 12);
         }
     }
 }

@@ -40,6 +40,47 @@ namespace ZenmeTix.Tests
             public Results Results { get; } = new Results();
         }
 
+        // Hands on to a virtual-time scheduler without offering its stopwatch, so intervals are
+        // scheduled tick by tick.
+        private class PlainScheduler : System.Reactive.Concurrency.IScheduler
+        {
+            private readonly System.Reactive.Concurrency.IScheduler _inner;
+            public PlainScheduler(System.Reactive.Concurrency.IScheduler inner) => _inner = inner;
+            public DateTimeOffset Now => _inner.Now;
+            public IDisposable Schedule<TState>(TState state, Func<System.Reactive.Concurrency.IScheduler, TState, IDisposable> action) => _inner.Schedule(state, (_, x) => action(this, x));
+            public IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<System.Reactive.Concurrency.IScheduler, TState, IDisposable> action) => _inner.Schedule(state, dueTime, (_, x) => action(this, x));
+            public IDisposable Schedule<TState>(TState state, DateTimeOffset dueTime, Func<System.Reactive.Concurrency.IScheduler, TState, IDisposable> action) => _inner.Schedule(state, dueTime, (_, x) => action(this, x));
+        }
+
+        // The stopwatch of the simulation runner: a tick that was already under way when Stop is
+        // pressed reaches the display after Stop has stored the shown total as the new base.
+        [Fact]
+        public void ElapsedTimeKeepsTheStoppedTotalWhenATickArrivesAfterStop()
+        {
+            var scheduler = new System.Reactive.Concurrency.HistoricalScheduler();
+            var mainThreadScheduler = ReactiveUI.RxApp.MainThreadScheduler;
+            ReactiveUI.RxApp.MainThreadScheduler = new PlainScheduler(scheduler);
+            try
+            {
+                var vm = new ElapsedTimeLabelViewModel();
+                vm.Start.Execute().Subscribe();
+                System.Threading.Thread.Sleep(60);
+                scheduler.AdvanceBy(TimeSpan.FromMilliseconds(20));
+                var shown = vm.ElapsedTime;
+
+                // The next tick and the Stop click fall due together; the tick comes first.
+                System.Reactive.Concurrency.Scheduler.Schedule(scheduler, TimeSpan.FromMilliseconds(20), () => vm.Stop.Execute().Subscribe());
+                scheduler.AdvanceBy(TimeSpan.FromMilliseconds(100));
+
+                Assert.True(shown > TimeSpan.FromMilliseconds(50));
+                Assert.Equal(shown, vm.ElapsedTime);
+            }
+            finally
+            {
+                ReactiveUI.RxApp.MainThreadScheduler = mainThreadScheduler;
+            }
+        }
+
         // As the volumetrics program registers its parameters at start, then reads a zone's data path.
         [Fact]
         public void RegisteredParameterResolvesToItsDataPathForAZoneIndex()
@@ -116,6 +157,46 @@ namespace ZenmeTix.Tests
             Assert.True(byProduct.IsProductBased);
             byProduct.CompileValueFetcher(null, gas);
             Assert.Equal(9, byProduct.ValueFetcher(results));
+        }
+    }
+
+    /// <summary>
+    /// Part 008's correlation templates: the builder that gives a probabilistic input the
+    /// correlation its code name is defined in.
+    /// </summary>
+    public class Part008CorrelationBuilderTests
+    {
+        private class TemplateSource : IReadOnlyCorrelationService
+        {
+            public IReadOnlyParameterService ParameterService { get; } = new ParameterService();
+            public IEnumerable<ZenmeTix.MonteCarlo.CorrelationDefinition> Definitions { get; set; }
+            public Func<ZenmeTix.MonteCarlo.ICorrelationOptions> OptionsProvider { get; } = () => null;
+            public CorrelationViewModel Add(ZenmeTix.MonteCarlo.ICorrelation correlation, ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public CorrelationViewModel GetCorrelationViewModelFor(string codeNameOrDataPath, ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public CorrelationViewModel GetOrCreateCorrelationViewModelFor(string codeName, string dataPath, ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public IEnumerable<CorrelatedPairViewModel> GetPairsFor(string codeNameOrDataPath, CorrelatedPairDataPathCardinality inputCardinality = CorrelatedPairDataPathCardinality.AsPrimary, ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public IObservable<IReadOnlyCorrelationService> Reset => throw new NotSupportedException();
+            public IDisposable SuspendNotifications(bool shouldNotifyOnDispose = false) => throw new NotSupportedException();
+            public void RebuildViewModels(ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
+            public void Dispose() { }
+        }
+
+        // An input gets the template of its code name with its own data path filled in; an input
+        // whose code name no definition names gets none, also while its data path is still blank.
+        [Fact]
+        public void InputsGetOnlyTheCorrelationTheirCodeNameIsDefinedIn()
+        {
+            var source = new TemplateSource
+            {
+                Definitions = new[] { new ZenmeTix.MonteCarlo.CorrelationDefinition("Zone.Porosity", "Zone.Saturation", defaultRho: 0.5) }
+            };
+            var builder = new BasicCorrelationBuilder(source, () => NoAllowedCorrelationProvider.Instance);
+            var porosityPath = new ZenmeTix.MonteCarlo.DataPath("x.Data.Zones[{1}].Porosity.SampleArray");
+
+            var porosity = builder.Build(porosityPath, "Zone.Porosity");
+
+            Assert.Equal(porosityPath, Assert.Single(porosity.Parameters, x => x.CodeName == "Zone.Porosity").DataPath);
+            Assert.Null(builder.Build(new ZenmeTix.MonteCarlo.DataPath(""), "Zone.NetPay"));
         }
     }
 }
