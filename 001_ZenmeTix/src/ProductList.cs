@@ -210,7 +210,6 @@ namespace ZenmeTix
             // Assignment applies the name checks and unit bookkeeping of RemoveAt and Insert.
             set
             {
-                var current = _inner[index];
                 Ensure.ArgumentNotNull(value, nameof(value));
                 if (string.IsNullOrWhiteSpace(value.Name))
                     throw new ArgumentOutOfRangeException("Cannot be null or whitespace");

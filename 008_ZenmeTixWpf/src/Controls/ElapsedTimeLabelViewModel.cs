@@ -26,7 +26,6 @@ namespace ZenmeTix.Wpf.Controls {
 					_isRunning = true;
 					// Ticks every 20 ms on the UI thread until Stop fires.
 					return Observable.Interval( TimeSpan.FromMilliseconds( 20d ), RxApp.MainThreadScheduler )
-						.TakeWhile( _ => _isRunning )
 						.Select( _ => DateTime.UtcNow - startTime )
 						.TakeUntil( Stop );
 				}

@@ -34,14 +34,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             return allSeries;
         }
 
-        private HistogramSeries buildChartSeries(IFetchedDynamicSimulatorDataItem dataItem)
-        {
-            return buildChartSeries(dataItem, null);
-        }
-
-        private HistogramSeries buildChartSeries(
-            IFetchedDynamicSimulatorDataItem dataItem,
-            Func<double, bool> filterFunc)
+        private HistogramSeries buildChartSeries(IFetchedDynamicSimulatorDataItem dataItem, Func<double, bool> filterFunc)
         {
             // Each series gets 50 bars and raw counts rather than percentages; the key is the
             // property item so a series can be matched back to its selection.
