@@ -20,14 +20,14 @@ namespace ZenmeTix.Wpf.Converters
 
         public bool TryConvert(object value, Type toType, object conversionHint, out object result)
         {
-            if (toType == typeof(Double))
+            if (toType == typeof(Double) && !(value is double))
             {
-                // A value that is not a string makes the cast throw. The double is checked above,
-                // so this branch always wins for a double target.
+                // A value that is not a string makes the cast throw. A double source is handled
+                // by the double block further below.
                 result = convertFromString((string)value);
                 return true;
             }
-            else if (toType == typeof(Single))
+            else if (toType == typeof(Single) && !(value is float))
             {
                 result = (float)convertFromString((string)value);
                 return true;
@@ -44,8 +44,6 @@ namespace ZenmeTix.Wpf.Converters
                     return true;
                 }
             }
-            // The two blocks below cannot be reached, because double and float targets already
-            // returned above.
             if (value is double)
             {
                 var dval = (double)value;
@@ -93,8 +91,8 @@ namespace ZenmeTix.Wpf.Converters
 
             if (Double.TryParse(dailyValueAsString, out double result))
             {
-                // Input text is also multiplied by days per month before it is stored.
-                return result * Constants.AvgDaysPerMonth;
+                // Input text is divided by days per month before it is stored.
+                return result / Constants.AvgDaysPerMonth;
             }
 
             return Double.NaN;
