@@ -10,7 +10,7 @@ namespace ZenmeTix.Wpf.Converters
         {
             double dvalue;
 
-            if (!double.TryParse(value.ToString().TrimEnd('%'), NumberStyles.Any, culture, out dvalue))
+            if (value == null || !double.TryParse(value.ToString().TrimEnd('%'), NumberStyles.Any, culture, out dvalue))
                 return null;
 
             return dvalue < 0;
