@@ -53,9 +53,8 @@ namespace ZenmeTix.Wpf.Converters
 
             if(toType == typeof(string))
             {
-                // This branch calls GetType on the value without a null check, so a null value
-                // with a string target throws here.
-                if(value.GetType() == typeof(double) || value.GetType() == typeof(float))
+                // A null value skips this branch and falls through to the failure result.
+                if(value != null && (value.GetType() == typeof(double) || value.GetType() == typeof(float)))
                 {
                     // The default format shows up to two decimals with grouping, for example
                     // 1234.5 becomes "1,234.5".
@@ -70,7 +69,7 @@ namespace ZenmeTix.Wpf.Converters
             {
                 var val = (double)value;
                 // A double bound to a double is treated as a monthly amount and scaled to daily,
-                // while string input to a double is divided by AvgDaysPerMonth; the two directions
+                // while string input to a double is multiplied by AvgDaysPerMonth; the two directions
                 // go through different code paths.
                 if (toType == typeof(double))
                 {
@@ -126,7 +125,7 @@ namespace ZenmeTix.Wpf.Converters
             double val;
             if (double.TryParse(dailyValueAsString, out val))
             {
-                return val / Constants.AvgDaysPerMonth;
+                return val * Constants.AvgDaysPerMonth;
             }
             return double.NaN;
         }
