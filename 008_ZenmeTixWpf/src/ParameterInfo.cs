@@ -23,9 +23,9 @@ namespace ZenmeTix.Wpf
         public bool Equals(ParameterInfo other)
         {
             // Identity rests on CodeName alone. Two infos with the same CodeName compare equal
-            // even if their other fields differ. A default struct has a null CodeName, so Equals
-            // throws a NullReferenceException when it is the one called on.
-            return other.CodeName.Equals(CodeName);
+            // even if their other fields differ. A default struct has a null CodeName, which
+            // compares equal only to another null CodeName.
+            return string.Equals(other.CodeName, CodeName);
         }
 
         public override bool Equals(object obj)
