@@ -28,6 +28,7 @@ namespace ZenmeTix.Wpf
             // items, and Switch drops those for the previous item set, so removed items stop
             // producing values.
             return rxList.Changed
+                         .Select(_ => 0).StartWith(0)
                          .Select(_ => rxList.Select(vm => vm.WhenAnyValue(propertyExpression)
                                                             .Where(val => predicate(val))
                                                             .Select(__ => vm)
@@ -44,6 +45,7 @@ namespace ZenmeTix.Wpf
             )
         {
             return rxList.Changed
+                         .Select(_ => 0).StartWith(0)
                          .Select(_ => rxList.Select(vm => vm.WhenAnyValue(propertyExpression)
                          ).Merge()
             ).Switch();
