@@ -176,8 +176,8 @@ namespace ZenmeTix.Wpf
         }
 
         /// <summary>
-        /// Appends the abbreviation to text elements, so every change adds another run; only a
-        /// Run's text gets replaced.
+        /// Appends the abbreviation to text elements once; later changes replace that run's text, as
+        /// they do a Run's text.
         /// </summary>
         static void OnShowEquivalentChanged(DependencyObject element, DependencyPropertyChangedEventArgs e)
         {
@@ -187,11 +187,11 @@ namespace ZenmeTix.Wpf
             string abbreviation = equivUnit.Abbreviation;
             if (element is System.Windows.Controls.TextBlock ctl)
             {
-                ctl.Inlines.Add(new Run($" {abbreviation}"));
+                setAppendedRun(ctl.Inlines, element, EquivalentRunProperty, $" {abbreviation}");
             }
             else if (element is Span spn)
             {
-                spn.Inlines.Add(new Run($" {abbreviation}"));
+                setAppendedRun(spn.Inlines, element, EquivalentRunProperty, $" {abbreviation}");
             }
             else if (element is Run r)
             {
@@ -222,16 +222,41 @@ namespace ZenmeTix.Wpf
             if (element is System.Windows.Controls.TextBlock ctl)
             {
                 // A leading space puts the unit after the number already in the text.
-                ctl.Inlines.Add(new Run($" {value}"));
+                setAppendedRun(ctl.Inlines, element, UnitRunProperty, $" {value}");
             }
             else if (element is Span spn)
             {
-                spn.Inlines.Add(new Run($" {value}"));
+                setAppendedRun(spn.Inlines, element, UnitRunProperty, $" {value}");
             }
             else if (element is Run r)
             {
                 r.Text = value ?? "";
             }
+        }
+
+        private static readonly DependencyProperty UnitRunProperty =
+            DependencyProperty.RegisterAttached("UnitRun", typeof(Run), typeof(UnitService),
+                new PropertyMetadata(null));
+
+        private static readonly DependencyProperty EquivalentRunProperty =
+            DependencyProperty.RegisterAttached("EquivalentRun", typeof(Run), typeof(UnitService),
+                new PropertyMetadata(null));
+
+        private static readonly DependencyProperty PercentileRunProperty =
+            DependencyProperty.RegisterAttached("PercentileRun", typeof(Run), typeof(UnitService),
+                new PropertyMetadata(null));
+
+        private static void setAppendedRun(InlineCollection inlines, DependencyObject element, DependencyProperty runProperty, string text)
+        {
+            var run = element.GetValue(runProperty) as Run;
+            if (run != null && inlines.Contains(run))
+            {
+                run.Text = text;
+                return;
+            }
+            run = new Run(text);
+            inlines.Add(run);
+            element.SetValue(runProperty, run);
         }
 
         public static readonly DependencyProperty UnitTypeProperty =
@@ -338,11 +363,11 @@ namespace ZenmeTix.Wpf
             string p = GetPercentileString(GetPercentile(element));
             if (element is System.Windows.Controls.TextBlock ctl)
             {
-                ctl.Inlines.Add(new Run($"{p}"));
+                setAppendedRun(ctl.Inlines, element, PercentileRunProperty, $"{p}");
             }
             else if (element is Span spn)
             {
-                spn.Inlines.Add(new Run($"{p}"));
+                setAppendedRun(spn.Inlines, element, PercentileRunProperty, $"{p}");
             }
             else if (element is Run r)
             {
