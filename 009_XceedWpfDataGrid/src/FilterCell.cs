@@ -150,7 +150,7 @@ namespace Xceed.Wpf.DataGrid
       DataGridItemPropertyBase itemProperty = filterCell.ItemProperty;
       // Skipping equal criteria avoids a refilter and its wait cursor when the typed text parses
       // to the current criterion.
-      if( !object.Equals( itemProperty.FilterCriterion, criterion ) )
+      if( ( itemProperty != null ) && !object.Equals( itemProperty.FilterCriterion, criterion ) )
       {
         // Set while the criterion is being assigned so the FilterCriterionChanged round trip does
         // not write a regenerated expression back over the text the user typed.
@@ -908,7 +908,10 @@ namespace Xceed.Wpf.DataGrid
       {
         object values = displayedValueConverter.Convert( obj, typeof(string), displayedValueConverterParameter, displayedValueConverterCulture );
 
-        displayedDistinctValues.Add( values.ToString() );
+        if( values != null )
+        {
+          displayedDistinctValues.Add( values.ToString() );
+        }
       }
 
       return displayedDistinctValues;
