@@ -970,15 +970,15 @@ namespace Xceed.Wpf.DataGrid
     }
 
     /// <summary>
-    /// Always writes ChildColumnNames from the current ChildColumns contents, whatever source is
-    /// passed; the source only decides where later calls to GetMostRecentChildColumnNames read
+    /// Writes ChildColumnNames from the names the given source yields; the source also decides
+    /// where later calls to GetMostRecentChildColumnNames read
     /// from. Writing the text first raises OnChildColumnNamesChanged, which points
     /// m_getChildColumnNames at the text; the assignment after it must come last so the caller's
     /// choice is what remains.
     /// </summary>
     private void UpdateChildColumnNames( Func<IEnumerable<string>> source )
     {
-      this.SetChildColumnNames( this.GetChildColumnNamesFromCollection() );
+      this.SetChildColumnNames( source() );
 
       m_getChildColumnNames = source;
     }
