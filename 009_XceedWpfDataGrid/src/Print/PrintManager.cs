@@ -67,7 +67,7 @@ namespace Xceed.Wpf.DataGrid.Print
 
         // The range is applied after InitializeSettings, while the paginator is not yet
         // paginating, since setters throw during pagination.
-        if( printDialog.UserPageRangeEnabled )
+        if( printDialog.UserPageRangeEnabled && ( printDialog.PageRangeSelection == PageRangeSelection.UserPages ) )
           paginator.PageRange = printDialog.PageRange;
 
         paginator.DocumentTitle = documentTitle;
