@@ -286,8 +286,8 @@ namespace Xceed.Wpf.DataGrid.Settings
           template.VisualTree = new FrameworkElementFactory( typeof( ColumnManagerRow ) ) { Name = "myColumnManagerRow" };
           return template;
         case RowType.GroupHeaderRow:
-          template.DataType = typeof( GroupNavigationControl );
-          template.VisualTree = new FrameworkElementFactory( typeof( GroupNavigationControl ) ) { Name = "myGroupNavigationControl" };
+          template.DataType = typeof( GroupHeaderControl );
+          template.VisualTree = new FrameworkElementFactory( typeof( GroupHeaderControl ) ) { Name = "myGroupHeaderControl" };
           return template;
         case RowType.InsertionRow:
           template.DataType = typeof( InsertionRow );
