@@ -1111,9 +1111,9 @@ namespace Xceed.Wpf.DataGrid.Views
         }
       }
 
-      // All contexts then advance to the smallest proposal. When there are no print elements, the
+      // All contexts then advance to the largest proposal. When there are no print elements, the
       // page simply moves right by one viewport width.
-      double realRightOffset = ( saveOffsetPerDataGridContexts.Count > 0 ) ? saveOffsetPerDataGridContexts.Values.Min() : currentHorizontalOffset;
+      double realRightOffset = ( saveOffsetPerDataGridContexts.Count > 0 ) ? saveOffsetPerDataGridContexts.Values.Max() : currentHorizontalOffset;
 
       // An infinite proposal is treated as having no break point, and the viewport width is used
       // instead.
