@@ -1772,7 +1772,7 @@ namespace Xceed.Wpf.DataGrid
           this.ReleasePages( leafPages, false );
 
           // Attempt to merge the items into one or more pages.
-          RSTree1D<VirtualizedItemInfo>.Area floatingArea = new RSTree1D<VirtualizedItemInfo>.Area( groupMinStartIndex, groupMaxEndIndex - groupMinStartIndex + 1 );
+          RSTree1D<VirtualizedItemInfo>.Area floatingArea = new RSTree1D<VirtualizedItemInfo>.Area( leafOffset + groupMinStartIndex, Math.Min( groupMaxEndIndex, leafGroup.ItemCount ?? groupMaxEndIndex ) - groupMinStartIndex );
           // Each CreateOrGetPageAt call merges the floating items of the new page and removes them
           // from the tree, so the loop ends once the old range is empty.
           while( m_floatingDataItems.Overlaps( floatingArea ) )
