@@ -34,7 +34,7 @@ namespace ZenmeTix.Wpf.Converters
             }
             else if (toType == typeof(string))
             {
-                var underType = value.GetType();
+                var underType = value?.GetType();
                 if (underType == typeof(double) || underType == typeof(float))
                 {
                     var format = conversionHint as string;
