@@ -15,7 +15,7 @@ namespace ZenmeTix.Wpf.Converters
 
             // Parsing uses the binding culture with NumberStyles.Any, so the text "NaN" and a NaN
             // double both give true.
-            bool success = double.TryParse(value.ToString(), NumberStyles.Any, culture, out dvalue);
+            bool success = double.TryParse(value?.ToString(), NumberStyles.Any, culture, out dvalue);
 
             // Text that is not numeric gives null rather than false, so bindings can tell "not a
             // number" apart from "a valid number".
