@@ -12,8 +12,8 @@ namespace ZenmeTix.Wpf.Converters
             double dvalue;
 
             // Every "%" sign is removed before parsing, so "-5%" is treated as Negative. A null
-            // value throws on ToString.
-            if (!double.TryParse(value.ToString().Replace("%", ""), NumberStyles.Any, culture, out dvalue))
+            // value gives ParseError.
+            if (value == null || !double.TryParse(value.ToString().Replace("%", ""), NumberStyles.Any, culture, out dvalue))
                 return NumericDescriptors.ParseError;
 
             // NaN and the infinities are checked before the sign, because positive infinity would
