@@ -877,7 +877,7 @@ namespace Xceed.Wpf.DataGrid.Print
 
     /// <summary>
     /// Advances to the next printed page horizontally. For each detail relation it takes the
-    /// smallest page-right offset the print elements report. It then scrolls to the smallest of
+    /// smallest page-right offset the print elements report. It then scrolls to the largest of
     /// these across all relations, and compensates each relation for the difference.
     /// </summary>
     public void PageRight()
@@ -911,8 +911,8 @@ namespace Xceed.Wpf.DataGrid.Print
         }
       }
 
-      // Get the smallest width
-      double min = ( relationWidth.Count > 0 ) ? relationWidth.Values.Min() : pageRight;
+      // Get the largest width
+      double min = ( relationWidth.Count > 0 ) ? relationWidth.Values.Max() : pageRight;
 
       if( double.IsPositiveInfinity( min ) )
       {
