@@ -11,7 +11,7 @@ namespace ZenmeTix.MonteCarlo
         Sorted,
         Enabled,
         Disabled,
-        // from TrialDataViewerAction.2.cs: each step as an in-progress and completed pair
+        // from TrialDataViewerAction.EarlierVersion.cs: each step as an in-progress and completed pair
         Initialized,
         PreFiltering,
         PreFiltered,
