@@ -353,7 +353,7 @@ namespace ZenmeTix.MonteCarlo
             {
                 // Any entry at ±1 makes the matrix count as inconsistent for n > 3, even when it
                 // is positive semidefinite.
-                if (hasNaughtyValues(matrix))
+                if (hasPerfectCorrelations(matrix))
                 {
                     return false;
                 }
@@ -361,10 +361,10 @@ namespace ZenmeTix.MonteCarlo
                 var foo = matrix.Evd(Symmetricity.Symmetric);
                 // The matrix must be strictly positive definite. A minimum eigenvalue of exactly 0
                 // counts as inconsistent.
-                var bar = foo.EigenValues.Real().Min();
+                var smallestEigenvalue = foo.EigenValues.Real().Min();
 
                 // http://mathworld.wolfram.com/PositiveDefiniteMatrix.html
-                if (bar > 0)
+                if (smallestEigenvalue > 0)
                 {
                     return true;
                 }
@@ -373,7 +373,7 @@ namespace ZenmeTix.MonteCarlo
             return false;
         }
 
-        private bool hasNaughtyValues(Matrix<double> matrix)
+        private bool hasPerfectCorrelations(Matrix<double> matrix)
         {
             for (int i = 1; i < matrix.ColumnCount; ++i)
             {
