@@ -72,7 +72,7 @@ namespace ZenmeTix
                 .Subscribe();
 
             _disposableCache.Add(book.Uid, disp);
-            _c.Add(disp);
+            _activeStateSubscriptions.Add(disp);
         }
 
         private void stopTrackingActiveState(T book)
@@ -87,7 +87,7 @@ namespace ZenmeTix
             if (_disposableCache.TryGetValue(book.Uid, out disp))
             {
                 _disposableCache.Remove(book.Uid);
-                _c.Remove(disp);
+                _activeStateSubscriptions.Remove(disp);
             }
         }
 
@@ -206,8 +206,8 @@ namespace ZenmeTix
             _inner.Clear();
             this.NotifyCollectionReset(RaiseCollectionChanged);
 
-            _c.Dispose();
-            _c = new CompositeDisposable();
+            _activeStateSubscriptions.Dispose();
+            _activeStateSubscriptions = new CompositeDisposable();
             _disposableCache.Clear();
             _activeItemCount = 0;
             _activeItemCountChanged.OnNext(_activeItemCount);
@@ -289,7 +289,7 @@ namespace ZenmeTix
 
         private readonly List<T> _inner;
         private int _activeItemCount = 0;
-        private CompositeDisposable _c = new CompositeDisposable();
+        private CompositeDisposable _activeStateSubscriptions = new CompositeDisposable();
 
         private readonly Dictionary<Guid, IDisposable> _disposableCache = new Dictionary<Guid, IDisposable>();
         readonly BehaviorSubject<int> _activeItemCountChanged = new BehaviorSubject<int>(0);
