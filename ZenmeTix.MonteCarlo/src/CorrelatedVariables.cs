@@ -39,7 +39,7 @@ namespace ZenmeTix.MonteCarlo
         /// </summary>
         public bool BuildCopula(Random randomSource = default)
         {
-            if (!buildWorkingStuff()) return false;
+            if (!buildWorkingCorrelationAndVariables()) return false;
 
             void addMarginalForDataPath(IDistribution distribution, string dataPath)
             {
@@ -156,7 +156,7 @@ namespace ZenmeTix.MonteCarlo
         /// Working order puts scalars first, in their original order, followed by every array
         /// element; the matrix indices rely on this layout.
         /// </summary>
-        private bool buildWorkingStuff()
+        private bool buildWorkingCorrelationAndVariables()
         {
             string Index(object index) => string.Format("[{0}]", index);
 
