@@ -276,9 +276,9 @@ namespace ZenmeTix.MonteCarlo
                 else
                 {
                     // There is pre-filtering so we need to filter on that
-                    var __ = _allowedTrialIndexes.Count;
+                    var allowedTrialCount = _allowedTrialIndexes.Count;
 
-                    for (int n = 0; n < __; n++)
+                    for (int n = 0; n < allowedTrialCount; n++)
                     {
                         var i = _allowedTrialIndexes[n];
 
