@@ -246,8 +246,7 @@ namespace ZenmeTix.MonteCarlo
                 {
                     // The stepwise search works on a copy, and tryMakeBiggunsConsistent writes
                     // into CorrelationMatrix only when it succeeds.
-                    var zyz = Matrix.Build.DenseOfMatrix(this.CorrelationMatrix);
-                    result = tryMakeBiggunsConsistentByChangingOnes(zyz, sacredAddresses, Convert.ToInt32(Options.ExtremesAdjustment_MaximumSteps), Options.ExtremesAdjustment_MaximumDeviation);
+                    result = tryMakeBiggunsConsistentByChangingOnes(Matrix.Build.DenseOfMatrix(this.CorrelationMatrix), sacredAddresses, Convert.ToInt32(Options.ExtremesAdjustment_MaximumSteps), Options.ExtremesAdjustment_MaximumDeviation);
                 }
 
                 return result;
@@ -358,10 +357,9 @@ namespace ZenmeTix.MonteCarlo
                     return false;
                 }
 
-                var foo = matrix.Evd(Symmetricity.Symmetric);
                 // The matrix must be strictly positive definite. A minimum eigenvalue of exactly 0
                 // counts as inconsistent.
-                var smallestEigenvalue = foo.EigenValues.Real().Min();
+                var smallestEigenvalue = matrix.Evd(Symmetricity.Symmetric).EigenValues.Real().Min();
 
                 // http://mathworld.wolfram.com/PositiveDefiniteMatrix.html
                 if (smallestEigenvalue > 0)

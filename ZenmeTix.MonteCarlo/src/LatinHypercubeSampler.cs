@@ -72,8 +72,7 @@ namespace ZenmeTix.MonteCarlo
             for (int i = 0; i < SegmentCount; i++)
             {
                 double r = i * SegmentSize + 0.5 * SegmentSize;
-                double x = _invCumDistFunc(r);
-                yield return x;
+                yield return _invCumDistFunc(r);
             }
         }
 

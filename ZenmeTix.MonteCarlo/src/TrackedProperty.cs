@@ -75,8 +75,7 @@ namespace ZenmeTix.MonteCarlo
             Ensure.ArgumentNotNull(instance, nameof(instance));
             Ensure.ArgumentNotNull(propertyExpression, nameof(propertyExpression));
 
-            Expression rewritten = propertyExpression;
-            return new TrackedProperty<TInstance>(instance, rewritten);
+            return new TrackedProperty<TInstance>(instance, propertyExpression);
         }
     }
 

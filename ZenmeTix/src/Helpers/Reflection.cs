@@ -538,8 +538,7 @@ namespace ZenmeTix.Helpers
                 return null;
             }
 
-            var expr = expressions.GetExpression(instance);
-            return expr;
+            return expressions.GetExpression(instance);
         }
 
         /// <summary>

@@ -175,8 +175,7 @@ namespace ZenmeTix.Utility
         public ValidationResult Validate()
         {
             var errors = new List<string>();
-            var allValidations = (IEnumerable<IValidatable>)this;
-            foreach (var validatable in allValidations.Where(x => x != null))
+            foreach (var validatable in this.Where(x => x != null))
             {
                 var result = validatable.Validate();
                 if (result.Success == false)
