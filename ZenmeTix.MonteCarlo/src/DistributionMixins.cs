@@ -58,7 +58,7 @@ namespace ZenmeTix.MonteCarlo
 
             Array.Sort(samples);
 
-            var trim = Convert.ToInt32(Math.Ceiling((double)(Convert.ToSingle(samples.Length) / 100f)));
+            var trim = Convert.ToInt32(Math.Ceiling(Convert.ToSingle(samples.Length) / 100f));
             double trimmedMean = samples.Skip(trim).Take(samples.Length - 2 * trim).Select(converter).FallbackIfEmpty(new[] { mean }).Average();
             var exceedMean = 1d - Statistics.QuantileRank(samples.Select(converter), mean, RankDefinition.Average);
 

@@ -33,7 +33,7 @@ namespace ZenmeTix.MonteCarlo
       [JsonProperty(TypeNameHandling = TypeNameHandling.All)]
       public TData Data { get; protected set; }
 
-      IPortfolioData IPortfolio.Data => (IPortfolioData)Data;
+      IPortfolioData IPortfolio.Data => Data;
 
       [JsonIgnore]
       public TResults Results { get; set; }
@@ -41,7 +41,7 @@ namespace ZenmeTix.MonteCarlo
       [JsonProperty(TypeNameHandling = TypeNameHandling.All)]
       public TConfig Config { get; set; }
 
-      IPortfolioConfig IPortfolio.Config => (IPortfolioConfig)Config;
+      IPortfolioConfig IPortfolio.Config => Config;
 
       IMonteCarloPortfolioConfig IMonteCarloPortfolio.Config => Config;
 

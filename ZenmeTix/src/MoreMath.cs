@@ -232,7 +232,7 @@ namespace ZenmeTix
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static bool AlmostEquals(this float first, float second, float epsilon = EpsilonF)
     {
-      return double.IsNaN((double) first) && double.IsNaN((double) second) || (double) Math.Abs(first - second) <= (double) epsilon || float.IsPositiveInfinity(first) && (double) second == double.PositiveInfinity || ((double) first == double.NegativeInfinity && float.IsNegativeInfinity(second));
+      return double.IsNaN(first) && double.IsNaN(second) || Math.Abs(first - second) <= epsilon || float.IsPositiveInfinity(first) && second == double.PositiveInfinity || (first == double.NegativeInfinity && float.IsNegativeInfinity(second));
     }
 
     /// <summary>
@@ -245,7 +245,7 @@ namespace ZenmeTix
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static bool AreEqual(this double first, double second, double epsilon = Epsilon)
     {
-      return double.IsNaN((double) first) && double.IsNaN((double) second) || (double) Math.Abs(first - second) <= (double) epsilon || double.IsPositiveInfinity((double) first) && (double) second == double.PositiveInfinity || ((double) first == double.NegativeInfinity && double.IsNegativeInfinity((double) second));
+      return double.IsNaN(first) && double.IsNaN(second) || Math.Abs(first - second) <= epsilon || double.IsPositiveInfinity(first) && second == double.PositiveInfinity || (first == double.NegativeInfinity && double.IsNegativeInfinity(second));
     }
 
     /// <summary>
@@ -258,7 +258,7 @@ namespace ZenmeTix
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static bool AreEqual(float first, float second, float epsilon = EpsilonF)
     {
-      return double.IsNaN((double) first) && double.IsNaN((double) second) || (double) Math.Abs(first - second) <= (double) epsilon || float.IsPositiveInfinity(first) && (double) second == double.PositiveInfinity || ((double) first == double.NegativeInfinity && float.IsNegativeInfinity(second));
+      return double.IsNaN(first) && double.IsNaN(second) || Math.Abs(first - second) <= epsilon || float.IsPositiveInfinity(first) && second == double.PositiveInfinity || (first == double.NegativeInfinity && float.IsNegativeInfinity(second));
     }
 
     /// <summary>

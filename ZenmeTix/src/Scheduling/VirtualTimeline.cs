@@ -50,7 +50,7 @@ namespace ZenmeTix.Scheduling {
         }
 
         protected override double ToRelative(TimeSpan timeSpan) {
-            return (double)timeSpan.Ticks;
+            return timeSpan.Ticks;
         }
 
         /// <summary>
