@@ -307,14 +307,14 @@ namespace ZenmeTix.MonteCarlo
             {
                 for (int j = 0; j < i; ++j)
                 {
-                    if (MoreMath.AlmostEquals(matrix[i, j], 1, 1e-9))
+                    if (MoreMath.AlmostEquals(matrix[i, j], 1, MoreMath.Epsilon))
                     {
                         // Values within 1e-9 of ±1 are moved to ±0.999999998, inside the open
                         // interval (-1, 1) that the consistency checks require.
                         matrix[i, j] = 0.999999998;
                     }
 
-                    if (MoreMath.AlmostEquals(matrix[i, j], -1, 1e-9))
+                    if (MoreMath.AlmostEquals(matrix[i, j], -1, MoreMath.Epsilon))
                     {
                         matrix[i, j] = -0.999999998;
                     }
@@ -377,7 +377,7 @@ namespace ZenmeTix.MonteCarlo
             {
                 for (int j = 0; j < i; ++j)
                 {
-                    if (MoreMath.AlmostEquals(matrix[i, j], 1, 1e-9) || MoreMath.AlmostEquals(matrix[i, j], -1, 1e-9))
+                    if (MoreMath.AlmostEquals(matrix[i, j], 1, MoreMath.Epsilon) || MoreMath.AlmostEquals(matrix[i, j], -1, MoreMath.Epsilon))
                     {
                         return true;
                     }

@@ -196,8 +196,8 @@ namespace ZenmeTix.MonteCarlo.Distributions
         {
             // Degenerate placeholder shapes are detected here; this returns 0, not a value on the
             // scaled range.
-            if (MoreMath.AlmostEquals(_baseDistrib.A, 0d, 1e-9) ||
-                MoreMath.AlmostEquals(_baseDistrib.B, 0d, 1e-9))
+            if (MoreMath.AlmostEquals(_baseDistrib.A, 0d, MoreMath.Epsilon) ||
+                MoreMath.AlmostEquals(_baseDistrib.B, 0d, MoreMath.Epsilon))
             {
                 return 0d;
             }

@@ -75,7 +75,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
             // Weights need not sum to 1, but probabilities must sum to 1 within 1e-9.
             if (ProbabilityType == ProbabilityType.DiscreteProbability &&
                 Probabilities != null &&
-                !MoreMath.AlmostEquals(Probabilities.Sum(), 1, 1e-9))
+                !MoreMath.AlmostEquals(Probabilities.Sum(), 1, MoreMath.Epsilon))
             {
                 errors.Add($"The probabilities don't sum to 100%. Perhaps you meant to use the Weights option?");
             }

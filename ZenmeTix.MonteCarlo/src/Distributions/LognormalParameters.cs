@@ -136,8 +136,8 @@ namespace ZenmeTix.MonteCarlo.Distributions
 			{
 				if( other == null ) return false;
 				return
-					other.Mean.AlmostEquals( this.Mean, 1E-9 )
-					&& other.PercentileRatio.AlmostEquals( this.PercentileRatio, 1E-9 );
+					other.Mean.AlmostEquals( this.Mean, MoreMath.Epsilon )
+					&& other.PercentileRatio.AlmostEquals( this.PercentileRatio, MoreMath.Epsilon );
 			}
 			public override bool Equals(object obj)
 			{
@@ -258,10 +258,10 @@ namespace ZenmeTix.MonteCarlo.Distributions
 			{
 				if( other == null ) return false;
 				return
-					other.Percentile1.AlmostEquals( this.Percentile1, 1E-9 )
-					&& other.Value1.AlmostEquals( this.Value1, 1E-9 )
-					&& other.Percentile2.AlmostEquals( this.Percentile2, 1E-9 )
-					&& other.Value2.AlmostEquals( this.Value2, 1E-9 );
+					other.Percentile1.AlmostEquals( this.Percentile1, MoreMath.Epsilon )
+					&& other.Value1.AlmostEquals( this.Value1, MoreMath.Epsilon )
+					&& other.Percentile2.AlmostEquals( this.Percentile2, MoreMath.Epsilon )
+					&& other.Value2.AlmostEquals( this.Value2, MoreMath.Epsilon );
 			}
 			public override bool Equals(object obj)
 			{
@@ -577,9 +577,9 @@ namespace ZenmeTix.MonteCarlo.Distributions
 			{
 				if( other == null ) return false;
 				return
-					other.Percentile.AlmostEquals( this.Percentile, 1E-9 )
-					&& other.Value.AlmostEquals( this.Value, 1E-9 )
-					&& other.PercentileRatio.AlmostEquals( this.PercentileRatio, 1E-9 );
+					other.Percentile.AlmostEquals( this.Percentile, MoreMath.Epsilon )
+					&& other.Value.AlmostEquals( this.Value, MoreMath.Epsilon )
+					&& other.PercentileRatio.AlmostEquals( this.PercentileRatio, MoreMath.Epsilon );
 			}
 			public override bool Equals(object obj)
 			{
@@ -665,9 +665,9 @@ namespace ZenmeTix.MonteCarlo.Distributions
 				{
 					if( other == null ) return false;
 					return
-						other.Percentile.AlmostEquals( this.Percentile, 1E-9 )
-						&& other.Value.AlmostEquals( this.Value, 1E-9 )
-						&& other.PercentileRatio.AlmostEquals( this.PercentileRatio, 1E-9 );
+						other.Percentile.AlmostEquals( this.Percentile, MoreMath.Epsilon )
+						&& other.Value.AlmostEquals( this.Value, MoreMath.Epsilon )
+						&& other.PercentileRatio.AlmostEquals( this.PercentileRatio, MoreMath.Epsilon );
 				}
 				public override bool Equals(object obj)
 				{

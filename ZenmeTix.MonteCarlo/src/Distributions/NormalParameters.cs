@@ -67,10 +67,10 @@ namespace ZenmeTix.MonteCarlo.Distributions
             {
                 if (other == null) return false;
                 return
-                    MoreMath.AlmostEquals(other.Percentile1, Percentile1, 1e-9) &&
-                    MoreMath.AlmostEquals(other.Value1, Value1, 1e-9) &&
-                    MoreMath.AlmostEquals(other.Percentile2, Percentile2, 1e-9) &&
-                    MoreMath.AlmostEquals(other.Value2,Value2, 1e-9);
+                    MoreMath.AlmostEquals(other.Percentile1, Percentile1, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.Value1, Value1, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.Percentile2, Percentile2, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.Value2,Value2, MoreMath.Epsilon);
             }
             public override bool Equals(object obj) => obj is WithPercentiles && Equals((WithPercentiles)obj);
             /// <summary>
@@ -165,9 +165,9 @@ namespace ZenmeTix.MonteCarlo.Distributions
             {
                 if (other == null) return false;
                 return
-                    MoreMath.AlmostEquals(other.Percentile, Percentile, 1e-9) &&
-                    MoreMath.AlmostEquals(other.Value, Value, 1e-9) &&
-                    MoreMath.AlmostEquals(other.Mean, Mean, 1e-9);
+                    MoreMath.AlmostEquals(other.Percentile, Percentile, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.Value, Value, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.Mean, Mean, MoreMath.Epsilon);
             }
             public override bool Equals(object obj)
             {
@@ -264,8 +264,8 @@ namespace ZenmeTix.MonteCarlo.Distributions
             {
                 if (other == null) return false;
                 return
-                    MoreMath.AlmostEquals(other.Mean, Mean, 1e-9) &&
-                    MoreMath.AlmostEquals(other.StdDev, StdDev, 1e-9)
+                    MoreMath.AlmostEquals(other.Mean, Mean, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.StdDev, StdDev, MoreMath.Epsilon)
                     ;
             }
             public override bool Equals(object obj)
@@ -355,8 +355,8 @@ namespace ZenmeTix.MonteCarlo.Distributions
             {
                 if (other == null) return false;
                 return
-                    MoreMath.AlmostEquals(other.Mean, Mean, 1e-9) &&
-                    MoreMath.AlmostEquals(other.Var, Var, 1e-9)
+                    MoreMath.AlmostEquals(other.Mean, Mean, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.Var, Var, MoreMath.Epsilon)
                     ;
             }
             public override bool Equals(object obj)

@@ -165,10 +165,10 @@ namespace ZenmeTix.MonteCarlo.Distributions
                 if (other == null) return false;
 
                 return
-                    MoreMath.AlmostEquals(other.Percentile1, Percentile1, 1e-9) &&
-                    MoreMath.AlmostEquals(other.Value1, Value1, 1e-9) &&
-                    MoreMath.AlmostEquals(other.Percentile2, Percentile2, 1e-9) &&
-                    MoreMath.AlmostEquals(other.Value2, Value2, 1e-9);
+                    MoreMath.AlmostEquals(other.Percentile1, Percentile1, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.Value1, Value1, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.Percentile2, Percentile2, MoreMath.Epsilon) &&
+                    MoreMath.AlmostEquals(other.Value2, Value2, MoreMath.Epsilon);
             }
             public override bool Equals(object obj)
             {
