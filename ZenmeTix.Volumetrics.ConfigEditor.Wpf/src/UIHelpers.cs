@@ -12,7 +12,7 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf
         {
             try
             {
-                return ((MonteCarloApplicationConfiguration)CurrentApp().CustomConfig).AllowedDistributions[key].Name;
+                return CurrentApp().CustomConfig.AllowedDistributions[key].Name;
             }
             catch
             {

@@ -72,7 +72,7 @@ namespace ZenmeTix.Volumetrics
                 MessageBox.Show("There was an error opening up the Prospect. Verify the CyleDex file is valid with the FileModernizer.exe tool first.", "Error", MessageBoxButton.OK);
                 throw;
             }
-            ((IPortfolio)prospect).Path = filePath;
+            prospect.Path = filePath;
             // The custom configuration owns the gas conversion factor and the allowed units. A
             // file's own values survive only when no custom configuration is present.
             if (App.Current.Config.CustomProspectConfig != null)

@@ -46,14 +46,14 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_Config
 
                 var orig = JsonConvert.DeserializeObject<AppConfig>(File.ReadAllText(defaultConfigFilePath));
                 // Count before merging; it is not read afterwards.
-                int numOrigCorrelations = ((IMonteCarloApplicationConfiguration)customConfig).CorrelationDefinitions.Count;
+                int numOrigCorrelations = customConfig.CorrelationDefinitions.Count;
 
                 foreach (var cd in ((IMonteCarloApplicationConfiguration)orig).CorrelationDefinitions)
                 {
                     // Contains relies on the definition type's equality, so only defaults judged
                     // unequal are appended and repeated runs add no duplicates.
-                    if (!((IMonteCarloApplicationConfiguration)customConfig).CorrelationDefinitions.Contains(cd))
-                        ((IMonteCarloApplicationConfiguration)customConfig).CorrelationDefinitions.Add(cd);
+                    if (!customConfig.CorrelationDefinitions.Contains(cd))
+                        customConfig.CorrelationDefinitions.Add(cd);
                 }
                 app.Log.Information("Finished Adding New Coorelations");
 

@@ -44,11 +44,11 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_Config
                 #endregion
 
                 //load into apporopriate models
-                IAppConfig c1 = (IAppConfig)JsonConvert.DeserializeObject<AppConfig>(File.ReadAllText(localConfigFilePath));
+                IAppConfig c1 = JsonConvert.DeserializeObject<AppConfig>(File.ReadAllText(localConfigFilePath));
                 // This is the shipped default config. Its AllowedDistributions entries are changed
                 // in place by the 20220713 step, so the later correlation merge reads the defaults
                 // file again instead of reusing this object.
-                IAppConfig c2 = (IAppConfig)JsonConvert.DeserializeObject<AppConfig>(File.ReadAllText(newConfigFilePath));
+                IAppConfig c2 = JsonConvert.DeserializeObject<AppConfig>(File.ReadAllText(newConfigFilePath));
 
 
                 // these models are used to write files back out to the custom file

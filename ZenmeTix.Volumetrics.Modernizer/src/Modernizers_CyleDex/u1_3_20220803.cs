@@ -137,7 +137,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                             {
                                 DistributionMapping dm = new DistributionMapping();
                                 dm.Parameters =
-                                    (IDistributionParameters)SpikingDistributionParameters.CreateNew<UniformParameters.WithPercentiles.P90P10>(
+                                    SpikingDistributionParameters.CreateNew<UniformParameters.WithPercentiles.P90P10>(
                                         new UniformParameters.WithPercentiles.P90P10(
                                             0.9,
                                             min,
@@ -451,7 +451,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                         var o = (BetaPertParameters)mapping.Parameters;
                         var copy = new MonteCarlo.DistributionMapping
                         {
-                            Parameters = (IDistributionParameters)MonteCarlo.Distributions.SpikingDistributionParameters.CreateNew<BetaPertParameters.WithPercentiles>(
+                            Parameters = MonteCarlo.Distributions.SpikingDistributionParameters.CreateNew<BetaPertParameters.WithPercentiles>(
                             new BetaPertParameters.WithPercentiles(0.99, o.Minimum, o.Likeliest, 0.01, o.Maximum), o.Minimum, o.Maximum),
                             Property = mapping.Property.ToString(),
                             IsEnabled = mapping.IsEnabled,

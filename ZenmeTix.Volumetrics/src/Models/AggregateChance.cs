@@ -210,7 +210,7 @@ namespace ZenmeTix.Volumetrics.Models
             var chancable = this.Components.Select(x =>
                 x == null
                     ? new SimpleChance() as IHasChance
-                    : x as IHasChance
+                    : x
             );
 
             switch (this.Strategy)

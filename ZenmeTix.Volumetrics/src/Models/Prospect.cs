@@ -20,7 +20,7 @@ namespace ZenmeTix.Volumetrics.Models
         /// </summary>
         public static Prospect CreateDefault(string name = "New Prospect", DateTime? referenceDate = null, IAppConfig appConfig = null)
         {
-            appConfig = appConfig ?? ((ZenmeTix.App<IProspect, IAppConfig>)App.Current).Config;
+            appConfig = appConfig ?? App.Current.Config;
             return new Prospect(ProspectData.CreateDefault(name, referenceDate, appConfig));
         }
 

@@ -20,7 +20,7 @@ namespace ZenmeTix.Volumetrics.Models
             DateTime? referenceDate = null, IAppConfig appConfig = null)
         {
             // Get app config if not provided
-            appConfig = appConfig ?? ((ZenmeTix.App<IProspect, IAppConfig>)App.Current).Config;
+            appConfig = appConfig ?? App.Current.Config;
 
             // Initialize prospect
             var prospecData = new ProspectData();

@@ -41,7 +41,7 @@ namespace ZenmeTix.Volumetrics.Models
                 // application.
                 if (_AppVersion == null)
                 {
-                    _AppVersion = ((ZenmeTix.App<IProspect, IAppConfig>)App.Current).AppVersion;
+                    _AppVersion = App.Current.AppVersion;
                 }
 
                 return _AppVersion;

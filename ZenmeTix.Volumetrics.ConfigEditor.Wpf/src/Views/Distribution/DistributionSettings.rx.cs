@@ -89,11 +89,9 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf.Views.Distribution
                 var percentileConvention = new RadioButtonHelper<bool>();
                 percentileConvention.Register(P10IsLargerValue, true);
                 percentileConvention.Register(P90IsLargerValue, false);
-                // This setting lives on Config itself rather than on DistributionSettings. Writing
-                // it requires the cast, so Config must be an ApplicationConfiguration at runtime
-                // or the setter throws InvalidCastException.
+                // This setting lives on Config itself rather than on DistributionSettings.
                 percentileConvention.Bind(this.WhenAnyValue(x => x.ViewModel.Config.P10IsLargerValue),
-                    x => ((ApplicationConfiguration)ViewModel.Config).P10IsLargerValue = x);
+                    x => ViewModel.Config.P10IsLargerValue = x);
             });
         }
         /// <summary>

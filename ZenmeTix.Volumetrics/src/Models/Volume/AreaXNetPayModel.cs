@@ -701,7 +701,7 @@ namespace ZenmeTix.Volumetrics.Models.Volume
         public AreaXNetPayModel Copy()
         {
             var output = new AreaXNetPayModel();
-            output.NumberOfPayZonesLarge = ((ZenmeTix.App<IProspect, IAppConfig>)App.Current).Config.MaxPayZones;
+            output.NumberOfPayZonesLarge = App.Current.Config.MaxPayZones;
             output.ResetArrays();
             if (ProductiveAreaSampleArray.Length > output.ProductiveAreaSampleArray.Length)
             {

@@ -69,9 +69,8 @@ namespace ZenmeTix.Volumetrics.Models.Yield
             // Results are computed per cubic metre of rock; this factor scales them to the volume
             // unit the prospect reports in. Any unit not listed below keeps 1.0.
             double UnitsMultiplier = 1.0;
-            // The active prospect is cast to the full portfolio interface. A prospect of another
-            // type throws InvalidCastException, and having no active prospect throws as well.
-            var ProspectUnits = ((IMonteCarloPortfolio<IProspectData, IProspectResult, IProspectConfig, IZone, IZoneResult>)App.Current.Prospects.Active).Config.ProspectUnits.RockVolumeUnits;
+            // Having no active prospect throws.
+            var ProspectUnits = App.Current.Prospects.Active.Config.ProspectUnits.RockVolumeUnits;
             // One acre-foot is 1233.48 m³, so a yield of 0.5 per m³ becomes about 616.7 per
             // acre-foot.
             if (ProspectUnits == ProspectUnitsTypes.RockVolumeUnits.AcreFeet) { UnitsMultiplier = 1233.4818553199934; }
