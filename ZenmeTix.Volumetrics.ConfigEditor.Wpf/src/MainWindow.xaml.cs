@@ -190,12 +190,11 @@ namespace ZenmeTix.Volumetrics.ConfigEditor.Wpf
             // Affirmative means close without saving, FirstAuxiliary means save then close, and
             // Negative means return to the editor.
             var result = await this.ShowMessageAsync("Exiting...", "Are you sure that you want to close the editor? All unsaved changes will be lost.", MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary, settings);
-            var res = result;
-            if (res == MessageDialogResult.Affirmative)
+            if (result == MessageDialogResult.Affirmative)
             {
                 Application.Current.Shutdown();
             }
-            if (res == MessageDialogResult.FirstAuxiliary)
+            if (result == MessageDialogResult.FirstAuxiliary)
             {
                 // Save is awaited before Shutdown so that saving finishes before the application
                 // exits.

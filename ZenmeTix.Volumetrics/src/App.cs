@@ -397,8 +397,7 @@ namespace ZenmeTix.Volumetrics
               return null;
             }
 
-            var p = ZenmeTix.Helpers.Reflection.ExpressionFromString<IProspect>(prospect, mapping.Property);
-            return p;
+            return ZenmeTix.Helpers.Reflection.ExpressionFromString<IProspect>(prospect, mapping.Property);
           }, 
           (x) => x.IsEnabled && x.Property.Contains(zone.Uid.ToString()));
       }

@@ -79,11 +79,8 @@ namespace ZenmeTix.Volumetrics
             var split = dataPath.Split('.');
             var result0 = split.Where(x => x.StartsWith("Zones")).FirstOrDefault();
 
-            var pattern = zoneRegExp;
-            var expression = new Regex(pattern, RegexOptions.CultureInvariant | RegexOptions.Multiline);
-            var result1 = expression.Matches(result0).OfType<Match>().Where(match => match.Success).Select(x => x.Groups[1].ToString()).First();
-            var result = result1;
-            return result;
+            var expression = new Regex(zoneRegExp, RegexOptions.CultureInvariant | RegexOptions.Multiline);
+            return expression.Matches(result0).OfType<Match>().Where(match => match.Success).Select(x => x.Groups[1].ToString()).First();
         }
 
         public static Guid GetZoneId(this string dataPath)
@@ -95,8 +92,7 @@ namespace ZenmeTix.Volumetrics
             var split = dataPath.Split('.');
             var result0 = split.Where(x => x.StartsWith("Zones")).FirstOrDefault();
 
-            var pattern = zoneRegExp;
-            var expression = new Regex(pattern, RegexOptions.CultureInvariant | RegexOptions.Multiline);
+            var expression = new Regex(zoneRegExp, RegexOptions.CultureInvariant | RegexOptions.Multiline);
             var result1 = expression.Matches(result0).OfType<Match>().Where(match => match.Success).Select(x => x.Groups[1].ToString()).FirstOrDefault();
 
             Guid collectionId;
@@ -116,18 +112,15 @@ namespace ZenmeTix.Volumetrics
             // collection name. The name itself is not escaped.
             var zoneRegExp = "." + collectionName + @"\['?(.*?)'?]";
 
-            var pattern = zoneRegExp;
-            var expression = new Regex(pattern, RegexOptions.CultureInvariant | RegexOptions.Multiline);
-            var result = expression.Matches(dataPath).OfType<Match>().Where(match => match.Success).Select(x => x.Groups[1].ToString()).FirstOrDefault();
-            return result;
+            var expression = new Regex(zoneRegExp, RegexOptions.CultureInvariant | RegexOptions.Multiline);
+            return expression.Matches(dataPath).OfType<Match>().Where(match => match.Success).Select(x => x.Groups[1].ToString()).FirstOrDefault();
         }
 
         public static string GetPropertyName(string dataPath)
         {
             var split = dataPath.Split('.');
             // Returns the whole path when it has no dots.
-            var result = split.LastOrDefault();
-            return result;
+            return split.LastOrDefault();
         }
 
         public static string Root = "x.Data";
@@ -136,8 +129,7 @@ namespace ZenmeTix.Volumetrics
         {
             // Drops the root and the dot after it, so "x.Data.Zones" becomes "Zones". Shorter
             // input throws.
-            var result = dataPath.Remove(0, Root.Length + 1);
-            return result;
+            return dataPath.Remove(0, Root.Length + 1);
         }
     }
 }

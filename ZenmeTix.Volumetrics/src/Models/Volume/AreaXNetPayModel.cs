@@ -1237,8 +1237,7 @@ namespace ZenmeTix.Volumetrics.Models.Volume
         /// </summary>
         private double GetColumnHeight(double area,double areaP01, double crestalDepth, double maxSpillPoint, TrapStyle trapType)
         {
-            var calculatedArea = area;
-            var aerialProportion = calculatedArea / areaP01;
+            var aerialProportion = area / areaP01;
             // The area ratio is capped at 1, so an area larger than AreaP01 gives the full
             // crest-to-spill column and never more.
             if(aerialProportion > 1) { aerialProportion = 1; }
