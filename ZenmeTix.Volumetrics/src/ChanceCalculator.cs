@@ -235,31 +235,31 @@ namespace ZenmeTix.Volumetrics
             var LargerProbablityZones = ZoneList.Where(x => x.IsActive).Where(z => (z.Chances.GeologicChance.Chance == 1.0)).ToList();
             // Only zones with chance below 1 vary across rows; zones at exactly 1 are in every
             // row, so 3 uncertain zones give 2^3 = 8 rows.
-            var gamblersRuin = ZoneList.Where(x => x.IsActive).Where(z => !(z.Chances.GeologicChance.Chance == 1.0)).ToList();
+            var uncertainZones = ZoneList.Where(x => x.IsActive).Where(z => !(z.Chances.GeologicChance.Chance == 1.0)).ToList();
 
             // The list of the Zones which will be in every combination
-            var AllStuff = new List<Guid>(LargerProbablityZones.Where(z => true)
+            var zonesInEveryCombination = new List<Guid>(LargerProbablityZones.Where(z => true)
                                                         .Select(z => z.Uid));
 
 
             // The complete truth table
             var truthTable = new List<List<Guid>>();
-            for (int i = 0; i < (1 << gamblersRuin.Count); i++)
+            for (int i = 0; i < (1 << uncertainZones.Count); i++)
             {
                 var combination = new List<Guid>();
 
                 // Which Zones are going to be in this combination
-                for (int j = 0; j < gamblersRuin.Count(); j++)
+                for (int j = 0; j < uncertainZones.Count(); j++)
                 {
                     // A clear bit marks the zone as succeeding, so row 0 is the all-success row.
                     if ((i & (1 << j)) == 0)
                     {
-                        combination.Add(gamblersRuin[j].Uid);
+                        combination.Add(uncertainZones[j].Uid);
                     }
                 }
 
                 // Add the Zones which will be in every combination
-                combination.AddRange(AllStuff);
+                combination.AddRange(zonesInEveryCombination);
 
                 CalculateAndInsertZoneCombination(combination);
                 truthTable.Add(combination);

@@ -421,9 +421,9 @@ namespace ZenmeTix.Volumetrics
         /// </summary>
         private void modernize_lt_1_1_20211231(ref JObject jObject)
         {
-            var checkthis = jObject.ToString();
-            var index = (checkthis.IndexOf("GasConversionFactor") + 22);
-            var value = checkthis.Substring(index, 3);
+            var jsonText = jObject.ToString();
+            var index = (jsonText.IndexOf("GasConversionFactor") + 22);
+            var value = jsonText.Substring(index, 3);
             var success = 6.0;
             // TryParse overwrites the 6.0 starting value, so when parsing fails nothing is changed
             // and a message is shown instead.

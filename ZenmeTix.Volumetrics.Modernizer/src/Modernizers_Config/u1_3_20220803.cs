@@ -52,7 +52,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_Config
 
 
                 // these models are used to write files back out to the custom file
-                var W1 = new JsonSerializerSettings()
+                var writeSettings = new JsonSerializerSettings()
                 {
                     Formatting = Newtonsoft.Json.Formatting.Indented,
                     NullValueHandling = NullValueHandling.Ignore
@@ -100,7 +100,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_Config
                     if (!c1.AllowedDistributions.ContainsKey("RockVolume.GeometricCorrectionSample_Legacy"))
                     {
                         c1.AllowedDistributions.Add(newDist);
-                        var json = JsonConvert.SerializeObject(c1, W1);
+                        var json = JsonConvert.SerializeObject(c1, writeSettings);
                         File.WriteAllText(localConfigFilePath, json);
                     }
                 }
@@ -114,7 +114,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_Config
                     if (c1.CorrelationDefinitions.Contains(remove))
                     {
                         c1.CorrelationDefinitions.Remove(remove);
-                        var json = JsonConvert.SerializeObject(c1, W1);
+                        var json = JsonConvert.SerializeObject(c1, writeSettings);
                         File.WriteAllText(localConfigFilePath, json);
                     }
                 }
@@ -133,7 +133,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_Config
                         c1.TextInputLibrary.Prospect_ProspectType.Items.Add(new StringItem("Appraisal"));
                         c1.TextInputLibrary.Prospect_ProspectType.Items.Add(new StringItem("Development"));
 
-                        var json = JsonConvert.SerializeObject(c1, W1);
+                        var json = JsonConvert.SerializeObject(c1, writeSettings);
                         File.WriteAllText(localConfigFilePath, json);
                     }
                 }
@@ -786,7 +786,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_Config
                 c1.Version = ThisVersion;
 
                 // serialize and save the relevant files locally
-                var jsonSer = JsonConvert.SerializeObject(c1, W1);
+                var jsonSer = JsonConvert.SerializeObject(c1, writeSettings);
                 // This save replaces the whole custom file, including any writes made by the
                 // earlier steps.
                 File.WriteAllText(localConfigFilePath, jsonSer);

@@ -211,9 +211,9 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                 JObject bsonInput = JObject.Parse(System.IO.File.ReadAllText(path));
                 foreach (var element in bsonInput["Data"]["Zones"].Children())
                 {
-                    var gy = element["Yield"]["GasYield"];
-                    var CondensateRecoveryType = gy["CondensateRecoveryType"];
-                    var newy = JsonConvert.SerializeObject(gy.ToObject<ZenmeTix.Volumetrics.Models.Yield.GasYield>().Copy());
+                    var gasYield = element["Yield"]["GasYield"];
+                    var CondensateRecoveryType = gasYield["CondensateRecoveryType"];
+                    var gasYieldJson = JsonConvert.SerializeObject(gasYield.ToObject<ZenmeTix.Volumetrics.Models.Yield.GasYield>().Copy());
                 }
                 var newprospect = bsonInput.ToObject<Prospect>(ModernizerApp.Current.Serializer);
                 if (Files.SaveProspect(path, "v1.1.20200518", newprospect))
@@ -238,8 +238,8 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                 JObject asJson = JObject.Parse(System.IO.File.ReadAllText(path));
                 // The Data.Products node is dropped. The null-conditional calls make a file with
                 // no such node pass through unchanged.
-                var prodz = asJson["Data"]["Products"];
-                prodz?.Parent?.Remove();
+                var products = asJson["Data"]["Products"];
+                products?.Parent?.Remove();
                 var newprospect = asJson.ToObject<Prospect>(ModernizerApp.Current.Serializer);
                 if (Files.SaveProspect(path, "v1.1.20200814", newprospect))
                 {

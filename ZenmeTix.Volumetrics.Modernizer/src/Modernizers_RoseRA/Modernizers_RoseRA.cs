@@ -174,11 +174,11 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_RoseRA
                 {
                     // A missing or unconvertible ProductiveAreaSample becomes NaN rather than
                     // failing, so zones without a sample still get a cross-check value written.
-                    double cca = ZenmeTixConvert.ToDouble(zoneToken["Volume"]["NetRockVolume"]["ProductiveAreaSample"], double.NaN);
+                    double crossCheckProductiveArea = ZenmeTixConvert.ToDouble(zoneToken["Volume"]["NetRockVolume"]["ProductiveAreaSample"], double.NaN);
                     // Zones are keyed by Guid in the prospect, so an unparsable Uid throws and the
                     // whole update is logged as failed with nothing saved.
                     Guid g = Guid.Parse(zoneToken["Uid"].ToString());
-                    prospect.Data.Zones[g].Volume.NetRockVolume.CrossCheckProductiveAreaSample = cca;
+                    prospect.Data.Zones[g].Volume.NetRockVolume.CrossCheckProductiveAreaSample = crossCheckProductiveArea;
                     foreach (var dToken in dists)
                     {
                         // A distribution is moved only when its property path names this zone and

@@ -132,9 +132,9 @@ namespace ZenmeTix.Volumetrics.Models
 
             // Reads the active prospect of the running app, so this only works while an App
             // instance is current with an active prospect.
-            var pun = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits;
+            var prospectUnits = ZenmeTixApp.GetCurrent<App>().Prospects.Active.Config.ProspectUnits;
 
-		    var depthUnitsString = pun.DepthAndThicknessUnitsString;
+		    var depthUnitsString = prospectUnits.DepthAndThicknessUnitsString;
 
             toReturn.Add(("ZoneName", "Objective Zone Name(s)", "", ZoneName));
             // The units column says integer, but the value is a double written with ToString, so a

@@ -2030,14 +2030,14 @@ namespace ZenmeTix.Volumetrics.Models.Volume
                 GrossIntervalSample = GetGrossInterval(minDepth, topDepth);
             }
 
-            double tempTemp0;
+            double effectiveHeight;
 
             if (HCColumnHeight < GrossIntervalSample)
-                tempTemp0 = HCColumnHeight;
+                effectiveHeight = HCColumnHeight;
             else
-                tempTemp0 = GrossIntervalSample;
+                effectiveHeight = GrossIntervalSample;
 
-            GeometricCorrectionFactor = GrossRockVolume / (tempTemp0 * ProductiveArea);
+            GeometricCorrectionFactor = GrossRockVolume / (effectiveHeight * ProductiveArea);
 
             if (GeometricCorrectionFactor > 1)
                 GeometricCorrectionFactor = 0.999;

@@ -202,10 +202,10 @@ namespace ZenmeTix.Volumetrics.Models.Yield
                 double CO2Compressibility = (this.WaterCompressibilitySample + this.PoreCompressibility) * PressureMultiplier;
                 // When the final pressure is below the initial pressure, the difference and the
                 // yield are negative.
-                double PressureDiffize = (this.FinalReservoirPressureSample - this.InitialReservoirPressureSample) * PressureMultiplier2;
+                double PressureDifference = (this.FinalReservoirPressureSample - this.InitialReservoirPressureSample) * PressureMultiplier2;
                 // For example 0.2 × 0.7 × (4 + 6)·1e-10 × 10·1e6 = 0.00014 per m³, before the
                 // units factor.
-                this.CO2StorageYield = this.PorositySample * CO2Density_g_cm3 * CO2Compressibility * PressureDiffize;
+                this.CO2StorageYield = this.PorositySample * CO2Density_g_cm3 * CO2Compressibility * PressureDifference;
                 this.CO2StorageYield *= UnitsMultiplier; // multiply answer by proper units multiplier
             }
         }
