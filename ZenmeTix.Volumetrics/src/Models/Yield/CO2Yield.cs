@@ -69,9 +69,8 @@ namespace ZenmeTix.Volumetrics.Models.Yield
             // Results are computed per cubic metre of rock; this factor scales them to the volume
             // unit the prospect reports in. Any unit not listed below keeps 1.0.
             double UnitsMultiplier = 1.0;
-            // The active prospect is cast to the full portfolio interface. A prospect of another
-            // type throws InvalidCastException, and having no active prospect throws as well.
-            var ProspectUnits = ((IMonteCarloPortfolio<IProspectData, IProspectResult, IProspectConfig, IZone, IZoneResult>)App.Current.Prospects.Active).Config.ProspectUnits.RockVolumeUnits;
+            // Having no active prospect throws.
+            var ProspectUnits = App.Current.Prospects.Active.Config.ProspectUnits.RockVolumeUnits;
             // One acre-foot is 1233.48 m³, so a yield of 0.5 per m³ becomes about 616.7 per
             // acre-foot.
             if (ProspectUnits == ProspectUnitsTypes.RockVolumeUnits.AcreFeet) { UnitsMultiplier = 1233.4818553199934; }
@@ -203,10 +202,10 @@ namespace ZenmeTix.Volumetrics.Models.Yield
                 double CO2Compressibility = (this.WaterCompressibilitySample + this.PoreCompressibility) * PressureMultiplier;
                 // When the final pressure is below the initial pressure, the difference and the
                 // yield are negative.
-                double PressureDiffize = (this.FinalReservoirPressureSample - this.InitialReservoirPressureSample) * PressureMultiplier2;
+                double PressureDifference = (this.FinalReservoirPressureSample - this.InitialReservoirPressureSample) * PressureMultiplier2;
                 // For example 0.2 × 0.7 × (4 + 6)·1e-10 × 10·1e6 = 0.00014 per m³, before the
                 // units factor.
-                this.CO2StorageYield = this.PorositySample * CO2Density_g_cm3 * CO2Compressibility * PressureDiffize;
+                this.CO2StorageYield = this.PorositySample * CO2Density_g_cm3 * CO2Compressibility * PressureDifference;
                 this.CO2StorageYield *= UnitsMultiplier; // multiply answer by proper units multiplier
             }
         }
