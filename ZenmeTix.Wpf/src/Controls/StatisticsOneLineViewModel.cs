@@ -1,59 +1,49 @@
 using System;
-using System.Linq;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using System.Collections.Generic;
-using ReactiveUI;
-using ZenmeTix.MonteCarlo;
 using ZenmeTix.Extensions;
+using ZenmeTix.MonteCarlo;
+using ReactiveUI;
 
-namespace ZenmeTix.Wpf.Controls
-{
-    public class StatisticsOneLineViewModel<T> : StatisticsOneLineViewModel
-    {
-        public StatisticsOneLineViewModel(IEnumerable<T> initialContents = null)
-        {
-            if (initialContents != null) Data = new List<T>(initialContents);
-            // Statistics can be calculated only once both Data and Selector are set.
-            _canCalculate                   = this.WhenAnyValue(x => x.Data, x => x.Selector, (data, selector) => new { data, selector })
-                                                .Select(x => x.data != null && x.selector != null);
+namespace ZenmeTix.Wpf.Controls {
+	/// <summary>
+	/// Base for one-line statistics rows; subclasses supply the statistics, the calculation and the
+	/// command.
+	/// </summary>
+	public abstract class StatisticsOneLineViewModel : ReactiveObject, IStatisticsViewModel {
+		public abstract DistributionStatistics Statistics { get; }
+		protected abstract IObservable<DistributionStatistics> calculateStatisticsAsync();
 
-            // Reads Data and Selector when the command runs, so the latest values are used rather
-            // than those at construction.
-            _dataProvider                   = () => Data.Select(x => Selector(x)).ToArray();
+		private string _Description;
+		private Func<double, string> _ValueFormatter;
 
-            CalculateStatistics             = ReactiveCommand.CreateFromObservable<DistributionStatistics>(calculateStatisticsAsync, _canCalculate);
+		/// <summary>
+		/// Builds the generic row from a sequence, mapping each item to a number with the selector.
+		/// </summary>
+		public static StatisticsOneLineViewModel<T> CreateNew<T>(
+			System.Collections.Generic.IEnumerable<T> initialContents,
+			Func<T, double> selector,
+			string description = null,
+			MiniSimSeriesOptions options = null
+		) => new StatisticsOneLineViewModel<T>( initialContents ) { Selector = selector, Description = description, Options = options};
 
-            // Subscribing to ThrownExceptions keeps a failure in the selector or calculation from
-            // being rethrown by ReactiveUI.
-            CalculateStatistics.ThrownExceptions.Subscribe(x => { });
+		public string Description { get => _Description; set => this.RaiseAndSetIfChanged( ref _Description, value ); }
+		public Func<double, string> ValueFormatter { get => _ValueFormatter; set => this.RaiseAndSetIfChanged( ref _ValueFormatter, value ); }
+		/// <summary>
+		/// Starts with default options; passing null through CreateNew replaces them with null.
+		/// </summary>
+		private MiniSimSeriesOptions _Options = new MiniSimSeriesOptions();
+		public MiniSimSeriesOptions Options { get => _Options; set => this.RaiseAndSetIfChanged( ref _Options, value ); }
+		public ReactiveCommand<Unit, DistributionStatistics> CalculateStatistics { get; protected set; }
 
-            _Statistics                     = CalculateStatistics.ToProperty(this, x => x.Statistics);
-        }
+		/// <summary>
+		/// Subclasses must replace this; observing the default errors at once with
+		/// InvalidOperationException.
+		/// </summary>
+		protected IObservable<bool> _canCalculate = Observable.Throw<bool>( new InvalidOperationException( "You forgot to override '_canCalculate'." ) );
 
-        public IEnumerable<T> Data { get { return _Data; } set { this.RaiseAndSetIfChanged(ref _Data, value); } }
-        private IEnumerable<T> _Data;
-
-        public Func<T, Double> Selector { get { return _Selector; } set { this.RaiseAndSetIfChanged(ref _Selector, value); } }
-        private Func<T, Double> _Selector;
-
-        private readonly Func<double[]> _dataProvider;
-
-        protected readonly ObservableAsPropertyHelper<DistributionStatistics> _Statistics;
-        public override DistributionStatistics Statistics => _Statistics.Value;
-
-        protected override IObservable<DistributionStatistics> calculateStatisticsAsync() =>
-            Observable.Defer(() => Observable.Return(calculateStatistics(_dataProvider)))
-            .SubscribeOn(RxApp.TaskpoolScheduler);
-
-        private DistributionStatistics calculateStatistics(Func<double[]> dataProvider)
-        {
-            var data = dataProvider();
-
-            // An empty series yields NaN statistics instead of calling GetStatistics on no values.
-            if (data.Length == 0) return DistributionStatistics.NaN;
-
-            return data.GetStatistics();
-        }
-    }
+		protected StatisticsOneLineViewModel() {
+		}
+	}
 }
