@@ -69,7 +69,7 @@ namespace ZenmeTix.Wpf.Controls
 
             this.MoveUp = ReactiveCommand.Create(() =>
             {
-                int currentItemIndex = ((IBookCollection<T>)this._bookCollection).IndexOf((T)this.Item);
+                int currentItemIndex = this._bookCollection.IndexOf((T)this.Item);
                 // At index 0 the target equals the source, so Move leaves the order unchanged.
                 int upIndex = (currentItemIndex > 0) ? currentItemIndex - 1 : currentItemIndex;
                 this._bookCollection.Move(currentItemIndex, upIndex);
@@ -77,7 +77,7 @@ namespace ZenmeTix.Wpf.Controls
 
             this.MoveDown = ReactiveCommand.Create(() =>
             {
-                int currentItemIndex = ((IBookCollection<T>)this._bookCollection).IndexOf((T)this.Item);
+                int currentItemIndex = this._bookCollection.IndexOf((T)this.Item);
                 // At the last index the target equals the source, so Move leaves the order
                 // unchanged.
                 int downIndex = (currentItemIndex < this._bookCollection.Count - 1) ? currentItemIndex + 1 : currentItemIndex;

@@ -87,7 +87,7 @@ namespace ZenmeTix.Wpf.Controls
 
 		public object ExtraContent
 		{
-			get { return (object)GetValue(ExtraContentProperty); }
+			get { return GetValue(ExtraContentProperty); }
 			set { SetValue(ExtraContentProperty, value); }
 		}
 

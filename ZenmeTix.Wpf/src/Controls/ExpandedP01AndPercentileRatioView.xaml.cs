@@ -54,7 +54,7 @@ namespace ZenmeTix.Wpf.Controls
 
 
                 // Minimum Input
-                this.BindTextInput(this.ViewModel, vm => vm.DistributionParameters.Minimum, view => view.MinimumInput.Text, propagateToSourceSignal, blockViewUpdatesSignal, conversionHint, vmToViewConverterOverride, viewToVmConverterOverride, validator.ReplaceNanWith(((IDistributionParameters)this.ViewModel.DistributionParameters).AbsoluteMinimum)).DisposeWith(disposables);
+                this.BindTextInput(this.ViewModel, vm => vm.DistributionParameters.Minimum, view => view.MinimumInput.Text, propagateToSourceSignal, blockViewUpdatesSignal, conversionHint, vmToViewConverterOverride, viewToVmConverterOverride, validator.ReplaceNanWith(this.ViewModel.DistributionParameters.AbsoluteMinimum)).DisposeWith(disposables);
 
                 // The context menu on the minimum box copies the current P99 value into the
                 // minimum.
@@ -87,7 +87,7 @@ namespace ZenmeTix.Wpf.Controls
 
 
                 // Maximum Input
-                this.BindTextInput(this.ViewModel, vm => vm.DistributionParameters.Maximum, view => view.MaximumInput.Text, propagateToSourceSignal, blockViewUpdatesSignal, conversionHint, vmToViewConverterOverride, viewToVmConverterOverride, validator.ReplaceNanWith(((IDistributionParameters)this.ViewModel.DistributionParameters).AbsoluteMaximum)).DisposeWith(disposables);
+                this.BindTextInput(this.ViewModel, vm => vm.DistributionParameters.Maximum, view => view.MaximumInput.Text, propagateToSourceSignal, blockViewUpdatesSignal, conversionHint, vmToViewConverterOverride, viewToVmConverterOverride, validator.ReplaceNanWith(this.ViewModel.DistributionParameters.AbsoluteMaximum)).DisposeWith(disposables);
 
                 // The context menu on the maximum box copies the current P01 value into the
                 // maximum.

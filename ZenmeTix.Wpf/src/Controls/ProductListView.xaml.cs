@@ -171,7 +171,7 @@ namespace ZenmeTix.Wpf.Controls
 
         public object FooterContent
         {
-            get => (object)GetValue(FooterContentProperty);
+            get => GetValue(FooterContentProperty);
             set => SetValue(FooterContentProperty, value);
         }
 

@@ -32,7 +32,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             PortfolioAndBookSelectorViewModel portfolioAndBookSelectorViewModel = null,
             ProductSelectorViewModel productSelectorVm = null,
             DynamicPropertySelectorViewModel propertySelectorVm = null)
-            : base((IPortfolio)portfolio, trialDataStore, portfolioOrBookDataSource, portfolioAndBookSelectorViewModel, productSelectorVm, propertySelectorVm)
+            : base(portfolio, trialDataStore, portfolioOrBookDataSource, portfolioAndBookSelectorViewModel, productSelectorVm, propertySelectorVm)
         {
             return;
         }

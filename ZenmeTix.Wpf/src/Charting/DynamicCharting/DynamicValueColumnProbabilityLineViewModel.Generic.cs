@@ -214,7 +214,7 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
                 //  Data fetcher
                 _dataFetchers.Add(
                     displayString,
-                    (IFetchesDynamicSimulatorData)DynamicSimulationDataFetcher
+                    DynamicSimulationDataFetcher
                         .Create(
                             _portfolioAndBookSelectorVm,
                             actualSelectorVm,
