@@ -415,17 +415,17 @@ namespace ZenmeTix.Wpf.Controls
 
                 if (item.Options?.HistogramChartGroup.Count > 0)
                 {
-                    foreach (string item2 in item.Options.HistogramChartGroup)
+                    foreach (string name in item.Options.HistogramChartGroup)
                     {
-                        if (rHists.Count(x => x.GroupName == item2) == 0)
+                        if (rHists.Count(x => x.GroupName == name) == 0)
                         {
-                            rHists.Add(new HistogramSeriesCollection(false) { GroupName = item2 });
+                            rHists.Add(new HistogramSeriesCollection(false) { GroupName = name });
                         }
 
                         // Series with no value above zero get their group created but are not
                         // added to it, so such a group can stay empty.
                         if (series.Results.Any(x => x > 0))
-                            rHists.First(x => x.GroupName == item2).Add(series);
+                            rHists.First(x => x.GroupName == name).Add(series);
 
                     }
                 }

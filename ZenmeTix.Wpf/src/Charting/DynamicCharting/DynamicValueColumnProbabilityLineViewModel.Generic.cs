@@ -286,9 +286,9 @@ namespace ZenmeTix.Wpf.Charting.DynamicCharting
             {
                 // The copied item's generic arguments (portfolio, tracked, book) are reused to
                 // close the fetcher type so it matches the item it wraps.
-                var vms = propertyVm.GetType().GetGenericArguments().ToArray();
+                var genericTypeArgs = propertyVm.GetType().GetGenericArguments().ToArray();
                 if (Activator.CreateInstance(
-                        typeof(DynamicSimulationDataFetcher<,,>).MakeGenericType(vms),
+                        typeof(DynamicSimulationDataFetcher<,,>).MakeGenericType(genericTypeArgs),
                         portfolioBookSelectorVmCopy,
                         propertyVm,
                         productSelectorVmCopy) is IFetchesDynamicSimulatorData fetcher)
