@@ -290,7 +290,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
             {
                 // Any exception while setting up or connecting is swallowed and reported only as
                 // false; the previous connection is already disposed by then if the failure came
-                // after line 269.
+                // after the Dispose call.
                 return false;
             }
         }

@@ -73,7 +73,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
                 }
             };
             // The in-place product columns come first and the recoverable products follow from
-            // line 76, all under one "Well Product Resources" header.
+            // the "Oil" column on, all under one "Well Product Resources" header.
             TableColumns.Add(GetBindedColumn("Oil In-Place" + OilProductTotalString, BuildWellBindingString(c => c.Resources.InPlaceOilEUR), x => x.WellResults[SelectedResult.Guid].Resources.InPlaceOilEUR, "N0", col, colorHex));
 
             TableColumns.Add(GetBindedColumn("Solution Gas In-Place" + GasProductTotalString, BuildWellBindingString(c => c.Resources.InPlaceSolutionGasEUR), x => x.WellResults[SelectedResult.Guid].Resources.InPlaceSolutionGasEUR, "N0", col, colorHex));
