@@ -63,8 +63,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
         /// Unit suffixes are read from the active prospect once, when the view model is created; a
         /// later change to the units is not reflected in these strings.
         /// </summary>
-        private string CO2StorageYieldStr = " (" + ((MonteCarloPortfolio<IProspectData, IProspectResult, IProspectConfig, IZone, IZoneResult>)Lookup.ActiveProspect()).Config.ProspectUnits.CO2UnitString_CO2StorageYieldStr + ")";
-        private string CO2DensityStr = " (" + ((MonteCarloPortfolio<IProspectData, IProspectResult, IProspectConfig, IZone, IZoneResult>)Lookup.ActiveProspect()).Config.ProspectUnits.CO2UnitString_CO2DensityStr + ")";
+        private string CO2StorageYieldStr = " (" + Lookup.ActiveProspect().Config.ProspectUnits.CO2UnitString_CO2StorageYieldStr + ")";
+        private string CO2DensityStr = " (" + Lookup.ActiveProspect().Config.ProspectUnits.CO2UnitString_CO2DensityStr + ")";
 
         public FilteredTrialTableViewModel(ResultsViewModel rvm, TrialDataFilterViewModel<IProspect, IProspectData, IProspectResult, IProspectConfig, IZone, IZoneResult> trialFilterVm, ResultsSelectionItem selectedResult)
         {
@@ -237,7 +237,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 mergedColumn.Resources["ParentColorHex"] = "#A6A6A6";
                 // FirstOrDefault returns null when no level has the selected Guid, and reading
                 // ZoneMembers on it then throws.
-                foreach (var z in ((StratigraphicLevelModel)ResultsVM.Prospect.Data.StratigraphicLevels
+                foreach (var z in (ResultsVM.Prospect.Data.StratigraphicLevels
                     .Where(x => x.Guid == SelectedResult.Guid)
                     .FirstOrDefault())
                     .ZoneMembers)
@@ -279,7 +279,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 var j = 0;
                 mergedColumn = new MergedColumn { FieldName = "GeologicOutcomes", Description = "Geologic Outcomes", Title = "Geologic Outcomes" };
                 mergedColumn.Resources["ParentColorHex"] = "#A6A6A6";
-                foreach (var z in ((ProspectSegmentModel)ResultsVM.Prospect.Data.ProspectSegments
+                foreach (var z in (ResultsVM.Prospect.Data.ProspectSegments
                     .Where(x => x.Guid == SelectedResult.Guid)
                     .FirstOrDefault())
                     .ZoneMembers)
@@ -316,7 +316,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 var j = 0;
                 mergedColumn = new MergedColumn { FieldName = "GeologicOutcomes", Description = "Geologic Outcomes", Title = "Geologic Outcomes" };
                 mergedColumn.Resources["ParentColorHex"] = "#A6A6A6";
-                foreach (var z in ((WellModel)ResultsVM.Prospect.Data.Wells
+                foreach (var z in (ResultsVM.Prospect.Data.Wells
                     .Where(x => x.Guid == SelectedResult.Guid)
                     .FirstOrDefault())
                     .ZoneMembers)

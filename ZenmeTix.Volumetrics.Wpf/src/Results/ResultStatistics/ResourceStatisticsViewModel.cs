@@ -197,7 +197,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
 
             // The application setting decides which mean is shown. MeanOverride forces the
             // analytical mean regardless of that setting.
-            DistributionMeanType meanType = ((ZenmeTix.App<IProspect, IAppConfig>)ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>()).Config.DistributionSettings.DistributionMean;
+            DistributionMeanType meanType = ZenmeTixApp.GetCurrent<ZenmeTix.Volumetrics.App>().Config.DistributionSettings.DistributionMean;
             if (MeanOverride)
             {
                 meanType = DistributionMeanType.AverageOfAll;
