@@ -60,12 +60,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
                 parentColor = "#F5F6F7";
             }
 
-            var cellColorHex = parentColor;
             // The cell template takes the column colour with a 0.2 factor, while the title
             // template below takes the plain colour.
-            var cellTemplate = VolumetricsUiHelpers.CreateCellContentTemplate(cellColorHex, 0.2);
-
-            column.CellContentTemplate = cellTemplate;
+            column.CellContentTemplate = VolumetricsUiHelpers.CreateCellContentTemplate(parentColor, 0.2);
             column.TitleTemplate = VolumetricsUiHelpers.CreateTitleContentTemplate(parentColor);
 
             // The parent colour is read from the merged column's own resources; white is used when

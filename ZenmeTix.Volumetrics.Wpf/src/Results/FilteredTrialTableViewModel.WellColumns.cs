@@ -364,8 +364,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             // the same members as the matching method lambda, or the cell value and the grid path
             // will read different data.
             var target = NameOf<AggregateResult>.Full(expression);
-            var result = input + target;
-            return result;
+            return input + target;
         }
     }
 }

@@ -475,8 +475,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.DecisionTree
         /// </summary>
         private IResourceResults selectResourceResults(IProspectResult x)
         {
-            var d1 = SelectedResult?.Guid == System.Guid.Empty ? (IResourceResults)x : x.ZoneResults[SelectedResult.Guid];
-            return d1;
+            return SelectedResult?.Guid == System.Guid.Empty ? (IResourceResults)x : x.ZoneResults[SelectedResult.Guid];
         }
     }
 }

@@ -197,10 +197,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.UnfilteredTrialTable
 				colorHex = "#F5F6F7";
 			}
 
-			var cellTemplateColor = colorHex;
-			var cellTemplate = VolumetricsUiHelpers.CreateCellContentTemplate(cellTemplateColor, 0.2);
-			column.CellContentTemplate = cellTemplate;
-			column.TitleTemplate = VolumetricsUiHelpers.CreateTitleContentTemplate( cellTemplateColor );
+			column.CellContentTemplate = VolumetricsUiHelpers.CreateCellContentTemplate(colorHex, 0.2);
+			column.TitleTemplate = VolumetricsUiHelpers.CreateTitleContentTemplate( colorHex );
 
 			if( null != mergedColumn )
 			{

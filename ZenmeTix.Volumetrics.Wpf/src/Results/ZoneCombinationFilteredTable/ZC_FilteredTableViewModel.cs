@@ -617,10 +617,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationFilteredTable
             // Columns without a colour use a light default, so the templates below always get a
             // parsable colour.
             if (colorHex == "") colorHex = "#F5F6F7";
-            var headerColorHex = colorHex;
-            var cellTemplate = CreateCellContentTemplate(headerColorHex, 0.3);
-            header1.CellContentTemplate = cellTemplate;
-            header1.TitleTemplate = CreateTitleContentTemplate(headerColorHex);
+            header1.CellContentTemplate = CreateCellContentTemplate(colorHex, 0.3);
+            header1.TitleTemplate = CreateTitleContentTemplate(colorHex);
             if (mergedColumn != null)
             {
                 if (mergedColumn != null)

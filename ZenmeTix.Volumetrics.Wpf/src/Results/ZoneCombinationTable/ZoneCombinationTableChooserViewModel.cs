@@ -153,8 +153,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
 
                             // This needs the table view model, which exists only once
                             // zone-combination data has loaded; before that it is null.
-                            var temp = this.ZoneCombinationTableViewModel.GetDataTable();
-                            export_data_set.Tables.Add(temp);
+                            export_data_set.Tables.Add(this.ZoneCombinationTableViewModel.GetDataTable());
                         }
                     }
 

@@ -519,12 +519,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
             {
                 colorHex = whiteHex;
             }
-            var cellColor = colorHex;
             // Cells use the zone colour at 0.3 opacity as a tint, while titles use it at full
             // opacity.
-            var contentTemplate = CreateCellContentTemplate(cellColor, .3);
-            c.CellContentTemplate = contentTemplate;
-            c.TitleTemplate = CreateTitleContentTemplate(cellColor);
+            c.CellContentTemplate = CreateCellContentTemplate(colorHex, .3);
+            c.TitleTemplate = CreateTitleContentTemplate(colorHex);
             if(mergedColumn != null)
             {
                 // The child column copies the parent's colour so the export can read it per
@@ -558,8 +556,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
                         </Grid>
                     </DataTemplate>");
             XmlReader xmlReader = XmlReader.Create(stringReader);
-            DataTemplate dataTemplate = XamlReader.Load(xmlReader) as DataTemplate;
-            return dataTemplate;            
+            return XamlReader.Load(xmlReader) as DataTemplate;            
         }
         public DataTemplate CreateTitleContentTemplate(string color)
         {
@@ -577,8 +574,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ZoneCombinationTable
                         </Grid>
                     </DataTemplate>");
             XmlReader xmlReader = XmlReader.Create(stringReader);
-            DataTemplate dataTemplate = XamlReader.Load(xmlReader) as DataTemplate;
-            return dataTemplate;
+            return XamlReader.Load(xmlReader) as DataTemplate;
         }
 
         private string BuildZoneBindingString(Guid guid, 

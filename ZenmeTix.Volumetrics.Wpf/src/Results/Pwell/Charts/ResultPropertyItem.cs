@@ -49,8 +49,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.Pwell.Charts
             {
                 string dd = DipDirection == DipDirection.Up ? "Updip" : "Downdip";
                 string gc = GeologicOrCommercial == GeologicOrCommercial.Geologic ? "Geologic" : GeologicOrCommercial == GeologicOrCommercial.Commercial ? "Commercial" : "";
-                string full = $"{Name} ({ Unit}) | {dd} | {gc}";
-                return full;
+                return $"{Name} ({ Unit}) | {dd} | {gc}";
             }
         }
 
