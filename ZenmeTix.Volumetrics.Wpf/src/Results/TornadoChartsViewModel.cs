@@ -269,9 +269,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results
             var chart = new TornadoChartViewModel(items, "Geologic EUR", 10);
             chart.ParentName = "EUR";
 
-            // An EquivalentResource of zero labels the axis as oil equivalent. Any other value
+            // An EquivalentResource of Oil labels the axis as oil equivalent. Any other value
             // labels it as gas equivalent.
-            var OilOrGas = (Prospect.Config as ProspectConfig).ProspectUnits.EquivalentResource == 0 ? "Oil" : "Gas";
+            var OilOrGas = (Prospect.Config as ProspectConfig).ProspectUnits.EquivalentResource == ProspectUnitsTypes.EquivalentResource.Oil ? "Oil" : "Gas";
             chart.XAxisTitle = "Geologic EUR (" + OilOrGas + " Equivalent)" + Environment.NewLine + "(" + EURAbbreviation + ")";
             return chart;
         }

@@ -141,10 +141,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 AggregatePg = ResultsViewModel.Prospect.Data.ProspectAggregateChance;
                 AggregatePthreshold = GetPthreshold();
 
-                // A setting of 0 selects the plain mean, and any other value selects ClippedMean.
+                // AverageOfAll selects the plain mean, and any other value selects ClippedMean.
                 // The same switch is applied to both the geologic and the commercial mean, so the
                 // two stay comparable.
-                if (distributionMeanType == 0)
+                if (distributionMeanType == Models.Options.DistributionMeanType.AverageOfAll)
                 {
                     // The zero-or-negative EUR trials are filtered out before averaging, so this
                     // is the mean volume given a positive result. That is why it is multiplied by
@@ -168,7 +168,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 AggregatePg = ResultsViewModel.Prospect.Data.StratigraphicLevels.Where(x => x.Guid == SelectedResult.Guid).FirstOrDefault().AggregateChance;
                 AggregatePthreshold = GetPthreshold();
 
-                if (distributionMeanType == 0)
+                if (distributionMeanType == Models.Options.DistributionMeanType.AverageOfAll)
                 {
                     // The indexer throws if a trial has no entry for the selected Guid. Every
                     // remaining trial must carry results for this level.
@@ -188,7 +188,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 AggregatePg = ResultsViewModel.Prospect.Data.ProspectSegments.Where(x => x.Guid == SelectedResult.Guid).FirstOrDefault().AggregateChance;
                 AggregatePthreshold = GetPthreshold();
 
-                if (distributionMeanType == 0)
+                if (distributionMeanType == Models.Options.DistributionMeanType.AverageOfAll)
                 {
                     geologicalMean = geoSuccessList.Select(x => x.ProspectSegmentResults[SelectedResult.Guid].Resources.HCEquivalentEUR).Where(x => x > 0).ToArray().GetStatistics().Mean;
                     commercialMean = geoSuccessList.Select(x => x.ProspectSegmentResults[SelectedResult.Guid].CommercialResources.HCEquivalentEUR).Where(x => x > 0).ToArray().GetStatistics().Mean;
@@ -206,7 +206,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 AggregatePg = ResultsViewModel.Prospect.Data.Wells.Where(x => x.Guid == SelectedResult.Guid).FirstOrDefault().AggregateChance;
                 AggregatePthreshold = GetPthreshold();
 
-                if (distributionMeanType == 0)
+                if (distributionMeanType == Models.Options.DistributionMeanType.AverageOfAll)
                 {
                     geologicalMean = geoSuccessList.Select(x => x.WellResults[SelectedResult.Guid].Resources.HCEquivalentEUR).Where(x => x > 0).ToArray().GetStatistics().Mean;
                     commercialMean = geoSuccessList.Select(x => x.WellResults[SelectedResult.Guid].CommercialResources.HCEquivalentEUR).Where(x => x > 0).ToArray().GetStatistics().Mean;
