@@ -89,9 +89,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 // zone key, Item3 the dip direction. First throws if no well in the active
                 // prospect has that Guid.
                 var zone = Lookup.ActiveProspect().Data.Zones[vm.SelectedPwell.Item2];
-                var wellUpdownCode = Lookup.ActiveProspect().Data.Wells.First(x => x.Guid == vm.SelectedPwell.Item1);
+                var well = Lookup.ActiveProspect().Data.Wells.First(x => x.Guid == vm.SelectedPwell.Item1);
                 var updown = vm.SelectedPwell.Item3;
-                entityExport.Name = $"Pwell (Well {wellUpdownCode.Number} | Zone{zone.Abbreviation}) {(updown == DipDirection.Up ? "Updip" : "Downdip")}";
+                entityExport.Name = $"Pwell (Well {well.Number} | Zone{zone.Abbreviation}) {(updown == DipDirection.Up ? "Updip" : "Downdip")}";
                 // Pseudo-wells have no entity Guid of their own, so Guid.Empty is written and the
                 // owning well is recorded in the metadata instead.
                 entityExport.Guid = Guid.Empty;

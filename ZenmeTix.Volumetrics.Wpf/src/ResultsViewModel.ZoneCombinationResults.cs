@@ -98,25 +98,25 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 var zcp = Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.FullyIndependent ? 1 : Prospect.Data.ComponentImpliedSharedChance;
                 foreach (var zone in memberZones)
                 {
-                    var tmp = 0.0;
+                    var chance = 0.0;
                     
                     if(Prospect.Data.ProspectChanceDependence == ProductTypes.ChanceDependence.FullyIndependent)
                     {
                         // A zone with no geologic chance counts as certain to succeed.
-                        tmp = zone.Chances.GeologicChance?.Chance ?? 1;
+                        chance = zone.Chances.GeologicChance?.Chance ?? 1;
                     }
                     else
                     {
-                        tmp = zone.Chances.ZoneVariableChanceDependence;
+                        chance = zone.Chances.ZoneVariableChanceDependence;
                     }
                     // This throws if a member zone is absent from the combination's ZoneChances.
                     if (zc.ZoneChances.First(x => x.Uid == zone.Uid).isSuccesful)
                     {
-                        zcp *= tmp;
+                        zcp *= chance;
                     }
                     else
                     {
-                        zcp *= (1 - tmp);
+                        zcp *= (1 - chance);
                     }
                     
                 }

@@ -450,12 +450,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                     {
                         //if active PWELLS count > 0
                         if (well.Pwells.Count(x => x.IsActive) == 0) continue;
-                        AggregateResult ar = new AggregateResult();
-                        ar.GroupGuid = well.Guid;
-                        ar.PseudoTrialNumber = r.PseudoTrialNumber;
-                        AggregateResult ar2 = new AggregateResult();
-                        ar2.GroupGuid = well.Guid;
-                        ar2.PseudoTrialNumber = r.PseudoTrialNumber;
+                        AggregateResult updipResult = new AggregateResult();
+                        updipResult.GroupGuid = well.Guid;
+                        updipResult.PseudoTrialNumber = r.PseudoTrialNumber;
+                        AggregateResult downdipResult = new AggregateResult();
+                        downdipResult.GroupGuid = well.Guid;
+                        downdipResult.PseudoTrialNumber = r.PseudoTrialNumber;
 
                         foreach (var pwell in well.Pwells.Where(a => a.IsActive))
                         {
@@ -466,14 +466,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                             // A zone whose productive area is smaller than the pwell's area goes
                             // up-dip; equal or larger goes down-dip. Example: productive area 40
                             // against pwell area 50 is up-dip, 50 against 50 is down-dip.
-                            if (zoneR.ProductiveArea < pwell.Area) ar.ZoneResults.Add(zoneR);
-                            else ar2.ZoneResults.Add(zoneR);
+                            if (zoneR.ProductiveArea < pwell.Area) updipResult.ZoneResults.Add(zoneR);
+                            else downdipResult.ZoneResults.Add(zoneR);
                         }
 
                         // Empty groups are not added, so a well appears in a collection only when
                         // at least one of its zones fell on that side.
-                        if (ar.ZoneResults.Count > 0) arcUpdip.Add(ar);
-                        if (ar2.ZoneResults.Count > 0) arcDowndip.Add(ar2);
+                        if (updipResult.ZoneResults.Count > 0) arcUpdip.Add(updipResult);
+                        if (downdipResult.ZoneResults.Count > 0) arcDowndip.Add(downdipResult);
                     }
                     // A trial with no up-dip or no down-dip zones adds nothing to that list, so
                     // UpdipResources and DowndipResources can differ in length and their positions
