@@ -26,13 +26,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             // The workbook holds the correlation as a percentage, for example 60 becomes 0.6. A
             // NaN stays NaN.
             tmpZone.Volume.NetRockVolume.ProductiveAreaNetPayCorrelation =
-                ZenmeTixConvert.ToDouble((object)MMRAWorkbook.Cell("Lsim_Crosscheck_Correl").Value, double.NaN)
+                ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("Lsim_Crosscheck_Correl").Value, double.NaN)
                 /
                 100d;
 
 
-            var p90 = ZenmeTixConvert.ToDouble((object)MMRAWorkbook.Cell("LWizard_NRV_Area_Crosscheck_P90").Value, double.NaN);
-            var p10 = ZenmeTixConvert.ToDouble((object)MMRAWorkbook.Cell("LWizard_NRV_Area_Crosscheck_P10").Value, double.NaN);
+            var p90 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_NRV_Area_Crosscheck_P90").Value, double.NaN);
+            var p10 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell("LWizard_NRV_Area_Crosscheck_P10").Value, double.NaN);
 
             MMRA_Distribution nrvAreaCrossCheckDistribution = new MMRA_Distribution
             {
@@ -138,11 +138,11 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             }
             MMRA_Distribution parsedMMRADistribution = new MMRA_Distribution();
 
-            parsedMMRADistribution.P90 = ZenmeTixConvert.ToDouble((object)MMRAWorkbook.Cell(name + "_P90" + oilOrGasString).Value, double.NaN);
-            parsedMMRADistribution.P10 = ZenmeTixConvert.ToDouble((object)MMRAWorkbook.Cell(name + "_P10" + oilOrGasString).Value, double.NaN);
-            parsedMMRADistribution.Mode = ZenmeTixConvert.ToDouble((object)MMRAWorkbook.Cell(name + "_Mode" + oilOrGasString).Value, double.NaN);
-            parsedMMRADistribution.HClip = ZenmeTixConvert.ToDouble((object)MMRAWorkbook.Cell(name + "_HClip" + oilOrGasString).Value, double.NaN);
-            parsedMMRADistribution.LClip = ZenmeTixConvert.ToDouble((object)MMRAWorkbook.Cell(name + "_LClip" + oilOrGasString).Value, double.NaN);
+            parsedMMRADistribution.P90 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell(name + "_P90" + oilOrGasString).Value, double.NaN);
+            parsedMMRADistribution.P10 = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell(name + "_P10" + oilOrGasString).Value, double.NaN);
+            parsedMMRADistribution.Mode = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell(name + "_Mode" + oilOrGasString).Value, double.NaN);
+            parsedMMRADistribution.HClip = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell(name + "_HClip" + oilOrGasString).Value, double.NaN);
+            parsedMMRADistribution.LClip = ZenmeTixConvert.ToDouble(MMRAWorkbook.Cell(name + "_LClip" + oilOrGasString).Value, double.NaN);
             parsedMMRADistribution.Shape = MMRAWorkbook.Cell(name + "_Dist" + oilOrGasString).Value.ToString();
 
             // This check runs before the defaults below, because once those are filled in neither
