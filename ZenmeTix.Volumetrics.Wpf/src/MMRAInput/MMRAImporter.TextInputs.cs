@@ -37,7 +37,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 DateTime tmpRunDate = new DateTime();
                 // A missing cell falls back to 0, which FromOADate maps to 30 Dec 1899. Date text
                 // is parsed directly, and text that does not parse yields DateTime.MaxValue.
-                tmpRunDate = superParseDateTime("Date_Run");
+                tmpRunDate = ParseDateCell("Date_Run");
                 // Passing a DateTime as the item means SetTextItem re-parses its ToString() text,
                 // so the round trip depends on the current culture.
                 SetTextItem(tmpZone.TextInputs, "AnalysisRunDate", tmpRunDate, typeof(DateTime));
@@ -155,12 +155,12 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             SetTextItem(tmpWell.TextInputs, "BudgetYear", MMRAWorkbook.Cell("budget_year")?.Value, typeof(String));
             // The same spud date is written to both the prospect and the well. The cell is parsed
             // once for each target.
-            SetTextItem(Prospect.Data.ProspectTextInputs, "SpudDate", superParseDateTime("Expected_Spud_Year"), typeof(DateTime));
-            SetTextItem(tmpWell.TextInputs, "SpudDate", superParseDateTime("Expected_Spud_Year"), typeof(DateTime));
+            SetTextItem(Prospect.Data.ProspectTextInputs, "SpudDate", ParseDateCell("Expected_Spud_Year"), typeof(DateTime));
+            SetTextItem(tmpWell.TextInputs, "SpudDate", ParseDateCell("Expected_Spud_Year"), typeof(DateTime));
             SetTextItem(tmpWell.TextInputs, "ExpectedDaysToDrill", MMRAWorkbook.Cell("Expected_DaysToDrill")?.Value, typeof(Double));
 
-            SetTextItem(Prospect.Data.ProspectTextInputs, "CalculatedRigReleaseDate", superParseDateTime("Expected_RigReleaseDate"), typeof(DateTime));
-            SetTextItem(tmpWell.TextInputs, "CalculatedRigReleaseDate", superParseDateTime("Expected_RigReleaseDate"), typeof(DateTime));
+            SetTextItem(Prospect.Data.ProspectTextInputs, "CalculatedRigReleaseDate", ParseDateCell("Expected_RigReleaseDate"), typeof(DateTime));
+            SetTextItem(tmpWell.TextInputs, "CalculatedRigReleaseDate", ParseDateCell("Expected_RigReleaseDate"), typeof(DateTime));
 
             SetTextItem(tmpWell.TextInputs, "AFENumber", MMRAWorkbook.Cell("AFE_Number")?.Value, typeof(String));
 
@@ -253,7 +253,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
         /// Reads a date cell that may hold either date text or an Excel serial number. Text is
         /// tried first. The cell is read twice.
         /// </summary>
-        public DateTime superParseDateTime(string namedRangeName)
+        public DateTime ParseDateCell(string namedRangeName)
         {
             string cellValue = MMRAWorkbook.Cell(namedRangeName)?.Value.ToString();
             DateTime result;
