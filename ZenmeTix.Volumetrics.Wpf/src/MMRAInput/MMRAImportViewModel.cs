@@ -113,13 +113,13 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
             this.IsWorking = true;
 
             // Are we creating prospect or just adding zone?
-            MMRAImporter.ProspectOrZone PorZ;
+            MMRAImporter.ProspectOrZone prospectOrZone;
             // An empty zone list means nothing has been imported yet, so this file supplies the
             // prospect.
             if (Importer.Prospect.Data.Zones.Count == 0)
-                PorZ = MMRAImporter.ProspectOrZone.Prospect;
+                prospectOrZone = MMRAImporter.ProspectOrZone.Prospect;
             else
-                PorZ = MMRAImporter.ProspectOrZone.Zone;
+                prospectOrZone = MMRAImporter.ProspectOrZone.Zone;
 
             this.StatusMessage = "Getting File Name...";
             // Each yield at ApplicationIdle lets the status text render before the next
@@ -139,7 +139,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
                 return false;
             }
 
-            switch (PorZ)
+            switch (prospectOrZone)
             {
                 case MMRAImporter.ProspectOrZone.Prospect:
                     {
