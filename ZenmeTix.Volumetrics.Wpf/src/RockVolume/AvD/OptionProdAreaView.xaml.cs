@@ -50,7 +50,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     CorrelationService.Current.DeactivateFamily(renormalized);
                 }
 
-                var disasterParameterViewType = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
+                var distributionParameterViewType = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
 
                 // The gross interval input is used only by the AvDTopDepth method, so for other
                 // methods it is hidden.
@@ -151,7 +151,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     conversionHint: "N2",
                     vmToViewConverterOverride: NumericConverter.Instance,
                     viewToVmConverterOverride: NumericConverter.Instance,
-                    viewTypeSignal: disasterParameterViewType,
+                    viewTypeSignal: distributionParameterViewType,
                     validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0.1, null, "N0")
                         .Validate()
@@ -169,7 +169,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     conversionHint: "N2",
                     vmToViewConverterOverride: NumericConverter.Instance,
                     viewToVmConverterOverride: NumericConverter.Instance,
-                    viewTypeSignal: disasterParameterViewType,
+                    viewTypeSignal: distributionParameterViewType,
                     validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0.01, null, "N0")
                         .Validate()
@@ -187,7 +187,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     conversionHint: "P1",
                     vmToViewConverterOverride: PercentageConverter.Instance,
                     viewToVmConverterOverride: PercentageConverter.Instance,
-                    viewTypeSignal: disasterParameterViewType,
+                    viewTypeSignal: distributionParameterViewType,
                     validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0, "Must be ≥ 0%", "N0")
                         .IsLessThanOrEqualTo(1, "Must be ≤ 100%", "N0")
