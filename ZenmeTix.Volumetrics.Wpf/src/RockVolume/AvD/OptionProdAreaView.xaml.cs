@@ -37,8 +37,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 // Finds the first correlation whose parameters point into this zone, by the zone
                 // Guid in the data path, and that involves an AvD parameter. Only its first
                 // definition is used to build the family path that is deactivated next.
-                var kn = this.ViewModel.Zone.Prospect.Correlations.Where(y => y.Parameters.Any(dp => dp.DataPath.Contains(this.ViewModel.Zone.Guid.ToString()))).Where(l => l.Parameters.Any(lp => lp.CodeName.Contains("AvD")));
-                var c = kn.FirstOrDefault() as Correlation;
+                var c = this.ViewModel.Zone.Prospect.Correlations.Where(y => y.Parameters.Any(dp => dp.DataPath.Contains(this.ViewModel.Zone.Guid.ToString()))).Where(l => l.Parameters.Any(lp => lp.CodeName.Contains("AvD"))).FirstOrDefault() as Correlation;
 
                 if (c != null && c.Definitions.Count > 0)
                 {
