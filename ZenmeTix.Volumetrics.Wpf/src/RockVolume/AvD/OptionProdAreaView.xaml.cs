@@ -44,9 +44,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     // The parameter's data path pattern is a format string. The zone Guid is put
                     // into it so that only this zone's correlation family is deactivated, not the
                     // same family in other zones.
-                    var renormalized = String.Format(ParameterService.Current.TryGetInfo(c.Definitions.First().Primary).Item2.DataPathPattern, this.ViewModel.Zone.Guid.ToString());
+                    var familyDataPath = String.Format(ParameterService.Current.TryGetInfo(c.Definitions.First().Primary).Item2.DataPathPattern, this.ViewModel.Zone.Guid.ToString());
 
-                    CorrelationService.Current.DeactivateFamily(renormalized);
+                    CorrelationService.Current.DeactivateFamily(familyDataPath);
                 }
 
                 var distributionParameterViewType = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
