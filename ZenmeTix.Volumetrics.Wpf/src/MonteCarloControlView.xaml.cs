@@ -471,29 +471,29 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
         }
 
         /// <summary>
-        /// Returns the plain text, followed by a hyperlink only when link text is given; if hm is
-        /// not empty, h must be a valid absolute URI or the Uri constructor throws.
+        /// Returns the plain text, followed by a hyperlink only when link text is given; if linkText is
+        /// not empty, linkUri must be a valid absolute URI or the Uri constructor throws.
         /// </summary>
-        private List<Inline> getMessage(string m, string hm = "", string h = "")
+        private List<Inline> getMessage(string text, string linkText = "", string linkUri = "")
         {
             List<Inline> msg = new List<Inline>();
 
-            Inline message = new Run(m);
+            Inline message = new Run(text);
 
             Hyperlink hyper = new Hyperlink();
 
-            if (hm != "")
+            if (linkText != "")
             {
-                hyper = new Hyperlink(new Run(hm))
+                hyper = new Hyperlink(new Run(linkText))
                 {
-                    NavigateUri = new Uri(h)
+                    NavigateUri = new Uri(linkUri)
                 };
                 hyper.RequestNavigate += hyperlink_RequestNavigate;
             }
 
             msg.Add(message);
 
-            if (hm != "")
+            if (linkText != "")
             {
                 msg.Add(hyper);
             }
