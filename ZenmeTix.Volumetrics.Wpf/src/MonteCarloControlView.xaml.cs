@@ -199,9 +199,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                         {
                             // Guards against dividing by zero when no combinations are queued. For
                             // example, 3 of 12 combinations done sets the bar to 25.
-                            double a = ViewModel.NumberOfZonesCombosToCalculate;
-                            if (a == 0) return;
-                            double b = (ViewModel.CurrentZoneComboNumber / a) * 100;
+                            double combosToCalculate = ViewModel.NumberOfZonesCombosToCalculate;
+                            if (combosToCalculate == 0) return;
+                            double b = (ViewModel.CurrentZoneComboNumber / combosToCalculate) * 100;
                             ProgressBar.Value = b;
                             // Once the last combination is counted, the bar switches to
                             // indeterminate because the following aggregate step reports no
