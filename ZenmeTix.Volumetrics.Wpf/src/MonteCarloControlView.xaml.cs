@@ -201,8 +201,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                             // example, 3 of 12 combinations done sets the bar to 25.
                             double combosToCalculate = ViewModel.NumberOfZonesCombosToCalculate;
                             if (combosToCalculate == 0) return;
-                            double b = (ViewModel.CurrentZoneComboNumber / combosToCalculate) * 100;
-                            ProgressBar.Value = b;
+                            ProgressBar.Value = (ViewModel.CurrentZoneComboNumber / combosToCalculate) * 100;
                             // Once the last combination is counted, the bar switches to
                             // indeterminate because the following aggregate step reports no
                             // progress.
