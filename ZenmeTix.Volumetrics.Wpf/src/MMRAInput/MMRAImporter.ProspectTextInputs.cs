@@ -10,7 +10,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 {
     public partial class MMRAImporter : INotifyPropertyChanged
     {
-        // 3. Load Data To Prospect (Text Inputs) -----------------------------
+        // Load Data To Prospect (Text Inputs) -----------------------------
 
         public void LoadProspectTextInputs()
         {
