@@ -55,7 +55,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                                 
                             // An x within 1e-9 of 0.99 returns the scalar itself, so that point
                             // plots the zone's success fraction instead of 0.99 times it.
-                            if (MoreMath.AreEqual(0.99, x, 0.000000001))
+                            if (MoreMath.AreEqual(0.99, x, MoreMath.Epsilon))
                             {
                                 return scalar;
                             }
@@ -98,7 +98,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
 
                             // An x within 1e-9 of 0.99 returns the scalar itself instead of 0.99
                             // times it, so that point is plotted as the full weighted chance.
-                            if (MoreMath.AreEqual(x, 0.99, 0.000000001))
+                            if (MoreMath.AreEqual(x, 0.99, MoreMath.Epsilon))
                             {
                                 return scalar;
                             }
@@ -145,7 +145,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                         {
                             // An x within 1e-9 of 0.99 returns the aggregate chance itself, so
                             // that point shows the full chance rather than 0.99 times it.
-                            if (MoreMath.AreEqual(0.99, x, 0.000000001))
+                            if (MoreMath.AreEqual(0.99, x, MoreMath.Epsilon))
                             {
                                 return prospectGeoSuccessRate;
                             }
@@ -163,7 +163,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                         propertyResolverFunc,
                         x =>
                         {
-                            if (MoreMath.AreEqual(0.99, x, 0.000000001))
+                            if (MoreMath.AreEqual(0.99, x, MoreMath.Epsilon))
                             {
                                 return prospectComSuccessRate;
                             }
