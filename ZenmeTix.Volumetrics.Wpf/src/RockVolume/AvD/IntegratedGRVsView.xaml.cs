@@ -90,7 +90,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
         /// <summary>
         /// Called when the export data button is clicked.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ExportButton_Click(object sender, RoutedEventArgs e)
         {
             ///////////////////////////////////////////////////////////////////////////
             // Export integrated GRV data to Excel file

@@ -257,7 +257,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.Oil_Views
             FVFVisable.Visibility = Visibility.Visible;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void FVFButton_Click(object sender, RoutedEventArgs e)
         {
             DialogHelpers.ShowViewInNewWindow(this, new GEFFVFCalcView(1d), "FVF Calculator", null);
         }
