@@ -1,29 +1,27 @@
-using System.Reactive.Linq;
-using ReactiveUI;
-using Humanizer;
 using ZenmeTix.Volumetrics.Models;
+using ReactiveUI;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.MMRAInput
 {
+    /// <summary>
+    /// Row wrapper for one zone. IsQuickLook is fixed at construction and raises no change
+    /// notification, so changing it later won't refresh bindings.
+    /// </summary>
     public class ZoneItemViewModel : ReactiveObject
     {
-        public ZoneItemViewModel(Zone zone, string fileName, bool isQuickLook)
+        public ZoneItemViewModel(IZone zone, bool isQuickLook)
         {
-            IsQuickLook = isQuickLook;
-            FileName = fileName;
             Zone = zone;
+            IsQuickLook = isQuickLook;
         }
 
-        public string FileName { get; set; }
+        public IZone Zone
+        {
+            get => _Zone;
+            set => this.RaiseAndSetIfChanged(ref _Zone, value);
+        }
+        private IZone _Zone;
 
-        /// <summary>
-        /// Gets or sets the <see cref="Zone"/>.
-        /// </summary>
-        public IZone Zone {get;set;}
-
-        /// <summary>
-        /// Magic flag to keep track of removing quick looks.
-        /// </summary>
         public bool IsQuickLook { get; set; }
     }
 }

@@ -1,71 +1,60 @@
-using ZenmeTix.Volumetrics.Models.Util;
-using ZenmeTix.Volumetrics.Models.Volume;
-using ReactiveUI;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+
+using ReactiveUI;
+
+using ZenmeTix.Volumetrics.Models;
+using ZenmeTix.Volumetrics.Models.Volume;
 
 namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
 {
-    /// <summary>
-    /// Same construction as the integrated GRV table: the model is recalculated, then rows are
-    /// padded to the longest of the top, base and volume lists.
-    /// </summary>
-    public class MethodGRVViewModel : ReactiveObject
-    {
-        public List<MethodGRV> GRVs { get; set; } = new List<MethodGRV>();
+	/// <summary>
+	/// View model for one zone's area-versus-depth rock-volume input; it keeps the maximum
+	/// spill-point depth tied to the input rows.
+	/// </summary>
+	public class MethodGRVViewModel : ReactiveObject, IZoneViewModel
+	{
+		IZone _Zone;
+		AreaVsDepthRockVolumeModel _RockVolumeModel;
+		MaxSimulatedValues _MaxValues;
 
+		public MethodGRVViewModel(IZone zone)
+		{
+			this.Zone = zone;
+			this.RockVolumeModel = zone.Volume.AvDRockVolume;
+			this.PasteFromClipboard = ReactiveCommand.Create(() => { });
+			this.RemoveAll = ReactiveCommand.Create(() => { });
+			this.MaxValues = zone.Volume.SimulatedMaxValues;
 
-        /// <summary>
-        /// Constructor
-        /// </summary>
-        public MethodGRVViewModel(AreaVsDepthRockVolumeModel model)
-        {
-            Model = model;
+			// Any change to an input row reruns SetMaxSpill on the main thread, so the spill depth
+			// follows edits made from other threads.
+			this.RockVolumeModel.GrvListInputs.ItemChanged
+				.Select(x => x.Sender)
+				.ObserveOn(RxApp.MainThreadScheduler)
+				.Subscribe((x) => { this.SetMaxSpill(); });	
+		}
 
-            // Calculation has to come before the integrated volumes are read.
-            Model.Calculate();
+			
+		public IZone Zone { get => this._Zone; set => this.RaiseAndSetIfChanged(ref _Zone, value); }
+		public AreaVsDepthRockVolumeModel RockVolumeModel { get => this._RockVolumeModel; set => this.RaiseAndSetIfChanged(ref _RockVolumeModel, value); }
+		public MaxSimulatedValues MaxValues { get => this._MaxValues; set => this.RaiseAndSetIfChanged(ref _MaxValues, value); }
+		public ReactiveCommand<Unit, Unit> PasteFromClipboard { get; }
+		public ReactiveCommand<Unit, Unit> RemoveAll { get; }
+		public IObservable<bool> DisableProbabalisticInputsUpdate { get; set; }
 
-            var depths = Model.GetIntegratedReservoirVolumes();
-
-            //Need to fill GRVs up to the proper number of grvs
-            for (int i = 0; i < Math.Max(Model.TopReservoir.Count, Math.Max(Model.BaseReservoir.Count, depths.Count)); i++)
-            {
-                GRVs.Add(new MethodGRV());
-            }
-
-            for (int i = 0; i < Model.TopReservoir.Count; i++)
-            {
-                GRVs[i].TopArea = Model.TopReservoir[i].Area;
-                GRVs[i].TopDepth = Model.TopReservoir[i].Depth;
-            }
-
-            for (int i = 0; i < Model.BaseReservoir.Count; i++)
-            {
-                GRVs[i].BaseArea = Model.BaseReservoir[i].Area;
-                GRVs[i].BaseDepth = Model.BaseReservoir[i].Depth;
-            }
-
-            for (int i = 0; i < depths.Count; i++)
-            {
-                GRVs[i].GRV = depths[i];
-            }
-        }
-
-        public AreaVsDepthRockVolumeModel Model { get; set; }
-    }
-
-    /// <summary>
-    /// One row of the method GRV table; any field without source data stays at zero.
-    /// </summary>
-    public class MethodGRV
-    {
-        public double TopArea { get; set; }
-        public double TopDepth { get; set; }
-        public double BaseArea { get; set; }
-        public double BaseDepth { get; set; }
-        public double GRV { get; set; }
-    }
+		/// <summary>
+		/// Takes the last row's depth, not the largest one, so rows are expected in increasing
+		/// depth order. An empty list leaves the current value unchanged.
+		/// </summary>
+		public void SetMaxSpill()
+		{
+			if (this.RockVolumeModel.GrvListInputs.Count > 0)
+			{
+				this.RockVolumeModel.MaxSpillPointDepth = RockVolumeModel.GrvListInputs.Last().Depth;
+			}
+		}
+	}
 }

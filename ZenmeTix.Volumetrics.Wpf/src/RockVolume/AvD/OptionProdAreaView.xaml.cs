@@ -37,20 +37,19 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 // Finds the first correlation whose parameters point into this zone, by the zone
                 // Guid in the data path, and that involves an AvD parameter. Only its first
                 // definition is used to build the family path that is deactivated next.
-                var kn = this.ViewModel.Zone.Prospect.Correlations.Where(y => y.Parameters.Any(dp => dp.DataPath.Contains(this.ViewModel.Zone.Guid.ToString()))).Where(l => l.Parameters.Any(lp => lp.CodeName.Contains("AvD")));
-                var c = kn.FirstOrDefault() as Correlation;
+                var c = this.ViewModel.Zone.Prospect.Correlations.Where(y => y.Parameters.Any(dp => dp.DataPath.Contains(this.ViewModel.Zone.Guid.ToString()))).Where(l => l.Parameters.Any(lp => lp.CodeName.Contains("AvD"))).FirstOrDefault() as Correlation;
 
                 if (c != null && c.Definitions.Count > 0)
                 {
                     // The parameter's data path pattern is a format string. The zone Guid is put
                     // into it so that only this zone's correlation family is deactivated, not the
                     // same family in other zones.
-                    var renormalized = String.Format(ParameterService.Current.TryGetInfo(c.Definitions.First().Primary).Item2.DataPathPattern, this.ViewModel.Zone.Guid.ToString());
+                    var familyDataPath = String.Format(ParameterService.Current.TryGetInfo(c.Definitions.First().Primary).Item2.DataPathPattern, this.ViewModel.Zone.Guid.ToString());
 
-                    CorrelationService.Current.DeactivateFamily(renormalized);
+                    CorrelationService.Current.DeactivateFamily(familyDataPath);
                 }
 
-                var disasterParameterViewType = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
+                var distributionParameterViewType = Observable.Return(ZenmeTixApp.UiConfig.DistributionParameterViewType);
 
                 // The gross interval input is used only by the AvDTopDepth method, so for other
                 // methods it is hidden.
@@ -151,7 +150,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     conversionHint: "N2",
                     vmToViewConverterOverride: NumericConverter.Instance,
                     viewToVmConverterOverride: NumericConverter.Instance,
-                    viewTypeSignal: disasterParameterViewType,
+                    viewTypeSignal: distributionParameterViewType,
                     validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0.1, null, "N0")
                         .Validate()
@@ -169,7 +168,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     conversionHint: "N2",
                     vmToViewConverterOverride: NumericConverter.Instance,
                     viewToVmConverterOverride: NumericConverter.Instance,
-                    viewTypeSignal: disasterParameterViewType,
+                    viewTypeSignal: distributionParameterViewType,
                     validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0.01, null, "N0")
                         .Validate()
@@ -187,7 +186,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                     conversionHint: "P1",
                     vmToViewConverterOverride: PercentageConverter.Instance,
                     viewToVmConverterOverride: PercentageConverter.Instance,
-                    viewTypeSignal: disasterParameterViewType,
+                    viewTypeSignal: distributionParameterViewType,
                     validator: new Validator<double>(x => ValidationHelper.Initialize(x)
                         .IsGreaterThanOrEqualTo(0, "Must be ≥ 0%", "N0")
                         .IsLessThanOrEqualTo(1, "Must be ≤ 100%", "N0")
