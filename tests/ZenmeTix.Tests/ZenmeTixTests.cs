@@ -12,7 +12,7 @@ using ZenmeTix.Utility;
 
 namespace ZenmeTix.Tests
 {
-    public class Part001Tests
+    public class ZenmeTixTests
     {
         #region A minimal portfolio, book and app built on 001's base classes
 

@@ -12,12 +12,12 @@ using ZenmeTix.Wpf.Controls;
 namespace ZenmeTix.Tests
 {
     /// <summary>
-    /// Jobs 3, 8 and 9 beneath their screens (007), joined as Part003Tests joins the App's pieces:
+    /// Jobs 3, 8 and 9 beneath their screens (007), joined as VolumetricsTests joins the App's pieces:
     /// its container registrations and Serializer, the shipped config, the Calculator and the
     /// DataLoader. Each zone: GRV x 0.6 net-to-gross x 0.5 fill, all oil, 0.2 porosity, 0.8
     /// saturation, 1.25 FVF, 30 % recovery: 993.024 x 0.3 = 297.9072 bbl per acre-foot.
     /// </summary>
-    public class Part003SetupTests
+    public class VolumetricsSetupTests
     {
         private static Prospect NewProspect(Serializer serializer, params double[] grossRockVolumes)
         {
@@ -65,7 +65,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Job03_ProspectSetupIsSavedAndSetsTheResultUnits()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var prospect = NewProspect(serializer, 1000);
             var zone = prospect.Data.Zones[0];
             prospect.Data.ProspectTextInputs.Country = "Norway";
@@ -93,7 +93,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Job08_ThresholdsClassifyATrialCommercially()
         {
-            var prospect = NewProspect(Part003Tests.NewSerializer(), 1000, 2000);
+            var prospect = NewProspect(VolumetricsTests.NewSerializer(), 1000, 2000);
             foreach (var zone in prospect.Data.Zones)
                 zone.ZoneThreshold = new Threshold { IsActive = true, MMBOE_Limit = 0.1 };
             prospect.Config.ProspectThreshold.IsActive = true;
@@ -123,7 +123,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Job08_AFailedProspectReportsNoCommercialResources()
         {
-            var prospect = NewProspect(Part003Tests.NewSerializer(), 1000, 2000);
+            var prospect = NewProspect(VolumetricsTests.NewSerializer(), 1000, 2000);
             prospect.Config.ProspectThreshold.IsActive = true;
             prospect.Config.ProspectThreshold.MMBOE_Limit = 1.0;
             var calculator = new Calculator { Prospect = prospect, TrialNumberRnd = new System.Random(1), NumberOfTrials = 1 };
@@ -146,7 +146,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Job09_PwellInputsAreSavedWithTheProspect()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var prospect = NewProspect(serializer, 1000, 2000);
             var zone = prospect.Data.Zones[1];
             var well = new WellModel { Name = "Well 1", IsActive = true };

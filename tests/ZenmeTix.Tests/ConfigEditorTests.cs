@@ -10,7 +10,7 @@ namespace ZenmeTix.Tests
 {
     // The configuration editor (004): its view models reach the config through the WPF App, so these tests
     // follow the same steps on the objects beneath them (App loads AppConfig, the pages edit it, MainViewModel saves it).
-    public class Part004Tests
+    public class ConfigEditorTests
     {
         static string TempConfigPath()
         {

@@ -11,7 +11,7 @@ namespace ZenmeTix.Tests
     /// Part 008's non-visual rules: the parameter register the programs fill at start, and the
     /// property resolvers the dynamic charts and trial filters read values through.
     /// </summary>
-    public class Part008Tests
+    public class WpfTests
     {
         public class Zone : Book<Zone>
         {
@@ -164,7 +164,7 @@ namespace ZenmeTix.Tests
     /// Part 008's correlation templates: the builder that gives a probabilistic input the
     /// correlation its code name is defined in.
     /// </summary>
-    public class Part008CorrelationBuilderTests
+    public class WpfCorrelationBuilderTests
     {
         private class TemplateSource : IReadOnlyCorrelationService
         {

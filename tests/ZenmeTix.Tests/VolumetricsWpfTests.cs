@@ -27,7 +27,7 @@ namespace ZenmeTix.Tests
     /// the statistics the results tables show from the trial data a run stores, the Excel export
     /// as the result-table exporter calls it, and the one MMRA import rule that needs no App.
     /// </summary>
-    public class Part007Tests
+    public class VolumetricsWpfTests
     {
         // Area calculated as closed area times percent fill: the low percentile of the product is
         // taken from independent draws of the two inputs. Two U(0,1) inputs drawn independently
@@ -35,7 +35,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void CalculatedAreaP01_DrawsClosedAreaAndFillIndependently()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
             var prospect = Prospect.CreateDefault("New Prospect", DateTime.Now, config);
             var zone = new Zone("Zone 1", prospect) { Random = new ZoneRandom() };
@@ -54,7 +54,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Job02_NewProspectSavedWithTheProgramVersionOpensWithoutModernizing()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
             var prospect = Prospect.CreateDefault("New Prospect", DateTime.Now, config);
             var zone = new Zone("Zone 1", prospect) { Random = new ZoneRandom() };
@@ -93,7 +93,7 @@ namespace ZenmeTix.Tests
         public void Job12_ResultStatisticsAfterASmallRun()
         {
             const int trials = 2000;
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
             var prospect = Prospect.CreateDefault("Small Run", null, config);
             var zone = new Zone("Zone A", prospect) { Random = new ZoneRandom { RandomNumberSequenceOption = RandomNumberSequenceGenerationOptions.UseFixedSequence } };
@@ -221,7 +221,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void MMRAImport_LegacyGcfMappingRules()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var prospect = Prospect.CreateDefault("Imported", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
             prospect.Data.Metadata.SetAppVersion("1.3.20221003");
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cyledex");
@@ -298,7 +298,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void VariableChanceLine_UpdatesWithoutActiveZonesAndWritesFactorsBeforeTheSharedChance()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var prospect = Prospect.CreateDefault("Chance Lines", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
             var component = new AggregateChance<SimpleChance>();
             component.Components.Add(new SimpleChance(0.5));

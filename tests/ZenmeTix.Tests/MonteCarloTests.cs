@@ -17,7 +17,7 @@ using ZenmeTix.Utility;
 
 namespace ZenmeTix.Tests
 {
-    public class Part002Tests
+    public class MonteCarloTests
     {
         public class Model
         {

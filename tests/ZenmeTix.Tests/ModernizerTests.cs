@@ -18,7 +18,7 @@ using ModernizerHelpers = ZenmeTix.Volumetrics.Modernizer.Helpers;
 
 namespace ZenmeTix.Tests
 {
-    public class Part005Tests : IDisposable
+    public class ModernizerTests : IDisposable
     {
         private readonly string dir = Directory.CreateTempSubdirectory("part005").FullName;
 

@@ -21,7 +21,7 @@ namespace ZenmeTix.Tests
     /// classes as the App does: its container registrations, its Serializer, the shipped
     /// config.json read by AppConfig.LoadFromFile, the DataLoader, the Calculator and the Simulator.
     /// </summary>
-    public class Part003Tests
+    public class VolumetricsTests
     {
         // The App's container registrations and Serializer, as every part's tests use them.
         internal static Serializer NewSerializer()
