@@ -8,13 +8,13 @@ using ZenmeTix.Volumetrics.Modernizer.Models;
 
 namespace ZenmeTix.Tests
 {
-    // The configuration editor (004): its view models reach the config through the WPF App, so these tests
+    // The configuration editor (ZenmeTix.Volumetrics.ConfigEditor.Wpf): its view models reach the config through the WPF App, so these tests
     // follow the same steps on the objects beneath them (App loads AppConfig, the pages edit it, MainViewModel saves it).
     public class ConfigEditorTests
     {
         static string TempConfigPath()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "Part004Tests", Guid.NewGuid().ToString("N"));
+            var dir = Path.Combine(Path.GetTempPath(), "ConfigEditorTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return Path.Combine(dir, "corp.config.json");
         }

@@ -20,7 +20,7 @@ namespace ZenmeTix.Tests
 {
     public class ModernizerTests : IDisposable
     {
-        private readonly string dir = Directory.CreateTempSubdirectory("part005").FullName;
+        private readonly string dir = Directory.CreateTempSubdirectory("ModernizerTests").FullName;
 
         public void Dispose() => Directory.Delete(dir, true);
 

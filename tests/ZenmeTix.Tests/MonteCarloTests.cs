@@ -81,7 +81,7 @@ namespace ZenmeTix.Tests
                 model.B = -i;
                 storage.StoreCurrent();
             }
-            var file = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}.json");
+            var file = Path.Combine(Path.GetTempPath(), $"MonteCarloTests-{Guid.NewGuid()}.json");
 
             try
             {
@@ -266,7 +266,7 @@ namespace ZenmeTix.Tests
             table.Columns["Volume"].ExtendedProperties[ExcelExporter.EPKey_HeaderTitle] = "Volume (m3)";
             table.Rows.Add("A", 1.5);
             table.Rows.Add("B", 2.5);
-            var file = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}.xlsx");
+            var file = Path.Combine(Path.GetTempPath(), $"MonteCarloTests-{Guid.NewGuid()}.xlsx");
 
             try
             {
@@ -293,7 +293,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void Excel_export_reports_a_workbook_it_could_not_write()
         {
-            var file = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}", "missing", "out.xlsx");
+            var file = Path.Combine(Path.GetTempPath(), $"MonteCarloTests-{Guid.NewGuid()}", "missing", "out.xlsx");
             var table = new DataTable("Results");
             table.Columns.Add("Zone", typeof(string));
             table.Rows.Add("A");
@@ -319,7 +319,7 @@ namespace ZenmeTix.Tests
             storage.Reset();
             model.A = 5;
             storage.StoreCurrent();
-            var folder = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}");
+            var folder = Path.Combine(Path.GetTempPath(), $"MonteCarloTests-{Guid.NewGuid()}");
             Directory.CreateDirectory(folder);
             var file = Path.Combine(folder, "trials.json");
 

@@ -12,7 +12,7 @@ using ZenmeTix.Wpf.Controls;
 namespace ZenmeTix.Tests
 {
     /// <summary>
-    /// Jobs 3, 8 and 9 beneath their screens (007), joined as VolumetricsTests joins the App's pieces:
+    /// Jobs 3, 8 and 9 beneath their screens (ZenmeTix.Volumetrics.Wpf), joined as VolumetricsTests joins the App's pieces:
     /// its container registrations and Serializer, the shipped config, the Calculator and the
     /// DataLoader. Each zone: GRV x 0.6 net-to-gross x 0.5 fill, all oil, 0.2 porosity, 0.8
     /// saturation, 1.25 FVF, 30 % recovery: 993.024 x 0.3 = 297.9072 bbl per acre-foot.

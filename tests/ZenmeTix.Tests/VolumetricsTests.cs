@@ -16,7 +16,7 @@ using ZenmeTix.Volumetrics.Models.Volume;
 namespace ZenmeTix.Tests
 {
     /// <summary>
-    /// Part 003 (volumetrics model). The volumetrics App itself cannot be built here (its
+    /// ZenmeTix.Volumetrics (the volumetrics model). The volumetrics App itself cannot be built here (its
     /// constructor and DataLoader.FromFile hold MessageBox calls, a WPF type), so the tests join the
     /// classes as the App does: its container registrations, its Serializer, the shipped
     /// config.json read by AppConfig.LoadFromFile, the DataLoader, the Calculator and the Simulator.

@@ -20,7 +20,7 @@ using ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics;
 namespace ZenmeTix.Tests
 {
     /// <summary>
-    /// Part 007 (the main volumetrics program). Its view models read the running volumetrics App
+    /// ZenmeTix.Volumetrics.Wpf (the main volumetrics program). Its view models read the running volumetrics App
     /// through ZenmeTixApp.GetCurrent, and that App cannot be built here (its constructor holds
     /// MessageBox calls, a WPF type); MainViewModel also reads Application.Current. So the tests
     /// reach the logic beneath the screens: the modernizer check before a saved prospect opens,
@@ -165,7 +165,7 @@ namespace ZenmeTix.Tests
                 new MultiTableGroup { Title = "Zone A", Tables = { (header, 1, 1), (resources, 2, 1), (metadata, 2 + resources.Rows.Count + 2, 1) } },
                 new MultiTableGroup { Title = "Prospect", Tables = { (header.Copy(), 1, 1) } },
             };
-            var file = Path.Combine(Path.GetTempPath(), $"part007-{Guid.NewGuid()}.xlsx");
+            var file = Path.Combine(Path.GetTempPath(), $"VolumetricsWpfTests-{Guid.NewGuid()}.xlsx");
             try
             {
                 ExcelExporter.CreateExcelDocument(file, groups, new List<int> { 1 });

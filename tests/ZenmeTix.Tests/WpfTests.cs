@@ -8,7 +8,7 @@ using ZenmeTix.Wpf.Controls;
 namespace ZenmeTix.Tests
 {
     /// <summary>
-    /// Part 008's non-visual rules: the parameter register the programs fill at start, and the
+    /// ZenmeTix.Wpf's non-visual rules: the parameter register the programs fill at start, and the
     /// property resolvers the dynamic charts and trial filters read values through.
     /// </summary>
     public class WpfTests
@@ -85,15 +85,15 @@ namespace ZenmeTix.Tests
         [Fact]
         public void RegisteredParameterResolvesToItsDataPathForAZoneIndex()
         {
-            ParameterService.CurrentMutable.AddOrReplace(new ParameterInfo("Part008.NetPay", "Net Pay", "Net Pay", "*** DESCRIPTION ***",
+            ParameterService.CurrentMutable.AddOrReplace(new ParameterInfo("WpfTests.NetPay", "Net Pay", "Net Pay", "*** DESCRIPTION ***",
                 "x.Data.Zones[{{{0}}}].Volume.AreaXNetPayRockVolume.NetPaySampleArray"));
 
-            var dataPath = ParameterService.Current.GetDataPath("Part008.NetPay", 2);
+            var dataPath = ParameterService.Current.GetDataPath("WpfTests.NetPay", 2);
             var (found, info) = ParameterService.Current.TryGetInfo(dataPath);
 
             Assert.Equal("x.Data.Zones[{2}].Volume.AreaXNetPayRockVolume.NetPaySampleArray", dataPath);
             Assert.True(found);
-            Assert.Equal("Part008.NetPay", info.CodeName);
+            Assert.Equal("WpfTests.NetPay", info.CodeName);
         }
 
         [Fact]
@@ -161,7 +161,7 @@ namespace ZenmeTix.Tests
     }
 
     /// <summary>
-    /// Part 008's correlation templates: the builder that gives a probabilistic input the
+    /// ZenmeTix.Wpf's correlation templates: the builder that gives a probabilistic input the
     /// correlation its code name is defined in.
     /// </summary>
     public class WpfCorrelationBuilderTests

@@ -14,7 +14,7 @@ namespace ZenmeTix.Tests
 {
     public class ZenmeTixTests
     {
-        #region A minimal portfolio, book and app built on 001's base classes
+        #region A minimal portfolio, book and app built on ZenmeTix's base classes
 
         public class TestBook : Book<TestBook>
         {
@@ -76,7 +76,7 @@ namespace ZenmeTix.Tests
 
         public class TestApp : App<TestPortfolio, TestConfig>
         {
-            public TestApp() : base("Part001TestApp", null) { }
+            public TestApp() : base("ZenmeTixTestApp", null) { }
             protected override IPortfolioLoader<TestPortfolio> GetLoader(JsonSerializer serializer) => new TestLoader(serializer);
             protected override TestConfig GetConfig() => new TestConfig();
         }
