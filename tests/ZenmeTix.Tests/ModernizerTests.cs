@@ -96,7 +96,7 @@ namespace ZenmeTix.Tests
             ["CorrelationDefinitions"] = new JArray(correlation("RockVolume.NRV.GrossRockVolume", "RockVolume.NRV.NetToGross", -1)),
         };
 
-        // Jobs 17-18 (config): an old custom config is found too old by its own version, upgraded
+        // Modernizing a config: an old custom config is found too old by its own version, upgraded
         // step by step by the registered modernizers and saved at the current version.
         [Fact]
         public void Old_custom_config_is_upgraded_step_by_step_to_the_current_version()
@@ -191,7 +191,7 @@ namespace ZenmeTix.Tests
             return (write("Old Prospect.rosera", json), zone.Guid);
         }
 
-        // Jobs 17-18 (prospect): a prospect named on the command line is queued as outdated, upgraded
+        // Modernizing a prospect: a prospect named on the command line is queued as outdated, upgraded
         // as MainWindow does it (first run, every registered modernizer, the app version stamped) and
         // comes out current, with what each step moves.
         [Fact]
@@ -233,7 +233,7 @@ namespace ZenmeTix.Tests
                 prospect.Correlations.Single().Parameters.Select(p => (string)p.DataPath));
         }
 
-        // Jobs 17-18 (results): a results archive with an old prospect is listed without touching the
+        // Modernizing a results file: a results archive with an old prospect is listed without touching the
         // files beside it and upgraded as MainWindow does it (prospect extracted, every registered
         // modernizer run on the extract): the old NRV area sample comes from the prospect as stored
         // and a repeated area-sample distribution, removed by the earlier step, is not brought back.

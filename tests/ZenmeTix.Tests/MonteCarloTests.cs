@@ -29,7 +29,7 @@ namespace ZenmeTix.Tests
         {
         }
 
-        // Job 11 (run the Monte Carlo simulation): variables loaded from a distribution map and a
+        // Running the Monte Carlo simulation: variables loaded from a distribution map and a
         // correlation, as the volumetrics App joins them, sampled by the engine into storage.
         [Fact]
         public void Simulation_samples_correlated_variables_as_the_inputs_imply()
@@ -66,7 +66,7 @@ namespace ZenmeTix.Tests
             Assert.Equal(-1, model.B);
         }
 
-        // Job 2 (load a trial-data dump): a storage dumped to disk loads back with its trials.
+        // Loading a trial-data dump: a storage dumped to disk loads back with its trials.
         [Fact]
         public void Trial_data_dump_loads_back_with_the_stored_trials()
         {
@@ -256,7 +256,7 @@ namespace ZenmeTix.Tests
             Assert.Equal(new[] { 60d, 70d, 80d }, byPercentile.Select(x => x.Value));
         }
 
-        // Job 13 (export result tables to Excel): the exporter writes a table under its headers.
+        // Exporting result tables to Excel: the exporter writes a table under its headers.
         [Fact]
         public void Excel_export_writes_each_table_on_its_own_sheet()
         {
@@ -288,7 +288,7 @@ namespace ZenmeTix.Tests
             }
         }
 
-        // Job 13: a workbook that cannot be written is reported to the caller, and a percent
+        // Excel export: a workbook that cannot be written is reported to the caller, and a percent
         // format keeps its digit.
         [Fact]
         public void Excel_export_reports_a_workbook_it_could_not_write()
@@ -309,7 +309,7 @@ namespace ZenmeTix.Tests
             Assert.Equal("0.00%", ExcelExporter.ConvertNumberFormat("P2"));
         }
 
-        // Job 2: a zipped dump loads back without touching a file of the same name beside it.
+        // Trial-data dumps: a zipped dump loads back without touching a file of the same name beside it.
         [Fact]
         public void Zipped_trial_data_dump_loads_back_and_leaves_the_folder_alone()
         {

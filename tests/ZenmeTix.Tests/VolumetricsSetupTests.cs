@@ -12,7 +12,8 @@ using ZenmeTix.Wpf.Controls;
 namespace ZenmeTix.Tests
 {
     /// <summary>
-    /// Jobs 3, 8 and 9 beneath their screens (ZenmeTix.Volumetrics.Wpf), joined as VolumetricsTests joins the App's pieces:
+    /// Prospect setup, commercial thresholds and Pwell inputs beneath their screens
+    /// (ZenmeTix.Volumetrics.Wpf), joined as VolumetricsTests joins the App's pieces:
     /// its container registrations and Serializer, the shipped config, the Calculator and the
     /// DataLoader. Each zone: GRV x 0.6 net-to-gross x 0.5 fill, all oil, 0.2 porosity, 0.8
     /// saturation, 1.25 FVF, 30 % recovery: 993.024 x 0.3 = 297.9072 bbl per acre-foot.
@@ -60,7 +61,7 @@ namespace ZenmeTix.Tests
             }
         }
 
-        // Job 3: text input, units, products and a note committed as the note editor does are
+        // Prospect setup: text input, units, products and a note committed as the note editor does are
         // saved, read back, and the reopened prospect reports its resources in the chosen units.
         [Fact]
         public void Job03_ProspectSetupIsSavedAndSetsTheResultUnits()
@@ -88,7 +89,7 @@ namespace ZenmeTix.Tests
             Assert.Equal(89.37216, result.Resources.OilEUR, 9);
         }
 
-        // Job 8: each zone is judged against its own threshold (strictly above), the prospect
+        // Commercial thresholds: each zone is judged against its own threshold (strictly above), the prospect
         // against its threshold on the sum of its commercial zones.
         [Fact]
         public void Job08_ThresholdsClassifyATrialCommercially()
@@ -118,7 +119,7 @@ namespace ZenmeTix.Tests
             Assert.True(results.CommercialOutcome.IsSuccessful);
         }
 
-        // Job 8: a prospect below its threshold reports no commercial resources, in-place
+        // Commercial thresholds: a prospect below its threshold reports no commercial resources, in-place
         // equivalents included.
         [Fact]
         public void Job08_AFailedProspectReportsNoCommercialResources()
@@ -141,7 +142,7 @@ namespace ZenmeTix.Tests
             Assert.Equal(0, results.CommercialResources.InPlaceGasEquivalent);
         }
 
-        // Job 9: the Pwell inputs the matrix holds for a well (one per member zone) are saved and
+        // The Pwell inputs the matrix holds for a well (one per member zone) are saved and
         // read back with the prospect.
         [Fact]
         public void Job09_PwellInputsAreSavedWithTheProspect()

@@ -72,7 +72,7 @@ namespace ZenmeTix.Tests
             }
         }
 
-        // Job 4: zones are added to and removed from the prospect.
+        // Zones are added to and removed from the prospect.
         [Fact]
         public void Job04_ZonesAreAddedAndRemoved()
         {
@@ -86,7 +86,7 @@ namespace ZenmeTix.Tests
             Assert.Same(third, prospect.Data.Zones[third.Uid]);
         }
 
-        // Job 5: the rock volume of a zone from known net rock volume inputs.
+        // The rock volume of a zone from known net rock volume inputs.
         [Fact]
         public void Job05_RockVolumeFromKnownInputs()
         {
@@ -103,7 +103,7 @@ namespace ZenmeTix.Tests
             Assert.Equal(225, result.Resources.NetGasRockVolume, 9);
         }
 
-        // Job 6: the oil yield from known reservoir properties.
+        // The oil yield from known reservoir properties.
         [Fact]
         public void Job06_YieldFromKnownReservoirProperties()
         {
@@ -121,7 +121,7 @@ namespace ZenmeTix.Tests
             Assert.Equal(993.024 * 300 / 1e6, result.Resources.InPlaceOilEUR, 12);
         }
 
-        // Job 7: the chance of each zone and of the prospect as a whole.
+        // The chance of each zone and of the prospect as a whole.
         [Fact]
         public void Job07_ZoneAndAggregateChance()
         {
@@ -140,7 +140,7 @@ namespace ZenmeTix.Tests
             Assert.Equal(1.0, rows.Sum(x => x.NormalizedCombinationProbability), 12);
         }
 
-        // Jobs 10-11: a simulation run with correlated inputs gives results whose statistics match
+        // A simulation run with correlated inputs gives results whose statistics match
         // the inputs.
         [Fact]
         public void Job10_11_CorrelatedSimulationMatchesItsInputs()

@@ -48,7 +48,7 @@ namespace ZenmeTix.Tests
             Assert.InRange(zone.Volume.AreaXNetPayRockVolume.AreaP01, 0.0009, 0.0018);
         }
 
-        // Job 2: a new prospect, set up as MainViewModel creates it and stamped with the program's
+        // A new prospect, set up as MainViewModel creates it and stamped with the program's
         // version as the running App stamps it, is saved and opens again without the modernizer
         // (the check MainViewModel runs before it opens a file); an older file would go to it.
         [Fact]
@@ -87,7 +87,7 @@ namespace ZenmeTix.Tests
             }
         }
 
-        // Job 12: after a small run, the statistics a results table shows for a zone's net rock
+        // After a small run, the statistics a results table shows for a zone's net rock
         // volume, read from the stored trial data as the results view models read it.
         [Fact]
         public void Job12_ResultStatisticsAfterASmallRun()
@@ -144,7 +144,7 @@ namespace ZenmeTix.Tests
             Assert.InRange(stats.PMean, 0.47, 0.53);
         }
 
-        // Job 13: result tables exported to Excel as the input/output exporter lays them out (a
+        // Result tables exported to Excel as the input/output exporter lays them out (a
         // header table on row 1, then each statistics table with its sub-heading rows, the
         // descriptor column hidden), read back from the file.
         [Fact]
