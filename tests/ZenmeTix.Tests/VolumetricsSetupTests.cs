@@ -64,7 +64,7 @@ namespace ZenmeTix.Tests
         // Prospect setup: text input, units, products and a note committed as the note editor does are
         // saved, read back, and the reopened prospect reports its resources in the chosen units.
         [Fact]
-        public void Job03_ProspectSetupIsSavedAndSetsTheResultUnits()
+        public void ProspectSetupIsSavedAndSetsTheResultUnits()
         {
             var serializer = VolumetricsTests.NewSerializer();
             var prospect = NewProspect(serializer, 1000);
@@ -92,7 +92,7 @@ namespace ZenmeTix.Tests
         // Commercial thresholds: each zone is judged against its own threshold (strictly above), the prospect
         // against its threshold on the sum of its commercial zones.
         [Fact]
-        public void Job08_ThresholdsClassifyATrialCommercially()
+        public void ThresholdsClassifyATrialCommercially()
         {
             var prospect = NewProspect(VolumetricsTests.NewSerializer(), 1000, 2000);
             foreach (var zone in prospect.Data.Zones)
@@ -122,7 +122,7 @@ namespace ZenmeTix.Tests
         // Commercial thresholds: a prospect below its threshold reports no commercial resources, in-place
         // equivalents included.
         [Fact]
-        public void Job08_AFailedProspectReportsNoCommercialResources()
+        public void AFailedProspectReportsNoCommercialResources()
         {
             var prospect = NewProspect(VolumetricsTests.NewSerializer(), 1000, 2000);
             prospect.Config.ProspectThreshold.IsActive = true;
@@ -145,7 +145,7 @@ namespace ZenmeTix.Tests
         // The Pwell inputs the matrix holds for a well (one per member zone) are saved and
         // read back with the prospect.
         [Fact]
-        public void Job09_PwellInputsAreSavedWithTheProspect()
+        public void PwellInputsAreSavedWithTheProspect()
         {
             var serializer = VolumetricsTests.NewSerializer();
             var prospect = NewProspect(serializer, 1000, 2000);

@@ -74,7 +74,7 @@ namespace ZenmeTix.Tests
 
         // Zones are added to and removed from the prospect.
         [Fact]
-        public void Job04_ZonesAreAddedAndRemoved()
+        public void ZonesAreAddedAndRemoved()
         {
             var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone 1", "Zone 2", "Zone 3");
             var second = prospect.Data.Zones[1];
@@ -88,7 +88,7 @@ namespace ZenmeTix.Tests
 
         // The rock volume of a zone from known net rock volume inputs.
         [Fact]
-        public void Job05_RockVolumeFromKnownInputs()
+        public void RockVolumeFromKnownInputs()
         {
             var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A");
             var zone = prospect.Data.Zones[0];
@@ -105,7 +105,7 @@ namespace ZenmeTix.Tests
 
         // The oil yield from known reservoir properties.
         [Fact]
-        public void Job06_YieldFromKnownReservoirProperties()
+        public void YieldFromKnownReservoirProperties()
         {
             var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A");
             var zone = prospect.Data.Zones[0];
@@ -123,7 +123,7 @@ namespace ZenmeTix.Tests
 
         // The chance of each zone and of the prospect as a whole.
         [Fact]
-        public void Job07_ZoneAndAggregateChance()
+        public void ZoneAndAggregateChance()
         {
             var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A", "Zone B");
             SetChances(prospect.Data.Zones[0], 0.8, 1.0, 0.5, 1.0);
@@ -143,7 +143,7 @@ namespace ZenmeTix.Tests
         // A simulation run with correlated inputs gives results whose statistics match
         // the inputs.
         [Fact]
-        public void Job10_11_CorrelatedSimulationMatchesItsInputs()
+        public void CorrelatedSimulationMatchesItsInputs()
         {
             const int trials = 4000;
             var serializer = NewSerializer();

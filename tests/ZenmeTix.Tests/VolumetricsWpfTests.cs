@@ -52,7 +52,7 @@ namespace ZenmeTix.Tests
         // version as the running App stamps it, is saved and opens again without the modernizer
         // (the check MainViewModel runs before it opens a file); an older file would go to it.
         [Fact]
-        public void Job02_NewProspectSavedWithTheProgramVersionOpensWithoutModernizing()
+        public void NewProspectSavedWithTheProgramVersionOpensWithoutModernizing()
         {
             var serializer = VolumetricsTests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
@@ -90,7 +90,7 @@ namespace ZenmeTix.Tests
         // After a small run, the statistics a results table shows for a zone's net rock
         // volume, read from the stored trial data as the results view models read it.
         [Fact]
-        public void Job12_ResultStatisticsAfterASmallRun()
+        public void ResultStatisticsAfterASmallRun()
         {
             const int trials = 2000;
             var serializer = VolumetricsTests.NewSerializer();
@@ -148,7 +148,7 @@ namespace ZenmeTix.Tests
         // header table on row 1, then each statistics table with its sub-heading rows, the
         // descriptor column hidden), read back from the file.
         [Fact]
-        public void Job13_ResultTablesExportToExcel()
+        public void ResultTablesExportToExcel()
         {
             var header = new DataTable();
             header.Columns.Add("Long Descriptor", typeof(string));
