@@ -97,7 +97,7 @@ namespace ReactiveUI.Wpf
             }
 
             if (dueTime <= TimeSpan.Zero) {
-                dispatcher.BeginInvoke((Action)Run);
+                dispatcher.BeginInvoke(Run);
                 return new CompositeDisposable(cancel, result);
             }
 
@@ -107,7 +107,7 @@ namespace ReactiveUI.Wpf
                 Run();
             }, dispatcher);
             timer.Start();
-            return new CompositeDisposable(cancel, result, Disposable.Create(() => dispatcher.BeginInvoke((Action)timer.Stop)));
+            return new CompositeDisposable(cancel, result, Disposable.Create(() => dispatcher.BeginInvoke(timer.Stop)));
         }
     }
 }
