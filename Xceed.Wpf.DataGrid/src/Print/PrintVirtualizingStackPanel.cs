@@ -531,7 +531,7 @@ namespace Xceed.Wpf.DataGrid.Print
               // PassiveLayoutDecorator when one is found.
               if( opposedSizeHint == 0 )
               {
-                // Hack to avoid issue for headers when there is a vertical scrollbar. #16779
+                // Hack to avoid issue for headers when there is a vertical scrollbar.
                 PassiveLayoutDecorator passiveLayoutDecorator = GetPassiveLayoutDecorator( child as HeaderFooterItem );
 
                 if( passiveLayoutDecorator != null )
