@@ -17,7 +17,7 @@ using ZenmeTix.Utility;
 
 namespace ZenmeTix.Tests
 {
-    public class Part002Tests
+    public class MonteCarloTests
     {
         public class Model
         {
@@ -29,7 +29,7 @@ namespace ZenmeTix.Tests
         {
         }
 
-        // Job 11 (run the Monte Carlo simulation): variables loaded from a distribution map and a
+        // Running the Monte Carlo simulation: variables loaded from a distribution map and a
         // correlation, as the volumetrics App joins them, sampled by the engine into storage.
         [Fact]
         public void Simulation_samples_correlated_variables_as_the_inputs_imply()
@@ -66,7 +66,7 @@ namespace ZenmeTix.Tests
             Assert.Equal(-1, model.B);
         }
 
-        // Job 2 (load a trial-data dump): a storage dumped to disk loads back with its trials.
+        // Loading a trial-data dump: a storage dumped to disk loads back with its trials.
         [Fact]
         public void Trial_data_dump_loads_back_with_the_stored_trials()
         {
@@ -81,7 +81,7 @@ namespace ZenmeTix.Tests
                 model.B = -i;
                 storage.StoreCurrent();
             }
-            var file = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}.json");
+            var file = Path.Combine(Path.GetTempPath(), $"MonteCarloTests-{Guid.NewGuid()}.json");
 
             try
             {
@@ -256,7 +256,7 @@ namespace ZenmeTix.Tests
             Assert.Equal(new[] { 60d, 70d, 80d }, byPercentile.Select(x => x.Value));
         }
 
-        // Job 13 (export result tables to Excel): the exporter writes a table under its headers.
+        // Exporting result tables to Excel: the exporter writes a table under its headers.
         [Fact]
         public void Excel_export_writes_each_table_on_its_own_sheet()
         {
@@ -266,7 +266,7 @@ namespace ZenmeTix.Tests
             table.Columns["Volume"].ExtendedProperties[ExcelExporter.EPKey_HeaderTitle] = "Volume (m3)";
             table.Rows.Add("A", 1.5);
             table.Rows.Add("B", 2.5);
-            var file = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}.xlsx");
+            var file = Path.Combine(Path.GetTempPath(), $"MonteCarloTests-{Guid.NewGuid()}.xlsx");
 
             try
             {
@@ -288,12 +288,12 @@ namespace ZenmeTix.Tests
             }
         }
 
-        // Job 13: a workbook that cannot be written is reported to the caller, and a percent
+        // Excel export: a workbook that cannot be written is reported to the caller, and a percent
         // format keeps its digit.
         [Fact]
         public void Excel_export_reports_a_workbook_it_could_not_write()
         {
-            var file = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}", "missing", "out.xlsx");
+            var file = Path.Combine(Path.GetTempPath(), $"MonteCarloTests-{Guid.NewGuid()}", "missing", "out.xlsx");
             var table = new DataTable("Results");
             table.Columns.Add("Zone", typeof(string));
             table.Rows.Add("A");
@@ -309,7 +309,7 @@ namespace ZenmeTix.Tests
             Assert.Equal("0.00%", ExcelExporter.ConvertNumberFormat("P2"));
         }
 
-        // Job 2: a zipped dump loads back without touching a file of the same name beside it.
+        // Trial-data dumps: a zipped dump loads back without touching a file of the same name beside it.
         [Fact]
         public void Zipped_trial_data_dump_loads_back_and_leaves_the_folder_alone()
         {
@@ -319,7 +319,7 @@ namespace ZenmeTix.Tests
             storage.Reset();
             model.A = 5;
             storage.StoreCurrent();
-            var folder = Path.Combine(Path.GetTempPath(), $"part002-{Guid.NewGuid()}");
+            var folder = Path.Combine(Path.GetTempPath(), $"MonteCarloTests-{Guid.NewGuid()}");
             Directory.CreateDirectory(folder);
             var file = Path.Combine(folder, "trials.json");
 

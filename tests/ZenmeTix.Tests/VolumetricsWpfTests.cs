@@ -20,14 +20,14 @@ using ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics;
 namespace ZenmeTix.Tests
 {
     /// <summary>
-    /// Part 007 (the main volumetrics program). Its view models read the running volumetrics App
+    /// ZenmeTix.Volumetrics.Wpf (the main volumetrics program). Its view models read the running volumetrics App
     /// through ZenmeTixApp.GetCurrent, and that App cannot be built here (its constructor holds
     /// MessageBox calls, a WPF type); MainViewModel also reads Application.Current. So the tests
     /// reach the logic beneath the screens: the modernizer check before a saved prospect opens,
     /// the statistics the results tables show from the trial data a run stores, the Excel export
     /// as the result-table exporter calls it, and the one MMRA import rule that needs no App.
     /// </summary>
-    public class Part007Tests
+    public class VolumetricsWpfTests
     {
         // Area calculated as closed area times percent fill: the low percentile of the product is
         // taken from independent draws of the two inputs. Two U(0,1) inputs drawn independently
@@ -35,7 +35,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void CalculatedAreaP01_DrawsClosedAreaAndFillIndependently()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
             var prospect = Prospect.CreateDefault("New Prospect", DateTime.Now, config);
             var zone = new Zone("Zone 1", prospect) { Random = new ZoneRandom() };
@@ -48,13 +48,13 @@ namespace ZenmeTix.Tests
             Assert.InRange(zone.Volume.AreaXNetPayRockVolume.AreaP01, 0.0009, 0.0018);
         }
 
-        // Job 2: a new prospect, set up as MainViewModel creates it and stamped with the program's
+        // A new prospect, set up as MainViewModel creates it and stamped with the program's
         // version as the running App stamps it, is saved and opens again without the modernizer
         // (the check MainViewModel runs before it opens a file); an older file would go to it.
         [Fact]
-        public void Job02_NewProspectSavedWithTheProgramVersionOpensWithoutModernizing()
+        public void NewProspectSavedWithTheProgramVersionOpensWithoutModernizing()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
             var prospect = Prospect.CreateDefault("New Prospect", DateTime.Now, config);
             var zone = new Zone("Zone 1", prospect) { Random = new ZoneRandom() };
@@ -87,13 +87,13 @@ namespace ZenmeTix.Tests
             }
         }
 
-        // Job 12: after a small run, the statistics a results table shows for a zone's net rock
+        // After a small run, the statistics a results table shows for a zone's net rock
         // volume, read from the stored trial data as the results view models read it.
         [Fact]
-        public void Job12_ResultStatisticsAfterASmallRun()
+        public void ResultStatisticsAfterASmallRun()
         {
             const int trials = 2000;
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var config = AppConfig.LoadFromFile("config.json", serializer.Settings());
             var prospect = Prospect.CreateDefault("Small Run", null, config);
             var zone = new Zone("Zone A", prospect) { Random = new ZoneRandom { RandomNumberSequenceOption = RandomNumberSequenceGenerationOptions.UseFixedSequence } };
@@ -144,11 +144,11 @@ namespace ZenmeTix.Tests
             Assert.InRange(stats.PMean, 0.47, 0.53);
         }
 
-        // Job 13: result tables exported to Excel as the input/output exporter lays them out (a
+        // Result tables exported to Excel as the input/output exporter lays them out (a
         // header table on row 1, then each statistics table with its sub-heading rows, the
         // descriptor column hidden), read back from the file.
         [Fact]
-        public void Job13_ResultTablesExportToExcel()
+        public void ResultTablesExportToExcel()
         {
             var header = new DataTable();
             header.Columns.Add("Long Descriptor", typeof(string));
@@ -165,7 +165,7 @@ namespace ZenmeTix.Tests
                 new MultiTableGroup { Title = "Zone A", Tables = { (header, 1, 1), (resources, 2, 1), (metadata, 2 + resources.Rows.Count + 2, 1) } },
                 new MultiTableGroup { Title = "Prospect", Tables = { (header.Copy(), 1, 1) } },
             };
-            var file = Path.Combine(Path.GetTempPath(), $"part007-{Guid.NewGuid()}.xlsx");
+            var file = Path.Combine(Path.GetTempPath(), $"VolumetricsWpfTests-{Guid.NewGuid()}.xlsx");
             try
             {
                 ExcelExporter.CreateExcelDocument(file, groups, new List<int> { 1 });
@@ -221,7 +221,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void MMRAImport_LegacyGcfMappingRules()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var prospect = Prospect.CreateDefault("Imported", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
             prospect.Data.Metadata.SetAppVersion("1.3.20221003");
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cyledex");
@@ -298,7 +298,7 @@ namespace ZenmeTix.Tests
         [Fact]
         public void VariableChanceLine_UpdatesWithoutActiveZonesAndWritesFactorsBeforeTheSharedChance()
         {
-            var serializer = Part003Tests.NewSerializer();
+            var serializer = VolumetricsTests.NewSerializer();
             var prospect = Prospect.CreateDefault("Chance Lines", null, AppConfig.LoadFromFile("config.json", serializer.Settings()));
             var component = new AggregateChance<SimpleChance>();
             component.Components.Add(new SimpleChance(0.5));

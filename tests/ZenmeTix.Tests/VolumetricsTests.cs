@@ -16,12 +16,12 @@ using ZenmeTix.Volumetrics.Models.Volume;
 namespace ZenmeTix.Tests
 {
     /// <summary>
-    /// Part 003 (volumetrics model). The volumetrics App itself cannot be built here (its
+    /// ZenmeTix.Volumetrics (the volumetrics model). The volumetrics App itself cannot be built here (its
     /// constructor and DataLoader.FromFile hold MessageBox calls, a WPF type), so the tests join the
     /// classes as the App does: its container registrations, its Serializer, the shipped
     /// config.json read by AppConfig.LoadFromFile, the DataLoader, the Calculator and the Simulator.
     /// </summary>
-    public class Part003Tests
+    public class VolumetricsTests
     {
         // The App's container registrations and Serializer, as every part's tests use them.
         internal static Serializer NewSerializer()
@@ -72,9 +72,9 @@ namespace ZenmeTix.Tests
             }
         }
 
-        // Job 4: zones are added to and removed from the prospect.
+        // Zones are added to and removed from the prospect.
         [Fact]
-        public void Job04_ZonesAreAddedAndRemoved()
+        public void ZonesAreAddedAndRemoved()
         {
             var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone 1", "Zone 2", "Zone 3");
             var second = prospect.Data.Zones[1];
@@ -86,9 +86,9 @@ namespace ZenmeTix.Tests
             Assert.Same(third, prospect.Data.Zones[third.Uid]);
         }
 
-        // Job 5: the rock volume of a zone from known net rock volume inputs.
+        // The rock volume of a zone from known net rock volume inputs.
         [Fact]
-        public void Job05_RockVolumeFromKnownInputs()
+        public void RockVolumeFromKnownInputs()
         {
             var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A");
             var zone = prospect.Data.Zones[0];
@@ -103,9 +103,9 @@ namespace ZenmeTix.Tests
             Assert.Equal(225, result.Resources.NetGasRockVolume, 9);
         }
 
-        // Job 6: the oil yield from known reservoir properties.
+        // The oil yield from known reservoir properties.
         [Fact]
-        public void Job06_YieldFromKnownReservoirProperties()
+        public void YieldFromKnownReservoirProperties()
         {
             var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A");
             var zone = prospect.Data.Zones[0];
@@ -121,9 +121,9 @@ namespace ZenmeTix.Tests
             Assert.Equal(993.024 * 300 / 1e6, result.Resources.InPlaceOilEUR, 12);
         }
 
-        // Job 7: the chance of each zone and of the prospect as a whole.
+        // The chance of each zone and of the prospect as a whole.
         [Fact]
-        public void Job07_ZoneAndAggregateChance()
+        public void ZoneAndAggregateChance()
         {
             var prospect = NewProspect(LoadConfig(NewSerializer()), "Zone A", "Zone B");
             SetChances(prospect.Data.Zones[0], 0.8, 1.0, 0.5, 1.0);
@@ -140,10 +140,10 @@ namespace ZenmeTix.Tests
             Assert.Equal(1.0, rows.Sum(x => x.NormalizedCombinationProbability), 12);
         }
 
-        // Jobs 10-11: a simulation run with correlated inputs gives results whose statistics match
+        // A simulation run with correlated inputs gives results whose statistics match
         // the inputs.
         [Fact]
-        public void Job10_11_CorrelatedSimulationMatchesItsInputs()
+        public void CorrelatedSimulationMatchesItsInputs()
         {
             const int trials = 4000;
             var serializer = NewSerializer();
