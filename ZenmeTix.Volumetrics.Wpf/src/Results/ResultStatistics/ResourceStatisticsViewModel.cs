@@ -28,8 +28,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
         {
             Title = title;
             ProductsThruple = products;
-            PopulateResultStatistics(results, shortTitle, buildSilently);
             MeanOverride = meanOverride;
+            PopulateResultStatistics(results, shortTitle, buildSilently);
         }
 
         public string Title
@@ -100,74 +100,74 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                 // Every row keeps only trials with a value above zero, so zero and negative
                 // outcomes never enter the percentiles or the mean. If no trial is positive, the
                 // statistics are computed from an empty array.
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceOilEUR), "Oil In-Place", baseOilLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceOilEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceOilEUR), "Oil In-Place", baseOilLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceOilEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "NRV x Oil Proportion x In-Place Oil Resource Density" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceSolutionGasEUR), "Solution Gas In-Place", baseGasLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceSolutionGasEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceSolutionGasEUR), "Solution Gas In-Place", baseGasLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceSolutionGasEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "In-Place Oil x Initial Solution Gas GOR" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceCondensateFromSolutionGasEUR), "Condensate from Solution Gas In-Place", baseOilLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceCondensateFromSolutionGasEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceCondensateFromSolutionGasEUR), "Condensate from Solution Gas In-Place", baseOilLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceCondensateFromSolutionGasEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "In-Place Solution Gas x Initial Condensate Yield (BBLs/MMSCF) from Solution Gas" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceGasRawEUR), "Raw Gas In-Place", baseGasLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceGasRawEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceGasRawEUR), "Raw Gas In-Place", baseGasLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceGasRawEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "NRV x (1-Oil Proportion) x In-Place Gas Resource Density" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceCondensateFromRawGasEUR), "Condensate from Raw Gas In-Place", baseOilLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceCondensateFromRawGasEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceCondensateFromRawGasEUR), "Condensate from Raw Gas In-Place", baseOilLongUnitString, "In-Place", "N1", results.Select(x => x.InPlaceCondensateFromRawGasEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "In-Place Raw Gas x Initial Condensate Yield (BBLs/MMSCF relative to Raw Gas Volume)" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceOilEquivalent), "In-Place Oil Equivalent", liquidUnitStringAbrv, "In-Place", "N1", results.Select(x => x.InPlaceOilEquivalent).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceOilEquivalent), "In-Place Oil Equivalent", liquidUnitStringAbrv, "In-Place", "N1", results.Select(x => x.InPlaceOilEquivalent).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "In-Place Total Liquids + (In-Place Total Sales Gas / Gas to Oil Conversion Factor)" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceGasEquivalent), "In-Place Gas Equivalent", gasUnitStringAbrv, "In-Place", "N1", results.Select(x => x.InPlaceGasEquivalent).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceGasEquivalent), "In-Place Gas Equivalent", gasUnitStringAbrv, "In-Place", "N1", results.Select(x => x.InPlaceGasEquivalent).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "(In-Place Total Liquids x Oil to Gas Conversion Factor) + In-Place Total Sales Gas" });
 
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.OilEUR), "Oil", baseOilLongUnitString, "Recoverable", "N1", results.Select(x => x.OilEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.OilEUR), "Oil", baseOilLongUnitString, "Recoverable", "N1", results.Select(x => x.OilEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "In-Place Oil x Oil Recovery Efficiency" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.RecoverableRawSolutionGas), "Raw Solution Gas from Oil", baseGasLongUnitString, "Recoverable", "N1", results.Select(x => x.RecoverableRawSolutionGas).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.RecoverableRawSolutionGas), "Raw Solution Gas from Oil", baseGasLongUnitString, "Recoverable", "N1", results.Select(x => x.RecoverableRawSolutionGas).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Pressure Support: In-Place Oil x Solution Gas GOR x Oil Recovery Efficiency &#x0a;Pressure Depletion: In-Place Oil x Solution Gas GOR x Solution Gas Recovery Efficiency" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CondensateFromSolutionGasCalculated), "Condensate from Raw Solution Gas", baseOilLongUnitString, "Recoverable", "N1", results.Select(x => x.CondensateFromSolutionGasCalculated).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CondensateFromSolutionGasCalculated), "Condensate from Raw Solution Gas", baseOilLongUnitString, "Recoverable", "N1", results.Select(x => x.CondensateFromSolutionGasCalculated).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Recoverable Raw Solution Gas x Condensate Yield (average over life)" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.SolutionGasSalesCalculated), "Sales Solution Gas from Oil", baseGasLongUnitString, "Recoverable", "N1", results.Select(x => x.SolutionGasSalesCalculated).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.SolutionGasSalesCalculated), "Sales Solution Gas from Oil", baseGasLongUnitString, "Recoverable", "N1", results.Select(x => x.SolutionGasSalesCalculated).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Pressure Support: In-Place Oil x Solution Gas GOR x Oil Recovery Efficiency x (1-Shrinkage)*&#x0a;Pressure Depletion: In-Place Oil x Solution Gas GOR x Solution Gas Recovery Efficiency x (1 - Shrinkage)*&#x0a;&#x0a;where *Shrinkage = sum of the percentages of gas volume reduction from condensate removal, removal of non-hydrocarbon gases, fuel use and flaring " });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.RecoverableRawGasEUR), "Raw Non-Associated Gas", baseGasLongUnitString, "Recoverable", "N1", results.Select(x => x.RecoverableRawGasEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.RecoverableRawGasEUR), "Raw Non-Associated Gas", baseGasLongUnitString, "Recoverable", "N1", results.Select(x => x.RecoverableRawGasEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "In-Place Raw Gas x Gas Recovery Efficiency" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.RecoverableSalesGas), "Sales Non-Associated Gas", baseGasLongUnitString, "Recoverable", "N1", results.Select(x => x.RecoverableSalesGas).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.RecoverableSalesGas), "Sales Non-Associated Gas", baseGasLongUnitString, "Recoverable", "N1", results.Select(x => x.RecoverableSalesGas).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Recoverable Raw Gas x Shrinkages" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CondensateFromRawGasCalculated), "Condensate from Raw Non-Associated Gas", baseOilLongUnitString, "Recoverable", "N1", results.Select(x => x.CondensateFromRawGasCalculated).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CondensateFromRawGasCalculated), "Condensate from Raw Non-Associated Gas", baseOilLongUnitString, "Recoverable", "N1", results.Select(x => x.CondensateFromRawGasCalculated).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Non-Retrograde: Recoverable Raw Gas x Initial Condensate Yield&#x0a;Retrograd: Recoverable Raw Gas x Initial Condensate Yield x Condensate Recovery Efficiency (adjusts to Average Condensate Yield over producing life)" });
 
                 // This row shows the same OilEUR data as the Recoverable "Oil" row. It needs its
                 // own key because nameof(OilEUR) is already taken by that row.
-                ResultStatistics.Add(new ResultStatisticsModel("OilEUR2", "Oil", baseOilLongUnitString, "Total Recoverable", "N1", results.Select(x => x.OilEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel("OilEUR2", "Oil", baseOilLongUnitString, "Total Recoverable", "N1", results.Select(x => x.OilEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Recoverable Oil" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalCondensate), "Condensate", baseOilLongUnitString, "Total Recoverable", "N1", results.Select(x => x.TotalCondensate).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalCondensate), "Condensate", baseOilLongUnitString, "Total Recoverable", "N1", results.Select(x => x.TotalCondensate).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Sum of Recoverable Condensate from Non-Associated Gas and Condensate from Solution Gas" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalLiquids), "Oil and Condensate", baseOilLongUnitString, "Total Recoverable", "N1", results.Select(x => x.TotalLiquids).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalLiquids), "Oil and Condensate", baseOilLongUnitString, "Total Recoverable", "N1", results.Select(x => x.TotalLiquids).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Sum of Recoverable Oil + Condensate" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalGas), "Sales Gas", baseGasLongUnitString, "Total Recoverable", "N1", results.Select(x => x.TotalGas).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalGas), "Sales Gas", baseGasLongUnitString, "Total Recoverable", "N1", results.Select(x => x.TotalGas).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Sum of Recoverable Sales Gas from Non-Associated Gas and Sales Solution Gas" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.OilEquivalentEUR), "Oil Equivalent", liquidUnitStringAbrv, "Total Recoverable", "N1", results.Select(x => x.OilEquivalentEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.OilEquivalentEUR), "Oil Equivalent", liquidUnitStringAbrv, "Total Recoverable", "N1", results.Select(x => x.OilEquivalentEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "Total Liquids + (Total Sales Gas / Gas to Oil Conversion Factor)" });
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.GasEquivalentEUR), "Gas Equivalent", gasUnitStringAbrv, "Total Recoverable", "N1", results.Select(x => x.GasEquivalentEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.GasEquivalentEUR), "Gas Equivalent", gasUnitStringAbrv, "Total Recoverable", "N1", results.Select(x => x.GasEquivalentEUR).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 { ToolTip = "(Total Liquids x Oil to Gas Conversion Factor) + Total Sales Gas" });
                 // All six per-area rows depend on this one field. If no trial has a positive
                 // OilEquivalentByArea, none of them is added, even when other by-area fields are
                 // positive.
                 if (results.Select(x => x.OilEquivalentByArea).Any(y => y > 0))
                 {
-                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.OilEquivalentByArea), "Oil Equivalent Resources/Area", oilByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.OilEquivalentByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null));
-                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.GasEquivalentByArea), "Gas Equivalent Resources/Area", gasByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.GasEquivalentByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null));
-                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalLiquidsByArea), "Total Liquid Resources/Area", oilByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.TotalLiquidsByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null));
-                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalGasByArea), "Total Gas Resources/Area", gasByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.TotalGasByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null));
-                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceGasEURByArea), "Gas In-Place Resources/Area", gasByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.InPlaceGasEURByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null));
-                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceOilEURByArea), "Oil In-Place Resources/Area", oilByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.InPlaceOilEURByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null));
+                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.OilEquivalentByArea), "Oil Equivalent Resources/Area", oilByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.OilEquivalentByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null));
+                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.GasEquivalentByArea), "Gas Equivalent Resources/Area", gasByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.GasEquivalentByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null));
+                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalLiquidsByArea), "Total Liquid Resources/Area", oilByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.TotalLiquidsByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null));
+                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.TotalGasByArea), "Total Gas Resources/Area", gasByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.TotalGasByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null));
+                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceGasEURByArea), "Gas In-Place Resources/Area", gasByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.InPlaceGasEURByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null));
+                    ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.InPlaceOilEURByArea), "Oil In-Place Resources/Area", oilByAreaUnitString, "Resource per Area Unit", "N1", results.Select(x => x.InPlaceOilEURByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null));
                 }
             }
 
             if (ProductsThruple.CO2Products == true)
             {
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CO2StorageCapacity), "Total CO₂ Storage Capacity [Mass]", baseCO2LongUnitString, "CO₂ Storage Capacity", "N1", results.Select(x => x.CO2StorageCapacity).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null)
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CO2StorageCapacity), "Total CO₂ Storage Capacity [Mass]", baseCO2LongUnitString, "CO₂ Storage Capacity", "N1", results.Select(x => x.CO2StorageCapacity).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null)
                 {ToolTip = "CO₂ Storage Capacity"});
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CO2StorageCapacityGas), "Total CO₂ Storage Capacity [Volume]", baseCO2GasLongUnitString, "CO₂ Storage Capacity", "N1", results.Select(x => x.CO2StorageCapacityGas).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null) 
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CO2StorageCapacityGas), "Total CO₂ Storage Capacity [Volume]", baseCO2GasLongUnitString, "CO₂ Storage Capacity", "N1", results.Select(x => x.CO2StorageCapacityGas).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null) 
                 {ToolTip = "CO₂ Storage Capacity"});
                 // By-area CO₂ rows use two decimals ("N2"), while the other rows use one.
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CO2StorageCapacityByArea), "Total CO₂ Storage Capacity [Mass]", CO2RatioUnitString, "CO₂ Storage Capacity By Area", "N2", results.Select(x => x.CO2StorageCapacityByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null) 
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CO2StorageCapacityByArea), "Total CO₂ Storage Capacity [Mass]", CO2RatioUnitString, "CO₂ Storage Capacity By Area", "N2", results.Select(x => x.CO2StorageCapacityByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null) 
                 {ToolTip = "CO₂ Storage Capacity By Area"});
-                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CO2StorageCapacityGasByArea), "Total CO₂ Storage Capacity [Volume]", CO2GasRatioUnitString, "CO₂ Storage Capacity By Area", "N2", results.Select(x => x.CO2StorageCapacityGasByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), MeanOverride, false, null) 
+                ResultStatistics.Add(new ResultStatisticsModel(nameof(ResourceResults.CO2StorageCapacityGasByArea), "Total CO₂ Storage Capacity [Volume]", CO2GasRatioUnitString, "CO₂ Storage Capacity By Area", "N2", results.Select(x => x.CO2StorageCapacityGasByArea).Where(x => x > 0).ToArray().GetStatisticsExtended(), false, MeanOverride, null) 
                 {ToolTip = "CO₂ Storage Capacity By Area"});
             }
 

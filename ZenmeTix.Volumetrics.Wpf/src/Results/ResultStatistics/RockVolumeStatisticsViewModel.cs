@@ -61,10 +61,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
         {
             ZoneGuid = zoneGuid;
             Title = title;
-            PopulateResultStatistics( results, buildSilently );
-            // Assigned after PopulateResultStatistics, so rows built from the constructor read
-            // MeanOverride at its previous value, which is false.
+            // Assigned before PopulateResultStatistics, so rows built from the constructor carry
+            // the requested MeanOverride.
             MeanOverride = meanOverride;
+            PopulateResultStatistics( results, buildSilently );
         }
 
         /// <summary>
@@ -91,14 +91,14 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             // These volume rows skip InsertZoneProperty. They are always added, regardless of
             // whether the zone uses the property, and carry no distribution name or input
             // correlations.
-            ResultStatistics.Add(new ResultStatisticsModel("NetOilRockVolume", "Net Rock Volume-Oil", rockVolume, "", "N1", rv.Select(x => x.Resources.NetOilRockVolume).ToArray().GetStatisticsExtended(), MeanOverride ));
-            ResultStatistics.Add(new ResultStatisticsModel("NetGasRockVolume", "Net Rock Volume-Gas", rockVolume, "", "N1", rv.Select(x => x.Resources.NetGasRockVolume).ToArray().GetStatisticsExtended(), MeanOverride ));
-            ResultStatistics.Add(new ResultStatisticsModel("TotalPoreVolume", "Total Pore Volume", rockVolume, "", "N1", rv.Select(x => x.TotalPoreVolume).ToArray().GetStatisticsExtended(), MeanOverride ));
-            ResultStatistics.Add(new ResultStatisticsModel("OilPoreVolume", "Oil Pore Volume", rockVolume, "", "N1", rv.Select(x => x.OilPoreVolume).ToArray().GetStatisticsExtended(), MeanOverride ));
-            ResultStatistics.Add(new ResultStatisticsModel("GasPoreVolume", "Gas Pore Volume", rockVolume, "", "N1", rv.Select(x => x.GasPoreVolume).ToArray().GetStatisticsExtended(), MeanOverride ));
-            ResultStatistics.Add(new ResultStatisticsModel("TotalSaturatedPoreVolume", "Total Saturated Pore Volume", rockVolume, "", "N1", rv.Select(x => x.TotalSaturatedPoreVolume).ToArray().GetStatisticsExtended(), MeanOverride ));
-            ResultStatistics.Add(new ResultStatisticsModel("OilSaturatedPoreVolume", "Oil Saturated Pore Volume", rockVolume, "", "N1", rv.Select(x => x.OilSaturatedPoreVolume).ToArray().GetStatisticsExtended(), MeanOverride ));
-            ResultStatistics.Add(new ResultStatisticsModel("GasSaturatedPoreVolume", "Gas Saturated Pore Volume", rockVolume, "", "N1", rv.Select(x => x.GasSaturatedPoreVolume).ToArray().GetStatisticsExtended(), MeanOverride ));
+            ResultStatistics.Add(new ResultStatisticsModel("NetOilRockVolume", "Net Rock Volume-Oil", rockVolume, "", "N1", rv.Select(x => x.Resources.NetOilRockVolume).ToArray().GetStatisticsExtended(), false, MeanOverride ));
+            ResultStatistics.Add(new ResultStatisticsModel("NetGasRockVolume", "Net Rock Volume-Gas", rockVolume, "", "N1", rv.Select(x => x.Resources.NetGasRockVolume).ToArray().GetStatisticsExtended(), false, MeanOverride ));
+            ResultStatistics.Add(new ResultStatisticsModel("TotalPoreVolume", "Total Pore Volume", rockVolume, "", "N1", rv.Select(x => x.TotalPoreVolume).ToArray().GetStatisticsExtended(), false, MeanOverride ));
+            ResultStatistics.Add(new ResultStatisticsModel("OilPoreVolume", "Oil Pore Volume", rockVolume, "", "N1", rv.Select(x => x.OilPoreVolume).ToArray().GetStatisticsExtended(), false, MeanOverride ));
+            ResultStatistics.Add(new ResultStatisticsModel("GasPoreVolume", "Gas Pore Volume", rockVolume, "", "N1", rv.Select(x => x.GasPoreVolume).ToArray().GetStatisticsExtended(), false, MeanOverride ));
+            ResultStatistics.Add(new ResultStatisticsModel("TotalSaturatedPoreVolume", "Total Saturated Pore Volume", rockVolume, "", "N1", rv.Select(x => x.TotalSaturatedPoreVolume).ToArray().GetStatisticsExtended(), false, MeanOverride ));
+            ResultStatistics.Add(new ResultStatisticsModel("OilSaturatedPoreVolume", "Oil Saturated Pore Volume", rockVolume, "", "N1", rv.Select(x => x.OilSaturatedPoreVolume).ToArray().GetStatisticsExtended(), false, MeanOverride ));
+            ResultStatistics.Add(new ResultStatisticsModel("GasSaturatedPoreVolume", "Gas Saturated Pore Volume", rockVolume, "", "N1", rv.Select(x => x.GasSaturatedPoreVolume).ToArray().GetStatisticsExtended(), false, MeanOverride ));
             InsertZoneProperty(c => c.ProductiveArea, "ProductiveArea", "ProductiveAreaSample", "Productive Area", areaUnits, "", "N1", rv.Select(x => x.ProductiveArea) );
             // Array rows flatten the per-segment values of every realization into one sample and
             // drop zero and negative entries. For example, 100 realizations with 3 segments each
@@ -222,9 +222,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
                     inputCorrels = String.Join("; ", correls.Where( x => !x.Rho.AlmostEquals(0) && !String.IsNullOrWhiteSpace(x.PrimaryParameterInfo.DisplayName) ).Select( x => $"{x.PrimaryParameterInfo.DisplayName}: r={x.Rho:N2}" ) );
                 }
 
-                resultStat = new ResultStatisticsModel(key, title, unit, category, numFormat, distStats, status, distName, true, false, inputCorrels);
+                resultStat = new ResultStatisticsModel(key, title, unit, category, numFormat, distStats, status, distName, true, MeanOverride, inputCorrels);
             }
-            else resultStat = new ResultStatisticsModel(key, title, unit, category, numFormat, distStats, status, "", true, false, null );
+            else resultStat = new ResultStatisticsModel(key, title, unit, category, numFormat, distStats, status, "", true, MeanOverride, null );
             ResultStatistics.Add( resultStat );
         }
 
