@@ -466,7 +466,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
             }
 
             // The GRV method has no area or thickness breakdown, so only the GRV modifiers are
-            // charted. Column height is added here only when the sub-method is not GRV itself.
+            // charted. Column height is added once: ahead of Net/Gross when the sub-method is not
+            // GRV itself, and after trap fill when it is.
             if (GrvMethodSelected)
             {
                 if (!GRVSelected) 
@@ -512,17 +513,20 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
                 });
 
 
-                avDMVM.CreateSeries(x => x.ColumnHeight, "HC Column Height", LengthUnits, false, new MiniSimSeriesOptions()
+                if (GRVSelected)
                 {
-                    MarkerType = MarkerType.Plus,
-                    MarkerColor = Colors.DodgerBlue,
-                    CalcOrInput = this.GetParamType("HC Column Height"),
-                    GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "GRV Modifiers Detail",
-                    LabelWidth = 155,
-                    TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
-                    TornadoChartGroup = GRVParams,
-                    HistogramChartGroup = NRVParams
-                });
+                    avDMVM.CreateSeries(x => x.ColumnHeight, "HC Column Height", LengthUnits, false, new MiniSimSeriesOptions()
+                    {
+                        MarkerType = MarkerType.Plus,
+                        MarkerColor = Colors.DodgerBlue,
+                        CalcOrInput = this.GetParamType("HC Column Height"),
+                        GroupName = GrvMethodSelected ? "GRV Modifiers Detail" : "GRV Modifiers Detail",
+                        LabelWidth = 155,
+                        TornadoOption = MiniSimSeriesOptions.PlotOnTornado.Child,
+                        TornadoChartGroup = GRVParams,
+                        HistogramChartGroup = NRVParams
+                    });
+                }
 
             }
             else
