@@ -127,7 +127,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
             if (SelectedOption?.Option == RockVolumeOption.ComplexTrap1) Zone.Volume.AvDRockVolume.ComplexTrap.Option = RockVolumeOption.ComplexTrap1;
             else if (SelectedOption?.Option == RockVolumeOption.ComplexTrap2) Zone.Volume.AvDRockVolume.ComplexTrap.Option = RockVolumeOption.ComplexTrap2;
             else if (SelectedOption?.Option == RockVolumeOption.None) SelectedOption.ViewModel = null;
-            else SelectedOption.ViewModel = null;
+            else SelectedOption?.ViewModel = null;
         }
 
 

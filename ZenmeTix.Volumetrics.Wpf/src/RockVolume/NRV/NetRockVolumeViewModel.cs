@@ -258,7 +258,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.NRV
 			}
 			else
 			{
-				SelectedOption.ViewModel = null;
+				SelectedOption?.ViewModel = null;
 			}
 		}
 
