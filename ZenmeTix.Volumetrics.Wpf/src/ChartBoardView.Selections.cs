@@ -353,12 +353,10 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
                 pros => pros.Results,
                 (results, zone) => ((ZoneResult)results.ZoneResults[zone.Uid]).SolutionGasRecoveryEfficiency,
                     u => new UnitOfMeasurement("other", "%", format: "P1", displayFormat: "{0:P1} {1}"));
-          // This yield series reads SolutionGasGOR, the same member as the Solution Gas GOR series
-          // above, and shows it as a percentage.
           viewModel.AddProperty("HC Yield | Solution Gas & Condensate | Condensate (from Sol'n Gas) Yield",
                 pros => pros.Results,
-                (results, zone) => ((ZoneResult)results.ZoneResults[zone.Uid]).SolutionGasGOR,
-                    u => new UnitOfMeasurement("other", "%", format: "P1", displayFormat: "{0:P1} {1}"));
+                (results, zone) => ((ZoneResult)results.ZoneResults[zone.Uid]).CondensateFromSolutionGas,
+                    u => new UnitOfMeasurement("other", prospect.Config.ProspectUnits.YieldUnitString_Cond, format: "N1", displayFormat: "{0:N1} {1}"));
 
           ///// CO2
           if (atLeastOneCO2Zone)
