@@ -1272,7 +1272,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.InitialReservoirPressure) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
+                if (z.IsPropertyUsed(x => x.FinalReservoirPressure) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.FinalReservoirPressureSample, "Final Reservoir Pressure, PCO₂f", CO2PressureUnitStr, false, new MiniSimSeriesOptions
                     {
@@ -1286,7 +1286,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                         HistogramChartGroup = co2HistoChartGroup
                     });
                 }
-                if (z.IsPropertyUsed(x => x.FinalReservoirPressure) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
+                if (z.IsPropertyUsed(x => x.InitialReservoirPressure) == ZenmeTix.Volumetrics.Models.Zone.PropertyStatus.input)
                 {
                     VM.CreateSeries(x => x.InitialReservoirPressureSample, "Initial Reservoir Pressure, PCO₂i", CO2PressureUnitStr, false, new MiniSimSeriesOptions
                     {
