@@ -323,8 +323,8 @@ namespace ZenmeTix.Volumetrics.Wpf
             // Reads the engine state once, when this is called; later state changes do not alter
             // which observable was returned.
             var engine = ZenmeTixApp.CurrentMonteCarlo.Simulator.Engine;
-            var mcIsIdle = engine.CurrentState.Event == ZenmeTix.MonteCarlo.SimulationEvents.BeginSimulation
-                && engine.CurrentState.Event == ZenmeTix.MonteCarlo.SimulationEvents.Paused;
+            var mcIsIdle = engine.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.BeginSimulation
+                && engine.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.Paused;
 
             if (mcIsIdle)
             {
