@@ -343,8 +343,9 @@ namespace ZenmeTix.Volumetrics.Wpf
                 var notPaused = sim.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.Paused;
 
                 // The condition is an exclusive or of the two flags; one state cannot be both
-                // Simulating and Paused, so at most one flag is false.
-                if ((notSimulating | notPaused) && !(notSimulating & notPaused))
+                // Simulating and Paused, so at most one flag is false. An engine that is not
+                // running (before a run, or after it has ended) is not running either.
+                if (((notSimulating | notPaused) && !(notSimulating & notPaused)) || !sim.CurrentState.IsRunning)
                 {
                     return false;
                 }
