@@ -100,6 +100,21 @@ namespace ZenmeTix.Tests
             }
         }
 
+        // A Beta-Pert fitted to two percentiles passes through them, whichever order the pairs come
+        // in (cumulative or exceedance percentiles) and on negative values too.
+        [Theory]
+        [InlineData(0.1, 10, 12, 0.9, 20)]
+        [InlineData(0.9, 20, 12, 0.1, 10)]
+        [InlineData(0.1, 20, 12, 0.9, 10)]
+        [InlineData(0.1, -20, -18, 0.9, -10)]
+        public void Beta_pert_from_percentiles_passes_through_them(double p1, double v1, double likeliest, double p2, double v2)
+        {
+            var pert = BetaPert.WithPercentiles(p1, v1, likeliest, p2, v2);
+
+            Assert.Equal(Math.Min(v1, v2), pert.InverseCumulativeDistribution(0.1), 0.05);
+            Assert.Equal(Math.Max(v1, v2), pert.InverseCumulativeDistribution(0.9), 0.05);
+        }
+
         // Distribution parameters and their validation.
         [Theory]
         [InlineData(1, 2, 3, true)]

@@ -34,7 +34,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
             // which gives NaN or infinity.
             double pctDiff(double y, double p)
             {
-                return Math.Abs(y - p) / y;
+                return Math.Abs((y - p) / y);
             }
 
             // Adjust the values and percentiles so that the lower percentile matches the lower value
@@ -72,8 +72,8 @@ namespace ZenmeTix.MonteCarlo.Distributions
 
         /// <summary>
         /// Reorders so value1 is the lower value and pairs it with the matching percentile. When
-        /// percentile1 is not below percentile2, both are mirrored (p becomes 1 − p) so they line
-        /// up with the ascending values.
+        /// the lower value does not have the lower percentile, both are mirrored (p becomes 1 − p)
+        /// so they line up with the ascending values.
         /// </summary>
         private static (double newPercentile1, double newValue1, double newPercentile2, double newValue2) adjustValuesAndPercentiles(double percentile1, double value1, double percentile2, double value2)
         {
@@ -99,7 +99,7 @@ namespace ZenmeTix.MonteCarlo.Distributions
                 v1 = value2;
                 v2 = value1;
 
-                if (percentile1 < percentile2)
+                if (percentile1 > percentile2)
                 {
                     p1 = percentile2;
                     p2 = percentile1;
