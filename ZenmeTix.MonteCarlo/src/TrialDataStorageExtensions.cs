@@ -59,7 +59,7 @@ namespace ZenmeTix.MonteCarlo
                           T                     instance,
                           string                filePath = null,
                           JsonSerializer        serializer = null,
-                          JsonDumpFormat        format = JsonDumpFormat.AsBson)
+                          JsonDumpFormat        format = JsonDumpFormat.AsJson)
                           where T : class
         {
             Ensure.ArgumentNotNull(storage, nameof(storage));

@@ -66,7 +66,8 @@ namespace ZenmeTix.Tests
             Assert.Equal(-1, model.B);
         }
 
-        // Loading a trial-data dump: a storage dumped to disk loads back with its trials.
+        // Loading a trial-data dump: a storage dumped to disk in the default format loads back with
+        // its trials.
         [Fact]
         public void Trial_data_dump_loads_back_with_the_stored_trials()
         {
@@ -85,7 +86,7 @@ namespace ZenmeTix.Tests
 
             try
             {
-                storage.DumpToDisk(model, file, format: ITrialDataStorageExt.JsonDumpFormat.AsJson);
+                storage.DumpToDisk(model, file);
                 var (loaded, instance, dataStorage, exception) = ITrialDataStorageExt.TryLoadFromDisk<Model>(file);
 
                 Assert.True(loaded, exception?.ToString());
