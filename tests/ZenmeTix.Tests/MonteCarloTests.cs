@@ -66,7 +66,8 @@ namespace ZenmeTix.Tests
             Assert.Equal(-1, model.B);
         }
 
-        // Loading a trial-data dump: a storage dumped to disk loads back with its trials.
+        // Loading a trial-data dump: a storage dumped to disk in the default format loads back with
+        // its trials.
         [Fact]
         public void Trial_data_dump_loads_back_with_the_stored_trials()
         {
@@ -85,7 +86,7 @@ namespace ZenmeTix.Tests
 
             try
             {
-                storage.DumpToDisk(model, file, format: ITrialDataStorageExt.JsonDumpFormat.AsJson);
+                storage.DumpToDisk(model, file);
                 var (loaded, instance, dataStorage, exception) = ITrialDataStorageExt.TryLoadFromDisk<Model>(file);
 
                 Assert.True(loaded, exception?.ToString());
@@ -98,6 +99,21 @@ namespace ZenmeTix.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        // A Beta-Pert fitted to two percentiles passes through them, whichever order the pairs come
+        // in (cumulative or exceedance percentiles) and on negative values too.
+        [Theory]
+        [InlineData(0.1, 10, 12, 0.9, 20)]
+        [InlineData(0.9, 20, 12, 0.1, 10)]
+        [InlineData(0.1, 20, 12, 0.9, 10)]
+        [InlineData(0.1, -20, -18, 0.9, -10)]
+        public void Beta_pert_from_percentiles_passes_through_them(double p1, double v1, double likeliest, double p2, double v2)
+        {
+            var pert = BetaPert.WithPercentiles(p1, v1, likeliest, p2, v2);
+
+            Assert.Equal(Math.Min(v1, v2), pert.InverseCumulativeDistribution(0.1), 0.05);
+            Assert.Equal(Math.Max(v1, v2), pert.InverseCumulativeDistribution(0.9), 0.05);
         }
 
         // Distribution parameters and their validation.
