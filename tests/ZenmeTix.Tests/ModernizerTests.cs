@@ -233,6 +233,40 @@ namespace ZenmeTix.Tests
                 prospect.Correlations.Single().Parameters.Select(p => (string)p.DataPath));
         }
 
+        // An old prospect (before the spiking parameters were flattened) with a spiking uniform
+        // geometric correction factor: the flattening step replaces that mapping by a spiking P90/P10
+        // uniform over the same bounds and keeps the other distributions. The step is run on its own,
+        // as the whole update also runs a step that needs a WPF message box.
+        [Fact]
+        public void Old_spiking_uniform_geometric_correction_factor_becomes_a_spiking_P90_P10_uniform()
+        {
+            var serializer = appSerializer();
+            useModernizerApp(null, null, serializer);
+            var (path, zoneId) = writeOldProspect(serializer);
+            var json = JObject.Parse(File.ReadAllText(path));
+            var gcf = $"Data.Zones[{zoneId}].Volume.AreaXNetPayRockVolume.GeometricCorrectionFactorSampleArray";
+            ((JArray)json["Distributions"]).Insert(0, new JObject
+            {
+                ["Property"] = gcf, ["IsEnabled"] = true, ["IsActive"] = true,
+                ["Parameters"] = new JObject
+                {
+                    ["$type"] = "ZenmeTix.MonteCarlo.Distributions.SpikingDistributionParameters`1[[ZenmeTix.MonteCarlo.Distributions.UniformParameters, ZenmeTix.MonteCarlo]], ZenmeTix.MonteCarlo",
+                    ["BaseDistribution"] = new JObject { ["Minimum"] = 0.5, ["Maximum"] = 1.5 },
+                },
+            });
+            File.WriteAllText(path, json.ToString());
+
+            typeof(ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex.u1_3_20220803)
+                .GetMethod("modernize_lt_1_1_20200506", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { path });
+
+            var prospect = JObject.Parse(File.ReadAllText(path)).ToObject<Prospect>(serializer);
+            Assert.Equal(6, prospect.Distributions.Count());
+            var parameters = Assert.IsType<SpikingDistributionParameters<UniformParameters.WithPercentiles.P90P10>>(
+                prospect.Distributions.Single(d => d.Property == gcf).Parameters);
+            Assert.Equal((0.5, 1.5, 0.5, 1.5), (parameters.Minimum, parameters.Maximum, parameters.BaseDistribution.Value1, parameters.BaseDistribution.Value2));
+        }
+
         // Modernizing a results file: a results archive with an old prospect is listed without touching the
         // files beside it and upgraded as MainWindow does it (prospect extracted, every registered
         // modernizer run on the extract): the old NRV area sample comes from the prospect as stored

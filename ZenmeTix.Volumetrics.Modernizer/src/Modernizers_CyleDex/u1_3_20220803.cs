@@ -107,7 +107,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
             {
                 JObject asJson = JObject.Parse(System.IO.File.ReadAllText(path));
                 var distro = (JArray)asJson["Distributions"];
-                foreach (var element in distro)
+                foreach (var element in distro.ToList())
                 {
                     // The type is matched by substring. A spiking uniform carries both names in
                     // its "$type" string, so the inner check tells the spiking form apart from the
@@ -148,9 +148,9 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                                 dm.Property = element["Property"].ToString();
                                 dm.IsEnabled = true;
                                 dm.IsActive = true;
-                                element.Parent.Remove();
+                                element.Remove();
                                 var written = JsonConvert.SerializeObject(dm);
-                                distro.Add(written);
+                                distro.Add(JObject.Parse(written));
                             }
                         }
                         else
