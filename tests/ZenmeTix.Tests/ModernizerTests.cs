@@ -234,26 +234,30 @@ namespace ZenmeTix.Tests
         }
 
         // An old prospect (before the spiking parameters were flattened) with a spiking uniform
-        // geometric correction factor: the flattening step replaces that mapping by a spiking P90/P10
-        // uniform over the same bounds and keeps the other distributions. The step is run on its own,
-        // as the whole update also runs a step that needs a WPF message box.
+        // geometric correction factor and a spiking triangular: the flattening step replaces the first
+        // by a spiking P90/P10 uniform over the same bounds, turns the second into a min/max uniform
+        // and keeps the other distributions. The step is run on its own, as the whole update also runs
+        // a step that needs a WPF message box.
         [Fact]
-        public void Old_spiking_uniform_geometric_correction_factor_becomes_a_spiking_P90_P10_uniform()
+        public void Old_spiking_mappings_are_flattened_and_the_geometric_correction_factor_becomes_a_spiking_P90_P10_uniform()
         {
             var serializer = appSerializer();
             useModernizerApp(null, null, serializer);
             var (path, zoneId) = writeOldProspect(serializer);
             var json = JObject.Parse(File.ReadAllText(path));
             var gcf = $"Data.Zones[{zoneId}].Volume.AreaXNetPayRockVolume.GeometricCorrectionFactorSampleArray";
-            ((JArray)json["Distributions"]).Insert(0, new JObject
+            var netToGross = $"Data.Zones[{zoneId}].Volume.NetRockVolume.NetToGrossSample";
+            JObject spiking(string property, string baseType, double min, double max) => new JObject
             {
-                ["Property"] = gcf, ["IsEnabled"] = true, ["IsActive"] = true,
+                ["Property"] = property, ["IsEnabled"] = true, ["IsActive"] = true,
                 ["Parameters"] = new JObject
                 {
-                    ["$type"] = "ZenmeTix.MonteCarlo.Distributions.SpikingDistributionParameters`1[[ZenmeTix.MonteCarlo.Distributions.UniformParameters, ZenmeTix.MonteCarlo]], ZenmeTix.MonteCarlo",
-                    ["BaseDistribution"] = new JObject { ["Minimum"] = 0.5, ["Maximum"] = 1.5 },
+                    ["$type"] = $"ZenmeTix.MonteCarlo.Distributions.SpikingDistributionParameters`1[[ZenmeTix.MonteCarlo.Distributions.{baseType}, ZenmeTix.MonteCarlo]], ZenmeTix.MonteCarlo",
+                    ["BaseDistribution"] = new JObject { ["Minimum"] = min, ["Maximum"] = max },
                 },
-            });
+            };
+            ((JArray)json["Distributions"]).Insert(0, spiking(gcf, "UniformParameters", 0.5, 1.5));
+            ((JArray)json["Distributions"]).Insert(1, spiking(netToGross, "TriangularParameters", 0.2, 0.8));
             File.WriteAllText(path, json.ToString());
 
             typeof(ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex.u1_3_20220803)
@@ -261,10 +265,12 @@ namespace ZenmeTix.Tests
                 .Invoke(null, new object[] { path });
 
             var prospect = JObject.Parse(File.ReadAllText(path)).ToObject<Prospect>(serializer);
-            Assert.Equal(6, prospect.Distributions.Count());
+            Assert.Equal(7, prospect.Distributions.Count());
             var parameters = Assert.IsType<SpikingDistributionParameters<UniformParameters.WithPercentiles.P90P10>>(
                 prospect.Distributions.Single(d => d.Property == gcf).Parameters);
             Assert.Equal((0.5, 1.5, 0.5, 1.5), (parameters.Minimum, parameters.Maximum, parameters.BaseDistribution.Value1, parameters.BaseDistribution.Value2));
+            var uniform = Assert.IsType<UniformParameters.WithMinMax>(prospect.Distributions.Single(d => d.Property == netToGross).Parameters);
+            Assert.Equal((0.2, 0.8), (uniform.Minimum, uniform.Maximum));
         }
 
         // Modernizing a results file: a results archive with an old prospect is listed without touching the

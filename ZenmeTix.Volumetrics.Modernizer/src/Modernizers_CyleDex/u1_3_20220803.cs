@@ -180,7 +180,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                             var min = ZenmeTixConvert.ToDouble(baseDist["Minimum"]);
                             param["Maximum"] = max;
                             param["Minimum"] = min;
-                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.UniformParameters, ZenmeTix.MonteCarlo";
+                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.UniformParameters+WithMinMax, ZenmeTix.MonteCarlo";
                             param["BaseDistribution"].Parent.Remove();
                         }
                     }
