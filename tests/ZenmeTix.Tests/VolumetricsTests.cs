@@ -398,6 +398,40 @@ namespace ZenmeTix.Tests
             Assert.Equal(date, ((ProspectData)data).Copy().Date);
         }
 
+        // Copies of the text library, a prospect segment, a stratigraphic level and a well hold their
+        // own pick lists, text inputs and members: editing the copy leaves the source as it was.
+        [Fact]
+        public void Copies_DoNotShareTextInputsOrMembers()
+        {
+            var library = new TextInputLibraryModel();
+            library.PS_TrapType.Items.Add(new StringItem("Anticline"));
+            var libraryCopy = library.Copy();
+            libraryCopy.PS_TrapType.Items[0].Value = "Dome";
+            libraryCopy.PS_TrapType.Items.Add(new StringItem("Fault"));
+            Assert.Equal(new[] { "Anticline" }, library.PS_TrapType.Items.Select(x => x.Value));
+
+            var segment = new ProspectSegmentModel();
+            segment.TextInputs.TrapType = "Anticline";
+            segment.Copy().TextInputs.TrapType = "Fault";
+            Assert.Equal("Anticline", segment.TextInputs.TrapType);
+
+            var level = new StratigraphicLevelModel();
+            level.TextInputs.PlayName = "Upper";
+            var levelCopy = level.Copy();
+            levelCopy.TextInputs.PlayName = "Lower";
+            levelCopy.ZoneMembers.Add(Guid.NewGuid());
+            Assert.Equal("Upper", level.TextInputs.PlayName);
+            Assert.Empty(level.ZoneMembers);
+
+            var well = new WellModel();
+            well.TextInputs.Operator = "North";
+            var wellCopy = well.Copy();
+            wellCopy.TextInputs.Operator = "South";
+            wellCopy.ZoneMembers.Add(Guid.NewGuid());
+            Assert.Equal("North", well.TextInputs.Operator);
+            Assert.Empty(well.ZoneMembers);
+        }
+
         private static double StdDev(IReadOnlyCollection<double> values)
         {
             var mean = values.Average();

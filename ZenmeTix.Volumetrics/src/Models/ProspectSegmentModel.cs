@@ -153,9 +153,8 @@ namespace ZenmeTix.Volumetrics.Models
         /// </summary>
         public ProspectSegmentModel Copy()
         {
-            // ZoneMembers gets a new list via ToList, so editing the copy's membership leaves the
-            // original alone. TextInputs is assigned by reference, so both objects share one
-            // inputs model.
+            // ZoneMembers gets a new list via ToList and TextInputs its own copy, so editing the
+            // copy's membership or inputs leaves the original alone.
             return new ProspectSegmentModel()
             {
                 Name = this.Name,
@@ -163,7 +162,7 @@ namespace ZenmeTix.Volumetrics.Models
                 ColorHex = this.ColorHex,
                 Index = this.Index,
                 IsActive = this.IsActive,
-                TextInputs = this.TextInputs,
+                TextInputs = this.TextInputs.Copy(),
                 AggregateChance = this.AggregateChance,
                 ZoneMembers = this.ZoneMembers.ToList()
             };

@@ -109,8 +109,8 @@ namespace ZenmeTix.Volumetrics.Models
 		}
 
 		/// <summary>
-		/// TextInputs and the ZoneMembers list are shared with the source, so edits through the
-		/// copy change both; ColorHex is not copied.
+		/// TextInputs and the ZoneMembers list are copied, so edits through the copy leave the
+		/// source alone; ColorHex is not copied.
 		/// </summary>
 		public StratigraphicLevelModel Copy() => new StratigraphicLevelModel
 		{
@@ -118,9 +118,9 @@ namespace ZenmeTix.Volumetrics.Models
 			Guid            = Guid,
 			Index           = Index,
 			IsActive        = IsActive,
-			TextInputs      = TextInputs,
+			TextInputs      = TextInputs.Copy(),
 			AggregateChance = AggregateChance,
-			ZoneMembers     = ZoneMembers
+			ZoneMembers     = new List<Guid>(ZoneMembers)
 		};
 
 		public event PropertyChangedEventHandler PropertyChanged;

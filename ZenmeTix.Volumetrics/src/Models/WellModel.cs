@@ -172,8 +172,8 @@ namespace ZenmeTix.Volumetrics.Models
         /// </summary>
         public WellModel Copy()
         {
-            // TextInputs and ZoneMembers are assigned by reference here, so edits to either
-            // through the copy also show on the original well.
+            // TextInputs and ZoneMembers are copied here, so edits to either through the copy
+            // leave the original well alone.
             WellModel copy = new WellModel()
             {
                 Name = this.Name,
@@ -181,9 +181,9 @@ namespace ZenmeTix.Volumetrics.Models
                 ColorHex = this.ColorHex,
                 Index = this.Index,
                 IsActive = this.IsActive,
-                TextInputs = this.TextInputs,
+                TextInputs = this.TextInputs.Copy(),
                 AggregateChance = this.AggregateChance,
-                ZoneMembers = this.ZoneMembers
+                ZoneMembers = this.ZoneMembers.ToList()
             };
             return copy;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 
 namespace ZenmeTix.Volumetrics.Models.Options
 {
@@ -32,8 +33,8 @@ namespace ZenmeTix.Volumetrics.Models.Options
         }
 
         /// <summary>
-        /// Name and Description are copied, but Items is shared by reference, so adding or removing
-        /// entries in one list changes the other too.
+        /// Items is copied entry by entry, so adding, removing or editing entries in one list leaves
+        /// the other alone.
         /// </summary>
         public TextInputItemModel Copy()
         {
@@ -41,7 +42,7 @@ namespace ZenmeTix.Volumetrics.Models.Options
             {
                 Name = Name,
                 Description = Description,
-                Items = Items,
+                Items = new ObservableCollection<StringItem>(Items.Select(x => new StringItem(x.Value))),
             };
         }
 

@@ -24,48 +24,48 @@ namespace ZenmeTix.Volumetrics.Models.Options
         }
 
         /// <summary>
-        /// Shallow copy: the new library points at the same item instances, so editing an item
-        /// through either library changes it for both. Any new field must also be added here,
-        /// otherwise it will be left at its default in copies.
+        /// Each item is copied, so editing a pick list through either library leaves the other
+        /// alone. Any new field must also be added here, otherwise it will be left at its default
+        /// in copies.
         /// </summary>
         public TextInputLibraryModel Copy()
         {
             return new TextInputLibraryModel
             {
-                Prospect_BusinessUnit = Prospect_BusinessUnit,
-                Prospect_Country = Prospect_Country,
-                Prospect_BasinName = Prospect_BasinName,
-                Prospect_BasinType = Prospect_BasinType,
-                Prospect_SeismicType = Prospect_SeismicType,
-                PlayType = PlayType,
-                MainHydrocarbon = MainHydrocarbon,
-                Prospect_Stage = Prospect_Stage,
-                Prospect_ReadyToDrill = Prospect_ReadyToDrill,
-                Prospect_ProspectType = Prospect_ProspectType,
-                Prospect_DiscoveryOrDryHole = Prospect_DiscoveryOrDryHole,
-                Prospect_SuccessFailureStatus = Prospect_SuccessFailureStatus,
-                Prospect_OnshoreOffShore = Prospect_OnshoreOffShore,
-                Prospect_Terrain_Onshore = Prospect_Terrain_Onshore,
-                Prospect_Terrain_Offshore = Prospect_Terrain_Offshore,
-                Prospect_State = Prospect_State,
-                Prospect_Province = Prospect_Province,
-                Prospect_LeaseType = Prospect_LeaseType,
-                Prospect_BlockName = Prospect_BlockName,
-                Prospect_TaxRegime = Prospect_TaxRegime,
-                Zone_PrePostDrill = Zone_PrePostDrill,
-                Zone_PredictedUncertaintyType = Zone_PredictedUncertaintyType,
-                Zone_SeismicAmplitude = Zone_SeismicAmplitude,
-                SL_ReservoirPeriod = SL_ReservoirPeriod,
-                SL_ReservoirEpoch = SL_ReservoirEpoch,
-                SL_ReservoirDepositional = SL_ReservoirDepositional,
-                SL_ReservoirAge = SL_ReservoirAge,
-                SL_FracturedReservoir = SL_FracturedReservoir,
-                SL_SealType = SL_SealType,
-                SL_ReservoirLithology = SL_ReservoirLithology,
-                SL_SourceRockType = SL_SourceRockType,
-                PS_TrapType = PS_TrapType,
-                WL_WellClass = WL_WellClass,
-                WL_DiscretionaryCapital = WL_DiscretionaryCapital,
+                Prospect_BusinessUnit = Prospect_BusinessUnit.Copy(),
+                Prospect_Country = Prospect_Country.Copy(),
+                Prospect_BasinName = Prospect_BasinName.Copy(),
+                Prospect_BasinType = Prospect_BasinType.Copy(),
+                Prospect_SeismicType = Prospect_SeismicType.Copy(),
+                PlayType = PlayType.Copy(),
+                MainHydrocarbon = MainHydrocarbon.Copy(),
+                Prospect_Stage = Prospect_Stage.Copy(),
+                Prospect_ReadyToDrill = Prospect_ReadyToDrill.Copy(),
+                Prospect_ProspectType = Prospect_ProspectType.Copy(),
+                Prospect_DiscoveryOrDryHole = Prospect_DiscoveryOrDryHole.Copy(),
+                Prospect_SuccessFailureStatus = Prospect_SuccessFailureStatus.Copy(),
+                Prospect_OnshoreOffShore = Prospect_OnshoreOffShore.Copy(),
+                Prospect_Terrain_Onshore = Prospect_Terrain_Onshore.Copy(),
+                Prospect_Terrain_Offshore = Prospect_Terrain_Offshore.Copy(),
+                Prospect_State = Prospect_State.Copy(),
+                Prospect_Province = Prospect_Province.Copy(),
+                Prospect_LeaseType = Prospect_LeaseType.Copy(),
+                Prospect_BlockName = Prospect_BlockName.Copy(),
+                Prospect_TaxRegime = Prospect_TaxRegime.Copy(),
+                Zone_PrePostDrill = Zone_PrePostDrill.Copy(),
+                Zone_PredictedUncertaintyType = Zone_PredictedUncertaintyType.Copy(),
+                Zone_SeismicAmplitude = Zone_SeismicAmplitude.Copy(),
+                SL_ReservoirPeriod = SL_ReservoirPeriod.Copy(),
+                SL_ReservoirEpoch = SL_ReservoirEpoch.Copy(),
+                SL_ReservoirDepositional = SL_ReservoirDepositional.Copy(),
+                SL_ReservoirAge = SL_ReservoirAge.Copy(),
+                SL_FracturedReservoir = SL_FracturedReservoir.Copy(),
+                SL_SealType = SL_SealType.Copy(),
+                SL_ReservoirLithology = SL_ReservoirLithology.Copy(),
+                SL_SourceRockType = SL_SourceRockType.Copy(),
+                PS_TrapType = PS_TrapType.Copy(),
+                WL_WellClass = WL_WellClass.Copy(),
+                WL_DiscretionaryCapital = WL_DiscretionaryCapital.Copy(),
             };
         }
 
