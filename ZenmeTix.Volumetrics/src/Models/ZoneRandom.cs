@@ -194,11 +194,11 @@ namespace ZenmeTix.Volumetrics.Models
 			// factory.
 			Func<int, T> defaultFactory = i => (T)new System.Random(i);
 			rngFactory = rngFactory ?? defaultFactory;
-			// For a non-fixed option, the seed is the low 16 bits of the current tick count,
-			// 0..65535, because & binds looser than -.
+			// For a non-fixed option, the seed is drawn from the shared generator, so generators
+			// built one after another still get different seeds.
 			rng = rngSequenceOption == RandomNumberSequenceGenerationOptions.UseFixedSequence
 				? rngFactory(seed)
-				: rngFactory((int)DateTime.Now.Ticks & (1 << 16) - 1);
+				: rngFactory(ZoneRandom.rng.Next());
 			return rng;
 		}
 	}
