@@ -70,17 +70,12 @@ namespace ZenmeTix.Volumetrics
 
         public static string GetZoneName(string dataPath)
         {
-            // Needs single quotes around the name. First throws when nothing matches, unlike
-            // GetZoneId, which falls back.
-            var zoneRegExp = @"Zones\['(.*)(?:'])";
-
-            // Splitting on dots first means a zone name containing a dot is cut short before the
-            // match runs.
-            var split = dataPath.Split('.');
-            var result0 = split.Where(x => x.StartsWith("Zones")).FirstOrDefault();
+            // Needs single quotes around the name; the match runs on the whole path, so a name
+            // may contain dots. A path with no such zone gives null.
+            var zoneRegExp = @"Zones\['(.*?)(?:'])";
 
             var expression = new Regex(zoneRegExp, RegexOptions.CultureInvariant | RegexOptions.Multiline);
-            return expression.Matches(result0).OfType<Match>().Where(match => match.Success).Select(x => x.Groups[1].ToString()).First();
+            return expression.Matches(dataPath).OfType<Match>().Where(match => match.Success).Select(x => x.Groups[1].ToString()).FirstOrDefault();
         }
 
         public static Guid GetZoneId(this string dataPath)

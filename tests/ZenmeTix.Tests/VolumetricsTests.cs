@@ -432,6 +432,14 @@ namespace ZenmeTix.Tests
             Assert.Empty(well.ZoneMembers);
         }
 
+        // A zone name is read from a path even when it holds a dot; a path with no zone gives none.
+        [Fact]
+        public void DataPathHelper_ZoneNameFromPath()
+        {
+            Assert.Equal("Upper.Sand", DataPathHelper.GetZoneName("x.Data.Zones['Upper.Sand'].Volume.NetRockVolume"));
+            Assert.Null(DataPathHelper.GetZoneName("x.Data.SharedChance.Chance"));
+        }
+
         private static double StdDev(IReadOnlyCollection<double> values)
         {
             var mean = values.Average();
