@@ -158,6 +158,17 @@ namespace ZenmeTix.Tests
             byProduct.CompileValueFetcher(null, gas);
             Assert.Equal(9, byProduct.ValueFetcher(results));
         }
+
+        // A typed selector item copied through its untyped class keeps its current typed item.
+        [Fact]
+        public void SelectorItemCopyKeepsTheTypedItem()
+        {
+            var typed = new SelectorItemViewModel<string>("Oil", "old");
+            typed.Item = "new";
+            SelectorItemViewModel item = typed;
+
+            Assert.Equal("new", Assert.IsType<SelectorItemViewModel<string>>(item.Copy()).Item);
+        }
     }
 
     /// <summary>

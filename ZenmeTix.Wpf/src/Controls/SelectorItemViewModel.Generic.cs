@@ -48,7 +48,7 @@ namespace ZenmeTix.Wpf.Controls
 			return copy();
 		}
 
-		protected virtual SelectorItemViewModel<T> copy()
+		protected override SelectorItemViewModel<T> copy()
 		{
 			return new SelectorItemViewModel<T>(this.DisplayString, this.Item, this.IsSelected);
 		}
