@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Xunit;
+using ZenmeTix.MonteCarlo.Distributions;
 using ZenmeTix.Utility;
 using ZenmeTix.Wpf;
 using ZenmeTix.Wpf.Controls;
@@ -157,6 +158,19 @@ namespace ZenmeTix.Tests
             Assert.True(byProduct.IsProductBased);
             byProduct.CompileValueFetcher(null, gas);
             Assert.Equal(9, byProduct.ValueFetcher(results));
+        }
+
+        private static ResamplingDistributionParameters<T> Limited<T>(T baseParameters) where T : IDistributionParameters
+            => new ResamplingDistributionParameters<T>(5, 100, baseParameters);
+
+        // Beta-PERT by percentiles shows its P10:P90 ratio, here 200 over 50.
+        [Fact]
+        public void ModeAndPercentilesShowsThePercentileRatio()
+        {
+            var vm = new ModeAndPercentilesViewModel(Limited(new BetaPertParameters.WithPercentiles(0.9, 50, 100, 0.1, 200)),
+                new DistributionViewModel(null), ZenmeTix.MonteCarlo.DistributionFactory.Default);
+
+            Assert.Equal(4, vm.PercentileRatio);
         }
 
         // A typed selector item copied through its untyped class keeps its current typed item.

@@ -46,6 +46,10 @@ namespace ZenmeTix.Wpf.Controls {
 				.ToUnit()
 				.InvokeCommand(_unlimitedDistributionViewModel, x => x.Invalidate);
 			_unlimitedDistributionViewModel.WhenAnyValue(x => x.Statistics).ToProperty(this, nameof(BaseDistributionStatistics), out _BaseDistributionStatistics);
+			// Value2 over Value1, as the percentiles view model computes it (with P90 = 50 and
+			// P10 = 200 the ratio is 4); NaN until the first values arrive.
+			_PercentileRatio = this.WhenAnyValue(x => x.BaseParameters.Value1, x => x.BaseParameters.Value2, (p90, p10) => p10 / p90)
+				.ToProperty(this, x => x.PercentileRatio, double.NaN);
 			SetMinimumToP100 = ReactiveCommand.Create(() => {
 				DistributionParameters.Minimum = DistributionParameters.AbsoluteMinimum;
 				return DistributionParameters.Minimum;
