@@ -173,6 +173,31 @@ namespace ZenmeTix.Tests
             Assert.Equal(4, vm.PercentileRatio);
         }
 
+        // Setting both limits in one click changes both, and listeners hear of it once; a newly
+        // probabilistic input is also heard to leave that state, so its view stops re-applying
+        // the limits.
+        [Fact]
+        public void CombinedLimitCommandsReportTheirChangesOnce()
+        {
+            var p01 = new WithP01AndPercentileRatioViewModel(Limited(new LognormalParameters.WithPercentileAndPercentileRatio.P01(10, 3)),
+                new DistributionViewModel(null), ZenmeTix.MonteCarlo.DistributionFactory.Default);
+            var pert = new ModeAndPercentilesViewModel(new ResamplingDistributionParameters<BetaPertParameters.WithPercentiles>(0, double.PositiveInfinity,
+                new BetaPertParameters.WithPercentiles(0.9, 50, 100, 0.1, 200)), new DistributionViewModel(null), ZenmeTix.MonteCarlo.DistributionFactory.Default);
+            var counts = new int[2];
+            var pertChanges = new List<string>();
+            p01.ParametersChanged.Subscribe(_ => counts[0]++);
+            pert.ParametersChanged.Subscribe(_ => counts[1]++);
+            pert.PropertyChanged += (_, e) => pertChanges.Add(e.PropertyName);
+
+            p01.SetMinToP99AndMaxToP01.Execute().Subscribe();
+            pert.SetMinToP90AndMaxToP10.Execute().Subscribe();
+
+            Assert.NotEqual(100, p01.DistributionParameters.Maximum);
+            Assert.Equal(50, pert.DistributionParameters.Minimum);
+            Assert.Equal(new[] { 1, 1 }, counts);
+            Assert.Contains(nameof(pert.IsNewlyProbabilistic), pertChanges);
+        }
+
         // A typed selector item copied through its untyped class keeps its current typed item.
         [Fact]
         public void SelectorItemCopyKeepsTheTypedItem()

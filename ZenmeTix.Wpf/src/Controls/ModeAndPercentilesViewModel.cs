@@ -81,20 +81,21 @@ namespace ZenmeTix.Wpf.Controls {
 				.Do(_ => IsNewlyProbabilistic = false)
 				.Subscribe();
 			SetMinToP99AndMaxToP01 = ReactiveCommand.Create(() => {
-				// Notifications are suppressed so both limits and the flag change as one step, and
-				// ParametersChanged skips the intermediate state.
+				// Notifications are suppressed so both limits change as one step, and
+				// ParametersChanged skips the intermediate state. The flag is cleared after, so
+				// views hear that the view model has left its newly-probabilistic state.
 				using(SuppressChangeNotifications()) {
 					setMinimumToP99();
 					setMaximumToP01();
-					IsNewlyProbabilistic = false;
 				}
+				IsNewlyProbabilistic = false;
 			});
 			SetMinToP90AndMaxToP10 = ReactiveCommand.Create(() => {
 				using(SuppressChangeNotifications()) {
 					setMinimumToP90();
 					setMaximumToP10();
-					IsNewlyProbabilistic = false;
 				}
+				IsNewlyProbabilistic = false;
 			});
 			// Only the upper limit is removed; the minimum stays as it is and IsNewlyProbabilistic
 			// is left unchanged.
@@ -165,10 +166,12 @@ namespace ZenmeTix.Wpf.Controls {
 
 		/// <summary>
 		/// Merges changes to the limits and to the base parameters, dropping any raised while
-		/// notifications are suppressed.
+		/// notifications are suppressed; the combined limit commands report their changes once,
+		/// after they have run.
 		/// </summary>
 		public IObservable<System.Reactive.EventPattern<System.ComponentModel.PropertyChangedEventArgs>> ParametersChanged =>
 			Observable.Merge(DistributionParameters.Changed().Where(_ => AreChangeNotificationsEnabled()),
-							 BaseParameters.Changed().Where(_ => AreChangeNotificationsEnabled()));
+							 BaseParameters.Changed().Where(_ => AreChangeNotificationsEnabled()),
+							 SetMinToP99AndMaxToP01.Merge(SetMinToP90AndMaxToP10).Select(_ => new System.Reactive.EventPattern<System.ComponentModel.PropertyChangedEventArgs>(DistributionParameters, new System.ComponentModel.PropertyChangedEventArgs(string.Empty))));
 	}
 }

@@ -117,11 +117,12 @@ namespace ZenmeTix.Wpf.Controls
 
         /// <summary>
         /// Filters on the current suppression state, so changes made inside SetMinToP99AndMaxToP01
-        /// are not reported.
+        /// are not reported one by one; the command reports them once, after it has run.
         /// </summary>
         public IObservable<System.Reactive.EventPattern<System.ComponentModel.PropertyChangedEventArgs>> ParametersChanged => (
                                                         DistributionParameters.Changed().Where(_ => AreChangeNotificationsEnabled())
-                                                        .Merge(BaseParameters.Changed().Where(_ => AreChangeNotificationsEnabled())));
+                                                        .Merge(BaseParameters.Changed().Where(_ => AreChangeNotificationsEnabled()))
+                                                        .Merge(SetMinToP99AndMaxToP01.Select(_ => new System.Reactive.EventPattern<System.ComponentModel.PropertyChangedEventArgs>(DistributionParameters, new System.ComponentModel.PropertyChangedEventArgs(string.Empty)))));
 
         /// <summary>
         /// A NaN P99 falls back to AbsoluteMinimum; otherwise P99 is raised to at least

@@ -72,7 +72,7 @@ namespace ZenmeTix.Wpf.Controls
             });
 
             // Both limits change inside one suppression scope, so ParametersChanged emits nothing
-            // for either assignment.
+            // for either assignment, and emits once when the command has run.
             SetMinToP99AndMaxToP01 = ReactiveCommand.Create(() =>
             {
                 using (SuppressChangeNotifications())
@@ -140,10 +140,12 @@ namespace ZenmeTix.Wpf.Controls
 
         /// <summary>
         /// Changes on either the limits or the base parameters, dropped while notifications are
-        /// suppressed on this object.
+        /// suppressed on this object; the combined limit command reports its changes once, after
+        /// it has run.
         /// </summary>
         public IObservable<System.Reactive.EventPattern<PropertyChangedEventArgs>> ParametersChanged
             => DistributionParameters.Changed().Where(_ => AreChangeNotificationsEnabled())
-            .Merge(BaseParameters.Changed().Where(_ => AreChangeNotificationsEnabled()));
+            .Merge(BaseParameters.Changed().Where(_ => AreChangeNotificationsEnabled()))
+            .Merge(SetMinToP99AndMaxToP01.Select(_ => new System.Reactive.EventPattern<PropertyChangedEventArgs>(DistributionParameters, new PropertyChangedEventArgs(string.Empty))));
     }
 }

@@ -134,13 +134,15 @@ namespace ZenmeTix.Wpf.Controls {
             SetMinToP100AndMaxToP00 = ReactiveCommand.CreateCombined(new[] { SetMaximumToP00, SetMinimumToP100 });
             SetMinToP100AndMaxToP00.Do(_ => IsNewlyProbabilistic = false).Subscribe();
             // Change notifications are suppressed so that the two limit changes do not each raise
-            // ParametersChanged, which filters on AreChangeNotificationsEnabled.
+            // ParametersChanged, which filters on AreChangeNotificationsEnabled. The flag is
+            // cleared after, so views hear that the view model has left its newly-probabilistic
+            // state.
             SetMinToP99AndMaxToP01 = ReactiveCommand.Create(() => {
                 using (SuppressChangeNotifications()) {
                     setMinimumToP99();
                     setMaximumToP01();
-                    IsNewlyProbabilistic = false;
                 }
+                IsNewlyProbabilistic = false;
             });
             // Unlike the P99/P01 command, this one leaves IsNewlyProbabilistic unchanged.
             SetMinToP90AndMaxToP10 = ReactiveCommand.Create(() => {
@@ -288,6 +290,7 @@ namespace ZenmeTix.Wpf.Controls {
         public IObservable<System.Reactive.EventPattern<PropertyChangedEventArgs>> ParametersChanged =>
             DistributionParameters.Changed()
                 .Where(_ => AreChangeNotificationsEnabled())
-                .Merge(BaseParameters.Changed().Where(_ => AreChangeNotificationsEnabled()));
+                .Merge(BaseParameters.Changed().Where(_ => AreChangeNotificationsEnabled()))
+                .Merge(SetMinToP99AndMaxToP01.Merge(SetMinToP90AndMaxToP10).Select(_ => new System.Reactive.EventPattern<PropertyChangedEventArgs>(DistributionParameters, new PropertyChangedEventArgs(string.Empty))));
     }
 }
