@@ -44,8 +44,9 @@ namespace ZenmeTix.Wpf.Charting
                     .DisposeWith(disposables);
 
                 // NeedsUpdate works as a change counter, so each increment rebuilds every axis and
-                // series from scratch.
-                this.WhenAnyValue(x => x.ViewModel, x => x.ViewModel.NeedsUpdate)
+                // series from scratch. A new value formatter rebuilds them too, so the axes also
+                // take the one the binding below brings in after this first build.
+                this.WhenAnyValue(x => x.ViewModel, x => x.ViewModel.NeedsUpdate, x => x.ValueAxisFormatter)
                     .Subscribe(_ =>
                     {
                         HistogramPlot.Axes.Clear();
