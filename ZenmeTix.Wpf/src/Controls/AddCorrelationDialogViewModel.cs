@@ -34,7 +34,7 @@ namespace ZenmeTix.Wpf.Controls
             // Each allowed pair offers the path on its other side from this input.
             this.AllowedPairs = provider.GetAllowedPairs(inputVm.VariableName, inputVm.PropertyPath, inputVm.Portfolio)
                 .Select(x => (x.definition, dataPath: x.dataPath1 == inputVm.PropertyPath ? x.dataPath2 : x.dataPath1))
-                .Select(x => (x.definition, x.dataPath, ParameterService.Current.TryGetInfo(x.dataPath).info.DisplayName))
+                .Select(x => (x.definition, x.dataPath, ParameterService.Current.TryGetInfo(x.dataPath).info?.DisplayName))
                 .ToList();
 
             // Commit can only run while AllowedPairs has at least one entry, so Selection indexes
