@@ -132,7 +132,7 @@ namespace ZenmeTix
             }
             
             Portfolio = source.Portfolio;
-            Notes = source.Notes;
+            Notes = source.Notes.Copy();
         }
 
         #region Overrides
