@@ -170,6 +170,7 @@ namespace ZenmeTix.Tests
         {
             public List<TestBook> Items { get; set; } = new List<TestBook>();
             public double[] Values { get; set; } = new double[3];
+            public Dictionary<string, Dictionary<string, double>> Table { get; set; } = new Dictionary<string, Dictionary<string, double>>();
         }
 
         // Inputs are bound to the model through property paths such as "x.Items[1].Name", written
@@ -196,6 +197,14 @@ namespace ZenmeTix.Tests
             Expression<Func<Holder, double>> element = x => x.Values[2];
             Assert.True(holder.TrySetValueToPropertyChain(Reflection.Rewrite(element.Body).GetExpressionChain(), 4.5));
             Assert.Equal(4.5, Reflection.GetValueForExpression(holder, element));
+
+            // Two bracketed keys in one segment index one after the other.
+            holder.Table["Upper"] = new Dictionary<string, double> { ["Oil"] = 1.5 };
+            Expression<Func<Holder, double>> twoKeys = x => x.Table["Upper"]["Oil"];
+            var keysText = Reflection.Rewrite(twoKeys.Body).ToSerializableString("x");
+            Assert.Equal("x.Table[\"Upper\"][\"Oil\"]", keysText);
+            Assert.True(holder.TrySetValueToPropertyChain(Reflection.ExpressionFromString(holder, keysText).GetExpressionChain(), 2.5));
+            Assert.Equal(2.5, holder.Table["Upper"]["Oil"]);
         }
 
         // The collection counts active books, following each book's IsActive.
@@ -221,7 +230,7 @@ namespace ZenmeTix.Tests
 
         // A book put in place through the indexer is followed for the active count instead of the
         // one it replaces, and the event names it as the new item; inserted books take their
-        // position as Index, and a copy keeps description, abbreviation and index.
+        // position as Index, and a copy keeps description, abbreviation and index and gets its own notes.
         [Fact]
         public void Book_collection_replace_and_insert_keep_counts_and_indices_and_copies_keep_all_values()
         {
@@ -249,6 +258,13 @@ namespace ZenmeTix.Tests
             a.Abbreviation = "U";
             var copy = a.Copy();
             Assert.Equal(("Upper sand", "U", 1), (copy.Description, copy.Abbreviation, copy.Index));
+
+            // A copy's notes are its own.
+            a.Notes["Setup"] = new Note("Setup") { Text = "Two zones" };
+            copy = a.Copy();
+            copy.Notes["Setup"].Text = "One zone";
+            copy.Notes.Add(new Note("Extra"));
+            Assert.Equal(("Two zones", 1), (a.Notes["Setup"].Text, a.Notes.Count));
         }
 
         // Notes are found by context even beside a note that has none; sheet names that differ only

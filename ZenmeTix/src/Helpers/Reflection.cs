@@ -381,7 +381,7 @@ namespace ZenmeTix.Helpers
         /// 	Indexes are ["MyKey"] and ["MyIndex3"]
         ///
         /// Output:
-        /// 	Collections[0, 3]
+        /// 	Collections, then Collections["MyKey"], then that result's ["MyIndex3"]
         /// </summary>
         /// <param name="part">
         /// The entire part to handle
@@ -397,6 +397,19 @@ namespace ZenmeTix.Helpers
         /// </param>
         private static void handleIndexes(string part, ParameterExpression parentExpression, ref object current, ref List<Expression> expressions, bool isRoot = false)
         {
+            // A second bracketed key indexes what the first one returns, so each key gets its own link.
+            var indexOfNextKey = part.IndexOf("][", StringComparison.Ordinal);
+            if (indexOfNextKey >= 0)
+            {
+                handleIndexes(part.Remove(indexOfNextKey + 1), parentExpression, ref current, ref expressions, isRoot);
+                if (current != null)
+                {
+                    current = Reflection.GetValueFetcherOrThrow(expressions.Last()).Invoke(current, expressions.Last().GetArgumentsArray());
+                }
+                handleIndexes(part.Substring(indexOfNextKey + 1), Expression.Parameter(expressions.Last().Type), ref current, ref expressions, true);
+                return;
+            }
+
             // Need to get the property name first
             var indexOfFirstQuoteToken = part.IndexOf('[');
             // Example: part Items["k"] gives preIndex Items and, after the two removals below,
@@ -420,10 +433,10 @@ namespace ZenmeTix.Helpers
                 newExpression = parentExpression;
             }
 
-            // Now we're left with ["MyKey"] and ["MyIndex3"], let's remove that many characters, based on our current property length.
+            // Now we're left with ["MyKey"], let's remove that many characters, based on our current property length.
             var indexes = part.Remove(0, preIndex.Length + 1);
 
-            // Up next, "MyKey"] and "MyIndex3"], and now we'll just snatch all elements from between the brackets: "MyKey", "MyIndex3"
+            // Up next, "MyKey"], and now we'll just snatch the element from between the brackets: "MyKey"
             indexes = indexes.Remove(indexes.Length - 1);
 
             // If it's an array, we assume it's an integer indexer (which is allowed with string.Split)
