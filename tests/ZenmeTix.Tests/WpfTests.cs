@@ -198,6 +198,24 @@ namespace ZenmeTix.Tests
             Assert.Contains(nameof(pert.IsNewlyProbabilistic), pertChanges);
         }
 
+        // The decision tree's three-arm statistics run once there are values to run on: at once
+        // for a list holding data, and on the first value added to a list that started empty.
+        [Fact]
+        public void ThreeArmCalculationIsAvailableOnlyWithData()
+        {
+            var filled = new ThreeArmStatisticsTreeViewModel(new double[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
+            var list = new ReactiveUI.Legacy.ReactiveList<double>();
+            var empty = new ThreeArmStatisticsTreeViewModel(list, ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
+            bool filledCan = false, emptyCan = true;
+            filled.DoCalculations.CanExecute.Subscribe(x => filledCan = x);
+            empty.DoCalculations.CanExecute.Subscribe(x => emptyCan = x);
+
+            Assert.True(filledCan);
+            Assert.False(emptyCan);
+            list.Add(4);
+            Assert.True(emptyCan);
+        }
+
         // A typed selector item copied through its untyped class keeps its current typed item.
         [Fact]
         public void SelectorItemCopyKeepsTheTypedItem()

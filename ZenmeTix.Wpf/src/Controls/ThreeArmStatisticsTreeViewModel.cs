@@ -52,14 +52,14 @@ namespace ZenmeTix.Wpf.Controls
             }
 
             // Gives the first CanExecute value. With data present it is true at once; with empty
-            // data it waits for the first IsEmptyChanged, which is true on the first add.
+            // data it waits for the first IsEmptyChanged, false on the first add, and negates it.
             var isEmpty =
                 Data.IsEmpty
-                    ? Data.IsEmptyChanged.FirstAsync()
+                    ? Data.IsEmptyChanged.FirstAsync().Select(x => !x)
                     : Observable.Return(true);
 
-            // After the first value, CanExecute follows every list change as Data.IsEmpty. This
-            // makes the command executable only while the list is empty, and it is the input the
+            // After the first value, CanExecute follows every list change as !Data.IsEmpty. This
+            // makes the command executable only while the list holds data, and it is the input the
             // view turns into an automatic run.
             var isEmptyChanged =
                 Observable.Concat
@@ -67,7 +67,7 @@ namespace ZenmeTix.Wpf.Controls
                     isEmpty,
                     Data
                         .Changed
-                        .Select(_ => Data.IsEmpty)
+                        .Select(_ => !Data.IsEmpty)
                 );
 
             DoCalculations =
