@@ -239,8 +239,9 @@ namespace ZenmeTix.Wpf
 						this._distributionFactory,
 						this._randomSourceProvider)
 					).ToList();
-				if (!correlationVMs.IsNullOrEmpty())
-					this._correlationVmsByPortfolio[portfolio.Uid] = correlationVMs;
+				// Cached even when empty, so the view model appended below is the one later
+				// look-ups find.
+				this._correlationVmsByPortfolio[portfolio.Uid] = correlationVMs;
 			}
 
 			// The correlation is stored only if nothing in the portfolio MostlyEquals it, but the

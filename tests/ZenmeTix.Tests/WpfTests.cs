@@ -249,6 +249,21 @@ namespace ZenmeTix.Tests
             public void Dispose() { }
         }
 
+        // A correlation added to a prospect that has none yet is the one later look-ups find.
+        [Fact]
+        public void CorrelationAddedToAPortfolioWithoutCorrelationsIsFoundAgain()
+        {
+            var service = new CorrelationService<ZenmeTix.Volumetrics.Models.IProspect>(() => new List<ZenmeTix.MonteCarlo.CorrelationDefinition>(),
+                new PortfolioCollection<ZenmeTix.Volumetrics.Models.IProspect>(new ZenmeTix.Volumetrics.DataLoader(null)),
+                ZenmeTix.MonteCarlo.DistributionFactory.Default, optionsProvider: () => null, parameterService: new ParameterService());
+            var prospect = new ZenmeTix.Volumetrics.Models.Prospect();
+            const string porosity = "x.Data.Zones[{1}].Porosity.SampleArray";
+
+            var added = service.Add(new ZenmeTix.MonteCarlo.Correlation(porosity, "x.Data.Zones[{1}].Saturation.SampleArray", 0.5), prospect);
+
+            Assert.Same(added, service.GetCorrelationViewModelFor(porosity, prospect));
+        }
+
         // An input gets the template of its code name with its own data path filled in; an input
         // whose code name no definition names gets none, also while its data path is still blank.
         [Fact]
