@@ -198,6 +198,24 @@ namespace ZenmeTix.Tests
             Assert.Contains(nameof(pert.IsNewlyProbabilistic), pertChanges);
         }
 
+        // The decision tree's three-arm statistics run once there are values to run on: at once
+        // for a list holding data, and on the first value added to a list that started empty.
+        [Fact]
+        public void ThreeArmCalculationIsAvailableOnlyWithData()
+        {
+            var filled = new ThreeArmStatisticsTreeViewModel(new double[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
+            var list = new ReactiveUI.Legacy.ReactiveList<double>();
+            var empty = new ThreeArmStatisticsTreeViewModel(list, ThreeArmBranchStatisticsCalculationMethod.TenFiftyNinety);
+            bool filledCan = false, emptyCan = true;
+            filled.DoCalculations.CanExecute.Subscribe(x => filledCan = x);
+            empty.DoCalculations.CanExecute.Subscribe(x => emptyCan = x);
+
+            Assert.True(filledCan);
+            Assert.False(emptyCan);
+            list.Add(4);
+            Assert.True(emptyCan);
+        }
+
         // A typed selector item copied through its untyped class keeps its current typed item.
         [Fact]
         public void SelectorItemCopyKeepsTheTypedItem()
@@ -229,6 +247,21 @@ namespace ZenmeTix.Tests
             public IDisposable SuspendNotifications(bool shouldNotifyOnDispose = false) => throw new NotSupportedException();
             public void RebuildViewModels(ZenmeTix.MonteCarlo.IMonteCarloPortfolio portfolio = null) => throw new NotSupportedException();
             public void Dispose() { }
+        }
+
+        // A correlation added to a prospect that has none yet is the one later look-ups find.
+        [Fact]
+        public void CorrelationAddedToAPortfolioWithoutCorrelationsIsFoundAgain()
+        {
+            var service = new CorrelationService<ZenmeTix.Volumetrics.Models.IProspect>(() => new List<ZenmeTix.MonteCarlo.CorrelationDefinition>(),
+                new PortfolioCollection<ZenmeTix.Volumetrics.Models.IProspect>(new ZenmeTix.Volumetrics.DataLoader(null)),
+                ZenmeTix.MonteCarlo.DistributionFactory.Default, optionsProvider: () => null, parameterService: new ParameterService());
+            var prospect = new ZenmeTix.Volumetrics.Models.Prospect();
+            const string porosity = "x.Data.Zones[{1}].Porosity.SampleArray";
+
+            var added = service.Add(new ZenmeTix.MonteCarlo.Correlation(porosity, "x.Data.Zones[{1}].Saturation.SampleArray", 0.5), prospect);
+
+            Assert.Same(added, service.GetCorrelationViewModelFor(porosity, prospect));
         }
 
         // An input gets the template of its code name with its own data path filled in; an input
