@@ -117,9 +117,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views
             set
             {
                 // The zone is updated before the change notification, so subscribers to the
-                // property already see the new method on the zone. A null value fails here before
-                // any state changes.
-                _Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod = value.Method;
+                // property already see the new method on the zone. A null value, sent when the
+                // combo box clears its selection, leaves the zone's method unchanged.
+                _Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod = value?.Method ?? _Zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod;
                 (_Zone as Zone).SetUsedProperties();
                 // The zone and used properties are updated even when the same item is set again;
                 // only the notification is skipped then.
