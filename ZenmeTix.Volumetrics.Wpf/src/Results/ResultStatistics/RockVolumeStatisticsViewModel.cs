@@ -135,7 +135,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Results.ResultStatistics
             InsertZoneProperty(c => c.NetToGross, "NetToGross", "NetToGrossSample|NetToGrossRatioSample", "Net/Gross", "%", "", "P1", rv.Select(x => x.NetToGross) );
             InsertZoneProperty(c => c.NetToGrossArray, "NetToGross", "NetToGrossSample", "Net/Gross", "%", "", "P1", rv.SelectMany( x => x.NetToGrossArray ).Where(x => x > 0) );
             InsertZoneProperty(c => c.NetReservoir, "NetReservoir", "", "Avg Net Reservoir", rockVolume, "", "N2", rv.Select(x => x.NetReservoir) );
-            InsertZoneProperty(c => c.NetReservoirThickness, "NetReservoirThickness", "AverageNetThicknessSample", "Avg Net Reservoir Thickness", depthUnits, "", "N2", rv.Select(x => x.AverageNetThickness) );
+            InsertZoneProperty(c => c.NetReservoirThickness, "NetReservoirThickness", "AverageNetThicknessSample", "Avg Net Reservoir Thickness", depthUnits, "", "N2", rv.Select(x => x.NetReservoirThickness) );
             // Reads the zone's area to net pay correlation for the row title. For example, 0.6
             // formats as "(r=0.60)". The null-forgiving operators only silence warnings, so a
             // missing zone or volume still throws here.
