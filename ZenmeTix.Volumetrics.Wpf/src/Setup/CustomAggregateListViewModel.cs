@@ -129,15 +129,15 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Setup
         {
             try
             {
-                // Nothing is rebuilt until a prospect is active and has at least one active zone;
-                // the old list stays as it was.
+                // Nothing is rebuilt until a prospect is active; a prospect with no active zone
+                // gets an empty list, not the previous prospect's groups.
                 if (Prospect == null) return;
-
-                if (Prospect.Data.Zones.Where(x => x.IsActive).Count() == 0) return;
 
                 // The list is cleared and refilled rather than patched, so every rebuild creates
                 // new item view models and each starts expanded.
                 LevelLineViewModels.Clear();
+
+                if (Prospect.Data.Zones.Where(x => x.IsActive).Count() == 0) return;
 
                 if (GroupingType == ZoneGroupingType.StratigraphicLevel)
                 {

@@ -33,11 +33,10 @@ public class TextInputsHostViewModel : ReactiveObject
     public void BuildVMs()
     {
         if (Prospect is null) return;
-        // With no active zone the existing cards are left untouched rather than cleared, so the
-        // screen keeps showing the previous prospect's cards.
-        if (Prospect.Data.Zones.Where(x => x.IsActive).Count() == 0) return; 
-        // Clearing before re-adding means a rebuild never duplicates cards for the same prospect.
+        // Clearing before re-adding means a rebuild never duplicates cards for the same prospect,
+        // and a prospect with no active zone shows no cards of the previous prospect.
         TextInputVMs.Clear();
+        if (Prospect.Data.Zones.Where(x => x.IsActive).Count() == 0) return; 
 
         // Only one grouping fills the list; any other GroupType leaves it empty after the clear.
         if (GroupType == ZoneGroupingType.StratigraphicLevel)
