@@ -186,7 +186,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Yield
                             }
                             if (c.Title.Contains("Gas"))
                             {
-                                (c.ChartVM as ZenmeTix.Wpf.Charting.TornadoChartViewModel).XAxisTitle = "Recoverable Raw Gas Yield (" + this.Zone.Prospect.Config.ProspectUnits.YieldUnitString_Oil + ")";
+                                (c.ChartVM as ZenmeTix.Wpf.Charting.TornadoChartViewModel).XAxisTitle = "Recoverable Raw Gas Yield (" + this.Zone.Prospect.Config.ProspectUnits.YieldUnitString_Gas + ")";
                                 (c.ChartVM as ZenmeTix.Wpf.Charting.TornadoChartViewModel).ParentName = "Recoverable Raw Gas Yield";
                                 (c.ChartVM as ZenmeTix.Wpf.Charting.TornadoChartViewModel).IsNoteVisible = true;
                                 (c.ChartVM as ZenmeTix.Wpf.Charting.TornadoChartViewModel).ShouldUpdateView += 1;
