@@ -43,8 +43,8 @@ namespace ZenmeTix.Volumetrics.Wpf.Views
           .DisposeWith(disposables);
 
         // WhenAnyValue emits the current method on subscribe, so activation alone also makes this
-        // zone's rock volume distributions inactive. Any method other than Calculated or Archie
-        // shows AvDVM.
+        // zone's rock volume distributions inactive. Any method other than net rock volume or area
+        // times net pay shows AvDVM.
         this.WhenAnyValue(x => x.ViewModel.Zone.Volume.RockVolumeEvaluationMethod)
              .Subscribe(a =>
              {

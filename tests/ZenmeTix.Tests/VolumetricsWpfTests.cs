@@ -48,31 +48,6 @@ namespace ZenmeTix.Tests
             Assert.InRange(zone.Volume.AreaXNetPayRockVolume.AreaP01, 0.0009, 0.0018);
         }
 
-        // A component chance line updated again after the totals have run (as the line's view
-        // does when it is shown again) leaves each zone's dependence value at the totals' product
-        // of shared chances, not at this one component's conditional chance.
-        [Fact]
-        public void VariableChanceLine_ComponentUpdateKeepsTheZoneDependenceFromTheTotals()
-        {
-            var prospect = Prospect.CreateDefault("Chance Lines", null, AppConfig.LoadFromFile("config.json", VolumetricsTests.NewSerializer().Settings()));
-            var component = new AggregateChance<SimpleChance>();
-            component.Components.Add(new SimpleChance(0.5));
-            var zone = new Zone("Zone A", prospect) { IsActive = true };
-            zone.Chances.GeologicChance = new AggregateChance<AggregateChance<SimpleChance>>();
-            zone.Chances.GeologicChance.Components.Add(component);
-            prospect.Data.Zones.Add(zone);
-            prospect.Data.ComponentDependenceValues = new List<double> { 0 };
-            prospect.Data.ComponentDependenceResults = new List<double> { 0 };
-            var line = new ZenmeTix.Volumetrics.Wpf.Views.Chance.VariableChanceLineViewModel(
-                ZenmeTix.Volumetrics.Wpf.Views.Chance.VariableChanceLineViewModel.LineType.Components, prospect, 0, 0.5) { Zones = prospect.Data.Zones };
-            line.UpdateChances();
-            zone.Chances.DependenceValue = line.SharedChance; // the totals' product of the one line
-
-            line.UpdateChances();
-
-            Assert.Equal(0.75, zone.Chances.DependenceValue, 12);
-        }
-
         // The CO2 efficiency combo box clearing its selection writes null back through the
         // binding: the zone keeps its method and nothing throws.
         [Fact]

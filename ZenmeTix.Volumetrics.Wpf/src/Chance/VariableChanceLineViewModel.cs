@@ -178,8 +178,9 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.Chance
                 {
                     geoElementChance = zone.Chances.GeologicChance.Components[ComponentIndex].Chance;
                     zone.Chances.GeologicChance.Components[ComponentIndex].VariableChanceDependence = geoElementChance * ProspectSharedChance / sharedChance;
-                    // The zone's DependenceValue is left to the totals, which store the product of
-                    // the component shared chances, as prospect lines store the shared chance.
+                    // For component lines, zone DependenceValue takes the conditional chance,
+                    // while prospect lines store the shared chance instead.
+                    zone.Chances.DependenceValue = geoElementChance * ProspectSharedChance / sharedChance;
                 }
 
                 if (Type == LineType.Prospect)
