@@ -48,6 +48,21 @@ namespace ZenmeTix.Tests
             Assert.InRange(zone.Volume.AreaXNetPayRockVolume.AreaP01, 0.0009, 0.0018);
         }
 
+        // The CO2 efficiency combo box clearing its selection writes null back through the
+        // binding: the zone keeps its method and nothing throws.
+        [Fact]
+        public void EfficiencyComboBox_NullSelectionKeepsTheZoneMethod()
+        {
+            var prospect = Prospect.CreateDefault("CO2", null, AppConfig.LoadFromFile("config.json", VolumetricsTests.NewSerializer().Settings()));
+            var zone = new Zone("Zone A", prospect);
+            prospect.Data.Zones.Add(zone);
+            var vm = new ZenmeTix.Volumetrics.Wpf.Views.Yield.CO2_Views.VolumetricAndDisplacementEfficiencyComboBoxViewModel(zone);
+
+            vm.SelectedVolumetricAndDisplacementEfficiencyMethod = null;
+
+            Assert.Equal(ZenmeTix.Volumetrics.Models.Yield.VolumetricAndDisplacementEfficiencyType.oneParameter, zone.Yield.CO2Yield.VolumetricAndDisplacementEfficiencyMethod);
+        }
+
         // A new prospect, set up as MainViewModel creates it and stamped with the program's
         // version as the running App stamps it, is saved and opens again without the modernizer
         // (the check MainViewModel runs before it opens a file); an older file would go to it.
