@@ -330,5 +330,21 @@ namespace ZenmeTix.Tests
             Assert.Equal(0.5 / 0.75, factorAtSharedChanceChange, 12);
             Assert.Equal(0.75, prospect.Data.ComponentDependenceResults[0], 12);
         }
+
+        // A mini simulation takes the correlations under its model's path and renames them to
+        // its own root; a correlation of a sibling whose name begins the same is left out.
+        [Fact]
+        public void MiniSimCorrelationSubset_LeavesOutASiblingWhoseNameBeginsTheSame()
+        {
+            var correlations = new CorrelationList
+            {
+                new Correlation("x.Zone.Yield.A", "x.Zone.Yield.B", 0.5),
+                new Correlation("x.Zone.YieldGas.A", "x.Zone.YieldGas.B", 0.5),
+            };
+
+            var subset = ZenmeTix.Volumetrics.Wpf.MiniSimHelpers.Subset(correlations, "x.Zone.Yield", "x.V");
+
+            Assert.Equal("x.V.A", subset.Single().Parameters[0].DataPath.ToString());
+        }
     }
 }

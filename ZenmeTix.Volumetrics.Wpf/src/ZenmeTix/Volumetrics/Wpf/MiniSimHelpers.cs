@@ -15,9 +15,10 @@ namespace ZenmeTix.Volumetrics.Wpf
                 return new CorrelationList();
 
             // A correlation is kept only when every one of its parameters lies under the subset
-            // path.
+            // path; the separator is required, so a sibling whose name merely begins the same is
+            // not taken.
             var correlationMatch = correlations
-                .Where(corr => corr.Parameters.All(x => x.DataPath.ToString().StartsWith(subsetPath)))
+                .Where(corr => corr.Parameters.All(x => x.DataPath.ToString().StartsWith(subsetPath + ".")))
                 .Select(x => x.Copy())
                 .ToList();
 
