@@ -324,7 +324,8 @@ namespace ZenmeTix.Volumetrics.Wpf
             // which observable was returned.
             var engine = ZenmeTixApp.CurrentMonteCarlo.Simulator.Engine;
             var mcIsIdle = engine.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.BeginSimulation
-                && engine.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.Paused;
+                && engine.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.Paused
+                && !engine.CurrentState.IsRunning;
 
             if (mcIsIdle)
             {
@@ -342,10 +343,9 @@ namespace ZenmeTix.Volumetrics.Wpf
                 var notSimulating = sim.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.BeginSimulation;
                 var notPaused = sim.CurrentState.Event != ZenmeTix.MonteCarlo.SimulationEvents.Paused;
 
-                // The condition is an exclusive or of the two flags; one state cannot be both
-                // Simulating and Paused, so at most one flag is false. An engine that is not
-                // running (before a run, or after it has ended) is not running either.
-                if (((notSimulating | notPaused) && !(notSimulating & notPaused)) || !sim.CurrentState.IsRunning)
+                // Running from the start of a run through its trials, and while it is paused;
+                // only an engine at rest (before a run, or after it has ended) is not running.
+                if (notSimulating && notPaused && !sim.CurrentState.IsRunning)
                 {
                     return false;
                 }
