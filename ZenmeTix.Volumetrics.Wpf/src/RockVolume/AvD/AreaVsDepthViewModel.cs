@@ -299,7 +299,7 @@ namespace ZenmeTix.Volumetrics.Wpf.Views.RockVolume.AvD
         /// </summary>
         public IObservable<MiniSimViewModel> _BuildAvDRockVolumeMiniSim()
         {
-            if (this.Zone.Prospect == null) return null;
+            if (this.Zone.Prospect == null) return Observable.Empty<MiniSimViewModel>();
             
             // Created once per build and captured by the Calculation closure, so every trial draws
             // the next value from one sequence. The same ComplexTrapSeed therefore replays the
