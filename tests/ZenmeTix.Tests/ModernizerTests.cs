@@ -233,11 +233,17 @@ namespace ZenmeTix.Tests
                 prospect.Correlations.Single().Parameters.Select(p => (string)p.DataPath));
         }
 
+        private static void runStep(string step, string path) =>
+            typeof(ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex.u1_3_20220803)
+                .GetMethod(step, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { path });
+
         // An old prospect (before the spiking parameters were flattened) with a spiking uniform
-        // geometric correction factor and a spiking triangular: the flattening step replaces the first
-        // by a spiking P90/P10 uniform over the same bounds, turns the second into a min/max uniform
-        // and keeps the other distributions. The step is run on its own, as the whole update also runs
-        // a step that needs a WPF message box.
+        // geometric correction factor, a spiking triangular and a spiking PERT: the flattening step
+        // replaces the first by a spiking P90/P10 uniform over the same bounds, turns the others into
+        // a plain triangular and PERT with their base's minimum, likeliest and maximum, and keeps the
+        // other distributions. The step is run on its own, as the whole update also runs a step that
+        // needs a WPF message box.
         [Fact]
         public void Old_spiking_mappings_are_flattened_and_the_geometric_correction_factor_becomes_a_spiking_P90_P10_uniform()
         {
@@ -247,30 +253,68 @@ namespace ZenmeTix.Tests
             var json = JObject.Parse(File.ReadAllText(path));
             var gcf = $"Data.Zones[{zoneId}].Volume.AreaXNetPayRockVolume.GeometricCorrectionFactorSampleArray";
             var netToGross = $"Data.Zones[{zoneId}].Volume.NetRockVolume.NetToGrossSample";
-            JObject spiking(string property, string baseType, double min, double max) => new JObject
+            var saturation = $"Data.Zones[{zoneId}].Yield.SaturationSample";
+            JObject spiking(string property, string baseType, double min, double max, double likeliest = 1) => new JObject
             {
                 ["Property"] = property, ["IsEnabled"] = true, ["IsActive"] = true,
                 ["Parameters"] = new JObject
                 {
                     ["$type"] = $"ZenmeTix.MonteCarlo.Distributions.SpikingDistributionParameters`1[[ZenmeTix.MonteCarlo.Distributions.{baseType}, ZenmeTix.MonteCarlo]], ZenmeTix.MonteCarlo",
-                    ["BaseDistribution"] = new JObject { ["Minimum"] = min, ["Maximum"] = max },
+                    ["BaseDistribution"] = new JObject { ["Minimum"] = min, ["Likeliest"] = likeliest, ["Maximum"] = max },
                 },
             };
             ((JArray)json["Distributions"]).Insert(0, spiking(gcf, "UniformParameters", 0.5, 1.5));
-            ((JArray)json["Distributions"]).Insert(1, spiking(netToGross, "TriangularParameters", 0.2, 0.8));
+            ((JArray)json["Distributions"]).Insert(1, spiking(netToGross, "TriangularParameters", 0.2, 0.8, 0.5));
+            ((JArray)json["Distributions"]).Insert(2, spiking(saturation, "BetaPertParameters", 0.1, 0.6, 0.3));
             File.WriteAllText(path, json.ToString());
 
-            typeof(ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex.u1_3_20220803)
-                .GetMethod("modernize_lt_1_1_20200506", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-                .Invoke(null, new object[] { path });
+            runStep("modernize_lt_1_1_20200506", path);
 
             var prospect = JObject.Parse(File.ReadAllText(path)).ToObject<Prospect>(serializer);
-            Assert.Equal(7, prospect.Distributions.Count());
+            Assert.Equal(8, prospect.Distributions.Count());
             var parameters = Assert.IsType<SpikingDistributionParameters<UniformParameters.WithPercentiles.P90P10>>(
                 prospect.Distributions.Single(d => d.Property == gcf).Parameters);
             Assert.Equal((0.5, 1.5, 0.5, 1.5), (parameters.Minimum, parameters.Maximum, parameters.BaseDistribution.Value1, parameters.BaseDistribution.Value2));
-            var uniform = Assert.IsType<UniformParameters.WithMinMax>(prospect.Distributions.Single(d => d.Property == netToGross).Parameters);
-            Assert.Equal((0.2, 0.8), (uniform.Minimum, uniform.Maximum));
+            var triangular = Assert.IsType<TriangularParameters>(prospect.Distributions.Single(d => d.Property == netToGross).Parameters);
+            Assert.Equal((0.2, 0.5, 0.8), (triangular.Minimum, triangular.Likeliest, triangular.Maximum));
+            var pert = Assert.IsType<BetaPertParameters>(prospect.Distributions.Single(d => d.Property == saturation).Parameters);
+            Assert.Equal((0.1, 0.3, 0.6), (pert.Minimum, pert.Likeliest, pert.Maximum));
+        }
+
+        // An old prospect (before the AvD groups got their contacts and the area x net pay groups the
+        // number of pay zones) with an AvD group, an area x net pay group already holding the pay zones
+        // and one without: the two steps give each group lacking them the new parameters beside its
+        // own, named as the other old parameters are, also after a group that was already fixed.
+        [Fact]
+        public void Old_rock_volume_correlation_groups_get_their_new_parameters_at_their_own_paths_and_names()
+        {
+            var serializer = appSerializer();
+            useModernizerApp(null, null, serializer);
+            var (path, zoneId) = writeOldProspect(serializer);
+            var prospect = JObject.Parse(File.ReadAllText(path)).ToObject<Prospect>(serializer);
+            var axnp = $"x.Data.Zones[{{{zoneId}}}].Volume.AreaXNetPayRockVolume.";
+            var avd = $"x.Data.Zones[{{{zoneId}}}].Volume.AvDRockVolume.";
+            Correlation group(string paths, string codes, string codeSuffix, params string[] names)
+            {
+                var correlation = new Correlation { CorrelationMatrix = MathNet.Numerics.LinearAlgebra.Matrix<double>.Build.DenseIdentity(names.Length) };
+                foreach (var name in names)
+                    correlation.Parameters.Add((DataPath)(paths + name + "Sample"), codes + name + codeSuffix);
+                return correlation;
+            }
+            var payNames = new[] { "ProductiveArea", "NetPay", "GrossInterval", "AvgNetThickness", "NetToGross", "GeometricCorrection" };
+            prospect.Correlations.Add(group(axnp, "RockVolume.", "Sample", payNames.Append("NumberOfPayZones").ToArray()));
+            prospect.Correlations.Add(group(axnp, "RockVolume.", "Sample", payNames));
+            prospect.Correlations.Add(group(avd, "RockVolume.AvD.", "", "ColumnHeight", "GrossRockVolume", "NetToGross", "OilProportion", "GasProportion"));
+            Assert.True(Files.SaveProspect(path, "v1.1.20210914", prospect));
+
+            runStep("modernize_lt_1_1_20210915", path);
+            runStep("modernize_lt_1_1_20211229", path);
+
+            var groups = JObject.Parse(File.ReadAllText(path)).ToObject<Prospect>(serializer).Correlations
+                .Select(c => c.Parameters.Select(p => ((string)p.DataPath, p.CodeName)).ToList()).ToList();
+            Assert.Equal(2, groups.Count(g => g.Count == 7 && g.Contains((axnp + "NumberOfPayZonesSample", "RockVolume.NumberOfPayZonesSample"))));
+            Assert.Equal(new[] { "PercentFill", "GasWaterContact", "GasOilContact", "OilWaterContact" }.Select(n => avd + n + "Sample"),
+                groups.Single(g => g.Count == 9).Skip(5).Select(p => p.Item1));
         }
 
         // Modernizing a results file: a results archive with an old prospect is listed without touching the

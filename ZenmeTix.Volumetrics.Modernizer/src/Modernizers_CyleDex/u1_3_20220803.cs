@@ -97,8 +97,8 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
         /// <summary>
         /// Works on raw JSON because these legacy type names are read from the "$type" strings
         /// before deserialising to Prospect. Spiking parameters are flattened: the base
-        /// distribution's Minimum and Maximum move up onto the parameter object and
-        /// BaseDistribution is removed.
+        /// distribution's Minimum and Maximum (and a triangular or PERT's Likeliest) move up onto
+        /// the parameter object and BaseDistribution is removed.
         /// </summary>
         private static void modernize_lt_1_1_20200506(string path)
         {
@@ -167,6 +167,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                             var min = ZenmeTixConvert.ToDouble(baseDist["Minimum"]);
                             param["Maximum"] = max;
                             param["Minimum"] = min;
+                            param["Likeliest"] = ZenmeTixConvert.ToDouble(baseDist["Likeliest"]);
                             param["$type"] = "ZenmeTix.MonteCarlo.Distributions.BetaPertParameters, ZenmeTix.MonteCarlo";
                             param["BaseDistribution"].Parent.Remove();
                         }
@@ -180,7 +181,8 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                             var min = ZenmeTixConvert.ToDouble(baseDist["Minimum"]);
                             param["Maximum"] = max;
                             param["Minimum"] = min;
-                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.UniformParameters+WithMinMax, ZenmeTix.MonteCarlo";
+                            param["Likeliest"] = ZenmeTixConvert.ToDouble(baseDist["Likeliest"]);
+                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.TriangularParameters, ZenmeTix.MonteCarlo";
                             param["BaseDistribution"].Parent.Remove();
                         }
                     }
@@ -292,13 +294,13 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                         //This one is missing all of the extra parameters
                         var copy = copyAndExpand(correlation, 9);
                         // The first parameter's path is used as the prefix for the new paths. The
-                        // new sample names are concatenated directly onto it.
+                        // new sample names are added onto it as properties beside that parameter.
                         var preceder = correlation.Parameters[0].DataPath.Path;
                         //Move to end and re-order to maintain old
-                        copy.Parameters.Add((DataPath)(preceder + "PercentFillSample"), "RockVolume.PercentFillSample");
-                        copy.Parameters.Add((DataPath)(preceder + "GasWaterContactSample"), "RockVolume.AvD.GasWaterContact");
-                        copy.Parameters.Add((DataPath)(preceder + "GasOilContactSample"), "RockVolume.AvD.GasOilContact");
-                        copy.Parameters.Add((DataPath)(preceder + "OilWaterContactSample"), "RockVolume.AvD.OilWaterContact");
+                        copy.Parameters.Add((DataPath)(preceder + ".PercentFillSample"), "RockVolume.PercentFillSample");
+                        copy.Parameters.Add((DataPath)(preceder + ".GasWaterContactSample"), "RockVolume.AvD.GasWaterContact");
+                        copy.Parameters.Add((DataPath)(preceder + ".GasOilContactSample"), "RockVolume.AvD.GasOilContact");
+                        copy.Parameters.Add((DataPath)(preceder + ".OilWaterContactSample"), "RockVolume.AvD.OilWaterContact");
                         // ForceConsistency runs only when the expanded group fails the consistency
                         // check.
                         if (!copy.IsInternallyConsistent)
@@ -344,12 +346,11 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                     {
                         if (correlation.CorrelationMatrix.RowCount == 7)
                         {
-                            // This return leaves the whole method, not just the loop. Any groups
-                            // after this one are not processed, and the file is not saved or
-                            // restamped here.
+                            // Only this group is skipped; the groups after it are still processed
+                            // and the file is saved.
                             if (correlation.Parameters.Any(x => x.DataPath.Contains("NumberOfPayZonesSample"))){
                                 //Must already have been fixed
-                                return;
+                                continue;
                             }
                         }
 
@@ -359,7 +360,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                         var preceder = correlation.Parameters[0].DataPath.Path;    //could be malformed...
                         // UpdateOrAdd replaces an entry with this key if one exists, so running
                         // the step again does not add a duplicate.
-                        copy.Parameters.UpdateOrAdd((DataPath)(preceder + "NumberOfPayZonesSample"), correlation.Parameters[0].DataPath.Path);
+                        copy.Parameters.UpdateOrAdd((DataPath)(preceder + ".NumberOfPayZonesSample"), "RockVolume.NumberOfPayZonesSample");
                         if (!copy.IsInternallyConsistent)
                         {
                             copy.ForceConsistency();
