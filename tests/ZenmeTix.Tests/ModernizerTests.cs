@@ -162,7 +162,7 @@ namespace ZenmeTix.Tests
             new DistributionMapping { Property = property, Parameters = parameters, IsEnabled = true, IsActive = true };
 
         // A prospect file in the oldest form these tests can take (v1.1.20211231: the step before it
-        // asks in a WPF message box): legacy product codes, a PERT distribution, a porosity
+        // asks in a WPF message box): legacy product codes, a PERT distribution switched off, a porosity
         // distribution without its "Sample" name, a repeated distribution, the old NRV area sample and
         // a porosity-saturation correlation as the program writes it (Parameters).
         private (string path, Guid zone) writeOldProspect(JsonSerializer serializer)
@@ -174,7 +174,7 @@ namespace ZenmeTix.Tests
             prospect.Data.Metadata.SetAppVersion("v1.1.20211231");
             var zonePath = $"Data.Zones[{zone.Guid}]";
             prospect.Distributions.Add(mapping(zonePath + ".Yield.Porosity", new NormalParameters.WithMeanStdDev(0.2, 0.02)));
-            prospect.Distributions.Add(mapping(zonePath + ".Yield.OilYield.RecoveryEfficiencySample", new BetaPertParameters(0.1, 0.3, 0.5)));
+            prospect.Distributions.Add(new DistributionMapping { Property = zonePath + ".Yield.OilYield.RecoveryEfficiencySample", Parameters = new BetaPertParameters(0.1, 0.3, 0.5), IsEnabled = true, IsActive = false });
             prospect.Distributions.Add(mapping(zonePath + ".Volume.AreaXNetPayRockVolume.NetPaySample", new UniformParameters.WithMinMax(10, 20)));
             prospect.Distributions.Add(mapping(zonePath + ".Volume.AreaXNetPayRockVolume.NetPaySample", new UniformParameters.WithMinMax(30, 40)));
             prospect.Distributions.Add(mapping(zonePath + ".Volume.NetRockVolume.ProductiveAreaSample", new UniformParameters.WithMinMax(100, 200)));
@@ -224,8 +224,9 @@ namespace ZenmeTix.Tests
             var zonePath = $"Data.Zones[{zoneId}]";
             var byProperty = prospect.Distributions.ToLookup(d => d.Property);
             Assert.Single(byProperty[zonePath + ".Yield.PorositySample"]);
-            Assert.IsType<SpikingDistributionParameters<BetaPertParameters.WithPercentiles>>(
-                byProperty[zonePath + ".Yield.OilYield.RecoveryEfficiencySample"].Single().Parameters);
+            var pert = byProperty[zonePath + ".Yield.OilYield.RecoveryEfficiencySample"].Single();
+            Assert.IsType<SpikingDistributionParameters<BetaPertParameters.WithPercentiles>>(pert.Parameters);
+            Assert.Equal((true, false), (pert.IsEnabled, pert.IsActive));
             Assert.Equal(10, ((UniformParameters.WithMinMax)byProperty[zonePath + ".Volume.AreaXNetPayRockVolume.NetPaySample"].Single().Parameters).Minimum);
             Assert.Empty(byProperty[zonePath + ".Volume.NetRockVolume.ProductiveAreaSample"]);
             Assert.Single(byProperty[zonePath + ".Volume.NetRockVolume.CrossCheckProductiveAreaSample"]);

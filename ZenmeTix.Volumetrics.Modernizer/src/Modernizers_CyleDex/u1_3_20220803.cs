@@ -398,13 +398,12 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                 // character of the value.
                 var asString = asJson.ToString();
                 var index = asString.IndexOf("GasConversionFactor") + 22;
-                // Only three characters are taken. "6.0" or "5.8" parse whole, but "5.82" is read
-                // as 5.8.
-                var single = asString.Substring(index, 3);
+                // The value runs up to the comma or line end after it, so "5.82" is read whole.
+                var single = asString.Substring(index, asString.IndexOfAny(new[] { ',', '\r', '\n' }, index) - index);
                 double factor = 6;
                 // TryParse overwrites the initial 6. On failure the method returns before saving,
                 // so the file keeps its old version stamp and zone values.
-                if (!double.TryParse(single, out factor))
+                if (!double.TryParse(single, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out factor))
                 {
                     // This blocks on a modal dialog, so this step needs a UI context to run.
                     System.Windows.MessageBox.Show("Unable to push Gas Conversion Factor to Zones. Defaults will be used.", "Update Failed", System.Windows.MessageBoxButton.OK);
@@ -456,7 +455,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                             new BetaPertParameters.WithPercentiles(0.99, o.Minimum, o.Likeliest, 0.01, o.Maximum), o.Minimum, o.Maximum),
                             Property = mapping.Property.ToString(),
                             IsEnabled = mapping.IsEnabled,
-                            IsActive = mapping.IsEnabled,
+                            IsActive = mapping.IsActive,
                         };
                         pros.Distributions.Remove(mapping);
                         pros.Distributions.Add(copy);
