@@ -97,8 +97,8 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
         /// <summary>
         /// Works on raw JSON because these legacy type names are read from the "$type" strings
         /// before deserialising to Prospect. Spiking parameters are flattened: the base
-        /// distribution's Minimum and Maximum move up onto the parameter object and
-        /// BaseDistribution is removed.
+        /// distribution's Minimum and Maximum (and a triangular or PERT's Likeliest) move up onto
+        /// the parameter object and BaseDistribution is removed.
         /// </summary>
         private static void modernize_lt_1_1_20200506(string path)
         {
@@ -167,6 +167,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                             var min = ZenmeTixConvert.ToDouble(baseDist["Minimum"]);
                             param["Maximum"] = max;
                             param["Minimum"] = min;
+                            param["Likeliest"] = ZenmeTixConvert.ToDouble(baseDist["Likeliest"]);
                             param["$type"] = "ZenmeTix.MonteCarlo.Distributions.BetaPertParameters, ZenmeTix.MonteCarlo";
                             param["BaseDistribution"].Parent.Remove();
                         }
@@ -180,7 +181,8 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                             var min = ZenmeTixConvert.ToDouble(baseDist["Minimum"]);
                             param["Maximum"] = max;
                             param["Minimum"] = min;
-                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.UniformParameters+WithMinMax, ZenmeTix.MonteCarlo";
+                            param["Likeliest"] = ZenmeTixConvert.ToDouble(baseDist["Likeliest"]);
+                            param["$type"] = "ZenmeTix.MonteCarlo.Distributions.TriangularParameters, ZenmeTix.MonteCarlo";
                             param["BaseDistribution"].Parent.Remove();
                         }
                     }
@@ -292,13 +294,13 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                         //This one is missing all of the extra parameters
                         var copy = copyAndExpand(correlation, 9);
                         // The first parameter's path is used as the prefix for the new paths. The
-                        // new sample names are concatenated directly onto it.
+                        // new sample names are added onto it as properties beside that parameter.
                         var preceder = correlation.Parameters[0].DataPath.Path;
                         //Move to end and re-order to maintain old
-                        copy.Parameters.Add((DataPath)(preceder + "PercentFillSample"), "RockVolume.PercentFillSample");
-                        copy.Parameters.Add((DataPath)(preceder + "GasWaterContactSample"), "RockVolume.AvD.GasWaterContact");
-                        copy.Parameters.Add((DataPath)(preceder + "GasOilContactSample"), "RockVolume.AvD.GasOilContact");
-                        copy.Parameters.Add((DataPath)(preceder + "OilWaterContactSample"), "RockVolume.AvD.OilWaterContact");
+                        copy.Parameters.Add((DataPath)(preceder + ".PercentFillSample"), "RockVolume.PercentFillSample");
+                        copy.Parameters.Add((DataPath)(preceder + ".GasWaterContactSample"), "RockVolume.AvD.GasWaterContact");
+                        copy.Parameters.Add((DataPath)(preceder + ".GasOilContactSample"), "RockVolume.AvD.GasOilContact");
+                        copy.Parameters.Add((DataPath)(preceder + ".OilWaterContactSample"), "RockVolume.AvD.OilWaterContact");
                         // ForceConsistency runs only when the expanded group fails the consistency
                         // check.
                         if (!copy.IsInternallyConsistent)
@@ -344,12 +346,11 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                     {
                         if (correlation.CorrelationMatrix.RowCount == 7)
                         {
-                            // This return leaves the whole method, not just the loop. Any groups
-                            // after this one are not processed, and the file is not saved or
-                            // restamped here.
+                            // Only this group is skipped; the groups after it are still processed
+                            // and the file is saved.
                             if (correlation.Parameters.Any(x => x.DataPath.Contains("NumberOfPayZonesSample"))){
                                 //Must already have been fixed
-                                return;
+                                continue;
                             }
                         }
 
@@ -359,7 +360,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                         var preceder = correlation.Parameters[0].DataPath.Path;    //could be malformed...
                         // UpdateOrAdd replaces an entry with this key if one exists, so running
                         // the step again does not add a duplicate.
-                        copy.Parameters.UpdateOrAdd((DataPath)(preceder + "NumberOfPayZonesSample"), correlation.Parameters[0].DataPath.Path);
+                        copy.Parameters.UpdateOrAdd((DataPath)(preceder + ".NumberOfPayZonesSample"), "RockVolume.NumberOfPayZonesSample");
                         if (!copy.IsInternallyConsistent)
                         {
                             copy.ForceConsistency();
@@ -397,13 +398,12 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                 // character of the value.
                 var asString = asJson.ToString();
                 var index = asString.IndexOf("GasConversionFactor") + 22;
-                // Only three characters are taken. "6.0" or "5.8" parse whole, but "5.82" is read
-                // as 5.8.
-                var single = asString.Substring(index, 3);
+                // The value runs up to the comma or line end after it, so "5.82" is read whole.
+                var single = asString.Substring(index, asString.IndexOfAny(new[] { ',', '\r', '\n' }, index) - index);
                 double factor = 6;
                 // TryParse overwrites the initial 6. On failure the method returns before saving,
                 // so the file keeps its old version stamp and zone values.
-                if (!double.TryParse(single, out factor))
+                if (!double.TryParse(single, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out factor))
                 {
                     // This blocks on a modal dialog, so this step needs a UI context to run.
                     System.Windows.MessageBox.Show("Unable to push Gas Conversion Factor to Zones. Defaults will be used.", "Update Failed", System.Windows.MessageBoxButton.OK);
@@ -455,7 +455,7 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                             new BetaPertParameters.WithPercentiles(0.99, o.Minimum, o.Likeliest, 0.01, o.Maximum), o.Minimum, o.Maximum),
                             Property = mapping.Property.ToString(),
                             IsEnabled = mapping.IsEnabled,
-                            IsActive = mapping.IsEnabled,
+                            IsActive = mapping.IsActive,
                         };
                         pros.Distributions.Remove(mapping);
                         pros.Distributions.Add(copy);
