@@ -243,8 +243,9 @@ namespace ZenmeTix.Tests
         // geometric correction factor, a spiking triangular and a spiking PERT: the flattening step
         // replaces the first by a spiking P90/P10 uniform over the same bounds, turns the others into
         // a plain triangular and PERT with their base's minimum, likeliest and maximum, and keeps the
-        // other distributions. The step is run on its own, as the whole update also runs a step that
-        // needs a WPF message box.
+        // other distributions. The steps are run on their own, as the whole update also runs a step
+        // that needs a WPF message box; the product step runs first, as in the update, and still
+        // rebuilds the products from the legacy codes.
         [Fact]
         public void Old_spiking_mappings_are_flattened_and_the_geometric_correction_factor_becomes_a_spiking_P90_P10_uniform()
         {
@@ -269,9 +270,12 @@ namespace ZenmeTix.Tests
             ((JArray)json["Distributions"]).Insert(2, spiking(saturation, "BetaPertParameters", 0.1, 0.6, 0.3));
             File.WriteAllText(path, json.ToString());
 
+            runStep("modernize_lt_1_3_20220409", path);
             runStep("modernize_lt_1_1_20200506", path);
 
             var prospect = JObject.Parse(File.ReadAllText(path)).ToObject<Prospect>(serializer);
+            Assert.Equal(new[] { ZenmeTix.Volumetrics.Products.PrimaryOil, ZenmeTix.Volumetrics.Products.PrimaryGas, ZenmeTix.Volumetrics.Products.SolutionGas },
+                prospect.Data.Zones[zoneId].ProductIdentification.Products);
             Assert.Equal(8, prospect.Distributions.Count());
             var parameters = Assert.IsType<SpikingDistributionParameters<UniformParameters.WithPercentiles.P90P10>>(
                 prospect.Distributions.Single(d => d.Property == gcf).Parameters);

@@ -546,33 +546,33 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
             ModernizerApp.Current.Log.Information($"Starting legacy Prospect Update 1_3_20220409");
             try
             {
-                //Rebuild zone product lists from the legacy product identification
+                //Rebuild zone product lists from the legacy product identification. Only each
+                //zone's product identification goes through the model and back into the raw JSON,
+                //so the legacy data that the later raw-JSON steps read stays as it is.
                 JObject asJson = JObject.Parse(System.IO.File.ReadAllText(path));
-                var pros = asJson.ToObject<Prospect>(ModernizerApp.Current.Serializer);
 
                 var productsV2 = asJson["Data"]["Zones"];
                 foreach (var zone in productsV2)
                 {
-                    // Zones in the model are looked up by the Uid from the raw JSON. Each zone's
-                    // list is cleared before it is refilled.
-                    var uid = zone["Uid"];
+                    // Each zone's list is cleared before it is refilled.
                     var ident = zone["ProductIdentification"];
                     var primary = ident["PrimaryProducts"];
-                    pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.Clear();
+                    var identification = ident.ToObject<ZenmeTix.Volumetrics.Models.Options.ProductIdentificationModel>(ModernizerApp.Current.Serializer);
+                    identification.Products.Clear();
                     // Primary code 0 maps to oil, 1 to gas and 2 to both. Any other value leaves
                     // the list empty apart from the secondary products.
                     if (ZenmeTixConvert.ToDouble(primary) == 0)
                     {
-                        pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.PrimaryOil);
+                        identification.Products.AddSafely(Products.PrimaryOil);
                     }
                     else if (ZenmeTixConvert.ToDouble(primary) == 1)
                     {
-                        pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.PrimaryGas);
+                        identification.Products.AddSafely(Products.PrimaryGas);
                     }
                     else if (ZenmeTixConvert.ToDouble(primary) == 2)
                     {
-                        pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.PrimaryOil);
-                        pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.PrimaryGas);
+                        identification.Products.AddSafely(Products.PrimaryOil);
+                        identification.Products.AddSafely(Products.PrimaryGas);
                     }
 
                     // If a secondary flag is missing or cannot be parsed, the exception is
@@ -583,24 +583,24 @@ namespace ZenmeTix.Volumetrics.Modernizer.Modernizers_CyleDex
                         var secondary = ident["SecondaryProducts"];
                         if (bool.Parse(secondary["SolutionGas"].ToString()))
                         {
-                            pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.SolutionGas);
+                            identification.Products.AddSafely(Products.SolutionGas);
                         }
                         if (bool.Parse(secondary["CondensateFromFreeGas"].ToString()))
                         {
-                            pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.CondensateFromFreeGas);
+                            identification.Products.AddSafely(Products.CondensateFromFreeGas);
                         }
                         if (bool.Parse(secondary["CondensateFromSolutionGas"].ToString()))
                         {
-                            pros.Data.Zones[Guid.Parse(uid.ToString())].ProductIdentification.Products.AddSafely(Products.CondensateFromSolutionGas);
+                            identification.Products.AddSafely(Products.CondensateFromSolutionGas);
                         }
                     }
                     catch { }
+                    zone["ProductIdentification"] = JObject.FromObject(identification);
                 }
                 // This step saves with the stamp "v1.0.0" and not with its own version.
-                if (Files.SaveProspect(path, "v1.0.0", pros))
-                {
-                    ModernizerApp.Current.Log.Information($"Finished legacy Prospect Update 1_3_20220409");
-                }
+                asJson["Data"]["Metadata"]["AppVersion"] = "v1.0.0";
+                System.IO.File.WriteAllText(path, asJson.ToString());
+                ModernizerApp.Current.Log.Information($"Finished legacy Prospect Update 1_3_20220409");
             }
             catch (Exception ex)
             {
